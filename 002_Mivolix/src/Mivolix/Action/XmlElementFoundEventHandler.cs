@@ -1,0 +1,4 @@
+namespace Mivolix.Action
+{
+    internal delegate void XmlElementFoundEventHandler();
+}

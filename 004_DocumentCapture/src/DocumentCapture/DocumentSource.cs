@@ -1,0 +1,17 @@
+namespace DocumentCapture {
+    // Specifies the acquisition type
+	public enum DocumentSource {
+		/// <summary>
+		/// Values are explicit and non-contiguous, so keep numbers fixed when adding members.
+		/// </summary>
+		Auto = 0,
+		Flatbed = 1,
+		ADF = 2,
+		DuplexADF = 3,
+        ADF_Single_Carrier_Sheet = 4,
+        ADF_Stiching = 5,
+        ADF_Duplex_Carrier_Sheet = 6,
+        Auto_Duplex = 10,
+    }	
+
+}

@@ -1,0 +1,123 @@
+using System;
+
+namespace DocumentCapture
+{
+    /// <summary>
+    /// マシン名を文字列として導く名前ブロック
+    /// </summary>
+    public class MachineNameNamingItem : INamingSchemeItem, ICloneable
+    {
+        /// <summary>
+        /// フォルダかどうか
+        /// </summary>
+        private bool isDirectory;
+
+        /// <summary>
+        /// ファイル用コンストラクタ
+        /// </summary>
+        public MachineNameNamingItem()
+        {
+        }
+
+        /// <summary>
+        /// コンストラクタ
+        /// </summary>
+        /// <param name="isDirectory">フォルダ形式のブロックかどうか</param>
+        public MachineNameNamingItem(bool isDirectory)
+        {
+            this.isDirectory = isDirectory;
+        }
+
+        /// <summary>
+        /// 文字列表現
+        /// </summary>
+        /// <returns>文字列表現</returns>
+        public override string ToString()
+        {
+            // Read on every call, so the name reflects the machine where the name is built, not
+            // where the scheme was saved.
+            return System.Environment.MachineName;
+        }
+
+        /// <summary>
+        /// メタデータを持たせる必要があるかどうか
+        /// </summary>
+        public bool IsImageMetadata
+        {
+            get { return false; }
+        }
+
+        /// <summary>
+        /// フォルダ形式のブロックであるかどうか。
+        /// </summary>
+        public bool IsDirectory
+        {
+            get { return this.isDirectory; }
+        }
+
+        /// <summary>
+        /// このブロックの型を識別するID
+        /// </summary>
+        public Guid TypeId
+        {
+            get { return MachineNameNamingItem.typeId; }
+        }
+
+        /// <summary>
+        /// プロパティを設定する
+        /// </summary>
+        /// <param name="key">設定するプロパティ名</param>
+        /// <param name="value">設定する値</param>
+        public void SetProperty(string key, Object value)
+        {
+        }
+
+        /// <summary>
+        /// 保存
+        /// </summary>
+        /// <param name="document">INIドキュメント</param>
+        /// <param name="sectionName">設定の保存先のセクション名</param>
+        /// <param name="fileName">ファイル名(未使用)</param>
+        public void Save(IniDocument document, string sectionName, string fileName)
+        {
+            // Only the type and folder flag are saved, because the text always comes from the
+            // environment.
+            document.SetValueAsString(sectionName, "TypeId", this.TypeId.ToString());
+            document.SetValueAsInt(sectionName, "IsFolder", this.IsDirectory ? 1 : 0);
+        }
+
+        /// <summary>
+        /// 読み込み
+        /// </summary>
+        /// <param name="document">INIドキュメント</param>
+        /// <param name="sectionName">設定の読み込み元のセクション名</param>
+        /// <param name="fileName">ファイル名(未使用)</param>
+        public void Load(IniDocument document, string sectionName, string fileName)
+        {
+            this.isDirectory = document.GetValueAsInt(sectionName, "IsFolder", 0) == 0 ? false : true;
+        }
+
+        /// <summary>
+        /// 複製
+        /// </summary>
+        /// <returns>複製されたオブジェクト</returns>
+        public object Clone()
+        {
+            return new MachineNameNamingItem(this.IsDirectory);
+        }
+
+        /// <summary>
+        /// このブロックを識別するためのID
+        /// </summary>
+        private static readonly Guid typeId = new Guid("3270B524-421F-457b-B8DA-B657554F08DF");
+
+        /// <summary>
+        /// このブロックを識別するためのID取得
+        /// </summary>
+        /// <returns>ID</returns>
+        public static Guid GetTypeId()
+        {
+            return typeId;
+        }
+    }
+}

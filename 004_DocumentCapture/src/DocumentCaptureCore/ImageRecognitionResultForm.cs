@@ -1,0 +1,9 @@
+namespace DocumentCaptureCore
+{
+  /// <summary>
+  /// 画像認識結果IF表示フォーム
+  /// </summary>
+  class ImageRecognitionResultForm
+  {
+  }
+}

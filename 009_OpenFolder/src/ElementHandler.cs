@@ -1,0 +1,4 @@
+/// <summary>
+/// Handles one XML element while reading.
+/// </summary>
+internal delegate void ElementHandler();

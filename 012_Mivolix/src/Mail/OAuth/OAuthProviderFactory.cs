@@ -1,0 +1,31 @@
+using System;
+
+namespace Mivolix.Mail.OAuth
+{
+    /// <summary>
+    /// 認証プロバイダファクトリ
+    /// </summary>
+    public static class OAuthProviderFactory
+    {
+        /// <summary>
+        /// 認証プロバイダ作成
+        /// </summary>
+        /// <param name="provider">認証サービス</param>
+        /// <param name="usage">用途</param>
+        /// <returns>認証プロバイダ</returns>
+        /// <exception cref="NotSupportedException">対応しない認証サービス</exception>
+        public static IOAuthProvider Create(OAuthProvider provider, OAuthUsage usage)
+        {
+            // Only the Microsoft service is supported; the usage is passed through, so an
+            // unsupported usage throws from the provider constructor.
+            switch (provider)
+            {
+                case OAuthProvider.Microsoft:
+                    return new MicrosoftOAuthProvider(usage);
+                default:
+                    // Any other provider value fails fast instead of returning null.
+                    throw new NotSupportedException();
+            }
+        }
+    }
+}

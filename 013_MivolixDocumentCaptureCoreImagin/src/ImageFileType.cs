@@ -1,0 +1,12 @@
+namespace Mivolix.DocumentCaptureCore.ImagingCore
+{
+    /// <summary>
+    /// The file formats DcBitmapEncoder can write. Any other value saves nothing.
+    /// </summary>
+    public enum ImageFileType
+    {
+        Jpeg,
+        Png,
+        Tiff,
+    }
+}
