@@ -6,6 +6,7 @@ namespace Mivolix.DocumentCaptureCore.ImagingCore
     public enum DcBitmapScalingMode
     {
         None,
-        NearestNeighbor
+        NearestNeighbor,
+        Linear, Fant, HighQualityBicubic
     }
 }

@@ -8,5 +8,6 @@ namespace Mivolix.DocumentCaptureCore.ImagingCore
         Jpeg,
         Png,
         Tiff,
+        JPEG = Jpeg, PNG = Png
     }
 }
