@@ -1,0 +1,154 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using Mivolix.DocumentCaptureCore.ImagingCore;
+using ZXing;
+using ZXing.Common;
+
+namespace Mivolix.Imaging.Filter
+{
+    /// <summary>
+    /// Reads the barcodes of the enabled types on the page, or in its target area, with ZXing.
+    /// Each barcode found is one property: "Text", "Rectangle" (pixels) and "DetectedArea" (the
+    /// four corners, clockwise from the top left).
+    /// </summary>
+    public class OBRFilter : IImageFilter
+    {
+        /// <summary>
+        /// The "…_Enabled" keys and the barcode formats each one turns on.
+        /// </summary>
+        private static readonly Dictionary<string, BarcodeFormat[]> TypeKeys = new Dictionary<string, BarcodeFormat[]>
+        {
+            { "CODABAR_Enabled", new[] { BarcodeFormat.CODABAR } },
+            { "CODE128_Enabled", new[] { BarcodeFormat.CODE_128 } },
+            { "CODE39_Enabled", new[] { BarcodeFormat.CODE_39 } },
+            { "ITF_Enabled", new[] { BarcodeFormat.ITF } },
+            { "PDF417_Enabled", new[] { BarcodeFormat.PDF_417 } },
+            { "QR_Enabled", new[] { BarcodeFormat.QR_CODE } },
+            { "UPC_Enabled", new[] { BarcodeFormat.UPC_A, BarcodeFormat.UPC_E, BarcodeFormat.EAN_13, BarcodeFormat.EAN_8 } },
+            { "DataMatrix_Enabled", new[] { BarcodeFormat.DATA_MATRIX } },
+        };
+
+        private readonly HashSet<string> enabledTypes = new HashSet<string>(TypeKeys.Keys);
+        private bool allTypes = true;
+        private bool detectAllArea = true;
+        private DcRectangleF targetArea = DcRectangleF.Empty;
+        private readonly List<BarcodeProperty> properties = new List<BarcodeProperty>();
+
+        public Guid Id => new Guid("7D6A5C4E-2F1B-4E8A-9C3D-0B1A2F3E4D5C");
+
+        public event ProgressChangedEventHandler ProgressChanged;
+
+        public int PropertyCount => properties.Count;
+
+        public void Cancel()
+        {
+        }
+
+        public IImageProperty GetProperty(int index)
+        {
+            return index >= 0 && index < properties.Count ? properties[index] : null;
+        }
+
+        public void SetFilterProperty(string key, object value)
+        {
+            if (key == "DetectAllArea_Enabled" && value is bool all)
+                detectAllArea = all;
+            else if (key == "TargetArea" && value is DcRectangleF area)
+                targetArea = area;
+            else if (key == "AllType_Enabled" && value is bool allTypesEnabled)
+                allTypes = allTypesEnabled;
+            else if (TypeKeys.ContainsKey(key) && value is bool enabled)
+            {
+                if (enabled) enabledTypes.Add(key); else enabledTypes.Remove(key);
+            }
+        }
+
+        /// <summary>
+        /// The formats to look for: all known ones, or those of the enabled keys.
+        /// </summary>
+        public IList<BarcodeFormat> GetFormats()
+        {
+            return TypeKeys.Where(t => allTypes || enabledTypes.Contains(t.Key)).SelectMany(t => t.Value).ToList();
+        }
+
+        public void ProcessImage(IBitmapImage bmp)
+        {
+            properties.Clear();
+            int x = 0, y = 0, w = bmp.PixelWidth, h = bmp.PixelHeight;
+            if (!detectAllArea)
+            {
+                x = Math.Max(0, (int)(targetArea.X * bmp.HorizontalResolution));
+                y = Math.Max(0, (int)(targetArea.Y * bmp.VerticalResolution));
+                w = Math.Min(bmp.PixelWidth - x, (int)(targetArea.Width * bmp.HorizontalResolution));
+                h = Math.Min(bmp.PixelHeight - y, (int)(targetArea.Height * bmp.VerticalResolution));
+            }
+            if (w > 0 && h > 0)
+            {
+                byte[] gray = new byte[w * h];
+                bmp.CopyPixels(new DcRectangle(x, y, w, h), gray, w, 0, DcPixelFormats.Gray8);
+                foreach (Result result in Decode(gray, w, h, GetFormats()))
+                {
+                    properties.Add(new BarcodeProperty(result, x, y));
+                }
+            }
+            ProgressChanged?.Invoke(this, new ProgressChangedEventArgs(100, null));
+        }
+
+        /// <summary>
+        /// Every barcode of the given formats in an 8-bit grey image, tried in all rotations.
+        /// </summary>
+        public static Result[] Decode(byte[] gray, int width, int height, IList<BarcodeFormat> formats)
+        {
+            if (formats.Count == 0)
+                return new Result[0];
+            var reader = new BarcodeReaderGeneric
+            {
+                AutoRotate = true,
+                Options = new DecodingOptions { TryHarder = true, PossibleFormats = formats }
+            };
+            return reader.DecodeMultiple(new RGBLuminanceSource(gray, width, height, RGBLuminanceSource.BitmapFormat.Gray8)) ?? new Result[0];
+        }
+
+        private class BarcodeProperty : IImageProperty
+        {
+            private readonly string text;
+            private readonly DcRectangle rectangle;
+
+            public BarcodeProperty(Result result, int offsetX, int offsetY)
+            {
+                text = result.Text;
+                // A linear barcode gives the two ends of its scan line, so the box is at least one
+                // pixel high.
+                var points = result.ResultPoints ?? new ResultPoint[0];
+                if (points.Length > 0)
+                {
+                    int left = (int)points.Min(p => p.X), top = (int)points.Min(p => p.Y);
+                    int right = (int)points.Max(p => p.X), bottom = (int)points.Max(p => p.Y);
+                    rectangle = new DcRectangle(offsetX + left, offsetY + top, right - left + 1, bottom - top + 1);
+                }
+            }
+
+            public object GetData(string keyName)
+            {
+                switch (keyName)
+                {
+                    case "Text":
+                        return text;
+                    case "Rectangle":
+                        return rectangle;
+                    case "DetectedArea":
+                        return new[]
+                        {
+                            new DcPoint(rectangle.X, rectangle.Y),
+                            new DcPoint(rectangle.X + rectangle.Width, rectangle.Y),
+                            new DcPoint(rectangle.X + rectangle.Width, rectangle.Y + rectangle.Height),
+                            new DcPoint(rectangle.X, rectangle.Y + rectangle.Height),
+                        };
+                }
+                return null;
+            }
+        }
+    }
+}
