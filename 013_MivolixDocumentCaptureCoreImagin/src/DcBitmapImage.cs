@@ -14,7 +14,7 @@ namespace Mivolix.DocumentCaptureCore.ImagingCore
     {
         /// <summary>
         /// Each DcPixelFormats value and the WPF format that holds it. The first match wins both
-        /// ways, so aliases (Rgb24 read as Bpp24BGR) come after the canonical pair.
+        /// ways, so the other formats read as a value (Rgb24 as Bpp24BGR) come after its own.
         /// </summary>
         private static readonly KeyValuePair<DcPixelFormats, PixelFormat>[] FormatTable =
         {
@@ -79,13 +79,15 @@ namespace Mivolix.DocumentCaptureCore.ImagingCore
         }
 
         /// <summary>
-        /// A format this class has no DcPixelFormats value for (CMYK, float …) is read as 32-bit
-        /// BGRA.
+        /// A page is held in the canonical format of its DcPixelFormats value, so the bytes are
+        /// laid out as the value says (an RGB page becomes BGR, a 1-bit indexed one black and
+        /// white); a format with no value (CMYK, float …) is read as 32-bit BGRA.
         /// </summary>
         private static BitmapSource ToKnownFormat(BitmapSource source)
         {
-            if (ToDcFormat(source.Format) == DcPixelFormats.Undefined)
-                return new FormatConvertedBitmap(source, PixelFormats.Bgra32, null, 0);
+            PixelFormat canonical = ToWpfFormat(ToDcFormat(source.Format));
+            if (canonical != source.Format)
+                return new FormatConvertedBitmap(source, canonical, GetPalette(canonical), 0);
             return source;
         }
 
