@@ -404,6 +404,11 @@ namespace Mivolix.DocumentCapture.Action
 			}
 		}
 
+		public void SetParameter(string name, object value)
+		{
+			throw new NotSupportedException();
+		}
+
 		public Guid TypeId
 		{
 			get
