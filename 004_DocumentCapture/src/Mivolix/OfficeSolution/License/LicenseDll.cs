@@ -190,5 +190,22 @@ namespace Mivolix.OfficeSolution.License
 
         [DllImport("License.dll", EntryPoint = "EPOSLCheckPermissionToLm", CallingConvention = CallingConvention.StdCall)]
         public static extern int EPOSLCheckPermissionToLm(IntPtr hdl);
+
+        /// <summary>
+        /// Results of the licence processes. The codes made here (library not ready, no
+        /// administrator, no runner, missing value) lie apart from the EPOSL_ERR_* codes; the
+        /// server answers take the EPOSL_ERR_* code the library returns for them.
+        /// </summary>
+        public enum RegistErrInfo
+        {
+            REGISTER_INVALID_METHOD = 0x20,
+            REGISTER_NOT_AVAILABLE = 0x21,
+            REGISTER_NO_PERMISSION = 0x22,
+            REGISTER_INVALID_DLL = 0x23,
+            REGISTER_INVALID_PARAM = 0x24,
+            REGISTER_OFFLINE_ACCESS = EPOSL_ERR_ACTIVATE_SERVER,
+            REGISTER_ALREADY_ACTIVATED = EPOSL_ERR_ACTIVATE_SERVER_4XX_ACTIVATE_ACTIVATED,
+            REGISTER_SERVER_BUSY = EPOSL_ERR_ACTIVATE_SERVER_5XX_SERVICE_UNAVAILABLE,
+        }
     }
 }
