@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using SetupConfigurationTool;
 using System.Text.RegularExpressions;
 using System.Security.Cryptography;
 using Microsoft.Win32;
@@ -12,7 +11,6 @@ using System.Collections.ObjectModel;
 using System.Runtime.InteropServices;
 using DocumentCapture;
 using SetupCofigurationTool.Properties;
-using SetupCofigrationTool;
 
 namespace SetupCofigurationTool
 {

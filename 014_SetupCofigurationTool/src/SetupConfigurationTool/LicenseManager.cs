@@ -10,11 +10,10 @@ using System.Diagnostics.CodeAnalysis;
 using System.Data.SqlTypes;
 using System.Windows;
 
-using SetupConfigrationTool;
 using System.Security.Cryptography.X509Certificates;
 using System.Windows.Controls.Primitives;
 
-namespace SetupConfigurationTool
+namespace SetupCofigurationTool
 {
     /// <summary>
     /// License management class.
@@ -208,7 +207,7 @@ namespace SetupConfigurationTool
 }
 
 
-namespace SetupConfigrationTool
+namespace SetupCofigurationTool
 {
     public class LicenseDll
     {
