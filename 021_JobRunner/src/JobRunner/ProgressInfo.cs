@@ -186,6 +186,19 @@ namespace JobRunner
             }
         }
 
+        public string IconBackgroundColor
+        {
+            get
+            {
+                return iconBackgroundColor;
+            }
+            set
+            {
+                iconBackgroundColor = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IconBackgroundColor)));
+            }
+        }
+
         public ImageSource ProgressImage
         {
             get
@@ -257,6 +270,7 @@ namespace JobRunner
         bool isIndeterminateProgress = false;
         int progress = 0;
         ImageSource progressIcon = null;
+        string iconBackgroundColor = null;
         ImageSource progressImage = null;
         string progressText = null;
         string progressTitle = null;
