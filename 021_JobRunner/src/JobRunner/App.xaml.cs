@@ -33,14 +33,14 @@ namespace JobRunner
                 }
                 else if (request.IsBatchCommand || request.IsStartCommand)
                 {
-                    // A running instance for the same device takes the request, and this process
-                    // exits there.
-                    request.SendStartCommand();
                     request.CreateJobLock();
 
                     var jobContext = new JobContext(IntPtr.Zero, request.CreateDeviceInfo(), request.CreateJob());
                     jobContext.ProgressCallback = progress;
                     request.InitJobContextProperty(jobContext);
+                    // Unless this process became the job's channel server above, a running
+                    // instance for the same device takes the request and this process exits there.
+                    request.SendStartCommand();
                     isSilent = jobContext.IsSilentProgress;
                     RunJob(request, jobContext, progress);
                 }

@@ -85,7 +85,7 @@ namespace JobRunner
             Task.Run(async () =>
             {
                 try {
-                    ProjectInfo actionProject = new ProjectInfo(projectFile, allowTemplates: false);
+                    ProjectInfo actionProject = new ProjectInfo(projectFile, predfined: false);
                     // Since it is always selected in the list, get all the target file names
                     List<string> actionTargetFiles = CommandParser.GetFileList(args);
 

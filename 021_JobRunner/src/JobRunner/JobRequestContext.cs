@@ -150,7 +150,7 @@ namespace JobRunner
             {
                 Environment.Exit(0);
             }
-            var project = new ProjectInfo(this.JobFileName, allowTemplates: false);
+            var project = new ProjectInfo(this.JobFileName, predfined: false);
 
             // A panel-locked project is returned as saved, and command-line options are not
             // applied to it.
@@ -246,7 +246,7 @@ namespace JobRunner
                 // case.
                 foreach (string projectFile in Directory.GetFiles(path, "*.plg"))
                 {
-                    var projectInfo = new ProjectInfo(projectFile, allowTemplates: false);
+                    var projectInfo = new ProjectInfo(projectFile, predfined: false);
                     if (projectInfo.Name == jobName)
                     {
                         return projectFile;
