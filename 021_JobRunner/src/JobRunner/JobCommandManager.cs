@@ -9,20 +9,20 @@ namespace JobRunner
         #region Private properties
 
         /// <summary>
-        /// Automatic keeps the profile's stored resolution, or 200 when none is stored (0); any
+        /// Custom keeps the profile's stored resolution, or 200 when none is stored (0); any
         /// index not listed here also falls back to 200.
         /// </summary>
         static private int GetResolution(ResolutionIndex resolutionIndex, int resolution)
         {
             switch (resolutionIndex)
             {
-                case ResolutionIndex.Automatic:
+                case ResolutionIndex.Custom:
                     return (resolution == 0) ? 200 : resolution;
-                case ResolutionIndex.Res_600:
+                case ResolutionIndex.High:
                     return 600;
-                case ResolutionIndex.Res_300:
+                case ResolutionIndex.Middle:
                     return 300;
-                case ResolutionIndex.Res_200:
+                case ResolutionIndex.Low:
                     return 200;
             }
             return 200;
@@ -61,9 +61,9 @@ namespace JobRunner
                 DocumentSource documentSource = CommandParser.GetDocumentSource(args, projectInfo.ScanProfile.DocumentSource);
                 // A plain ADF request does not downgrade a project already set to double-sided
                 // ADF.
-                if ((documentSource == DocumentSource.Adf) && (projectInfo.ScanProfile.DocumentSource == DocumentSource.AdfBothSides))
+                if ((documentSource == DocumentSource.ADF) && (projectInfo.ScanProfile.DocumentSource == DocumentSource.DuplexADF))
                 {
-                    projectInfo.ScanProfile.DocumentSource = DocumentSource.AdfBothSides;
+                    projectInfo.ScanProfile.DocumentSource = DocumentSource.DuplexADF;
                 }
                 else
                 {
@@ -121,7 +121,7 @@ namespace JobRunner
         static private void UpdatePaperProperty(string[] args, ProjectInfo projectInfo, ScanOrientation scanOrientation)
         {
             projectInfo.ScanProfile.PaperSize = CommandParser.GetPaperSize(args, projectInfo.ScanProfile.PaperSize);
-            if (projectInfo.ScanProfile.PaperSize != PaperSize.AutoDetection)
+            if (projectInfo.ScanProfile.PaperSize != PaperSize.AutoDetect)
             {
                 var paperRect = ScanSetting.GetPaperArea(projectInfo.ScanProfile.PaperSize);
                 projectInfo.ScanProfile.PaperWidth = (float)paperRect.Width;
