@@ -321,6 +321,11 @@ namespace FennoMex.Scanner
     public enum DrvDocumentSize
     {
         /// <summary>
+        /// No size given: the scan and settings commands send no /size option.
+        /// </summary>
+        Undef = -3,
+
+        /// <summary>
         /// Scan the entire scanning area in the orientation chosen by DrvPixelType::AGAPX_AUTOLONG.
         /// </summary>
         AutoLong = -2,

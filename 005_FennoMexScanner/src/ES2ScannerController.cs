@@ -1071,7 +1071,7 @@ namespace FennoMex.Scanner
             
             public DrvFunctionalUnitType? FunctionalUnitType { get; set; }
             public bool? Duplex { get; set; }
-            public DrvDocumentSize DocumentSize { get; set; }
+            public DrvDocumentSize DocumentSize { get; set; } = DrvDocumentSize.Undef;
             public DrvColorType? ColorType { get; set; }
             public bool IsRawRequest { get; set; }
             public bool? Reset { get; set; }
@@ -1193,7 +1193,7 @@ namespace FennoMex.Scanner
             public bool? Reset { get; set; }
             public string Sf2FilePath { get; set; } = string.Empty;
             public bool? IsScanSmartV25 { get; set; }
-            public DrvDocumentSize DocumentSize { get; set; }
+            public DrvDocumentSize DocumentSize { get; set; } = DrvDocumentSize.Undef;
 
             public ShowUI(DeviceInfo deviceInfo, IntPtr windowHandle)
             {
@@ -1423,6 +1423,8 @@ namespace FennoMex.Scanner
             Network,
             Offline,
             Busy,
+            PCSocket,
+            PCShared,
         }
 
         /// <summary>
