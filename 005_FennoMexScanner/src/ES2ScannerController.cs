@@ -1345,8 +1345,10 @@ namespace FennoMex.Scanner
                         process.WaitForExit();
                         // Exit codes outside the Result values still cast; adapters with a default
                         // branch treat them as non-success, and ConnectInfo leaves ConnectType at
-                        // its default, USB.
-                        return context.ExecuteResult((Result)process.ExitCode);
+                        // its default, USB. On Unix an exit status is one byte, so the helper's
+                        // negative codes arrive as 256 - n and are read back as signed.
+                        int exitCode = (Environment.OSVersion.Platform == PlatformID.Unix) ? (sbyte)process.ExitCode : process.ExitCode;
+                        return context.ExecuteResult((Result)exitCode);
                     }
                     else
                     {

@@ -1,0 +1,92 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using FennoMex.Scanner;
+using Xunit;
+
+namespace DocumentCapture.Tests
+{
+  /// <summary>
+  /// Scanning through ES2ScannerController, which starts the scanner runner (here the stand-in in
+  /// bin/Debug/core, found through the registry key its /install writes, as the vendor's installer
+  /// would) and reads the files and exit code it leaves.
+  /// </summary>
+  public class ScanningTests
+  {
+    internal const string ScannerName = "FM-Scanner 1000";
+
+    static ScanningTests()
+    {
+      string dir = AppDomain.CurrentDomain.BaseDirectory;
+      while (!File.Exists(Path.Combine(dir, "DocumentCapture.sln")))
+      {
+        dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
+      }
+      ProgramDir = Path.Combine(dir, "bin", "Debug");
+      using (var install = Process.Start(new ProcessStartInfo(Path.Combine(ProgramDir, "core", "ES2ProjectRunner.exe"), "/install") { UseShellExecute = false }))
+      {
+        install.WaitForExit();
+      }
+    }
+
+    internal static string ProgramDir { get; }
+
+    private static DeviceInfo Scanner()
+    {
+      return ES2ScannerController.Execute(new ES2ScannerController.Enumeration()).Single();
+    }
+
+    [Fact]
+    public void Enumeration_ListsTheConnectedScanner()
+    {
+      DeviceInfo device = Scanner();
+      Assert.Equal(ScannerName, device.DisplayName);
+      Assert.Equal("ES0160", device.ScannerID);
+      Assert.Equal(0x160, device.ModelID);
+      Assert.Equal(6, device.DriverInfo.MajorVersion);
+    }
+
+    [Fact]
+    public void GetVals_ReadsTheDriverValuesOfEachUnit()
+    {
+      var vals = ES2ScannerController.Execute(new ES2ScannerController.GetVals(Scanner()));
+      Assert.Equal(new[] { DrvFunctionalUnitType.Flatbed, DrvFunctionalUnitType.DocumentFeeder }, vals.Keys.ToArray());
+      var feeder = vals[DrvFunctionalUnitType.DocumentFeeder];
+      Assert.Equal(300, feeder[ES2ScannerController.kDrvResolutionKey]);
+      Assert.Equal(1, feeder[ES2ScannerController.kDrvDuplexKey]);
+      Assert.Equal(new List<int> { 150, 200, 300, 600 }, feeder["kDrvSupportedResolutions"]);
+      Assert.False(vals[DrvFunctionalUnitType.Flatbed].ContainsKey(ES2ScannerController.kDrvDuplexKey));
+    }
+
+    [Fact]
+    public void Scan_Duplex_HandsBackFrontAndBackOfOneSheet_DeletedOnDispose()
+    {
+      var scan = new ES2ScannerController.Scan(Scanner(), IntPtr.Zero) { Duplex = true };
+      string[] files;
+      using (var result = ES2ScannerController.Execute(scan))
+      {
+        Assert.Equal(ES2ScannerController.Result.Success, result.ScanResult);
+        Assert.Equal(2, result.ScanImages.Count);
+        Assert.All(result.ScanImages, image => Assert.Equal(0, image.Page));
+        Assert.Equal(new[] { ES2ScannerController.PaperSide.Front, ES2ScannerController.PaperSide.Back },
+                     result.ScanImages.Select(image => image.PaperSide).OrderBy(side => side).ToArray());
+        files = result.ScanImages.Select(image => image.FilePath).ToArray();
+        Assert.All(files, file => Assert.True(new FileInfo(file).Length > 0));
+      }
+      Assert.All(files, file => Assert.False(File.Exists(file)));
+    }
+
+    [Fact]
+    public void Scan_ScannerNotConnected_GivesDeviceNotOnlineAndNoPages()
+    {
+      var absent = new DeviceInfo("FM-Scanner 2000", "ES0161", "0161", string.Empty, null);
+      using (var result = ES2ScannerController.Execute(new ES2ScannerController.Scan(absent, IntPtr.Zero)))
+      {
+        Assert.Equal(ES2ScannerController.Result.DeviceNotOnline, result.ScanResult);
+        Assert.Empty(result.ScanImages);
+      }
+    }
+  }
+}
