@@ -524,7 +524,7 @@ namespace DocumentCapture
                 connectName = connectInfo.Address;
             }
 
-            if (ES2ScannerController.Result.success ==
+            if (ES2ScannerController.Result.Success ==
                 ES2ScannerController.Execute(new ES2ScannerController.GetCDSData(devinfo.DriverInfo.Name, connectName, devinfo.DefaultSSF2FilePath, defaultDSDataBuffPathFile)
                     {
                         Reset = true
