@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.IO.Pipes;
 using System.Linq;
 using System.Text;
 
@@ -71,6 +72,25 @@ namespace StandInScanner
                 copies.Add(copy);
             }
             return copies;
+        }
+
+        /// <summary>
+        /// Opens the write end of the caller's anonymous pipe from its handle string. Mono closes
+        /// inherited descriptors when it starts a process, so on Unix the caller's descriptor is
+        /// reached through /proc instead.
+        /// </summary>
+        public static Stream OpenPipe(string handle)
+        {
+            try
+            {
+                return new AnonymousPipeClientStream(PipeDirection.Out, handle);
+            }
+            catch (Exception) when (Environment.OSVersion.Platform == PlatformID.Unix)
+            {
+                string stat = File.ReadAllText("/proc/self/stat");
+                string parent = stat.Substring(stat.LastIndexOf(')') + 2).Split(' ')[1];
+                return new FileStream("/proc/" + parent + "/fd/" + handle, FileMode.Open, FileAccess.Write);
+            }
         }
 
         /// <summary>A driver value "type:value" as the runner's JSON: {"int":300}, {"array":[1,2]}.</summary>

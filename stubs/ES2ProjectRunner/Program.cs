@@ -8,7 +8,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.IO.Pipes;
 using System.Linq;
 using System.Text;
 using Microsoft.Win32;
@@ -160,7 +159,7 @@ namespace ES2ProjectRunner
             if (!string.IsNullOrEmpty(pipeHandle))
             {
                 // progress: one UTF-16 message of 1024 bytes per page handed back
-                using (var pipe = new AnonymousPipeClientStream(PipeDirection.Out, pipeHandle))
+                using (var pipe = Device.OpenPipe(pipeHandle))
                 {
                     foreach (string page in pages)
                     {

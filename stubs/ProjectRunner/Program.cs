@@ -7,7 +7,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.IO.Pipes;
 using System.Linq;
 using System.Text;
 using StandInScanner;
@@ -65,7 +64,7 @@ namespace ProjectRunner
             {
                 // Each page is announced as it is handed back, in the 1024-byte UTF-8 JSON frames
                 // DeviceRunner ends with {"filename":"::EndOfData"}.
-                using (var pipe = new AnonymousPipeClientStream(PipeDirection.Out, pipeHandle))
+                using (var pipe = Device.OpenPipe(pipeHandle))
                 {
                     foreach (string page in pages)
                     {

@@ -79,6 +79,20 @@ namespace DocumentCapture.Tests
     }
 
     [Fact]
+    public void ExecuteWithPipe_PassesTheRunnersProgressToTheCallback()
+    {
+      var received = new System.Collections.Concurrent.ConcurrentQueue<string>();
+      var cancel = new System.Threading.CancellationTokenSource();
+      using (var result = ES2ScannerController.ExecuteWithPipe(new ES2ScannerController.Scan(Scanner(), IntPtr.Zero), received.Enqueue, cancel))
+      {
+        System.Threading.SpinWait.SpinUntil(() => received.Count >= result.ScanImages.Count, 5000);
+        cancel.Cancel();
+        Assert.Equal(ES2ScannerController.Result.Success, result.ScanResult);
+        Assert.All(result.ScanImages, image => Assert.Contains(received, message => message.Contains(Path.GetFileName(image.FilePath))));
+      }
+    }
+
+    [Fact]
     public void Scan_ScannerNotConnected_GivesDeviceNotOnlineAndNoPages()
     {
       var absent = new DeviceInfo("FM-Scanner 2000", "ES0161", "0161", string.Empty, null);
