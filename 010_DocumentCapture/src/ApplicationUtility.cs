@@ -15,11 +15,7 @@ using Mivolix.DocumentCaptureCore.ImagingCore;
 using System;
 using DocumentCaptureCore;
 using Mivolix.DocumentCaptureCore;
-using DocumentCapture.DataCollection;
-using DocumentCapture.DataCollection.DataFormForm.Setting;
 using Mivolix.DocumentCapture.GlobalSettings;
-using AppMessageWindow = DocumentCapture.DataCollection.AppMessageWindow;
-using FileNameConfirmationWindow = DocumentCapture.DataCollection.FileNameConfirmationWindow;
 
 namespace DocumentCapture
 {
@@ -40,7 +36,6 @@ namespace DocumentCapture
     using DocumentCaptureCore;
     using DocumentCaptureCore.GlobalSettings;
     using Mivolix.DocumentCaptureCore;
-    using JobCompletionWindow = DocumentCapture.DataCollection.JobCompletionWindow;
 
     public static class ApplicationUtility
     {

@@ -352,6 +352,59 @@ namespace DocumentCapture
             return Directory.GetFiles(dir, "*.*");
         }
 
+        /// <summary>
+        /// Exports the jobs with the device's button mapping, registry settings, forms and actions
+        /// to a job list file (.jxz), encrypted when a password is given. ImportJxzFile reads it
+        /// back.
+        /// </summary>
+        public void ExportJxzFile(ProjectInfo[] projects, DeviceInfo device, string deviceDir, string targetJxzFile, string password, DeviceEventManager deviceEvents, ProjectManager projectManager = null)
+        {
+            string exportDataDir = Path.Combine(Path.Combine(Path.GetTempPath(), ExportBasePath), "Data");
+            if (Directory.Exists(exportDataDir))
+            {
+                ProjectUtility.DeleteDirectory(exportDataDir);
+            }
+            Directory.CreateDirectory(exportDataDir);
+
+            try
+            {
+                string customPlgDir = Path.Combine(exportDataDir, "Settings");
+                Directory.CreateDirectory(customPlgDir);
+                foreach (ProjectInfo projectInfo in projects)
+                {
+                    // A copy is saved so the job's own files keep their paths; it carries the job's
+                    // id, which the mapping table refers to.
+                    ProjectInfo copy = new ProjectInfo(projectInfo) { Id = projectInfo.Id };
+                    copy.ScanProfile.SaveSettings.FileFormatSettings.DecryptDpapiToHardcodedKey();
+                    copy.Save(Path.Combine(customPlgDir, projectInfo.Id.ToString(CultureInfo.InvariantCulture) + ".plg"));
+                    if (!string.IsNullOrEmpty(projectInfo.ProjectFile))
+                    {
+                        copy.CopyImageFiles(projectInfo.SupportDataDirectory, copy.SupportDataDirectory);
+                    }
+                }
+                ConvertPathToEnvironmentVariable(customPlgDir);
+
+                WriteExportFile(device, exportDataDir);
+                WriteMappingFile(device, exportDataDir, deviceEvents);
+                ExportRegistry(device, exportDataDir);
+                ExportForms(SpecialPath.FormDbPath, exportDataDir);
+                ExportActions(deviceDir, exportDataDir);
+                if (projectManager != null)
+                {
+                    ExportDecryptActions(exportDataDir, projectManager);
+                }
+
+                ZipHelper zip = new ZipHelper();
+                zip.ZipDirectory(exportDataDir);
+                zip.Save(targetJxzFile);
+                EncryptFile(targetJxzFile, password);
+            }
+            finally
+            {
+                Directory.Delete(exportDataDir, true);
+            }
+        }
+
         public string GetDeviceName(string sourceJxzFile, string password)
         {
             string deviceName = String.Empty;

@@ -1,4 +1,5 @@
 using DocumentCaptureCore;
+using LicenseManager = DocumentCaptureCore.LicenseManager;
 using System;
 using System.ComponentModel;
 using System.Windows;

@@ -9,6 +9,7 @@ using System.Windows.Navigation;
 namespace DocumentCapture
 {
     using DocumentCaptureCore;
+using LicenseManager = DocumentCaptureCore.LicenseManager;
 
     /// <summary>
     /// LicenseCertificationOffline.xaml の相互作用ロジック

@@ -5,6 +5,7 @@ using System.Runtime.InteropServices;
 using System.Security.Permissions;
 using System.Threading.Tasks;
 using Mivolix.DocumentCaptureCore;
+using DocumentCaptureCore;
 using Mivolix.I18n;
 using System.IO;
 using Mivolix.DocumentCaptureCore.FormTransform;

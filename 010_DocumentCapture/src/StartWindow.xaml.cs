@@ -14,6 +14,7 @@ using System.Security;
 using DocumentCapture.Utility;
 using Microsoft.WindowsAPICodePack.Dialogs;
 using DocumentCaptureCore;
+using LicenseManager = DocumentCaptureCore.LicenseManager;
 using Mivolix.DocumentCaptureCore;
 using System.ComponentModel;
 using System.Collections.ObjectModel;
