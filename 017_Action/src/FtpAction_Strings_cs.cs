@@ -284,7 +284,7 @@ internal static class XmlHelpers
         reader.Skip();
     }
 
-    public static void ReadElements(XmlReader reader, Dictionary<string, g> handlers, string endName)
+    public static void ReadElements(XmlReader reader, Dictionary<string, VoidCallback> handlers, string endName)
     {
         int depth = reader.Depth;
         reader.Read();

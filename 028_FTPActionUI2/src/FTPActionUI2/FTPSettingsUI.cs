@@ -83,7 +83,7 @@ namespace FTPActionUI2
 				action.Port = control.Action.Port;
 				action.SftpPath = control.Action.SftpPath;
 				action.hasConfirmedSettings = control.Action.hasConfirmedSettings;
-				action.AGK = control.Action.AGK;
+				action.UsesLegacyHostFormat = control.Action.UsesLegacyHostFormat;
 			}
 			
 			return action;

@@ -74,7 +74,7 @@ namespace WebDAVActionUI2
                 action.TargetUri = control.Action.TargetUri;
                 action.UserName = control.Action.UserName;
                 action.hasConfirmedSettings = control.Action.hasConfirmedSettings;
-                action.AGK = control.Action.AGK;
+                action.LegacyEncoding = control.Action.LegacyEncoding;
             }
             return action;
         }

@@ -722,7 +722,8 @@ public class FtpActionImpl : IXmlSerializable, IAction, IExportProtectionInfoPro
 	}
 
 	/// <summary>
-	/// Returns -1 when the FTP host is empty or the protocol index is unknown, and 0 on success.
+	/// Returns -1 when the FTP host is empty or the protocol index is unknown, 3 when the address is
+	/// not an ftp:// address, 10 when the server does not answer in time, and 0 on success. Other
 	/// FTP errors propagate unwrapped.
 	/// </summary>
 	public int TestConnection(int protocolIndex)
@@ -738,12 +739,23 @@ public class FtpActionImpl : IXmlSerializable, IAction, IExportProtectionInfoPro
 			{
 				return -1;
 			}
+			if (uri.Scheme != Uri.UriSchemeFtp)
+			{
+				return 3;
+			}
 			ICredentials credentials = null;
 			if (!string.IsNullOrEmpty(UserName))
 			{
 				credentials = new NetworkCredential(UserName, Password);
 			}
-			checkFtpDirectory(getDestinationUri(), credentials);
+			try
+			{
+				checkFtpDirectory(getDestinationUri(), credentials);
+			}
+			catch (WebException ex) when (ex.Status == WebExceptionStatus.Timeout)
+			{
+				return 10;
+			}
 			DCPLog.Info("complete(FTP)");
 			return 0;
 		}
