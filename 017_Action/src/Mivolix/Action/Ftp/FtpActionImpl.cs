@@ -900,10 +900,9 @@ public class FtpActionImpl : IXmlSerializable, IAction, IExportProtectionInfoPro
 			FtpWebRequest ftpWebRequest = createFtpWebrequest(uri, credentials, name);
 			ftpWebRequest.Method = "SIZE";
 			using FtpWebResponse ftpWebResponse = (FtpWebResponse)ftpWebRequest.GetResponse();
-			using StreamReader streamReader = new StreamReader(ftpWebResponse.GetResponseStream());
-			// A successful SIZE with a non-empty reply means the file exists. Any of the caught
-			// errors is treated as absent, so the upload goes ahead.
-			return !string.IsNullOrEmpty(streamReader.ReadToEnd());
+			// A successful SIZE (reply 213, no data stream) means the file exists. Any of the
+			// caught errors is treated as absent, so the upload goes ahead.
+			return ftpWebResponse.StatusCode == FtpStatusCode.FileStatus;
 		}
 		catch (WebException)
 		{
@@ -968,14 +967,14 @@ public class FtpActionImpl : IXmlSerializable, IAction, IExportProtectionInfoPro
 	}
 
 	/// <summary>
-	/// Uses SIZE on a directory path. Only reply 550 counts as missing, any other error is
-	/// rethrown, and any success counts as present.
+	/// Lists the directory path. Only reply 550 counts as missing, any other error is rethrown,
+	/// and any success counts as present.
 	/// </summary>
 	private static bool CheckFtpFolder(ICredentials credentials, string uri)
 	{
 		WebRequest obj = WebRequest.Create(uri);
 		obj.Credentials = credentials;
-		obj.Method = "SIZE";
+		obj.Method = "LIST";
 		WebResponse webResponse = null;
 		try
 		{
