@@ -151,19 +151,19 @@ namespace Mivolix.Mail
                                 string mode = reader.ReadElementString();
                                 switch (mode)
                                 {
-                                    case "DefaultClient":
-                                        Mode = MailMode.DefaultClient;
+                                    case "EXTENDED_MAPI":
+                                        Mode = MailMode.EXTENDED_MAPI;
                                         break;
                                     case "MAPI":
                                         Mode = MailMode.MAPI;
                                         break;
-                                    case "SMTPClient":
-                                        Mode = MailMode.SMTPClient;
+                                    case "SMTP":
+                                        Mode = MailMode.SMTP;
                                         break;
-                                    // Unknown mode names fall back to SMTPClient instead of
+                                    // Unknown mode names fall back to SMTP instead of
                                     // failing.
                                     default:
-                                        Mode = MailMode.SMTPClient;
+                                        Mode = MailMode.SMTP;
                                         break;
                                 }
                             }
@@ -182,14 +182,14 @@ namespace Mivolix.Mail
                                 string authMethod = reader.ReadElementString();
                                 switch (authMethod)
                                 {
-                                    case "None":
-                                        this.SmtpAuthMethod = SmtpAuthMethod.None;
+                                    case "OAUTH2":
+                                        this.SmtpAuthMethod = SmtpAuthMethod.OAUTH2;
                                         break;
-                                    case "User":
-                                    // Any unrecognised method name is treated as User
-                                    // authentication.
+                                    case "BASIC":
+                                    // Any unrecognised method name is treated as user name and
+                                    // password authentication.
                                     default:
-                                        this.SmtpAuthMethod = SmtpAuthMethod.User;
+                                        this.SmtpAuthMethod = SmtpAuthMethod.BASIC;
                                         break;
                                 }
                             }
@@ -223,10 +223,9 @@ namespace Mivolix.Mail
             SerializationUtility.ParseTree(reader, elementHandlerDictionary, "MailAccountSetting");
             if (loadedXmlVersion >= new Version("0.0.0.1"))
             {
-                // The password is not decrypted here, so after ReadXml the
-                // AuthentificationPassword property still holds the DPAPI-protected text that
-                // WriteXml produced.
+                // WriteXml protects the server and the password with DPAPI.
                 SmtpServer = KeyUtility.DecryptDpapi(SmtpServer);
+                AuthentificationPassword = KeyUtility.DecryptDpapi(AuthentificationPassword);
             }
             else
             {

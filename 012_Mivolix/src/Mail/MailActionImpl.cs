@@ -1,5 +1,4 @@
 using Mivolix.Action;
-using Mivolix.Core;
 using System;
 using System.Collections.Generic;
 using System.IO;

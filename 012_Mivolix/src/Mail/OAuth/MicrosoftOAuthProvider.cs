@@ -90,14 +90,14 @@ namespace Mivolix.Mail.OAuth
         {
             switch (usage)
             {
-                case OAuthUsage.Smtp:
+                case OAuthUsage.SMTPSend:
                     // The SMTP usage asks for the IMAP scope on outlook.office.com; the cache file
                     // sits under the roaming application data folder, one file per usage.
                     return new OAuthProviderSettings(new[] { "https://outlook.office.com/IMAP.AccessAsUser.All" },
                                                      System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
                                                                             @"TokenCache\Microsoft\smtp.cache"));
                 default:
-                    // Any usage other than Smtp has no settings, so construction of the provider
+                    // Any usage other than SMTPSend has no settings, so construction of the provider
                     // fails.
                     throw new NotSupportedException();
             }

@@ -20,7 +20,7 @@ namespace Mivolix.Mail.OAuth
             // unsupported usage throws from the provider constructor.
             switch (provider)
             {
-                case OAuthProvider.Microsoft:
+                case OAuthProvider.MicrosoftOffice365:
                     return new MicrosoftOAuthProvider(usage);
                 default:
                     // Any other provider value fails fast instead of returning null.

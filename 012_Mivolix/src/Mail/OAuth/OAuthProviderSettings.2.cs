@@ -13,10 +13,12 @@ namespace Mivolix.Mail.OAuth
   public enum OAuthProvider
   {
     /// <summary>
-    /// The only provider so far; OAuthService keeps one cached instance per provider and usage
-    /// pair.
+    /// OAuthService keeps one cached instance per provider and usage pair; the factory makes
+    /// providers for MicrosoftOffice365 only.
     /// </summary>
-    MICROSOFT
+    None,
+    Google,
+    MicrosoftOffice365
   }
 
   public enum OAuthUsage

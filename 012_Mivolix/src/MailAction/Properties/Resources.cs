@@ -90,5 +90,14 @@ namespace MailAction.Properties {
                 return ResourceManager.GetString("Message_SignInFailed", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Confirm.
+        /// </summary>
+        internal static string Message_CheckTitle {
+            get {
+                return ResourceManager.GetString("Message_CheckTitle", resourceCulture);
+            }
+        }
     }
 }
