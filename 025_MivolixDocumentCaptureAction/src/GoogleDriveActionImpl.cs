@@ -58,7 +58,7 @@ namespace Mivolix.DocumentCapture.Action
         private static readonly string[] _GoogleFileScopes = { SCOPE_DRIVE_READONLY, DriveService.Scope.DriveFile };
         private const string ACCESS_TOKEN = "AccessToken";
         private const string ACTION_NAME = "Name";
-        private const string CLSID_GOOGLE_DRIVE_ACTION_IMPL = "CLSID";
+        private const string CLSID_GOOGLE_DRIVE_ACTION_IMPL = "{D6E2B268-AF8F-4ba2-B7B3-6931466675E1}";
         private const string CLSID_GOOGLE_FILE_RECEIVE_ACTION = "GoogleFileReceiveActionClsId";
         private const string FOLDER = "Folder";
         private const string ID = "Id";
@@ -496,10 +496,10 @@ namespace Mivolix.DocumentCapture.Action
         {
             // Folders are created one per segment, each under the one just made. For "A\B" this
             // creates A under parentId, then B under A.
-            path = path.TrimEnd('\\');
+            path = path.TrimEnd(Path.DirectorySeparatorChar);
             path = path.Trim();
 
-            string[] pathItems = path.Split('\\');
+            string[] pathItems = path.Split(Path.DirectorySeparatorChar);
 
             try
             {

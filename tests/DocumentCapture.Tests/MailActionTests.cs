@@ -61,7 +61,9 @@ namespace DocumentCapture.Tests
       saved.AddRecipient(new ContactInfo { Name = "Office", MailAddress = "office@example.com" });
       var settings = Path.Combine(dir, "action.xml");
       saved.Save(settings);
-      var action = new ActionFactory().Create(saved.TypeId, settings);
+      // As the host loads plug-ins: the module's Mivolix.Action.ActionFactory by name.
+      var factory = (IActionFactory)saved.GetType().Assembly.CreateInstance("Mivolix.Action.ActionFactory");
+      var action = factory.Create(saved.TypeId, settings);
       foreach (var f in files) action.AddFile(new TestFile(f));
       return action;
     }
