@@ -695,7 +695,7 @@ namespace Mivolix.DocumentCapture.Action
                 // GetFileUri is idempotent, so normalizing the folder again on each page leaves it
                 // unchanged after the first pass.
                 folder = this.GetFileUri(folder);
-                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(folder + "contents?max=500&start=" + startIndex.ToString(CultureInfo.InvariantCulture) + "&type=file");
+                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(folder + "contents?max=500&start=" + startIndex.ToString(CultureInfo.InvariantCulture) + "&type=folder");
                 bLoop = false;
                 request.Method = "GET";
                 request.Headers.Add("Authorization", this.authorization);
@@ -1039,7 +1039,7 @@ namespace Mivolix.DocumentCapture.Action
         /// <returns>the response which contains user information.</returns>
         private string GetCurrentUserInfo()
         {
-            HttpWebRequest request = (HttpWebRequest)WebRequest.Create("https://api.sugarsync.com/user");
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(ApiUri + "/user");
             request.Method = "GET";
             request.Headers.Add("Authorization", this.authorization);
 
@@ -1058,12 +1058,21 @@ namespace Mivolix.DocumentCapture.Action
         }
 
         /// <summary>
+        /// The service address: SugarSync's own, unless the setting SUGARSYNC_API_URI
+        /// (environment) names another.
+        /// </summary>
+        private static string ApiUri
+        {
+            get { return Environment.GetEnvironmentVariable("SUGARSYNC_API_URI") ?? "https://api.sugarsync.com"; }
+        }
+
+        /// <summary>
         /// Log in to SugarSync
         /// </summary>
         private void LoginSugarSync()
         {
             // Access to the Authorizations Resource URI
-            HttpWebRequest authorizationRequest = (HttpWebRequest)WebRequest.Create("https://api.sugarsync.com/authorization");
+            HttpWebRequest authorizationRequest = (HttpWebRequest)WebRequest.Create(ApiUri + "/authorization");
             authorizationRequest.Method = "POST";
             using (Stream stream = authorizationRequest.GetRequestStream())
             {
