@@ -404,11 +404,6 @@ namespace Mivolix.DocumentCapture.Action
 			}
 		}
 
-		public void SetParameter(string name, object value)
-		{
-			throw new NotSupportedException();
-		}
-
 		public Guid TypeId
 		{
 			get
