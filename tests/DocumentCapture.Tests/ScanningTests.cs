@@ -19,7 +19,7 @@ namespace DocumentCapture.Tests
 
     static ScanningTests()
     {
-      string dir = AppDomain.CurrentDomain.BaseDirectory;
+      string dir = Path.GetDirectoryName(typeof(ScanningTests).Assembly.Location);
       while (!File.Exists(Path.Combine(dir, "DocumentCapture.sln")))
       {
         dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
