@@ -1071,7 +1071,7 @@ namespace FennoMex.Scanner
             
             public DrvFunctionalUnitType? FunctionalUnitType { get; set; }
             public bool? Duplex { get; set; }
-            public DrvDocumentSize DocumentSize { get; set; }
+            public DrvDocumentSize DocumentSize { get; set; } = DrvDocumentSize.Undef;
             public DrvColorType? ColorType { get; set; }
             public bool IsRawRequest { get; set; }
             public bool? Reset { get; set; }
@@ -1193,7 +1193,7 @@ namespace FennoMex.Scanner
             public bool? Reset { get; set; }
             public string Sf2FilePath { get; set; } = string.Empty;
             public bool? IsScanSmartV25 { get; set; }
-            public DrvDocumentSize DocumentSize { get; set; }
+            public DrvDocumentSize DocumentSize { get; set; } = DrvDocumentSize.Undef;
 
             public ShowUI(DeviceInfo deviceInfo, IntPtr windowHandle)
             {
@@ -1345,8 +1345,10 @@ namespace FennoMex.Scanner
                         process.WaitForExit();
                         // Exit codes outside the Result values still cast; adapters with a default
                         // branch treat them as non-success, and ConnectInfo leaves ConnectType at
-                        // its default, USB.
-                        return context.ExecuteResult((Result)process.ExitCode);
+                        // its default, USB. On Unix an exit status is one byte, so the helper's
+                        // negative codes arrive as 256 - n and are read back as signed.
+                        int exitCode = (Environment.OSVersion.Platform == PlatformID.Unix) ? (sbyte)process.ExitCode : process.ExitCode;
+                        return context.ExecuteResult((Result)exitCode);
                     }
                     else
                     {
@@ -1423,6 +1425,8 @@ namespace FennoMex.Scanner
             Network,
             Offline,
             Busy,
+            PCSocket,
+            PCShared,
         }
 
         /// <summary>
