@@ -5,8 +5,6 @@ using System.Threading.Tasks;
 using System.IO;
 using System.Net.Http;
 using Microsoft.WindowsAPICodePack.Dialogs;
-using Microsoft.WindowsAPICodePack.Shell;
-using Microsoft.WindowsAPICodePack.Shell.PropertySystem;
 
 namespace DocumentCapture
 {
