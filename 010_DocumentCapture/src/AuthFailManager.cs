@@ -1,5 +1,3 @@
-using CustomControl;
-using FennoMex.Logging;
 using Microsoft.Win32;
 using System;
 using System.Windows;
