@@ -1,6 +1,5 @@
 using DocumentCapture;
 using DocumentCaptureCore;
-using DocumentCaptureCore.Settings;
 using System;
 using System.ComponentModel;
 using System.Diagnostics;

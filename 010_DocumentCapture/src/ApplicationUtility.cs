@@ -15,14 +15,10 @@ using Mivolix.DocumentCaptureCore.ImagingCore;
 using System;
 using DocumentCaptureCore;
 using Mivolix.DocumentCaptureCore;
-using Mivolix.DocumentCapture.GlobalSettings;
 
 namespace DocumentCapture
 {
-    using DocumentCapture.Form.FormFilter.FormFilter;
     using DocumentCapture.Properties;
-    using DocumentCaptureCore.ImagingCore;
-    using ImageIO.Imaging.IO;
     using System;
     using System.IO;
     using System.IO.Compression;

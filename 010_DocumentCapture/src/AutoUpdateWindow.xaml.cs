@@ -1,9 +1,5 @@
-using DocumentCapture.Logging;
 using DocumentCapture.Properties;
-using DocumentCapture.Service;
-using DocumentCapture.Utilities;
 using DocumentCaptureCore;
-using FennoMex.Logging;
 using System;
 using System.ComponentModel;
 using System.Globalization;

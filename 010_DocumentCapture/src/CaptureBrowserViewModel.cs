@@ -1,5 +1,4 @@
 using DocumentCapture.Properties;
-using DocumentCapture.StorageModel;
 using DocumentCaptureCore;
 using Mivolix.Imaging;
 using Mivolix.Imaging.IO;

@@ -1,5 +1,3 @@
-using DocumentCapture.Resources;
-using ImageIO;
 using System;
 using System.Collections.Generic;
 using System.IO;

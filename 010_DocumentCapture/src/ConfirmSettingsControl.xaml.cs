@@ -1,4 +1,3 @@
-using DocumentCapture.Resources;
 using Mivolix.DocumentCaptureCore.ImagingCore;
 using Microsoft.Win32;
 using System;

@@ -1,4 +1,3 @@
-using DocumentCapture.Resources;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,4 +1,3 @@
-using Mivolix.DocumentCaptureCore.FileNaming;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

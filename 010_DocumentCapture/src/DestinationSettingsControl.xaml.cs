@@ -1,7 +1,3 @@
-using DocumentCapture.BSSP;
-using DocumentCapture.Resources;
-using DocumentPlugins.ActionSettingIF;
-using DocumentUtility;
 using Microsoft.WindowsAPICodePack.Dialogs;
 using System;
 using System.Windows;

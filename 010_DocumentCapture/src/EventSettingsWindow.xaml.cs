@@ -1,7 +1,4 @@
-using DocumentCapture.Actions;
-using DocumentCapture.Extensions.ActionIF;
 using DocumentCapture.Properties;
-using DocumentCapture.Resource;
 using DocumentCapture.Utility;
 using DocumentCaptureCore;
 using System;

@@ -1,10 +1,6 @@
-using DocumentCapture.Resource;
 using System.Windows;
 using System.Windows.Controls;
-using DocumentCapture.Interop;
-using DocumentCapture.Setting;
 using DocumentCaptureCore;
-using ImagingCore;
 
 namespace DocumentCapture
 {

@@ -1,4 +1,3 @@
-using DocumentCaptureCore.Item;
 using System.ComponentModel;
 
 namespace DocumentCapture

@@ -1,4 +1,3 @@
-using DocumentCaptureCore.Item;
 using System;
 using System.Windows.Controls;
 

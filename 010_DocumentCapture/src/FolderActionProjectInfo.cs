@@ -1,8 +1,6 @@
-using DocumentCapture.Utility.Plugin;
 using System;
 using System.Windows.Controls;
 using System.IO;
-using DocumentCapture.Resource;
 using System.Windows;
 
 namespace DocumentCapture

@@ -17,7 +17,6 @@ using System.Windows.Shapes;
 using DocumentCapture;
 using DocumentCaptureCore;
 using Mivolix.DocumentCaptureCore.ImagingCore;
-using Mivolix.DocumentCaptureCore.ImagingDataStructure;
 using Mivolix.Imaging.Filter;
 
 namespace DocumentCapture

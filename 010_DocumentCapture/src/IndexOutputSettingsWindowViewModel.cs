@@ -1,6 +1,4 @@
-using ActionSecurityIF;
 using DocumentCaptureCore;
-using ImageIO;
 using Microsoft.WindowsAPICodePack.Dialogs;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using DocumentCapture.Drawing;
 using DocumentCapture.Utility;
 using DocumentCaptureCore;
 using System;

@@ -1,5 +1,4 @@
 using DocumentCapture.ViewModels;
-using ImageIO.FileConverters;
 using System.IO.Compression;
 using System.Runtime.Remoting.Messaging;
 using System.Windows;

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using DocumentCapture.Properties;
 using DocumentCaptureCore;
-using ImageIO;
 
 namespace DocumentCapture
 {

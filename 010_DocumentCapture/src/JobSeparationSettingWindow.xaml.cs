@@ -9,8 +9,6 @@ using System.Windows.Input;
 using DocumentCapture.Utility;
 using DocumentCapture.Properties;
 using DocumentCaptureCore;
-using ImageComponent;
-using DataUtility;
 using System.Windows.Controls.Primitives;
 using System.Runtime.DesignerServices;
 

@@ -11,11 +11,8 @@ using System.Reflection;
 using System.Windows;
 using System.Windows.Media;
 using Mivolix.Action;
-using Mivolix.DocumentCaptureCore.GraphicUtility;
 using Mivolix.DocumentCaptureCore.ImagingCore;
-using Mivolix.DocumentCaptureCore.Scan;
 using DocumentCapture.Properties;
-using JobSettings = Mivolix.DocumentCaptureCore.JobSettings;
 
 namespace DocumentCapture
 {

@@ -1,8 +1,6 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using ActionIF;
-using DocumentCapture.Utils;
 
 namespace DocumentCapture {
     public partial class MainForm : Form, ICanvasInfo, IRecognitionResultWindow, IJobToolState {

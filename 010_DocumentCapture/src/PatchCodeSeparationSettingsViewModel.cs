@@ -1,9 +1,5 @@
 using System.Windows;
-using ActionSettingIF;
 using DocumentCapture;
-using FormFilter;
-using FormFilter.PatchCode;
-using TransformFilter;
 using DocumentCaptureCore;
 using Microsoft.Win32;
 

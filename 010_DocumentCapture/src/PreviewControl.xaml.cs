@@ -17,8 +17,6 @@ using DocumentCaptureCore;
 using Mivolix.DocumentCaptureCore.ImagingCore;
 using Mivolix.Imaging.Filter;
 using DocumentCapture.Properties;
-using Mivolix.Scan.UI;
-using Mivolix.ScanUI;
 
 namespace DocumentCapture
 {

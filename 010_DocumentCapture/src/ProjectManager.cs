@@ -6,9 +6,7 @@ using System.Security.Permissions;
 using System.Threading.Tasks;
 using Mivolix.DocumentCaptureCore;
 using DocumentCaptureCore;
-using Mivolix.I18n;
 using System.IO;
-using Mivolix.DocumentCaptureCore.FormTransform;
 
 namespace DocumentCapture {
     /// <summary>

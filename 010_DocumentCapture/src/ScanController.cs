@@ -1,6 +1,5 @@
 using DocumentCaptureCore;
 using Mivolix.DocumentCaptureCore;
-using ImageIO;
 using System;
 using System.Collections.Generic;
 using System.IO;

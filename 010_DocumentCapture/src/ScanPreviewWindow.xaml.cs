@@ -4,7 +4,6 @@ using DocumentCapture.V3.CommonControl;
 using DocumentCapture.V3.StorageModel;
 using DocumentCapture.V3.ViewModel;
 using DocumentCaptureCore;
-using DocumentCaptureCore.V3.ImageDatabase;
 using Mivolix.Action;
 using Mivolix.DocumentCaptureCore;
 using Mivolix.Imaging.IO;

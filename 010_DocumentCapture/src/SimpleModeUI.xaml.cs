@@ -1,5 +1,4 @@
 using DocumentCaptureCore;
-using ImageIO;
 using Microsoft.WindowsAPICodePack.Dialogs;
 using System;
 using System.Collections.ObjectModel;

@@ -1,7 +1,4 @@
-using DocumentCapture.UseCase;
 using FennoMex;
-using FennoMex.Framework.Setting;
-using FennoMex.Logging;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Interop;

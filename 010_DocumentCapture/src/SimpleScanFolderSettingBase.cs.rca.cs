@@ -12,7 +12,6 @@ using Microsoft.WindowsAPICodePack.Dialogs;
 using DocumentCapture.Properties;
 using Mivolix.Imaging.IO;
 using DocumentCaptureCore;
-using Interlink;
 
 namespace DocumentCapture
 {

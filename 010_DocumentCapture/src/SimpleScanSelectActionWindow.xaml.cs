@@ -1,5 +1,3 @@
-using Mivolix.Scan.Data;
-using StringLoader = Mivolix.Scan.Wrapper.Entry;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -14,7 +12,6 @@ using System.Windows.Threading;
 using DocumentCapture.Utility;
 using Mivolix.Action;
 using DocumentCaptureCore;
-using DocumentCaptureView;
 
 namespace DocumentCapture
 {

@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using DocumentCapture.Utility;
-using Mivolix.Scan.Wrapper;
 using DocumentCaptureCore;
 using System.ComponentModel;
 

@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using DocumentCapture.Properties;
 using DocumentCaptureCore;
-using ImagingCore;
 
 namespace DocumentCapture
 {

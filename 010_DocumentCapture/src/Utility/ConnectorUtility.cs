@@ -1,6 +1,4 @@
 using Mivolix.DocumentCaptureCore;
-using DocumentCapture.DataContracts;
-using DocumentCapture.DataProvider;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

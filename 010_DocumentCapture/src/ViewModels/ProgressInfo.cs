@@ -8,7 +8,6 @@ using DocumentCapture.Utility;
 using DocumentCapture.Properties;
 using System.ComponentModel;
 using Mivolix.DocumentCaptureCore;
-using DocumentCapture.Service;
 
 namespace DocumentCapture.ViewModels
 {
