@@ -1,5 +1,6 @@
 using System;
 using System.CodeDom.Compiler;
+using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using Microsoft.CSharp;
@@ -49,37 +50,37 @@ namespace DocumentCapture.Tests
     [Fact]
     public void EncryptedJobDeployCmd_ReturnsZeroWithoutRunOnceFolder()
     {
-      string dir = DeployDir();
-      string log = Path.Combine(dir, "DocumentCapture.args");
-      File.Delete(log);
+      Assert.False(Directory.Exists(Path.Combine(DeployDir(), "RunOnce")));
       Assert.Equal(0, DeployMain().Invoke(null, new object[] { new string[0] }));
-      Assert.False(File.Exists(log));
     }
 
     [Fact]
     public void EncryptedJobDeployCmd_StartsDocumentCaptureWithRunOnceFolder()
     {
-      string dir = DeployDir();
+      // The program runs from a folder of its own, beside a RunOnce folder and a stand-in for the
+      // main program that writes the arguments it was started with beside itself.
+      string dir = Path.Combine(Path.GetTempPath(), "deploytest-" + Guid.NewGuid().ToString("N"));
       string runOnce = Path.Combine(dir, "RunOnce");
-      string host = Path.Combine(dir, "DocumentCapture.exe");
-      string log = Path.Combine(dir, "DocumentCapture.args");
-      // A stand-in for the main program: it writes the arguments it was started with beside itself.
-      var options = new CompilerParameters { GenerateExecutable = true, OutputAssembly = host };
-      var result = new CSharpCodeProvider().CompileAssemblyFromSource(options,
-        "class P { static void Main(string[] a) { System.IO.File.WriteAllLines(System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, \"DocumentCapture.args\"), a); } }");
-      Assert.False(result.Errors.HasErrors);
       Directory.CreateDirectory(runOnce);
-      File.Delete(log);
       try
       {
-        Assert.Equal(0, DeployMain().Invoke(null, new object[] { new string[0] }));
-        Assert.Equal(new[] { "/EncryptedJob", runOnce }, File.ReadAllLines(log));
+        string deploy = Path.Combine(dir, "EncryptedJobDeployCmd.exe");
+        File.Copy(Path.Combine(DeployDir(), "EncryptedJobDeployCmd.exe"), deploy);
+        var options = new CompilerParameters { GenerateExecutable = true, OutputAssembly = Path.Combine(dir, "DocumentCapture.exe") };
+        var result = new CSharpCodeProvider().CompileAssemblyFromSource(options,
+          "class P { static void Main(string[] a) { System.IO.File.WriteAllLines(System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, \"args.txt\"), a); } }");
+        Assert.False(result.Errors.HasErrors);
+
+        using (var process = Process.Start(new ProcessStartInfo("mono", "\"" + deploy + "\"") { UseShellExecute = false }))
+        {
+          Assert.True(process.WaitForExit(60000));
+          Assert.Equal(0, process.ExitCode);
+        }
+        Assert.Equal(new[] { "/EncryptedJob", runOnce }, File.ReadAllLines(Path.Combine(dir, "args.txt")));
       }
       finally
       {
-        Directory.Delete(runOnce);
-        File.Delete(host);
-        File.Delete(log);
+        Directory.Delete(dir, true);
       }
     }
 
