@@ -13,6 +13,9 @@ using System.Text;
 using Microsoft.Win32;
 using StandInScanner;
 
+// The callers compare file versions when a copy of the runner sits beside them.
+[assembly: System.Reflection.AssemblyFileVersion("1.0.0.0")]
+
 namespace ES2ProjectRunner
 {
     internal static class Program
