@@ -55,6 +55,28 @@ namespace DocumentCapture.Tests
       return port;
     }
 
+    /// <summary>
+    /// Starts lighttpd (Debian: lighttpd, lighttpd-mod-webdav) serving the folder over WebDAV on
+    /// 127.0.0.1, for the user scan with the password secret (basic authentication).
+    /// </summary>
+    public static Process StartWebDav(string root, string configDir, int port)
+    {
+      string users = WriteFile(configDir, "users", "scan:secret\n");
+      string config = WriteFile(configDir, "lighttpd.conf", string.Join("\n",
+        "server.modules = (\"mod_auth\", \"mod_authn_file\", \"mod_webdav\")",
+        "server.document-root = \"" + root + "\"",
+        "server.bind = \"127.0.0.1\"",
+        "server.port = " + port,
+        "server.errorlog = \"" + Path.Combine(configDir, "error.log") + "\"",
+        "webdav.activate = \"enable\"",
+        "webdav.is-readonly = \"disable\"",
+        "auth.backend = \"plain\"",
+        "auth.backend.plain.userfile = \"" + users + "\"",
+        "auth.require = (\"/\" => (\"method\" => \"basic\", \"realm\" => \"dav\", \"require\" => \"valid-user\"))",
+        ""));
+      return StartServer("/usr/sbin/lighttpd", "-D -f " + config, port);
+    }
+
     /// <summary>Starts the program and waits until it accepts connections on the port.</summary>
     public static Process StartServer(string program, string arguments, int port)
     {

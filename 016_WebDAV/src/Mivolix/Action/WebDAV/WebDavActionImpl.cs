@@ -221,7 +221,13 @@ namespace Mivolix.Action.WebDAV
             try
             {
                 //M0-50600
-                HttpConnect(GetCorrectUrl(URL), credential);
+                // PROPFIND with depth 0 asks for the folder itself; a server answers OPTIONS for a
+                // missing folder too, so OPTIONS cannot tell whether it is there.
+                HttpWebRequest request = GetHttpWebRequest(GetCorrectUrl(URL), credential, string.Empty, "PROPFIND");
+                request.Headers.Add("Depth", "0");
+                using (request.GetResponse())
+                {
+                }
             }
             catch (WebException)
             {
@@ -250,8 +256,8 @@ namespace Mivolix.Action.WebDAV
                     //パス整備
                     URL = GetCorrectUrl(URL);
 
-                    // A folder is probed with OPTIONS; any web or invalid-operation failure counts
-                    // as missing and triggers creation.
+                    // A folder is probed with PROPFIND; any web or invalid-operation failure
+                    // counts as missing and triggers creation.
                     if (!CheckFolder(credential, new Uri(URL, folderPath)))
                     {
                         string[] delimitedFolderPath = null;

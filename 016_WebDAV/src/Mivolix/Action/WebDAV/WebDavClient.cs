@@ -19,6 +19,8 @@ namespace Mivolix.Action.WebDAV
             {
                 request.Credentials = credential;
             }
+            // Any failure (a missing file, a refused login, no answer) counts as absent, so the
+            // upload goes ahead and reports the problem itself.
             try
             {
                 using (request.GetResponse())
@@ -26,14 +28,9 @@ namespace Mivolix.Action.WebDAV
                 }
                 return true;
             }
-            catch (WebException ex)
+            catch (WebException)
             {
-                HttpWebResponse response = ex.Response as HttpWebResponse;
-                if (response != null && response.StatusCode == HttpStatusCode.NotFound)
-                {
-                    return false;
-                }
-                throw;
+                return false;
             }
         }
     }
