@@ -15,8 +15,8 @@ namespace MailActionUI {
     private MailAccountSetting m_Setting = new MailAccountSetting();
     private bool m_IsSettingValueChanging = false;
     private readonly Dictionary<SmtpAuthMethod, string> m_AuthAuthMethodToName = new Dictionary<SmtpAuthMethod, string>{
-      {SmtpAuthMethod.Plain, Strings.Mail_SMTP_Auth_PLAIN},
-      {SmtpAuthMethod.XOAuth, Strings.Mail_SMTP_Auth_XOAUTH}
+      {SmtpAuthMethod.BASIC, Strings.Mail_SMTP_Auth_PLAIN},
+      {SmtpAuthMethod.OAUTH2, Strings.Mail_SMTP_Auth_XOAUTH}
     };
     private readonly Dictionary<OAuthProvider, string> m_OAuthProviderToName = new Dictionary<OAuthProvider, string>{
       {OAuthProvider.Google, Strings.Mail_OAuth_Google}
@@ -237,10 +237,10 @@ namespace MailActionUI {
         case MailMode.SMTP:
           this.m_SmtpModeRadioButton.Checked = true;
           break;
-        case MailMode.MAPI:
+        case MailMode.EXTENDED_MAPI:
           this.m_MapiModeRadioButton.Checked = true;
           break;
-        // Any mode other than SMTP or MAPI is shown as SMTP and MAPI together.
+        // Any other mode (MAPI, the Windows mail program) is shown on the third button.
         default:
           this.m_SmtpAndMapiModeRadioButton.Checked = true;
           break;
@@ -254,10 +254,10 @@ namespace MailActionUI {
         return MailMode.SMTP;
       }
       else if ( this.m_MapiModeRadioButton.Checked ) {
-        return MailMode.MAPI;
+        return MailMode.EXTENDED_MAPI;
       }
       else {
-        return MailMode.Both;
+        return MailMode.MAPI;
       }
     }
 
@@ -300,7 +300,7 @@ namespace MailActionUI {
       // サインインしている場合はサイレントサインインを実行して認証情報を更新しておく
       try {
         // Failures are ignored so the buttons below still reflect the current sign-in state.
-        await OAuthService.AttemptSilentSignInAsync(oauthProvider, OAuthUsage.XOAuth);
+        await OAuthService.AttemptSilentSignInAsync(oauthProvider, OAuthUsage.SMTPSend);
       }
       catch { }
 
@@ -315,7 +315,7 @@ namespace MailActionUI {
 
       try {
         // 対話型でサインインを試みる
-        await OAuthService.AttemptInteractiveSignInAsync(oauthProvider, OAuthUsage.XOAuth);
+        await OAuthService.AttemptInteractiveSignInAsync(oauthProvider, OAuthUsage.SMTPSend);
       }
       catch (Exception ex) {
         // Sign-in errors are reported, but the buttons are refreshed either way.
@@ -342,7 +342,7 @@ namespace MailActionUI {
       // An unmatched or empty selection gives the default key. Plain shows the user and password
       // fields, XOAuth shows the provider fields.
       switch ( pair.Key ) {
-        case SmtpAuthMethod.Plain:
+        case SmtpAuthMethod.BASIC:
           this.m_UserHostTextBox.Visible          = true;
           this.m_UserPasswordTextBox.Visible      = true;
           this.m_UserHostLabel.Visible            = true;
@@ -352,7 +352,7 @@ namespace MailActionUI {
           this.m_SignInButton.Visible             = false;
           this.m_SignOutButton.Visible            = false;
           break;
-        case SmtpAuthMethod.XOAuth:
+        case SmtpAuthMethod.OAUTH2:
           this.m_UserHostTextBox.Visible          = false;
           this.m_UserPasswordTextBox.Visible      = false;
           this.m_UserHostLabel.Visible            = false;
@@ -371,8 +371,8 @@ namespace MailActionUI {
       string name = this.m_OAuthProviderComboBox.SelectedItem?.ToString();
       KeyValuePair<OAuthProvider, string> pair = this.m_OAuthProviderToName.FirstOrDefault(auth => auth.Value == name);
       // サインインしていない場合はサインインボタンを、している場合はサインアウトボタンを表示する
-      m_SignInButton.Visible  = !OAuthService.IsSignedIn(pair.Key, OAuthUsage.XOAuth);
-      m_SignOutButton.Visible = OAuthService.IsSignedIn(pair.Key, OAuthUsage.XOAuth);
+      m_SignInButton.Visible  = !OAuthService.IsSignedIn(pair.Key, OAuthUsage.SMTPSend);
+      m_SignOutButton.Visible = OAuthService.IsSignedIn(pair.Key, OAuthUsage.SMTPSend);
     }
 
     private async void SignOutButton_Click(object sender, EventArgs e) {
@@ -380,7 +380,7 @@ namespace MailActionUI {
       OAuthProvider oauthProvider = this.m_OAuthProviderToName.FirstOrDefault(pair => pair.Value == name).Key;
 
       try {
-        await OAuthService.SignOutAsync(oauthProvider, OAuthUsage.XOAuth);
+        await OAuthService.SignOutAsync(oauthProvider, OAuthUsage.SMTPSend);
       }
       catch { }
 
