@@ -106,7 +106,7 @@ namespace MailActionUI2
             {
             }
 
-            return new MailAccountSetting() { Mode = MailMode.Win };
+            return new MailAccountSetting() { Mode = MailMode.MAPI };
         }
 
 
@@ -269,7 +269,7 @@ namespace MailActionUI2
             INIPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), @"MIVOLIX\EAB64.INI");
 
             // The bridge reads Mode as 1 for MapiEx and 0 for every other mode.
-            if (mas.Mode == MailMode.MapiEx)
+            if (mas.Mode == MailMode.EXTENDED_MAPI)
             {
                 WritePrivateProfileString("MODEINFO", "Mode", "1", INIPath);
             }
@@ -294,7 +294,7 @@ namespace MailActionUI2
             {
                 // Window.GetWindow requires this control to be inside a window.
                 DummyWindow dw = new DummyWindow((new System.Windows.Interop.WindowInteropHelper(Window.GetWindow(this))).Handle);
-                if (mas.Mode == MailMode.MapiEx)
+                if (mas.Mode == MailMode.EXTENDED_MAPI)
                 {
                     adInfo = client.OpenMapiExAddressBook(dw, mas.MapiProfileName);
                 }
