@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using Google.Apis.Auth.OAuth2.Responses;
 using Google.Apis.Json;
@@ -117,6 +118,24 @@ namespace DocumentCapture.Tests
       Environment.SetEnvironmentVariable("GOOGLE_DRIVE_BASE_URI", $"http://127.0.0.1:{FreePort()}/drive/v3/");
       var action = CreateAction(WriteFile("page1.pdf", "first page"));
       Assert.Throws<ActionException>(() => action.DoAction());
+    }
+
+    [Fact]
+    public void SettingControl_OpensFromTheFactory_NotValidWithoutSignIn()
+    {
+      Directory.Delete(tokenDir, true);
+      var factory = (IActionSettingUIFactory2)Assembly.Load("GoogleDriveActionUI").CreateInstance("Mivolix.Action.SettingUIFactory2");
+      using (var ui = factory.Create(new GoogleDriveActionImpl().TypeId))
+      using (var form = new System.Windows.Forms.Form())
+      {
+        var control = ui.CreateControl();
+        form.Controls.Add(control);
+        form.Show();
+        System.Windows.Forms.Application.DoEvents();
+        Assert.True(control.Visible);
+        Assert.False(ui.IsValidSetting);
+        Directory.CreateDirectory(tokenDir);
+      }
     }
   }
 }
