@@ -722,7 +722,8 @@ public class FtpActionImpl : IXmlSerializable, IAction, IExportProtectionInfoPro
 	}
 
 	/// <summary>
-	/// Returns -1 when the FTP host is empty or the protocol index is unknown, and 0 on success.
+	/// Returns -1 when the FTP host is empty or the protocol index is unknown, 3 when the address is
+	/// not an ftp:// address, 10 when the server does not answer in time, and 0 on success. Other
 	/// FTP errors propagate unwrapped.
 	/// </summary>
 	public int TestConnection(int protocolIndex)
@@ -738,12 +739,23 @@ public class FtpActionImpl : IXmlSerializable, IAction, IExportProtectionInfoPro
 			{
 				return -1;
 			}
+			if (uri.Scheme != Uri.UriSchemeFtp)
+			{
+				return 3;
+			}
 			ICredentials credentials = null;
 			if (!string.IsNullOrEmpty(UserName))
 			{
 				credentials = new NetworkCredential(UserName, Password);
 			}
-			checkFtpDirectory(getDestinationUri(), credentials);
+			try
+			{
+				checkFtpDirectory(getDestinationUri(), credentials);
+			}
+			catch (WebException ex) when (ex.Status == WebExceptionStatus.Timeout)
+			{
+				return 10;
+			}
 			DCPLog.Info("complete(FTP)");
 			return 0;
 		}
@@ -888,10 +900,9 @@ public class FtpActionImpl : IXmlSerializable, IAction, IExportProtectionInfoPro
 			FtpWebRequest ftpWebRequest = createFtpWebrequest(uri, credentials, name);
 			ftpWebRequest.Method = "SIZE";
 			using FtpWebResponse ftpWebResponse = (FtpWebResponse)ftpWebRequest.GetResponse();
-			using StreamReader streamReader = new StreamReader(ftpWebResponse.GetResponseStream());
-			// A successful SIZE with a non-empty reply means the file exists. Any of the caught
-			// errors is treated as absent, so the upload goes ahead.
-			return !string.IsNullOrEmpty(streamReader.ReadToEnd());
+			// A successful SIZE (reply 213, no data stream) means the file exists. Any of the
+			// caught errors is treated as absent, so the upload goes ahead.
+			return ftpWebResponse.StatusCode == FtpStatusCode.FileStatus;
 		}
 		catch (WebException)
 		{
@@ -956,14 +967,14 @@ public class FtpActionImpl : IXmlSerializable, IAction, IExportProtectionInfoPro
 	}
 
 	/// <summary>
-	/// Uses SIZE on a directory path. Only reply 550 counts as missing, any other error is
-	/// rethrown, and any success counts as present.
+	/// Lists the directory path. Only reply 550 counts as missing, any other error is rethrown,
+	/// and any success counts as present.
 	/// </summary>
 	private static bool CheckFtpFolder(ICredentials credentials, string uri)
 	{
 		WebRequest obj = WebRequest.Create(uri);
 		obj.Credentials = credentials;
-		obj.Method = "SIZE";
+		obj.Method = "LIST";
 		WebResponse webResponse = null;
 		try
 		{
