@@ -16,21 +16,13 @@ namespace DocumentCapture.Tests
   {
     const string ENScriptKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\ENScript.exe";
 
-    class TestFile : IFileInfo
-    {
-      public TestFile(string fileName) { FileName = fileName; }
-      public string FileName { get; }
-      public object GetProperty(string name) { return null; }
-    }
-
-    readonly string dir = Path.Combine(Path.GetTempPath(), "evernotetest-" + Guid.NewGuid().ToString("N"));
+    readonly string dir = ActionTestSupport.NewFolder();
 
     public EvernoteActionTests()
     {
-      Directory.CreateDirectory(dir);
       using (var key = Registry.LocalMachine.CreateSubKey(ENScriptKey))
       {
-        key.SetValue("", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ENScript.exe"));
+        key.SetValue("", Path.Combine(Path.GetDirectoryName(typeof(EvernoteActionTests).Assembly.Location), "ENScript.exe"));
       }
       Environment.SetEnvironmentVariable("ENSCRIPT_NOTES_DIR", Path.Combine(dir, "notes"));
     }
@@ -49,7 +41,7 @@ namespace DocumentCapture.Tests
       saved.Save(settings);
       var factory = (IActionFactory)saved.GetType().Assembly.CreateInstance("Mivolix.Action.ActionFactory");
       var action = factory.Create(saved.TypeId, settings);
-      foreach (var f in files) action.AddFile(new TestFile(f));
+      foreach (var f in files) action.AddFile(new TestFileInfo(f));
       return action;
     }
 

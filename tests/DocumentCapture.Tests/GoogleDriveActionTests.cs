@@ -1,10 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
-using System.Threading;
 using Google.Apis.Auth.OAuth2.Responses;
 using Google.Apis.Json;
 using Mivolix.Action;
@@ -19,15 +16,7 @@ namespace DocumentCapture.Tests
   /// </summary>
   public class GoogleDriveActionTests : IDisposable
   {
-    class TestFile : IFileInfo
-    {
-      readonly string subfolder;
-      public TestFile(string fileName, string subfolder) { FileName = fileName; this.subfolder = subfolder; }
-      public string FileName { get; }
-      public object GetProperty(string name) { return name == "Path" ? subfolder : null; }
-    }
-
-    readonly string dir = Path.Combine(Path.GetTempPath(), "drivetest-" + Guid.NewGuid().ToString("N"));
+    readonly string dir = ActionTestSupport.NewFolder();
     readonly string tokenDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "MIVOLIX.GoogleDriveAction.Credentials");
     readonly string secretsFile = Path.Combine(Path.GetDirectoryName(typeof(GoogleDriveActionImpl).Assembly.Location), "GoogleDriveClientSecrets.dat");
     Process server;
@@ -38,18 +27,8 @@ namespace DocumentCapture.Tests
       return (string)m.Invoke(null, new object[] { text, key ?? m.GetParameters()[1].DefaultValue });
     }
 
-    static int FreePort()
-    {
-      var l = new TcpListener(IPAddress.Loopback, 0);
-      l.Start();
-      var port = ((IPEndPoint)l.LocalEndpoint).Port;
-      l.Stop();
-      return port;
-    }
-
     public GoogleDriveActionTests()
     {
-      Directory.CreateDirectory(dir);
       // The plug-in's client registration and the token of an earlier sign-in, in their stored forms.
       File.WriteAllText(secretsFile, RawEncrypt("{\"installed\":{\"client_id\":\"test-client\",\"client_secret\":\"test-secret\"}}", "CLIENT_SECRETS_KEY_PLACEHOLDER"));
       Directory.CreateDirectory(tokenDir);
@@ -68,13 +47,9 @@ namespace DocumentCapture.Tests
 
     void StartServer(int port)
     {
-      var root = AppDomain.CurrentDomain.BaseDirectory;
+      var root = Path.GetDirectoryName(typeof(GoogleDriveActionTests).Assembly.Location);
       while (!File.Exists(Path.Combine(root, "DocumentCapture.sln"))) root = Path.GetDirectoryName(root);
-      server = Process.Start(new ProcessStartInfo("/usr/bin/python3", $"\"{Path.Combine(root, "stubs", "GoogleDriveServer", "drive_server.py")}\" {port} \"{Path.Combine(dir, "drive")}\"") { UseShellExecute = false });
-      for (int i = 0; i < 100; i++)
-      {
-        try { using (new TcpClient("127.0.0.1", port)) break; } catch (SocketException) { Thread.Sleep(100); }
-      }
+      server = ActionTestSupport.StartServer("/usr/bin/python3", $"\"{Path.Combine(root, "stubs", "GoogleDriveServer", "drive_server.py")}\" {port} \"{Path.Combine(dir, "drive")}\"", port);
     }
 
     IAction CreateAction(params string[] files)
@@ -85,7 +60,7 @@ namespace DocumentCapture.Tests
       // As the host loads plug-ins: the module's Mivolix.Action.ActionFactory by name.
       var factory = (IActionFactory)saved.GetType().Assembly.CreateInstance("Mivolix.Action.ActionFactory");
       var action = factory.Create(saved.TypeId, settings);
-      foreach (var f in files) action.AddFile(new TestFile(f, "Batch1"));
+      foreach (var f in files) action.AddFile(new TestFileInfo(f, "Path", "Batch1"));
       return action;
     }
 
@@ -99,7 +74,7 @@ namespace DocumentCapture.Tests
     [Fact]
     public void DoAction_UploadsTwoFilesIntoNewSubFolder()
     {
-      var port = FreePort();
+      var port = ActionTestSupport.FreePort();
       StartServer(port);
       Environment.SetEnvironmentVariable("GOOGLE_DRIVE_BASE_URI", $"http://127.0.0.1:{port}/drive/v3/");
       var a = WriteFile("page1.pdf", "first page");
@@ -115,7 +90,7 @@ namespace DocumentCapture.Tests
     [Fact]
     public void DoAction_ServiceUnreachable_ThrowsActionException()
     {
-      Environment.SetEnvironmentVariable("GOOGLE_DRIVE_BASE_URI", $"http://127.0.0.1:{FreePort()}/drive/v3/");
+      Environment.SetEnvironmentVariable("GOOGLE_DRIVE_BASE_URI", $"http://127.0.0.1:{ActionTestSupport.FreePort()}/drive/v3/");
       var action = CreateAction(WriteFile("page1.pdf", "first page"));
       Assert.Throws<ActionException>(() => action.DoAction());
     }

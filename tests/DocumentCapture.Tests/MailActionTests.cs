@@ -2,8 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using System.Xml.Serialization;
 using Mivolix.Action;
@@ -17,31 +15,15 @@ namespace DocumentCapture.Tests
   /// </summary>
   public class MailActionTests : IDisposable
   {
-    class TestFile : IFileInfo
-    {
-      public TestFile(string fileName) { FileName = fileName; }
-      public string FileName { get; }
-      public object GetProperty(string name) { return null; }
-    }
-
-    readonly string dir = Path.Combine(Path.GetTempPath(), "mailtest-" + Guid.NewGuid().ToString("N"));
+    readonly string dir = ActionTestSupport.NewFolder();
     readonly Process server;
     readonly int port;
     readonly string accountBackup;
 
     public MailActionTests()
     {
-      Directory.CreateDirectory(dir);
-      var l = new TcpListener(IPAddress.Loopback, 0);
-      l.Start();
-      port = ((IPEndPoint)l.LocalEndpoint).Port;
-      l.Stop();
-      server = Process.Start(new ProcessStartInfo("/usr/bin/python3",
-        $"-m aiosmtpd -n -l 127.0.0.1:{port} -c aiosmtpd.handlers.Mailbox {Path.Combine(dir, "maildir")}") { UseShellExecute = false });
-      for (int i = 0; i < 100; i++)
-      {
-        try { using (new TcpClient("127.0.0.1", port)) break; } catch (SocketException) { Thread.Sleep(100); }
-      }
+      port = ActionTestSupport.FreePort();
+      server = ActionTestSupport.StartServer("/usr/bin/python3", $"-m aiosmtpd -n -l 127.0.0.1:{port} -c aiosmtpd.handlers.Mailbox {Path.Combine(dir, "maildir")}", port);
       // The action reads its SMTP account from the user's account file.
       if (File.Exists(MailEnvironment.AccountFile)) { accountBackup = File.ReadAllText(MailEnvironment.AccountFile); }
       var account = new MailAccountSetting { Mode = MailMode.SMTP, SmtpServer = "127.0.0.1", SmtpPort = port, FromAddress = "scanner@example.com", SmtpAuthMethod = SmtpAuthMethod.BASIC };
@@ -64,7 +46,7 @@ namespace DocumentCapture.Tests
       // As the host loads plug-ins: the module's Mivolix.Action.ActionFactory by name.
       var factory = (IActionFactory)saved.GetType().Assembly.CreateInstance("Mivolix.Action.ActionFactory");
       var action = factory.Create(saved.TypeId, settings);
-      foreach (var f in files) action.AddFile(new TestFile(f));
+      foreach (var f in files) action.AddFile(new TestFileInfo(f));
       return action;
     }
 

@@ -1,9 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Threading;
 using Mivolix.Action;
 using Mivolix.DocumentCapture.Action;
 using Xunit;
@@ -16,31 +13,16 @@ namespace DocumentCapture.Tests
   /// </summary>
   public class SugarSyncActionTests : IDisposable
   {
-    class TestFile : IFileInfo
-    {
-      public TestFile(string fileName) { FileName = fileName; }
-      public string FileName { get; }
-      public object GetProperty(string name) { return name == "RelativeDir" ? "Batch1" : null; }
-    }
-
-    readonly string dir = Path.Combine(Path.GetTempPath(), "sugarsynctest-" + Guid.NewGuid().ToString("N"));
+    readonly string dir = ActionTestSupport.NewFolder();
     readonly Process server;
 
     public SugarSyncActionTests()
     {
-      Directory.CreateDirectory(dir);
-      var l = new TcpListener(IPAddress.Loopback, 0);
-      l.Start();
-      var port = ((IPEndPoint)l.LocalEndpoint).Port;
-      l.Stop();
-      var root = AppDomain.CurrentDomain.BaseDirectory;
+      var port = ActionTestSupport.FreePort();
+      var root = Path.GetDirectoryName(typeof(SugarSyncActionTests).Assembly.Location);
       while (!File.Exists(Path.Combine(root, "DocumentCapture.sln"))) root = Path.GetDirectoryName(root);
-      server = Process.Start(new ProcessStartInfo("/usr/bin/python3",
-        $"\"{Path.Combine(root, "stubs", "SugarSyncServer", "sugarsync_server.py")}\" {port} \"{Path.Combine(dir, "store")}\" user@example.com secret") { UseShellExecute = false });
-      for (int i = 0; i < 100; i++)
-      {
-        try { using (new TcpClient("127.0.0.1", port)) break; } catch (SocketException) { Thread.Sleep(100); }
-      }
+      server = ActionTestSupport.StartServer("/usr/bin/python3",
+        $"\"{Path.Combine(root, "stubs", "SugarSyncServer", "sugarsync_server.py")}\" {port} \"{Path.Combine(dir, "store")}\" user@example.com secret", port);
       Environment.SetEnvironmentVariable("SUGARSYNC_API_URI", $"http://127.0.0.1:{port}");
     }
 
@@ -58,7 +40,7 @@ namespace DocumentCapture.Tests
       saved.Save(settings);
       var factory = (IActionFactory)saved.GetType().Assembly.CreateInstance("Mivolix.Action.ActionFactory");
       var action = factory.Create(saved.TypeId, settings);
-      foreach (var f in files) action.AddFile(new TestFile(f));
+      foreach (var f in files) action.AddFile(new TestFileInfo(f, "RelativeDir", "Batch1"));
       return action;
     }
 
