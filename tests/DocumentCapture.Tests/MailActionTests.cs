@@ -90,6 +90,34 @@ namespace DocumentCapture.Tests
     }
 
     [Fact]
+    public void DoAction_OAuth2_SignsInAndAuthenticatesWithTheToken()
+    {
+      // The sign-in stand-in (stubs/MailSignIn) takes the place of the Microsoft sign-in.
+      var oauthPort = ActionTestSupport.FreePort();
+      var root = Path.GetDirectoryName(typeof(MailActionTests).Assembly.Location);
+      while (!File.Exists(Path.Combine(root, "DocumentCapture.sln"))) root = Path.GetDirectoryName(root);
+      var oauthServer = ActionTestSupport.StartServer("/usr/bin/python3", $"\"{Path.Combine(root, "stubs", "SmtpXOAuth2", "smtp_xoauth2.py")}\" {oauthPort} \"{Path.Combine(dir, "oauthmail")}\" scanner@example.com token-1", oauthPort);
+      Environment.SetEnvironmentVariable("MAIL_OAUTH_PROVIDER_TYPE", "MailSignIn.LocalSignInProvider, MailSignIn");
+      Environment.SetEnvironmentVariable("MAIL_OAUTH_ACCESS_TOKEN", "token-1");
+      try
+      {
+        var account = new MailAccountSetting { Mode = MailMode.SMTP, SmtpServer = "127.0.0.1", SmtpPort = oauthPort, FromAddress = "scanner@example.com", SmtpAuthMethod = SmtpAuthMethod.OAUTH2, OAuthProvider = Mivolix.Mail.OAuth.OAuthProvider.MicrosoftOffice365 };
+        using (var sw = new StreamWriter(MailEnvironment.AccountFile)) { new XmlSerializer(typeof(MailAccountSetting)).Serialize(sw, account); }
+        CreateAction(5000, WriteFile("page1.pdf", 3000, 7)).DoAction();
+
+        var box = Path.Combine(dir, "oauthmail", "new");
+        for (int i = 0; i < 50 && !(Directory.Exists(box) && Directory.GetFiles(box).Length > 0); i++) Thread.Sleep(100);
+        Assert.Equal("Scanned documents", MimeKit.MimeMessage.Load(Assert.Single(Directory.GetFiles(box))).Subject);
+      }
+      finally
+      {
+        Environment.SetEnvironmentVariable("MAIL_OAUTH_PROVIDER_TYPE", null);
+        Environment.SetEnvironmentVariable("MAIL_OAUTH_ACCESS_TOKEN", null);
+        try { oauthServer.Kill(); } catch (InvalidOperationException) { }
+      }
+    }
+
+    [Fact]
     public void DoAction_OverSizeLimit_DeclinedPromptSendsNothing()
     {
       var a = WriteFile("big.pdf", 3000, 7);
