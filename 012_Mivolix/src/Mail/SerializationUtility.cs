@@ -86,8 +86,10 @@ namespace Mivolix.Mail
                 return;
             }
             var count = 0;
-            while (reader.Read())
+            var read = true;
+            while (!read || reader.Read())
             {
+                read = true;
                 if (reader.NodeType == XmlNodeType.EndElement && reader.Depth == depth)
                 {
                     return;
@@ -99,6 +101,8 @@ namespace Mivolix.Mail
                 Mivolix.Action.XmlElementFoundEventHandler handler;
                 if (readerDictionary.TryGetValue(reader.LocalName, out handler))
                 {
+                    var name = reader.LocalName;
+                    var wasEmpty = reader.IsEmptyElement;
                     bool complete;
                     if (!handler(reader, out complete))
                     {
@@ -108,9 +112,17 @@ namespace Mivolix.Mail
                     {
                         return;
                     }
+                    // A handler reading an empty element moves the reader on to the next node: the
+                    // next child, which is taken without reading further, or this element's end.
+                    if (wasEmpty && reader.NodeType == XmlNodeType.EndElement && reader.Depth == depth)
+                    {
+                        return;
+                    }
+                    if (wasEmpty && reader.NodeType == XmlNodeType.Element && reader.Depth == depth + 1 && reader.LocalName != name)
+                    {
+                        read = false;
+                    }
                 }
-                // An empty element has no end tag to wait for; other nodes are passed over until
-                // this element's own end tag.
             }
         }
     }
