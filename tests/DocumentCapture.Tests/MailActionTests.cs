@@ -2,8 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using System.Xml.Serialization;
 using Mivolix.Action;
@@ -17,31 +15,15 @@ namespace DocumentCapture.Tests
   /// </summary>
   public class MailActionTests : IDisposable
   {
-    class TestFile : IFileInfo
-    {
-      public TestFile(string fileName) { FileName = fileName; }
-      public string FileName { get; }
-      public object GetProperty(string name) { return null; }
-    }
-
-    readonly string dir = Path.Combine(Path.GetTempPath(), "mailtest-" + Guid.NewGuid().ToString("N"));
+    readonly string dir = ActionTestSupport.NewFolder();
     readonly Process server;
     readonly int port;
     readonly string accountBackup;
 
     public MailActionTests()
     {
-      Directory.CreateDirectory(dir);
-      var l = new TcpListener(IPAddress.Loopback, 0);
-      l.Start();
-      port = ((IPEndPoint)l.LocalEndpoint).Port;
-      l.Stop();
-      server = Process.Start(new ProcessStartInfo("/usr/bin/python3",
-        $"-m aiosmtpd -n -l 127.0.0.1:{port} -c aiosmtpd.handlers.Mailbox {Path.Combine(dir, "maildir")}") { UseShellExecute = false });
-      for (int i = 0; i < 100; i++)
-      {
-        try { using (new TcpClient("127.0.0.1", port)) break; } catch (SocketException) { Thread.Sleep(100); }
-      }
+      port = ActionTestSupport.FreePort();
+      server = ActionTestSupport.StartServer("/usr/bin/python3", $"-m aiosmtpd -n -l 127.0.0.1:{port} -c aiosmtpd.handlers.Mailbox {Path.Combine(dir, "maildir")}", port);
       // The action reads its SMTP account from the user's account file.
       if (File.Exists(MailEnvironment.AccountFile)) { accountBackup = File.ReadAllText(MailEnvironment.AccountFile); }
       var account = new MailAccountSetting { Mode = MailMode.SMTP, SmtpServer = "127.0.0.1", SmtpPort = port, FromAddress = "scanner@example.com", SmtpAuthMethod = SmtpAuthMethod.BASIC };
@@ -64,7 +46,7 @@ namespace DocumentCapture.Tests
       // As the host loads plug-ins: the module's Mivolix.Action.ActionFactory by name.
       var factory = (IActionFactory)saved.GetType().Assembly.CreateInstance("Mivolix.Action.ActionFactory");
       var action = factory.Create(saved.TypeId, settings);
-      foreach (var f in files) action.AddFile(new TestFile(f));
+      foreach (var f in files) action.AddFile(new TestFileInfo(f));
       return action;
     }
 
@@ -108,6 +90,34 @@ namespace DocumentCapture.Tests
     }
 
     [Fact]
+    public void DoAction_OAuth2_SignsInAndAuthenticatesWithTheToken()
+    {
+      // The sign-in stand-in (stubs/MailSignIn) takes the place of the Microsoft sign-in.
+      var oauthPort = ActionTestSupport.FreePort();
+      var root = Path.GetDirectoryName(typeof(MailActionTests).Assembly.Location);
+      while (!File.Exists(Path.Combine(root, "DocumentCapture.sln"))) root = Path.GetDirectoryName(root);
+      var oauthServer = ActionTestSupport.StartServer("/usr/bin/python3", $"\"{Path.Combine(root, "stubs", "SmtpXOAuth2", "smtp_xoauth2.py")}\" {oauthPort} \"{Path.Combine(dir, "oauthmail")}\" scanner@example.com token-1", oauthPort);
+      Environment.SetEnvironmentVariable("MAIL_OAUTH_PROVIDER_TYPE", "MailSignIn.LocalSignInProvider, MailSignIn");
+      Environment.SetEnvironmentVariable("MAIL_OAUTH_ACCESS_TOKEN", "token-1");
+      try
+      {
+        var account = new MailAccountSetting { Mode = MailMode.SMTP, SmtpServer = "127.0.0.1", SmtpPort = oauthPort, FromAddress = "scanner@example.com", SmtpAuthMethod = SmtpAuthMethod.OAUTH2, OAuthProvider = Mivolix.Mail.OAuth.OAuthProvider.MicrosoftOffice365 };
+        using (var sw = new StreamWriter(MailEnvironment.AccountFile)) { new XmlSerializer(typeof(MailAccountSetting)).Serialize(sw, account); }
+        CreateAction(5000, WriteFile("page1.pdf", 3000, 7)).DoAction();
+
+        var box = Path.Combine(dir, "oauthmail", "new");
+        for (int i = 0; i < 50 && !(Directory.Exists(box) && Directory.GetFiles(box).Length > 0); i++) Thread.Sleep(100);
+        Assert.Equal("Scanned documents", MimeKit.MimeMessage.Load(Assert.Single(Directory.GetFiles(box))).Subject);
+      }
+      finally
+      {
+        Environment.SetEnvironmentVariable("MAIL_OAUTH_PROVIDER_TYPE", null);
+        Environment.SetEnvironmentVariable("MAIL_OAUTH_ACCESS_TOKEN", null);
+        try { oauthServer.Kill(); } catch (InvalidOperationException) { }
+      }
+    }
+
+    [Fact]
     public void DoAction_OverSizeLimit_DeclinedPromptSendsNothing()
     {
       var a = WriteFile("big.pdf", 3000, 7);
@@ -127,6 +137,30 @@ namespace DocumentCapture.Tests
       finally { timer.Dispose(); }
       Thread.Sleep(500);
       Assert.Empty(Received());
+    }
+  }
+}
+
+namespace DocumentCapture.Tests
+{
+  public class MailAccountSettingFormTests
+  {
+    [Fact]
+    public void AccountDialog_OpensWithTheAccountAndReturnsIt()
+    {
+      var account = new MailAccountSetting { Mode = MailMode.EXTENDED_MAPI, SmtpServer = "smtp.example.com", SmtpPort = 587, EnableSsl = true, FromAddress = "scanner@example.com", SmtpAuthMethod = SmtpAuthMethod.BASIC, AuthentificationUserName = "scanner", AuthentificationPassword = "pw" };
+      using (var form = new MailActionUI.MailAccountSettingForm())
+      {
+        form.AccountSetting = account;
+        form.Show();
+        System.Windows.Forms.Application.DoEvents();
+        Assert.True(form.Visible);
+        var shown = form.AccountSetting;
+        Assert.Equal("smtp.example.com", shown.SmtpServer);
+        Assert.Equal(587, shown.SmtpPort);
+        Assert.Equal(SmtpAuthMethod.BASIC, shown.SmtpAuthMethod);
+        Assert.Equal(MailMode.EXTENDED_MAPI, shown.Mode);
+      }
     }
   }
 }
