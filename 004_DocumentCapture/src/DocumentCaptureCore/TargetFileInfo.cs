@@ -16,6 +16,12 @@ namespace DocumentCaptureCore
 		private Dictionary<string, object> propDict;
 
 		/// <summary>
+		/// The names under which the action plug-ins read the file's folder relative to the save
+		/// folder, which the job sets as "RelativeDir": FTP, Google Drive and SharePoint, WebDAV.
+		/// </summary>
+		private static readonly string[] RelativeDirNames = { "TARGET_DIR", "Path", "SaveFolderPath" };
+
+		/// <summary>
 		/// Initializes a new instance of the <see cref="TargetFileInfo"/> class.
 		/// </summary>
 		/// <param name="file">The file to be handled</param>
@@ -44,6 +50,11 @@ namespace DocumentCaptureCore
 		{
 			// An unknown name and a never-set dictionary both give null, the same as a stored null
 			// value.
+			if (System.Array.IndexOf(RelativeDirNames, name) >= 0)
+			{
+				name = "RelativeDir";
+			}
+
 			if (this.propDict != null)
 			{
 				if (this.propDict.ContainsKey(name))
