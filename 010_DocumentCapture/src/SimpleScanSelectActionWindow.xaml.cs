@@ -32,7 +32,7 @@ namespace DocumentCapture
         /// Type id of the mail destination; like the folder one, it gets a dedicated settings
         /// window, and its copy-local choice is written back to the action options.
         /// </summary>
-        static readonly Guid MaiTypeId = new Guid("317607E5-ACE0-4ae9-BEEB-9E92354FE17E");
+        static readonly Guid MaiTypeId = new Guid("FA68145A-E8A6-42B9-BEC1-3F157D013667");
 
         #region member variable
 

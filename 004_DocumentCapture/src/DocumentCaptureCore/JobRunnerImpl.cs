@@ -1758,11 +1758,11 @@ namespace DocumentCaptureCore
                         destinationType = GALabel.DESTINATION_SAVE;
                         GoogleAnalytics4.SCAN_DETAIL_DESTINATION = (int)GoogleAnalytics4.ScanDetailDestination.CLOUD;
                         break;
-                    case "317607E5-ACE0-4AE9-BEEB-9E92354FE17E": //Email
+                    case "FA68145A-E8A6-42B9-BEC1-3F157D013667": //Email
                         destinationType = GALabel.DESTINATION_MAIL;
                         GoogleAnalytics4.SCAN_DETAIL_DESTINATION = (int)GoogleAnalytics4.ScanDetailDestination.EMAIL;
                         break;
-                    case "57FAB9B0-A326-4AB4-A879-F0478AB12715": //FTP
+                    case "9B98A4C6-FAF2-4DFF-9E63-5393B6DE8029": //FTP
                         destinationType = GALabel.DESTINATION_FTP;
                         GoogleAnalytics4.SCAN_DETAIL_DESTINATION = (int)GoogleAnalytics4.ScanDetailDestination.FTP;
                         break;
@@ -1770,7 +1770,7 @@ namespace DocumentCaptureCore
                         destinationType = GALabel.DESTINATION_PRINT;
                         GoogleAnalytics4.SCAN_DETAIL_DESTINATION = (int)GoogleAnalytics4.ScanDetailDestination.PRINT;
                         break;
-                    case "99CC0086-B4FA-4B51-937F-280FF2B9075D": //WebDAV
+                    case "DE39C694-1CB9-41D0-B59B-A52843D7FBF3": //WebDAV
                         destinationType = GALabel.DESTINATION_WEBDAV;
                         GoogleAnalytics4.SCAN_DETAIL_DESTINATION = (int)GoogleAnalytics4.ScanDetailDestination.WEBDAV;
                         break;
@@ -1786,7 +1786,7 @@ namespace DocumentCaptureCore
                         destinationType = GALabel.DESTINATION_GOOGLEDRIVE;
                         GoogleAnalytics4.SCAN_DETAIL_DESTINATION = (int)GoogleAnalytics4.ScanDetailDestination.GOOGLEDRIVE;
                         break;
-                    case "85CAE603-8815-4F77-AB77-0A632D302417": //SugarSync
+                    case "C7531DE3-D5E3-4B72-9924-12DCF65C0FC5": //SugarSync
                         destinationType = GALabel.DESTINATION_SUGARSYNC;
                         GoogleAnalytics4.SCAN_DETAIL_DESTINATION = (int)GoogleAnalytics4.ScanDetailDestination.SUGARSYNC;
                         break;

@@ -16,13 +16,13 @@ namespace DocumentCapture.Utility
     /// </summary>
     class ConnectorUtility
     {
-        static readonly Guid FtpTypeId              = new Guid("{57FAB9B0-A326-4ab4-A879-F0478AB12715}");
-        static readonly Guid MaiTypeId              = new Guid("{317607E5-ACE0-4ae9-BEEB-9E92354FE17E}");
+        static readonly Guid FtpTypeId              = new Guid("{9B98A4C6-FAF2-4DFF-9E63-5393B6DE8029}");
+        static readonly Guid MaiTypeId              = new Guid("{FA68145A-E8A6-42B9-BEC1-3F157D013667}");
         static readonly Guid FolderTypeId           = new Guid("{10EF8CE2-EF9C-479e-8A2E-83EA3265CDFA}");
         static readonly Guid PrintTypeId            = new Guid("{4BC1135B-AFE0-483f-8B86-1F5DA1314D55}");
         static readonly Guid SharePointTypeId       = new Guid("{DF6A46CC-D021-4802-8182-01E6C6D38FF4}");
-        static readonly Guid WebFolderTypeId        = new Guid("{99CC0086-B4FA-4b51-937F-280FF2B9075D}");
-        static readonly Guid SugarSyncTypeId        = new Guid("{85CAE603-8815-4F77-AB77-0A632D302417}");
+        static readonly Guid WebFolderTypeId        = new Guid("{DE39C694-1CB9-41D0-B59B-A52843D7FBF3}");
+        static readonly Guid SugarSyncTypeId        = new Guid("{C7531DE3-D5E3-4B72-9924-12DCF65C0FC5}");
         static readonly Guid GoogleDriveTypeId      = new Guid("{D6E2B268-AF8F-4ba2-B7B3-6931466675E1}");
         static readonly Guid EvernoteTypeId         = new Guid("{F8F56EBC-FE66-4C52-925B-CB2F9115BCF6}");
 
