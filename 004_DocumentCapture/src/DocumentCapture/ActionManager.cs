@@ -31,7 +31,7 @@ namespace DocumentCapture
         /// Reads the descriptor. Module and icon names are relative to the program folder, which
         /// holds Resources\Applications\Extensions (SpecialPath.ActionExtensionsDir).
         /// </summary>
-        public ActionManager(string adiFile)
+        internal ActionManager(string adiFile)
         {
             IniDocument ini = new IniDocument();
             ini.Load(adiFile);
@@ -87,7 +87,7 @@ namespace DocumentCapture
 
         public int OrderHint { get; set; }
 
-        public bool Enabled { get; set; }
+        public bool Enabled { get; private set; }
 
         public bool IsOnetimeActionSupported { get; private set; }
 
