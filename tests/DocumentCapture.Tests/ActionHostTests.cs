@@ -89,7 +89,7 @@ namespace DocumentCapture.Tests
       Assert.Equal(new string[0], failed.ToArray());
       Assert.Contains("Open with application", created);
     }
-  
+
     [Fact]
     public void UpdateDeletesTheSettingsFilesOfDroppedActions()
     {
