@@ -41,6 +41,7 @@ namespace DocumentCapture
 		/// 青を削除
 		/// </summary>
 		DropoutBlue,
+		Normal = Off,
 	}
 
 	/// <summary>
@@ -331,6 +332,7 @@ namespace DocumentCapture
 		/// 自動
 		/// </summary>
 		Auto = 4,
+		Rotate90CCW = Orientation_270,
 	}
 
 	/// <summary>
@@ -369,7 +371,8 @@ namespace DocumentCapture
 		MivolixScanProfile,
 		Auto,
 		Speed,
-		MivolixScanCustomData
+		MivolixScanCustomData,
+		Simplex = Text,
 	}
 
 	/// <summary>
@@ -491,6 +494,11 @@ namespace DocumentCapture
 		/// OCR-B
 		/// </summary>
 		OCRB = 1,
+		Print = OCRA,
+		MICR = OCRA,
+		Ocr = OCRA,
+		AFont = OCRA,
+		BFont = OCRB,
 	}
 
   /// <summary>

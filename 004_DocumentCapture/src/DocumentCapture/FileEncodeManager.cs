@@ -460,7 +460,7 @@ namespace DocumentCapture
                 {
                     return false;
                 }
-                if (file.GetProperty(setting.Child?.CurrentFilter?.IndexKey?.ToString() ?? Guid.Empty.ToString()) is bool)
+                if (file.GetProperty(setting.Child?.CurrentFilter?.IndexKey.ToString() ?? Guid.Empty.ToString()) is bool)
                 {
                     return true;
                 }
@@ -669,7 +669,7 @@ namespace DocumentCapture
             int startSeparationDepth = 0;
 
             if (saveSetting.JobSeparationSettings.UseJobSeparation
-                && saveSetting.JobSeparationSettings.Action == SeparationAction.CreateDirectory)
+                && saveSetting.JobSeparationSettings.Action == SeparatorAction.CreateFolder)
             {
                 if (saveSetting.JobSeparationSettings.Child?.UseJobSeparation ?? false)
                 {

@@ -1,4 +1,3 @@
-using DocumentCapture.Setting;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -48,7 +47,7 @@ namespace DocumentCapture
 			{
 				settings[text] = new Dictionary<string, string>();
 				string sectionName2 = sectionName + ".FileFormatSettings." + text;
-				string[] sectionKeys = iniDocument.GetSectionKeys(sectionName2);
+				IEnumerable<string> sectionKeys = iniDocument.GetSectionKeys(sectionName2);
 				foreach (string text2 in sectionKeys)
 				{
 					settings[text][text2] = iniDocument.GetValueAsString(sectionName2, text2, string.Empty);
@@ -67,6 +66,11 @@ namespace DocumentCapture
 				return true;
 			}
 			return false;
+		}
+
+		public string GetData<T>(T format, string keyName, string defaultValue) where T : struct
+		{
+			return GetData((SaveFormat)Enum.Parse(typeof(SaveFormat), format.ToString()), keyName, defaultValue);
 		}
 
 		public string GetData(SaveFormat format, string keyName, string defaultValue)

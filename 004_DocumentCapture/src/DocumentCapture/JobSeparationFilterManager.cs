@@ -1,17 +1,16 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows;
-using DocumentCapture.ResultConfirmation;
 using DocumentCaptureCore;
 using DocumentCaptureCore.Properties;
 using Mivolix.DocumentCaptureCore.ImagingCore;
 using Mivolix.Imaging.Filter;
 using log4net;
-using MaintenanceForImaging;
 using Application = System.Windows.Application;
 
 namespace DocumentCapture

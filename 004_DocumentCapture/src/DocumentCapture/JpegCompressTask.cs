@@ -69,14 +69,14 @@ namespace DocumentCapture
                         SaveSetting setting = new SaveSetting(false);
                         //一時作業ファイル用の名前はワーニングになるが、使用しているメソッドに対する不正な引数の使用をしていなて、実行環境にも関係ないので、かまわないとの事。
                          
-                        setting.Format = Mivolix.Imaging.IO.SaveFormat.JPEG;											//form
+                        setting.Format = SaveFormat.JPEG;											//form
                         // Options are passed as strings, so quality and the flags reach the
                         // encoder as their ToString text, for example "85" and "True".
                         setting.FileFormatSettings.SetData(SaveFormat.JPEG, "Quality", quality.ToString());
                         setting.FileFormatSettings.SetData(SaveFormat.JPEG, "IsProgressive", isProgressive.ToString());
                         setting.FileFormatSettings.SetData(SaveFormat.JPEG, "HasEmbedICCProfile", hasICCProfile.ToString());
                         setting.TargetFolder = ProjectUtility.GetTempFolder();										//saveFolder
-                        setting.TargetFolderIndex = Mivolix.Imaging.IO.TargetFolderIndex.Custom;
+                        setting.TargetFolderIndex = TargetFolderIndex.Custom;
                         setting.FileNamingScheme = new FileNamingScheme();
                         // The naming scheme is a single fixed temp file name, so output lands in
                         // the temp folder under that name.

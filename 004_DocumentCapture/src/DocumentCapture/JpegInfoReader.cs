@@ -144,7 +144,7 @@ namespace DocumentCapture
 
         public IDbImage GetImage()
         {
-            return new ImageInfo(new DcSize(Width, Height), HorizontalResolution, VerticalResolution, PixelFormat);
+            return new InfoReaderUtil.ImageInfo(new DcSize(Width, Height), HorizontalResolution, VerticalResolution, PixelFormat);
         }
 
         private long ReadApp0(FileStream fs)

@@ -37,6 +37,11 @@ namespace DocumentCapture
             SeparationFolder,
             CustomFolder,
             Other,
+            SaveFolder = ImageFolder,
+            ImageOutputFolder = ImageFolder,
+            Custom = CustomFolder,
+            Browse = CustomFolder,
+            AnyFolder = CustomFolder,
         }
 
         /// <summary>

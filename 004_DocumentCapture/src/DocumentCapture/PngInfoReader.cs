@@ -18,7 +18,7 @@ namespace DocumentCapture
 
         public IDbImage GetImage()
         {
-            return new ImageInfo(new DcSize((int)Width, (int)Height), 
+            return new InfoReaderUtil.ImageInfo(new DcSize((int)Width, (int)Height), 
                     HorizontalResolution,
                     VerticalResolution,
                     PixelFormat);

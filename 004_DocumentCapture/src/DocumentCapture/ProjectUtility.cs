@@ -1,5 +1,4 @@
 using Mivolix.DocumentCaptureCore.ImagingCore;
-using DocumentCapture.EDocument;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -1,4 +1,3 @@
-using ImageLoaderIF;
 using System.Drawing.Imaging;
 using System.Windows.Forms;
 
@@ -14,5 +13,7 @@ namespace DocumentCapture
         /// </summary>
         OCR,//OCRモード
         Barcode,//バーコードモード
+        Ocr = OCR,
+        OBR = Barcode,
     }
 }

@@ -1,4 +1,3 @@
-using ImageIO;
 using System;
 
 namespace DocumentCapture

@@ -7,7 +7,6 @@ using System.Reflection;
 using System.Text;
 using System.Xml.Serialization;
 using Mivolix.DocumentCaptureCore.ImagingCore;
-using Mivolix.ImageLib;
 using Mivolix.DocumentCaptureCore;
 using Microsoft.Win32;
 using System.Diagnostics;

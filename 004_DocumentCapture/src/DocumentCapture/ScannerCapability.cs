@@ -1,6 +1,7 @@
 using Mivolix.DocumentCaptureCore;
 using Mivolix.DocumentCaptureCore.ImagingCore;
 using System.Collections.Generic;
+using DocumentCaptureCore;
 
 namespace DocumentCapture
 {

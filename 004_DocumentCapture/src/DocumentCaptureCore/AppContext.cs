@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Threading;
-using DocumentCapture.IdentityProvidor;
 using System.Web.Security;
 using System.Windows;
 using Mivolix.DocumentCaptureCore;

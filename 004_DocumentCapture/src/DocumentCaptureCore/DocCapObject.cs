@@ -44,7 +44,15 @@ namespace DocumentCaptureCore
 		/// <summary>
 		/// 上書き保存確認ダイアログ
 		/// </summary>
-		ShowConfirmDialog = 0
+		ShowConfirmDialog = 0,
+		UserSelect = ShowConfirmDialog,
+		Undefined = ShowConfirmDialog,
+		AddNumber = Counter,
+		AddCounter = Counter,
+		AddNumberSuffix = Counter,
+		AutoNumbering = Counter,
+		Cancel = DontSave,
+		Error = -1,
 	}
 	#endregion
 
@@ -163,6 +171,15 @@ namespace DocumentCaptureCore
     /// スキャン完了画面表示後セッション終了したい時の要求
     /// </summary>
     EndScan,
+    OneSidePush,
+    FileUpload,
+    SetSuccessOperationCount,
+    SetFailureOperationCount,
+    SetOperationTimeOutExecute,
+    Start,
+    Wait,
+    Preview,
+    History,
   }
 
   /// <summary>

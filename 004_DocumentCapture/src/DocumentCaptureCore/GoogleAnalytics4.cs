@@ -127,5 +127,36 @@ namespace DocumentCaptureCore
 
         /// <summary>GoogleAnalytics class instance.</summary>
         private static GoogleAnalytics4 _instance = null;
+
+        /// <summary>SCAN_DETAIL_SCAN の値（スキャンの開始元）</summary>
+        public enum ScanDetailButton { SCAN = 0, SIMPLE_SCAN }
+
+        /// <summary>SCAN_DETAIL_CONNECTION の値</summary>
+        public enum ScanDetailConnection { USB = 0, NETWORK }
+
+        /// <summary>SCAN_DETAIL_METHOD の値</summary>
+        public enum ScanDetailMethod { PUSH = 0 }
+
+        /// <summary>SCAN_DETAIL_DESTINATION の値</summary>
+        public enum ScanDetailDestination
+        {
+            NONE = 0, FOLDER, EMAIL, FTP, PRINT, WEBDAV, SHAREPOINT, EVERNOTE, GOOGLEDRIVE, SUGARSYNC,
+            DROPBOX, DOCUWORKS, ONENOTE, ONEDRIVE, SHAREPOINTONLINE, MICROSOFTTEAMS, CLOUD, OTHER = 99
+        }
+
+        /// <summary>SCAN_DETAIL_FORMAT の値</summary>
+        public enum ScanDetailFormat { OTHER = -1, JPEG, JP2, BMP, PDF, TIFF, MTIFF, PNG, DOCX, XLSX, PPTX }
+
+        /// <summary>SCAN_DETAIL_ASSORT の値（分割・インデックスの種類）</summary>
+        public enum ScanDetailAssort { NONE = 0, PAGES, BLANKPAGE, BARCODE, OCR, FORM, FILESIZE, PATCH }
+
+        /// <summary>SCAN_DETAIL_INDEX_* の値</summary>
+        public enum ScanDetailIndex { DISPLAY = 1, OUTPUT = 1 }
+
+        /// <summary>SCAN_DETAIL_VIEWER_* の値</summary>
+        public enum ScanDetailViewer { PREVIEW = 1, RESULT = 1 }
+
+        /// <summary>SCAN_DETAIL_ADVANCED_* の値</summary>
+        public enum ScanDetailAdvancedScan { MULTISTREAM = 1 }
     }
 }

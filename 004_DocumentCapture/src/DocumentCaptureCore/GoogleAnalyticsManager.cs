@@ -4,7 +4,6 @@ using System.Globalization;
 using System.Reflection;
 using Microsoft.Win32;
 
-using EpLibGoogleAnalytics;
 
 namespace DocumentCaptureCore
 {

@@ -9,7 +9,7 @@ namespace DocumentCaptureCore
     /// <summary>
     /// 内部画像データベース実装
     /// </summary>
-    public sealed class InnerImageDB : IImageDatabase
+    public sealed class InnerImageDB : IImageDatabase, System.IDisposable
     {
         /// <summary>
         /// ビットマップイメージを生成を外部化する

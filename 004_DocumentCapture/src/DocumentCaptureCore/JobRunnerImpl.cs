@@ -11,12 +11,7 @@ using System.IO;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using DocumentCapture;
-using DocumentCapture.ProcessingExtention;
-using FileConverter;
-using PeldaTo;
 using Mivolix.DocumentCaptureCore.ImagingCore;
-using Mivolix.DocumentCaptureCore.Utils;
-using Mivolix.DocumentCaptureCore.Utils.SearchPdfObject;
 using System.Linq;
 using System.Globalization;
 

@@ -259,6 +259,20 @@ namespace DocumentCapture
         }
 
         /// <summary>
+        /// Read from INI-file value data in signed integer, telling whether the key exists.
+        /// </summary>
+        /// <param name="sectionName">Section name.</param>
+        /// <param name="valueKey">Value key.</param>
+        /// <param name="defaultValue">Default value.</param>
+        /// <param name="exists">Set to whether the key exists in the section.</param>
+        /// <returns>Return value.</returns>
+        public int GetValueAsInt(string sectionName, string valueKey, int defaultValue, ref bool exists)
+        {
+            exists = this.HasKey(sectionName, valueKey);
+            return this.GetValueAsInt(sectionName, valueKey, defaultValue);
+        }
+
+        /// <summary>
         /// Read from INI-file value data in double.
         /// </summary>
         /// <param name="sectionName">Section name.</param>
@@ -440,6 +454,17 @@ namespace DocumentCapture
         public bool HasSection(string sectionName)
         {
             return this.iniData.ContainsKey(sectionName);
+        }
+
+        /// <summary>
+        /// Return whether the key exists in the section or not.
+        /// </summary>
+        /// <param name="sectionName">Section name.</param>
+        /// <param name="valueKey">Value key.</param>
+        /// <returns>Existing: true, Not existing: false.</returns>
+        public bool HasKey(string sectionName, string valueKey)
+        {
+            return this.HasSection(sectionName) && this.iniData[sectionName].ContainsKey(valueKey);
         }
 
         /// <summary>

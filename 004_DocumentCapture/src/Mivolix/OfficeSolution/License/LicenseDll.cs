@@ -74,6 +74,22 @@ namespace Mivolix.OfficeSolution.License
         public const int EPOSL_ERR_ACTIVATION_KEY_VERSION = 0x10000002;
 
         /// <summary>
+        /// Results of a licence registration (also the exit codes of SSRegist.exe). Results that
+        /// come from the licence library keep its EPOSL_ERR values; the others lie outside them.
+        /// </summary>
+        public enum RegistErrInfo
+        {
+            REGISTER_INVALID_PARAM = EPOSL_ERR_PARAM,
+            REGISTER_OFFLINE_ACCESS = EPOSL_ERR_ACTIVATE_SERVER,
+            REGISTER_ALREADY_ACTIVATED = EPOSL_ERR_ACTIVATE_SERVER_4XX_ACTIVATE_ACTIVATED,
+            REGISTER_SERVER_BUSY = EPOSL_ERR_ACTIVATE_SERVER_5XX_SERVICE_UNAVAILABLE,
+            REGISTER_NO_PERMISSION = EPOSL_ERR_LOCAL_LICENSE_PERMISSION_DENIED,
+            REGISTER_INVALID_DLL = 0x20000001,
+            REGISTER_INVALID_METHOD = 0x20000002,
+            REGISTER_NOT_AVAILABLE = 0x20000004,
+        }
+
+        /// <summary>
         /// The handle written into pHdl is the first argument of every other import here. type
         /// takes a project type such as EPOSL_PROJECT_TYPE_DCP.
         /// </summary>
