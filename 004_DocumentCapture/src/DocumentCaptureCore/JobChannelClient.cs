@@ -24,7 +24,7 @@ namespace DocumentCaptureCore
 				ChannelServices.RegisterChannel(this.clientChannel, true);
 
 				// リモートのオブジェクトを指定。
-				JobChannel channel = new JobChannel();
+				JobChannel channel = JobChannel.CreateObject(portName);
 				// Any failure to reach the remote object ends up as false, the same as a job that
 				// is not running.
 				return channel.IsRunning;
