@@ -8,6 +8,9 @@ using Xunit;
 
 namespace DocumentCapture.Tests
 {
+  // the scanner library's DeviceInfo, not the core's DocumentCapture.DeviceInfo
+  using DeviceInfo = FennoMex.Scanner.DeviceInfo;
+
   /// <summary>
   /// Scanning through ES2ScannerController, which starts the scanner runner (here the stand-in in
   /// bin/Debug/core, found through the registry key its /install writes, as the vendor's installer

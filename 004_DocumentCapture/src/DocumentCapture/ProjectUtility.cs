@@ -19,7 +19,8 @@ namespace DocumentCapture
         static int tempCounter;
         static Dictionary<int, int> officeInfoCache = new Dictionary<int, int>();
         static string tempPath;
-        static MessageBoxOptions messageBoxOptions = MessageBoxOptions.None;
+        // Held as its number, so that this class loads where the WPF assembly is missing (Mono).
+        static int messageBoxOptions = (int)MessageBoxOptions.None;
 
         private const float Epsilon = 0.1f;
 
@@ -515,17 +516,17 @@ namespace DocumentCapture
             if (control != null
                 && control.FlowDirection == FlowDirection.RightToLeft)
             {
-                messageBoxOptions = MessageBoxOptions.RightAlign | MessageBoxOptions.RtlReading;
+                messageBoxOptions = (int)(MessageBoxOptions.RightAlign | MessageBoxOptions.RtlReading);
             }
             if (CultureInfo.CurrentUICulture.TextInfo.IsRightToLeft == true)
             {
-                messageBoxOptions |= MessageBoxOptions.RightAlign | MessageBoxOptions.RtlReading;
+                messageBoxOptions |= (int)(MessageBoxOptions.RightAlign | MessageBoxOptions.RtlReading);
             }
         }
 
         public static MessageBoxOptions GetMessageBoxOptions()
         {
-            return messageBoxOptions;
+            return (MessageBoxOptions)messageBoxOptions;
         }
 
         public static void SetRtlLayout(Control control)

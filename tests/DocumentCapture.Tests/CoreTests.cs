@@ -1,0 +1,171 @@
+using System;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using DocumentCaptureCore;
+using DocumentCaptureCore.GlobalSettings;
+using Xunit;
+
+namespace DocumentCapture.Tests
+{
+  /// <summary>
+  /// DocumentCaptureCore's jobs: job files, file naming, app settings, the option INI and the
+  /// job-runner IPC channel.
+  /// </summary>
+  public class CoreTests : IDisposable
+  {
+    private readonly string dir = Path.Combine(Path.GetTempPath(), "CoreTests_" + Guid.NewGuid().ToString("N"));
+
+    public CoreTests()
+    {
+      Directory.CreateDirectory(dir);
+    }
+
+    public void Dispose()
+    {
+      try { Directory.Delete(dir, true); } catch { }
+    }
+
+    [Fact]
+    public void ProjectInfo_SavedJobLoadsBackWithItsSettings()
+    {
+      var typeId = Guid.NewGuid();
+      var job = new ProjectInfo { Name = "Invoices", Description = "Monthly invoices", OrderHint = 4, JobIconIndex = 2 };
+      job.Action = new ActionProject { TypeId = typeId, Uid = Guid.NewGuid() };
+      job.ScanProfile.Resolution = 300;
+      job.ScanProfile.ImageType = ImageType.Gray;
+      job.ScanProfile.SaveSettings.Format = SaveFormat.PDF;
+      job.ScanProfile.SaveSettings.TargetFolderIndex = TargetFolderIndex.Custom;
+      job.ScanProfile.SaveSettings.TargetFolder = Path.Combine(dir, "out");
+      job.ScanProfile.SaveSettings.FileNamingScheme = new FileNamingScheme();
+      job.ScanProfile.SaveSettings.FileNamingScheme.Add(new FixedStringCharacterNamingItem("INV", false));
+      job.ScanProfile.SaveSettings.FileNamingScheme.Add(new CounterCharacterNamingItem(4, 7));
+      string file = Path.Combine(dir, "invoices.plg");
+
+      job.Save(file);
+      var loaded = new ProjectInfo(file, false);
+
+      Assert.Equal("Invoices", loaded.Name);
+      Assert.Equal("Monthly invoices", loaded.Description);
+      Assert.Equal(job.Uid, loaded.Uid);
+      Assert.Equal(typeId, loaded.Action.TypeId);
+      Assert.Equal(4, loaded.OrderHint);
+      Assert.Equal(2, loaded.JobIconIndex);
+      Assert.Equal(300, loaded.ScanProfile.Resolution);
+      Assert.Equal(ImageType.Gray, loaded.ScanProfile.ImageType);
+      Assert.Equal(SaveFormat.PDF, loaded.ScanProfile.SaveSettings.Format);
+      Assert.Equal(Path.Combine(dir, "out"), loaded.ScanProfile.SaveSettings.GetSaveFolder());
+      Assert.Equal("INV0007", loaded.ScanProfile.SaveSettings.FileNamingScheme.ToString());
+    }
+
+    [Fact]
+    public void FileNameGenerator_NamesFromDateAndCounterAndSkipsTakenNumbers()
+    {
+      var setting = new SaveSetting
+      {
+        Format = SaveFormat.PDF,
+        TargetFolderIndex = TargetFolderIndex.Custom,
+        TargetFolder = dir,
+        FileNamingScheme = new FileNamingScheme(),
+      };
+      setting.FileNamingScheme.Add(new DateTimeCharacterNamingItem(DateTime.Now, DateFormat.YYYYMMDD, TimeFormat.None, DateSeparatorFormat.None));
+      setting.FileNamingScheme.Add(new CounterCharacterNamingItem(3, 1));
+      var generator = FileEncodeManager.CreateFileNameGenerator(setting, null);
+      string date = DateTime.Now.ToString("yyyyMMdd", CultureInfo.InvariantCulture);
+
+      string first = generator.CreateFileName(0);
+      File.WriteAllText(first + ".pdf", "taken");
+      string second = generator.CreateFileName(0);
+
+      Assert.Equal(Path.Combine(dir, date + "_001"), first);
+      Assert.Equal(Path.Combine(dir, date + "_002"), second);
+    }
+
+    [Fact]
+    public void AppGlobalSettings_WrittenAndReadBack()
+    {
+      string oldConfig = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+      Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", dir);
+      try
+      {
+        AppGlobalSettings.Instance = new AppGlobalSettings
+        {
+          AnalyticsUserID = "user-42",
+          ScanPreviewMaximizedWindowWidth = 1280,
+          IsAcceptedGA = 1,
+        };
+        AppGlobalSettings.SaveToXmlFile();
+        AppGlobalSettings.Instance = new AppGlobalSettings();
+
+        AppGlobalSettings.LoadFromXmlFile();
+
+        Assert.True(AppGlobalSettings.IsSettingExists());
+        Assert.Equal("user-42", AppGlobalSettings.Instance.AnalyticsUserID);
+        Assert.Equal(1280, AppGlobalSettings.Instance.ScanPreviewMaximizedWindowWidth);
+        Assert.Equal(1, AppGlobalSettings.Instance.IsAcceptedGA);
+      }
+      finally
+      {
+        AppGlobalSettings.Instance = null;
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", oldConfig);
+      }
+    }
+
+    [Fact]
+    public void DocumentCaptureOption_ReadsCultureAndSilentModeFromTheOptionIni()
+    {
+      string ini = Path.Combine(DocumentCaptureCore.Utility.GetApplicationPath(), "DocumentCapture.Option.ini");
+      var culture = CultureInfo.DefaultThreadCurrentCulture;
+      var uiCulture = CultureInfo.DefaultThreadCurrentUICulture;
+      File.WriteAllText(ini, "[OS]\r\nCultureInfo=de-DE\r\n[Job]\r\nIsSilent=1\r\n");
+      try
+      {
+        var option = new DocumentCaptureOption();
+        option.ApplyCultureInfo();
+
+        Assert.True(option.IsSilentProgress());
+        Assert.Equal("de-DE", CultureInfo.DefaultThreadCurrentCulture.Name);
+        Assert.Equal("de-DE", CultureInfo.DefaultThreadCurrentUICulture.Name);
+      }
+      finally
+      {
+        CultureInfo.DefaultThreadCurrentCulture = culture;
+        CultureInfo.DefaultThreadCurrentUICulture = uiCulture;
+        File.Delete(ini);
+      }
+    }
+
+    /// <summary>
+    /// The job-runner channel is registered with channel security on, which Mono's IPC channel
+    /// (a unix socket) cannot give, so the channel test runs on .NET Framework only.
+    /// </summary>
+    public sealed class SecureIpcFactAttribute : FactAttribute
+    {
+      public SecureIpcFactAttribute()
+      {
+        if (Type.GetType("Mono.Runtime") != null)
+        {
+          Skip = "Mono's IPC channel is not securable; JobChannelServer/Client register theirs with security on";
+        }
+      }
+    }
+
+    [SecureIpcFact]
+    public void JobChannelClient_ReachesAServerInTheSameProcess()
+    {
+      string port = "CoreTests" + Process.GetCurrentProcess().Id;
+      using (var server = new JobChannelServer())
+      using (var client = new JobChannelClient())
+      {
+        Assert.True(server.CreateServer(port));
+        JobChannel.CreateObject(port).IsRunning = true;
+
+        Assert.True(client.TryConnect(port));
+      }
+      using (var client = new JobChannelClient())
+      {
+        Assert.False(client.TryConnect(port + "_none"));
+      }
+    }
+  }
+}
