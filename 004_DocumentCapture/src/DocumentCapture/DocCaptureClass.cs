@@ -35,11 +35,6 @@ namespace DocumentCaptureCore
     Abort,
     Yes,
     No,
-    Success = OK,
-    DCTWAINLIB_SUCCESS = OK,
-    DCTWAINLIB_CANCEL = Cancel,
-    Complete = OK,
-    Discard = No + 1,
   }
 
   /// <summary>

@@ -41,7 +41,6 @@ namespace DocumentCapture
 		/// 青を削除
 		/// </summary>
 		DropoutBlue,
-		Normal = Off,
 	}
 
 	/// <summary>
@@ -332,7 +331,6 @@ namespace DocumentCapture
 		/// 自動
 		/// </summary>
 		Auto = 4,
-		Rotate90CCW = Orientation_270,
 	}
 
 	/// <summary>
@@ -371,8 +369,7 @@ namespace DocumentCapture
 		MivolixScanProfile,
 		Auto,
 		Speed,
-		MivolixScanCustomData,
-		Simplex = Text,
+		MivolixScanCustomData
 	}
 
 	/// <summary>
@@ -494,11 +491,6 @@ namespace DocumentCapture
 		/// OCR-B
 		/// </summary>
 		OCRB = 1,
-		Print = OCRA,
-		MICR = OCRA,
-		Ocr = OCRA,
-		AFont = OCRA,
-		BFont = OCRB,
 	}
 
   /// <summary>

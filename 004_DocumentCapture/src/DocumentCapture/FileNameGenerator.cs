@@ -221,11 +221,11 @@ namespace DocumentCapture
             }
 
             // The answer is stored in creationMode, so the user is asked at most once and later
-            // collisions reuse the choice. With no handler attached, AddNumber is used.
-            if (bFindOverflow && creationMode == FileNameCreationMode.UserSelect)
+            // collisions reuse the choice. With no handler attached, Counter is used.
+            if (bFindOverflow && creationMode == FileNameCreationMode.ShowConfirmDialog)
             {
                 creationMode = FileNameRequired?.Invoke(DefaultFileNameCreationMode) ??
-                               FileNameCreationMode.AddNumber;
+                               FileNameCreationMode.Counter;
             }
 
             if (bFindOverflow && creationMode == FileNameCreationMode.DontSave)

@@ -37,11 +37,6 @@ namespace DocumentCapture
             SeparationFolder,
             CustomFolder,
             Other,
-            SaveFolder = ImageFolder,
-            ImageOutputFolder = ImageFolder,
-            Custom = CustomFolder,
-            Browse = CustomFolder,
-            AnyFolder = CustomFolder,
         }
 
         /// <summary>

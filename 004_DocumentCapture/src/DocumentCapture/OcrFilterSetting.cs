@@ -75,7 +75,7 @@ namespace DocumentCapture
             this.filter.SetFilterProperty("TargetArea", OcrSettings.TargetArea);
 
             // Print maps to OcrMode 0; every other font type maps to 1.
-            if (OcrSettings.FontType == OcrFontType.Print)
+            if (OcrSettings.FontType == OcrFontType.OCRA)
             {
                 this.filter.SetFilterProperty("OcrMode", 0);
             }

@@ -13,7 +13,5 @@ namespace DocumentCapture
         /// </summary>
         OCR,//OCRモード
         Barcode,//バーコードモード
-        Ocr = OCR,
-        OBR = Barcode,
     }
 }

@@ -284,14 +284,14 @@ namespace DocumentCapture
             // The missing-key fallback is 200, while the parameterless constructor starts at 300.
             this.Resolution = document.GetValueAsInt(GeneralKey, "Resolution", 200);
             this.Orientation = (ScanOrientation)document.GetValueAsInt(GeneralKey, "Orientation", (int)ScanOrientation.Portrait);
-            this.InputOrientation = (ScanOrientation)document.GetValueAsInt(GeneralKey, "InputOrientation", (int)ScanOrientation.Rotate90CCW);
+            this.InputOrientation = (ScanOrientation)document.GetValueAsInt(GeneralKey, "InputOrientation", (int)ScanOrientation.Orientation_270);
             this.DocumentSource = (DocumentSource)document.GetValueAsInt(GeneralKey, "DocSource", (int)DocumentCapture.DocumentSource.Auto);
             this.MivolixScanProfile = document.GetValueAsString(GeneralKey, "StrDocType", string.Empty);
-            this.ProfileType = (ScanProfileType)document.GetValueAsInt(GeneralKey, "DocType", (int)ScanProfileType.Simplex);
+            this.ProfileType = (ScanProfileType)document.GetValueAsInt(GeneralKey, "DocType", (int)ScanProfileType.Text);
             this.Brightness = document.GetValueAsInt(GeneralKey, "Brightness", 0);
             this.Contrast = document.GetValueAsInt(GeneralKey, "Contrast", 0);
             this.BWThreshold = document.GetValueAsInt(GeneralKey, "BWThreshold", DefaultBWThreshold);
-            this.ImageOption = (ImageOption)document.GetValueAsInt(GeneralKey, "ImageOption", (int)ImageOption.Normal);
+            this.ImageOption = (ImageOption)document.GetValueAsInt(GeneralKey, "ImageOption", (int)ImageOption.Off);
             this.ShowConfirmation = document.GetValueAsInt(GeneralKey, "ShowConfirmation", 0) != 0;
             // A file without ShowScanPreview loads as false, although a new instance defaults to
             // true.

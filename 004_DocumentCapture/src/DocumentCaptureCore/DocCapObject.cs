@@ -44,15 +44,7 @@ namespace DocumentCaptureCore
 		/// <summary>
 		/// 上書き保存確認ダイアログ
 		/// </summary>
-		ShowConfirmDialog = 0,
-		UserSelect = ShowConfirmDialog,
-		Undefined = ShowConfirmDialog,
-		AddNumber = Counter,
-		AddCounter = Counter,
-		AddNumberSuffix = Counter,
-		AutoNumbering = Counter,
-		Cancel = DontSave,
-		Error = -1,
+		ShowConfirmDialog = 0
 	}
 	#endregion
 

@@ -771,7 +771,7 @@ namespace DocumentCaptureCore
             {
                 saveFolder = project.LogOutputSettings.LogPath;
             }
-            else if (project.LogOutputSettings.LogLocation == LogOutputSetting.LogLocationIndex.SaveFolder)
+            else if (project.LogOutputSettings.LogLocation == LogOutputSetting.LogLocationIndex.ImageFolder)
             {
                 saveFolder = project.ScanProfile.SaveSettings.GetSaveFolder();
             }
@@ -1199,7 +1199,7 @@ namespace DocumentCaptureCore
             ImageDatabaseUtil.DumpImageDatabase(imageDb, "ImageDB_beforeDoJobSeparation.txt");
             // Any result other than Success is turned into OperationCanceledException, which
             // ProcessSingleFileStream treats as a cancel.
-            if (ProcessResult.Success != DoJobSeparation(saveSeting, preProcessHandler, imageDb))
+            if (ProcessResult.OK != DoJobSeparation(saveSeting, preProcessHandler, imageDb))
             {
                 throw new OperationCanceledException();
             }
