@@ -15,18 +15,10 @@ using Mivolix.DocumentCaptureCore.ImagingCore;
 using System;
 using DocumentCaptureCore;
 using Mivolix.DocumentCaptureCore;
-using DocumentCapture.DataCollection;
-using DocumentCapture.DataCollection.DataFormForm.Setting;
-using Mivolix.DocumentCapture.GlobalSettings;
-using AppMessageWindow = DocumentCapture.DataCollection.AppMessageWindow;
-using FileNameConfirmationWindow = DocumentCapture.DataCollection.FileNameConfirmationWindow;
 
 namespace DocumentCapture
 {
-    using DocumentCapture.Form.FormFilter.FormFilter;
     using DocumentCapture.Properties;
-    using DocumentCaptureCore.ImagingCore;
-    using ImageIO.Imaging.IO;
     using System;
     using System.IO;
     using System.IO.Compression;
@@ -40,7 +32,6 @@ namespace DocumentCapture
     using DocumentCaptureCore;
     using DocumentCaptureCore.GlobalSettings;
     using Mivolix.DocumentCaptureCore;
-    using JobCompletionWindow = DocumentCapture.DataCollection.JobCompletionWindow;
 
     public static class ApplicationUtility
     {

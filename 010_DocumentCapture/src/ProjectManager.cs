@@ -5,9 +5,8 @@ using System.Runtime.InteropServices;
 using System.Security.Permissions;
 using System.Threading.Tasks;
 using Mivolix.DocumentCaptureCore;
-using Mivolix.I18n;
+using DocumentCaptureCore;
 using System.IO;
-using Mivolix.DocumentCaptureCore.FormTransform;
 
 namespace DocumentCapture {
     /// <summary>
