@@ -1,4 +1,3 @@
-using ImageLoaderIF;
 using System.Drawing.Imaging;
 using System.Windows.Forms;
 
