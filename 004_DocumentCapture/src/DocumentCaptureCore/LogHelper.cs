@@ -144,5 +144,14 @@ namespace DocumentCaptureCore
             }
             return value.Replace("\t", " ").Replace("\r", " ").Replace("\n", " ");
         }
+
+        /// <summary>
+        /// The default column name for an index key: the key with each character that a column
+        /// name may not hold (anything but letters, digits, '-' and '_') made '_'.
+        /// </summary>
+        public static string ConvertColume(string key)
+        {
+            return string.IsNullOrEmpty(key) ? string.Empty : System.Text.RegularExpressions.Regex.Replace(key, "[^a-zA-Z0-9_-]", "_");
+        }
     }
 }
