@@ -791,10 +791,10 @@ namespace DocumentCapture
                 filter.SetFilterProperty("UPC_Enabled",
                     (this.BarcodeSetting.TargetType & BarcodeType.UPC) != 0);
             }
-            else if (recogMode == RecognitionMode.OCR)
+            else if (recogMode == RecognitionMode.Ocr)
             {
                 // MICR selects OCR mode 0, and every other font selects 1.
-                if (OcrSetting.FontType == OcrFontType.OCRA)
+                if (OcrSetting.FontType == OcrFontType.MICR)
                 {
                     filter.SetFilterProperty("OcrMode", 0);
                 }
@@ -822,7 +822,7 @@ namespace DocumentCapture
         {
             // Failures while setting the multi-language engine are ignored, and recognition goes
             // on with the filter's current engine.
-            if (recogMode == RecognitionMode.OCR && OcrSetting.OcrMode == OcrMode.MultiLang)
+            if (recogMode == RecognitionMode.Ocr && OcrSetting.OcrMode == OcrMode.MultiLang)
             {
                 try
                 {
