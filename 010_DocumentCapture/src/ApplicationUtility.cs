@@ -20,6 +20,7 @@ namespace DocumentCapture
 {
     using DocumentCapture.Properties;
     using System;
+    using System.ComponentModel;
     using System.IO;
     using System.IO.Compression;
     using System.Linq;
