@@ -17,7 +17,7 @@ namespace DocumentCapture
         {
             this.InitializeComponent();
 
-            string AskInputPasswordMessage = Resources.Message_EnterPasswordForJob;
+            string AskInputPasswordMessage = Properties.Resources.Message_EnterPasswordForJob;
             // The resource format gets the file name as {0}, the position as {1} and the total as
             // {2}, e.g. job 2 of 5.
             string displayMessage = string.Format(CultureInfo.CurrentCulture, AskInputPasswordMessage, fileName, count.ToString(), totalCount.ToString());

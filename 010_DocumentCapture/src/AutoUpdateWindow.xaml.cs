@@ -5,7 +5,6 @@ using System.ComponentModel;
 using System.Globalization;
 using System.Text.RegularExpressions;
 using System.Windows;
-using static DocumentCapture.Utilities.DownloadUtility;
 
 namespace DocumentCapture
 {

@@ -950,7 +950,7 @@ namespace DocumentCapture.Properties
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Enter the password for this job..
+        ///   Looks up a localized string similar to Enter the password of {0} ({1} of {2})..
         /// </summary>
         internal static string Message_EnterPasswordForJob
         {
@@ -994,7 +994,7 @@ namespace DocumentCapture.Properties
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to These jobs were made for another scanner. Some settings may change..
+        ///   Looks up a localized string similar to These jobs were made for {0}, another scanner. Some settings may change..
         /// </summary>
         internal static string Message_ImportAnotherScanner
         {
@@ -1005,7 +1005,7 @@ namespace DocumentCapture.Properties
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Importing replaces the current jobs. Do you want to continue?.
+        ///   Looks up a localized string similar to The jobs for {0} will be imported. Importing replaces the current jobs. Do you want to continue?.
         /// </summary>
         internal static string Message_ImportCaution
         {
@@ -1016,7 +1016,7 @@ namespace DocumentCapture.Properties
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Importing replaces the current jobs. Some features need a licence. Do you want to continue?.
+        ///   Looks up a localized string similar to The jobs for {0} will be imported. Importing replaces the current jobs. Some features need a licence. Do you want to continue?.
         /// </summary>
         internal static string Message_ImportCaution_Premium
         {
