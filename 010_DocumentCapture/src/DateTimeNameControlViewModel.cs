@@ -34,7 +34,7 @@ namespace DocumentCapture
         private void InitializeDateFormats()
         {
             var infos = new List<EnumInfo>();
-            foreach (var value in System.Enum.GetValues(typeof(Mivolix.DocumentCaptureCore.FileNaming.DateFormat)))
+            foreach (var value in System.Enum.GetValues(typeof(global::DocumentCapture.DateFormat)))
             {
                 // Display names come from enum member names: underscores become hyphens and "dot"
                 // becomes a period. For example, a name like ab_cddotef shows as ab-cd.ef.
@@ -48,10 +48,10 @@ namespace DocumentCapture
         private void InitializeTimeFormats()
         {
             var infos = new List<EnumInfo>();
-            foreach (var value in System.Enum.GetValues(typeof(Mivolix.DocumentCaptureCore.FileNaming.TimeFormat)))
+            foreach (var value in System.Enum.GetValues(typeof(global::DocumentCapture.TimeFormat)))
             {
                 // The None member shows the localised "none" text instead of its member name.
-                if ((int)value == (int)Mivolix.DocumentCaptureCore.FileNaming.TimeFormat.None)
+                if ((int)value == (int)global::DocumentCapture.TimeFormat.None)
                 {
                     infos.Add(new EnumInfo((int)value, Properties.Resources.String_Option_None));
                 }
@@ -70,9 +70,9 @@ namespace DocumentCapture
         {
             var infos = new List<EnumInfo>();
             // This list is fixed to these three choices, whatever other members the enum has.
-            infos.Add(new EnumInfo((int)Mivolix.DocumentCaptureCore.FileNaming.DateSeparatorFormat.None, Properties.Resources.String_Option_None));
-            infos.Add(new EnumInfo((int)Mivolix.DocumentCaptureCore.FileNaming.DateSeparatorFormat.HALF_SIZE_HYPHEN, "-"));
-            infos.Add(new EnumInfo((int)Mivolix.DocumentCaptureCore.FileNaming.DateSeparatorFormat.HALF_SIZE_UNDER_BAR, "_"));
+            infos.Add(new EnumInfo((int)global::DocumentCapture.DateSeparatorFormat.None, Properties.Resources.String_Option_None));
+            infos.Add(new EnumInfo((int)global::DocumentCapture.DateSeparatorFormat.Hyphen, "-"));
+            infos.Add(new EnumInfo((int)global::DocumentCapture.DateSeparatorFormat.Underline, "_"));
             AvailableDateSeparatorFormats = new ReadOnlyCollection<EnumInfo>(infos);
         }
 
@@ -85,7 +85,7 @@ namespace DocumentCapture
             }
             set
             {
-                var timeFormat = (Mivolix.DocumentCaptureCore.FileNaming.TimeFormat)value.Value;
+                var timeFormat = (global::DocumentCapture.TimeFormat)value.Value;
                 // Each new item takes the current time and carries the other two formats over, so
                 // only the chosen part changes. Only this property is announced.
                 var newFormat = new DateTimeCharacterNamingItem(System.DateTime.Now, DateTimeFormat.DateFormat, timeFormat, DateTimeFormat.DateSeparatorFormat);
@@ -102,7 +102,7 @@ namespace DocumentCapture
             }
             set
             {
-                var dateFormat = (Mivolix.DocumentCaptureCore.FileNaming.DateFormat)value.Value;
+                var dateFormat = (global::DocumentCapture.DateFormat)value.Value;
                 // Same pattern: only the date format changes.
                 var newFormat = new DateTimeCharacterNamingItem(System.DateTime.Now, dateFormat, DateTimeFormat.TimeFormat, DateTimeFormat.DateSeparatorFormat);
                 DateTimeFormat = newFormat;
@@ -118,7 +118,7 @@ namespace DocumentCapture
             }
             set
             {
-                var dateSeparatorFormat = (Mivolix.DocumentCaptureCore.FileNaming.DateSeparatorFormat)value.Value;
+                var dateSeparatorFormat = (global::DocumentCapture.DateSeparatorFormat)value.Value;
                 // Same pattern: only the separator changes.
                 var newFormat = new DateTimeCharacterNamingItem(System.DateTime.Now, DateTimeFormat.DateFormat, DateTimeFormat.TimeFormat, dateSeparatorFormat);
                 DateTimeFormat = newFormat;
