@@ -10,8 +10,8 @@ namespace DocumentCapture
     public class BarcodeSettingsViewModel : INotifyPropertyChanged
     {
         // All barcode types combined
-        private const BarcodeType AllBarcodeTypes = BarcodeType.CODABAR | BarcodeType.CODE128 | BarcodeType.CODE39 | BarcodeType.EAN
-            | BarcodeType.ITF | BarcodeType.QR | BarcodeType.PDF417 | BarcodeType.DATA_MATRIX;
+        private const BarcodeType AllBarcodeTypes = BarcodeType.CODABAR | BarcodeType.CODE128 | BarcodeType.CODE39 | BarcodeType.UPC
+            | BarcodeType.ITF | BarcodeType.QR | BarcodeType.PDF417 | BarcodeType.DataMatrix;
 
         /// <summary>
         /// Set only at construction and through DetectAllBarcodeTypes; toggling a single type does
@@ -112,17 +112,17 @@ namespace DocumentCapture
         /// </summary>
         public bool EanEnabled
         {
-            get { return (this.barcodeSettings.TargetType & BarcodeType.EAN) != 0; }
+            get { return (this.barcodeSettings.TargetType & BarcodeType.UPC) != 0; }
 
             set
             {
                 if (value)
                 {
-                    this.barcodeSettings.TargetType |= BarcodeType.EAN;
+                    this.barcodeSettings.TargetType |= BarcodeType.UPC;
                 }
                 else
                 {
-                    this.barcodeSettings.TargetType = this.barcodeSettings.TargetType & ~BarcodeType.EAN;
+                    this.barcodeSettings.TargetType = this.barcodeSettings.TargetType & ~BarcodeType.UPC;
                 }
 
                 this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(this.EanEnabled)));
@@ -245,17 +245,17 @@ namespace DocumentCapture
 
         public bool DataMatrixEnabled
         {
-            get { return (this.barcodeSettings.TargetType & BarcodeType.DATA_MATRIX) != 0; }
+            get { return (this.barcodeSettings.TargetType & BarcodeType.DataMatrix) != 0; }
 
             set
             {
                 if (value)
                 {
-                    this.barcodeSettings.TargetType |= BarcodeType.DATA_MATRIX;
+                    this.barcodeSettings.TargetType |= BarcodeType.DataMatrix;
                 }
                 else
                 {
-                    this.barcodeSettings.TargetType = this.barcodeSettings.TargetType & ~BarcodeType.DATA_MATRIX;
+                    this.barcodeSettings.TargetType = this.barcodeSettings.TargetType & ~BarcodeType.DataMatrix;
                 }
 
                 this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(this.DataMatrixEnabled)));

@@ -36,7 +36,7 @@ namespace DocumentCapture
 
             // The level list has no None entry, so a None level is raised to Low. This writes into
             // the caller's object.
-            if (this.settings.DetectionLevel == BlankPageDetectionLevel.None)
+            if (this.settings.DetectionLevel == BlankPageDetectionLevel.Off)
             {
                 this.settings.DetectionLevel = BlankPageDetectionLevel.Low;
             }
@@ -50,7 +50,7 @@ namespace DocumentCapture
             var levels = new List<EnumInfo>()
             {
                 new EnumInfo((int)BlankPageDetectionLevel.Low, Properties.Resources.String_BlankPage_Low),
-                new EnumInfo((int)BlankPageDetectionLevel.Medium, Properties.Resources.String_BlankPage_Medium),
+                new EnumInfo((int)BlankPageDetectionLevel.Middle, Properties.Resources.String_BlankPage_Medium),
                 new EnumInfo((int)BlankPageDetectionLevel.High, Properties.Resources.String_BlankPage_High),
             };
             this.AvailableDetectionLevels = new ReadOnlyCollection<EnumInfo>(levels);

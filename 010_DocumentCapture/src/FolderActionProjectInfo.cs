@@ -17,7 +17,7 @@ namespace DocumentCapture
         {
             // The mask is set only by this constructor; the copy constructor takes whatever
             // base(pi) copies.
-            this.ProjectTypeMask = (int)ProjectTypeEnum.MonitorFolder;
+            this.ProjectTypeMask = (int)ProjectType.ActionOnly;
         }
 
         /// <summary>
@@ -92,7 +92,7 @@ namespace DocumentCapture
                 Name = Properties.Resources.Label_TakeNoAction,
                 Id = 0,  //vb6の時と同じ
                 Uid = Guid.Empty,  //vb6の時と同じ
-                ProjectTypeMask = (int)ProjectTypeEnum.NoAction
+                ProjectTypeMask = (int)ProjectType.ScanOnly
             };
         }
     }
