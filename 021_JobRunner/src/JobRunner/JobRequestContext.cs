@@ -267,15 +267,15 @@ namespace JobRunner
         }
 
         /// <summary>
-        /// Prompts only when the mode is Undefined. Closing the dialog, or having no application
-        /// dispatcher, gives Cancel, so nothing is saved by default.
+        /// Prompts only when the mode is ShowConfirmDialog. Closing the dialog, or having no
+        /// application dispatcher, gives DontSave, so nothing is saved by default.
         /// </summary>
         private FileNameCreationMode DoFileNamePrompt(FileNameCreationMode defaultFileNameCreationMode)
         {
             var fileNameCreationMode = defaultFileNameCreationMode;
-            if (fileNameCreationMode == FileNameCreationMode.Undefined)
+            if (fileNameCreationMode == FileNameCreationMode.ShowConfirmDialog)
             {
-                fileNameCreationMode = FileNameCreationMode.Cancel;
+                fileNameCreationMode = FileNameCreationMode.DontSave;
         
                 System.Windows.Application.Current?.Dispatcher?.Invoke(
                     new Action(() =>
@@ -287,7 +287,7 @@ namespace JobRunner
                         {
                             if (win.AddCounter == true)
                             {
-                                fileNameCreationMode = FileNameCreationMode.AutoNumbering;
+                                fileNameCreationMode = FileNameCreationMode.Counter;
                             }
                             else if (win.OverwriteFile == true)
                             {
@@ -295,7 +295,7 @@ namespace JobRunner
                             }
                             else if (win.CancelSaving == true)
                             {
-                                fileNameCreationMode = FileNameCreationMode.Cancel;
+                                fileNameCreationMode = FileNameCreationMode.DontSave;
                             }
                         }
                     }));    
