@@ -163,6 +163,15 @@ namespace DocumentCaptureCore
     /// スキャン完了画面表示後セッション終了したい時の要求
     /// </summary>
     EndScan,
+    OneSidePush,
+    FileUpload,
+    SetSuccessOperationCount,
+    SetFailureOperationCount,
+    SetOperationTimeOutExecute,
+    Start,
+    Wait,
+    Preview,
+    History,
   }
 
   /// <summary>
