@@ -1775,6 +1775,83 @@ namespace DocumentCapture.Properties
         }
 
         /// <summary>
+        ///   Looks up a localized string similar to OK.
+        /// </summary>
+        internal static string String_OK
+        {
+            get
+            {
+                return ResourceManager.GetString("String_OK", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Close.
+        /// </summary>
+        internal static string String_Close
+        {
+            get
+            {
+                return ResourceManager.GetString("String_Close", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Adjust angle.
+        /// </summary>
+        internal static string String_AdjustAngle_Title
+        {
+            get
+            {
+                return ResourceManager.GetString("String_AdjustAngle_Title", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to View layout.
+        /// </summary>
+        internal static string String_ViewLayout_Title
+        {
+            get
+            {
+                return ResourceManager.GetString("String_ViewLayout_Title", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Rows.
+        /// </summary>
+        internal static string String_ViewLayout_Rows
+        {
+            get
+            {
+                return ResourceManager.GetString("String_ViewLayout_Rows", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Columns.
+        /// </summary>
+        internal static string String_ViewLayout_Columns
+        {
+            get
+            {
+                return ResourceManager.GetString("String_ViewLayout_Columns", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Detected area.
+        /// </summary>
+        internal static string String_ZoomPreview_Title
+        {
+            get
+            {
+                return ResourceManager.GetString("String_ZoomPreview_Title", resourceCulture);
+            }
+        }
+
+        /// <summary>
         ///   Looks up a localized string similar to Cancel.
         /// </summary>
         internal static string String_Button_Cancel
