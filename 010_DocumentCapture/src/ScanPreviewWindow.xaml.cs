@@ -70,7 +70,7 @@ namespace DocumentCapture
         private const int PixelHeight = 4093;
         private const int MagnifierWindowOffset = 16;
 
-        private class VirtualFileSystem : IFileSystem
+        internal class VirtualFileSystem : IFileSystem
         {
             DcpImageStorageDirectory _directory;
             public VirtualFileSystem(DcpImageStorageDirectory directory)
@@ -256,7 +256,7 @@ namespace DocumentCapture
             FileNameCreationMode ret = defaultFileNameCreationMode;
             if (defaultFileNameCreationMode == FileNameCreationMode.None)
             {
-                ret = FileNameCreationMode.Cancel;
+                ret = FileNameCreationMode.DontSave;
 
                 WaitDispatcher();
                 Application.Current?.Dispatcher?.Invoke(() =>
@@ -266,7 +266,7 @@ namespace DocumentCapture
                     {
                         if (dialog.AddCounter)
                         {
-                            ret = FileNameCreationMode.AddNumberSuffix;
+                            ret = FileNameCreationMode.Counter;
                         }
                         else if (dialog.OverwriteFile)
                         {
@@ -274,7 +274,7 @@ namespace DocumentCapture
                         }
                         else if (dialog.CancelSaving)
                         {
-                            ret = FileNameCreationMode.Cancel;
+                            ret = FileNameCreationMode.DontSave;
                         }
                     }
                 });
@@ -533,6 +533,7 @@ namespace DocumentCapture
 
         private void UpdateJob(JobContext jobContext)
         {
+            this.jobContext = jobContext;
             viewModel.JobContext = jobContext;
             viewModel.ScanCommand = new ScanCommand(jobContext.Device, this);
         }
@@ -1562,7 +1563,7 @@ namespace DocumentCapture
             SaveSetting setting = new SaveSetting()
             {
                 Format = SaveFormat.PDF,
-                TargetFolderIndex = TargetFolderIndex.SpecifiedFolder,
+                TargetFolderIndex = TargetFolderIndex.Custom,
                 TargetFolder = @"C:\temp"
             };
 
