@@ -2072,6 +2072,15 @@ namespace DocumentCapture
             return returnResult;
         }
 
+        /// <summary>
+        /// Asks before the selected pages are deleted.
+        /// </summary>
+        public MessageBoxResult ConfirmBeforeChanges()
+        {
+            return ShowMessageBox(Properties.Resources.Message_DeleteCaution.Replace("\\n", Environment.NewLine),
+                MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No, ProjectUtility.GetMessageBoxOptions());
+        }
+
         private void CancelButton_Click(object sender, RoutedEventArgs e)
         {
             if (isShownAsDialog)

@@ -1,0 +1,25 @@
+using System.Windows;
+
+namespace DocumentCapture.Utility
+{
+    /// <summary>
+    /// Brings a window that opens behind others (a job started from the scanner's button, or
+    /// from the tray) to the front and gives it the focus.
+    /// </summary>
+    internal static class WindowActivate
+    {
+        public static void Activate(Window window)
+        {
+            if (window.WindowState == WindowState.Minimized)
+            {
+                window.WindowState = WindowState.Normal;
+            }
+            window.Activate();
+            // Toggling Topmost raises the window above the others even when the system refuses
+            // to hand it the foreground.
+            window.Topmost = true;
+            window.Topmost = false;
+            window.Focus();
+        }
+    }
+}
