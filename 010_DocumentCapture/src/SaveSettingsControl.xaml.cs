@@ -303,7 +303,7 @@ namespace DocumentCapture
                 {
                     System.Windows.MessageBox.Show(Properties.Resources.Message_OCRComp_NotInstalled,
                         Properties.Resources.String_AppName, MessageBoxButton.OK);
-                    ViewModel.SelectedFormat = EnumInfoEx.Find(ViewModel.AvailableSaveFormats, (int)SaveFormat.Pdf);
+                    ViewModel.SelectedFormat = EnumInfoEx.Find(ViewModel.AvailableSaveFormats, (int)SaveFormat.PDF);
                 }
             }
         }
@@ -365,9 +365,9 @@ namespace DocumentCapture
 
         internal static bool IsOfficeFormatSelected(SaveSetting setting)
         {
-            return (setting.Format == SaveFormat.DocOffice ||
-                    setting.Format == SaveFormat.XdwOffice ||
-                    setting.Format == SaveFormat.XlsOffice);
+            return (setting.Format == SaveFormat.DOCX ||
+                    setting.Format == SaveFormat.PPTX ||
+                    setting.Format == SaveFormat.XLSX);
         }
 
         private static string DownloadAddon()
