@@ -1,0 +1,300 @@
+using Mivolix.Action;
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using System.Windows;
+
+namespace DocumentCapture
+{
+    /// <summary>
+    /// The send step of a job (DestinationSettingsControl): the destination type (an action
+    /// plug-in of the device's action store), its stored setting and the plug-in's own setting
+    /// control, whose action is saved into the store and named in the job.
+    /// </summary>
+    public class DestinationSettingsControlViewModel : INotifyPropertyChanged
+    {
+        /// <summary>
+        /// The device's action store the settings are read from and saved into.
+        /// </summary>
+        public ActionStore actionStore;
+
+        /// <summary>
+        /// The device model, for the formats its destinations accept.
+        /// </summary>
+        public int modelId;
+
+        private Guid actionTypeId;
+        private Guid actionId;
+        private bool isEditMode;
+        private IActionSettingUI2 settingUI2;
+        private IActionSettingUI3 settingUI3;
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        /// <summary>
+        /// Raised when the setting control must be built again (another type or setting); the
+        /// control builds it and lets a failure through.
+        /// </summary>
+        public event Action CreateControlWithoutCatch;
+
+        public DestinationSettingsControlViewModel(ActionStore actionStore)
+        {
+            this.actionStore = actionStore;
+        }
+
+        public bool DeleteLocalFile { get; set; }
+
+        /// <summary>
+        /// Hides the choice to delete the saved files after sending.
+        /// </summary>
+        public bool DisableAutoDelete { get; set; }
+
+        public Guid ActionTypeId
+        {
+            get { return this.actionTypeId; }
+            set
+            {
+                this.actionTypeId = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(DestinationTypeName)));
+            }
+        }
+
+        public Guid ActionId
+        {
+            get { return this.actionId; }
+            set
+            {
+                this.actionId = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(DestinationSettingName)));
+            }
+        }
+
+        /// <summary>
+        /// Set by the edit menu: the stored setting is changed in place rather than copied.
+        /// </summary>
+        public bool IsEditMode
+        {
+            get { return this.isEditMode; }
+            set
+            {
+                this.isEditMode = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsEditMode)));
+            }
+        }
+
+        public ActionManager CurrentActionManager
+        {
+            get { return this.actionStore?.GetActionManager(this.actionTypeId); }
+        }
+
+        /// <summary>
+        /// The destination types of the store, in their order.
+        /// </summary>
+        public IEnumerable<ActionManager> ActionManagers
+        {
+            get { return (this.actionStore?.Item ?? new ActionManager[0]).Where(am => am.Enabled).OrderBy(am => am.OrderHint); }
+        }
+
+        /// <summary>
+        /// The stored settings of the chosen type.
+        /// </summary>
+        public IEnumerable<ActionProject> ActionSettings
+        {
+            get { return CurrentActionManager?.Actions ?? new List<ActionProject>(); }
+        }
+
+        public string DestinationTypeName
+        {
+            get { return CurrentActionManager?.Name ?? string.Empty; }
+        }
+
+        public string DestinationSettingName
+        {
+            get { return CreateCurrentAction()?.Name ?? string.Empty; }
+        }
+
+        public bool HasSettingUI3
+        {
+            get { return CurrentActionManager?.HasUIExtension3 ?? false; }
+        }
+
+        /// <summary>
+        /// Chooses a destination type and its first stored setting (none for Guid.Empty), then
+        /// has the setting control built again.
+        /// </summary>
+        public void SelectActionType(Guid typeId)
+        {
+            this.ActionTypeId = typeId;
+            this.ActionId = ActionSettings.FirstOrDefault()?.Uid ?? Guid.Empty;
+            CreateControlWithoutCatch?.Invoke();
+        }
+
+        /// <summary>
+        /// The plug-in's WPF setting control, showing the current setting.
+        /// </summary>
+        public System.Windows.Controls.UserControl CreateControl()
+        {
+            DisposeSettingUI();
+            this.settingUI3 = CurrentActionManager?.CreateSettingControl3();
+            if (this.settingUI3 == null)
+            {
+                return null;
+            }
+            this.settingUI3.Action = CreateCurrentAction();
+            this.settingUI3.SettingValueChanged += SettingValueChanged;
+            return this.settingUI3.CreateControl();
+        }
+
+        /// <summary>
+        /// The plug-in's WinForms setting control (hosted through WindowsFormsHost), showing the
+        /// current setting.
+        /// </summary>
+        public System.Windows.Forms.Control CreateWinFormUI()
+        {
+            DisposeSettingUI();
+            this.settingUI2 = CurrentActionManager?.CreateSettingControl();
+            if (this.settingUI2 == null)
+            {
+                return null;
+            }
+            this.settingUI2.Action = CreateCurrentAction();
+            this.settingUI2.SettingValueChanged += SettingValueChanged;
+            return this.settingUI2.CreateControl();
+        }
+
+        public void UpdateSettingArea()
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(ActionSettings)));
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(DestinationSettingName)));
+        }
+
+        /// <summary>
+        /// Starts a new setting of the chosen type.
+        /// </summary>
+        public void CreateNewSetting()
+        {
+            this.ActionId = Guid.Empty;
+            this.IsEditMode = true;
+            CreateControlWithoutCatch?.Invoke();
+        }
+
+        /// <summary>
+        /// Removes the current setting from the store and shows the next one left.
+        /// </summary>
+        public void DeleteSetting()
+        {
+            var manager = CurrentActionManager;
+            if (manager == null || this.actionId == Guid.Empty)
+            {
+                return;
+            }
+            var remaining = manager.Actions.Where(a => a.Uid != this.actionId)
+                .Select(a => this.actionStore.CreateAction(manager.TypeId, a.Uid))
+                .Where(a => a != null).ToArray();
+            this.actionStore.Update(manager.TypeId, remaining);
+            SelectActionType(manager.TypeId);
+        }
+
+        /// <summary>
+        /// Renames the current setting through NameEditorWindow and saves it under the new name.
+        /// </summary>
+        public void RenameSetting(Window owner)
+        {
+            var manager = CurrentActionManager;
+            var action = CreateCurrentAction();
+            if (manager == null || action == null || this.actionId == Guid.Empty)
+            {
+                return;
+            }
+            var dialog = new NameEditorWindow() { Owner = owner, NameText = action.Name };
+            if (dialog.ShowDialog() == true)
+            {
+                action.Name = dialog.NameText.Trim();
+                SaveAction(manager, action);
+                UpdateSettingArea();
+            }
+        }
+
+        /// <summary>
+        /// Lets the user install connectors; the store then lists the new destination types.
+        /// </summary>
+        public void AddConnector(AddConnectorWindow connectorWindow)
+        {
+            if (connectorWindow.ShowDialog() == true)
+            {
+                this.actionStore?.Load();
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(ActionManagers)));
+            }
+        }
+
+        /// <summary>
+        /// Writes the destination into the job: the setting control's action is saved into the
+        /// store (a new one gets its own id) and the job names its type and id; no destination
+        /// type leaves the job without an action.
+        /// </summary>
+        public void UpdateProject(ActionStore store, ProjectInfo project)
+        {
+            if (store != null)
+            {
+                this.actionStore = store;
+            }
+            project.DeleteFileAfterSent = this.DeleteLocalFile;
+            var manager = CurrentActionManager;
+            if (manager == null)
+            {
+                project.Action = new ActionProject();
+                return;
+            }
+            IAction action = this.settingUI3?.CreateAction() ?? this.settingUI2?.CreateAction() ?? CreateCurrentAction();
+            if (action == null)
+            {
+                project.Action = new ActionProject() { TypeId = manager.TypeId };
+                return;
+            }
+            if (!this.isEditMode && this.actionId == Guid.Empty)
+            {
+                action.Id = Guid.Empty;
+            }
+            SaveAction(manager, action);
+            this.ActionId = action.Id;
+            project.Action = new ActionProject(action) { SettingBaseLocation = this.actionStore.Location };
+        }
+
+        private void SaveAction(ActionManager manager, IAction action)
+        {
+            var actions = manager.Actions.Where(a => a.Uid != action.Id)
+                .Select(a => this.actionStore.CreateAction(manager.TypeId, a.Uid))
+                .Where(a => a != null).ToList();
+            actions.Add(action);
+            this.actionStore.Update(manager.TypeId, actions.ToArray());
+        }
+
+        /// <summary>
+        /// The stored setting in use, or an empty one of the type when there is none.
+        /// </summary>
+        private IAction CreateCurrentAction()
+        {
+            var manager = CurrentActionManager;
+            if (manager == null || this.actionStore == null)
+            {
+                return null;
+            }
+            return this.actionStore.CreateAction(manager.TypeId, this.actionId)
+                ?? this.actionStore.CreateAction(manager.TypeId, Guid.Empty);
+        }
+
+        private void SettingValueChanged(object sender, EventArgs e)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(DestinationSettingName)));
+        }
+
+        private void DisposeSettingUI()
+        {
+            this.settingUI2?.Dispose();
+            this.settingUI2 = null;
+            this.settingUI3?.Dispose();
+            this.settingUI3 = null;
+        }
+    }
+}
