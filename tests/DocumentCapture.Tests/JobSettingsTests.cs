@@ -96,5 +96,54 @@ namespace DocumentCapture.Tests
       Assert.Equal(first.Name, copy.Name);
       Assert.NotEqual(first.Uid, copy.Uid);
     }
+      /// <summary>
+    /// The save step as the job window joins it: format, folder and a blank-page separation
+    /// that makes a folder per document, set through the step's view models, saved with the
+    /// job and read back; reopening the step selects them again.
+    /// </summary>
+    [Fact]
+    public void SaveStep_SettingsReachTheSavedJobAndComeBack()
+    {
+      var dir = Path.Combine(Path.GetTempPath(), "JobSettingsTests-" + Guid.NewGuid().ToString("N"));
+      Directory.CreateDirectory(dir);
+      try
+      {
+        var job = new ProjectInfo { Name = "Invoices" };
+        var save = new SaveSettingsControlViewModel(null) { IsJobSettingsMode = true, JobName = job.Name, SaveSettings = job.ScanProfile.SaveSettings };
+        save.SelectedFormat = EnumInfoEx.Find(save.AvailableSaveFormats, (int)SaveFormat.PDF);
+        save.TargetFolder = Path.Combine(dir, "out");
+        var separation = new JobSeparationSettingsViewModel(
+          new JobSeparationSetting(save.SaveSettings.JobSeparationSettings),
+          save.FolderName,
+          NameItemHelper.GetFolderNameSettings(save.SaveSettings.FileNamingScheme), null)
+        {
+          IsJobSettingsMode = true,
+          SeparatorType = new GuidInfo(BlankPageFilterSetting.GetTypeId(), string.Empty),
+          CreateFolder = true,
+        };
+        save.SaveSettings.JobSeparationSettings = separation.JobSeparationSettings;
+        save.UpdateSeparatorType(separation.SeparatorType);
+        job.ScanProfile.SaveSettings = save.SaveSettings;
+        var file = Path.Combine(dir, "invoices.plg");
+
+        job.Save(file);
+        var loaded = new ProjectInfo(file, false);
+        var reopened = new SaveSettingsControlViewModel(null) { SaveSettings = loaded.ScanProfile.SaveSettings };
+
+        var saved = loaded.ScanProfile.SaveSettings;
+        Assert.Equal(SaveFormat.PDF, saved.Format);
+        Assert.Equal(Path.Combine(dir, "out"), saved.GetSaveFolder());
+        Assert.True(saved.JobSeparationSettings.UseJobSeparation);
+        Assert.Equal(BlankPageFilterSetting.GetTypeId(), saved.JobSeparationSettings.CurrentFilter.TypeId);
+        Assert.Equal(SeparatorAction.CreateFolder, saved.JobSeparationSettings.Action);
+        Assert.Equal((int)SaveFormat.PDF, reopened.SelectedFormat.Value);
+        Assert.Equal(BlankPageFilterSetting.GetTypeId(), reopened.SeparatorType.Value);
+        Assert.Equal(Path.Combine(dir, "out"), reopened.TargetFolder);
+      }
+      finally
+      {
+        Directory.Delete(dir, true);
+      }
+    }
   }
 }
