@@ -9,9 +9,8 @@ namespace DocumentCapture.Tests
 {
   /// <summary>
   /// FtpActionImpl against pyftpdlib (Debian: python3-pyftpdlib) on 127.0.0.1. The action reads the
-  /// program's folder from Assembly.GetEntryAssembly(), which xunit's AppDomain lacks: so each test
-  /// runs in an AppDomain that has first run one of the program's executables (EncryptedJobDeployCmd,
-  /// which does nothing without a RunOnce folder).
+  /// program's folder from Assembly.GetEntryAssembly(): the tests run in the test host's own
+  /// AppDomain (xunit.runner.json), where it is set, as in the program.
   /// </summary>
   public class FtpActionTests : IDisposable
   {
@@ -45,19 +44,10 @@ namespace DocumentCapture.Tests
 
     private void Run(CrossAppDomainDelegate test)
     {
-      AppDomain domain = AppDomain.CreateDomain("ftp", null, AppDomain.CurrentDomain.SetupInformation);
-      try
-      {
-        domain.ExecuteAssembly(Assembly.Load("EncryptedJobDeployCmd").Location);
-        domain.SetData("root", root);
-        domain.SetData("local", local);
-        domain.SetData("port", port);
-        domain.DoCallBack(test);
-      }
-      finally
-      {
-        AppDomain.Unload(domain);
-      }
+      AppDomain.CurrentDomain.SetData("root", root);
+      AppDomain.CurrentDomain.SetData("local", local);
+      AppDomain.CurrentDomain.SetData("port", port);
+      test();
     }
 
     private static string Root { get { return (string)AppDomain.CurrentDomain.GetData("root"); } }
