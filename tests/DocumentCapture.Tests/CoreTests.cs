@@ -9,9 +9,19 @@ using Xunit;
 namespace DocumentCapture.Tests
 {
   /// <summary>
+  /// The core tests change process-wide state (the user's settings folder, the default culture),
+  /// so they run alone.
+  /// </summary>
+  [CollectionDefinition("Core", DisableParallelization = true)]
+  public class CoreCollection
+  {
+  }
+
+  /// <summary>
   /// DocumentCaptureCore's jobs: job files, file naming, app settings, the option INI and the
   /// job-runner IPC channel.
   /// </summary>
+  [Collection("Core")]
   public class CoreTests : IDisposable
   {
     private readonly string dir = Path.Combine(Path.GetTempPath(), "CoreTests_" + Guid.NewGuid().ToString("N"));
@@ -82,6 +92,51 @@ namespace DocumentCapture.Tests
     }
 
     [Fact]
+    public void PDFEncodeManager_MergesTheStreamsIntoOnePdf()
+    {
+      var files = new[] { Path.Combine(dir, "front.pdf"), Path.Combine(dir, "back.pdf") };
+      foreach (var (file, pages) in new[] { (files[0], 2), (files[1], 1) })
+      {
+        using (var doc = new PdfSharp.Pdf.PdfDocument())
+        {
+          for (int i = 0; i < pages; i++)
+          {
+            doc.AddPage();
+          }
+          doc.Save(file);
+        }
+      }
+      var setting = new SaveSetting { Format = SaveFormat.PDF };
+      int lastProgress = 0;
+
+      PDFEncodeManager.Merge(setting, files, Path.Combine(dir, "merged"), (s, e) => lastProgress = e.ProgressPercentage);
+
+      using (var merged = PdfSharp.Pdf.IO.PdfReader.Open(Path.Combine(dir, "merged.pdf"), PdfSharp.Pdf.IO.PdfDocumentOpenMode.Import))
+      {
+        Assert.Equal(3, merged.PageCount);
+      }
+      Assert.Equal(100, lastProgress);
+    }
+
+    [Fact]
+    public void DeviceInfo_ReadFromTheDeviceSectionOfScanModuleIni()
+    {
+      var ini = new IniDocument();
+      ini.CreateFromString("[MIVOLIX DS-100]\r\nModelID=401\r\nIsMivolixScan2=1\r\nEventType=1\r\nEventCount=3\r\nConnectInfo=192.168.0.5\r\nModelDependency=1\r\nMinSupportAppVer=3.1.0\r\n");
+
+      var device = DeviceInfo.Create("MIVOLIX DS-100", ini);
+
+      Assert.Equal("MIVOLIX DS-100", device.DriverInfo.Name);
+      Assert.True(device.DriverInfo.IsMivolixScan2);
+      Assert.Equal(401, device.ModelId);
+      Assert.Equal(ScannerEventType.Job_Registration, device.EventType);
+      Assert.Equal(3, device.EventCount);
+      Assert.False(device.isConnectUSB);
+      Assert.Equal(new Version(3, 1, 0), device.MinimunSupportAppVer);
+      Assert.EndsWith("Model0191", SpecialPath.GetDeviceDirectory(device));
+    }
+
+    [Fact]
     public void AppGlobalSettings_WrittenAndReadBack()
     {
       string oldConfig = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
@@ -92,7 +147,7 @@ namespace DocumentCapture.Tests
         {
           AnalyticsUserID = "user-42",
           ScanPreviewMaximizedWindowWidth = 1280,
-          IsAcceptedGA = 1,
+          ScanPreviewMaximizedWindowHeight = 720,
         };
         AppGlobalSettings.SaveToXmlFile();
         AppGlobalSettings.Instance = new AppGlobalSettings();
@@ -102,7 +157,7 @@ namespace DocumentCapture.Tests
         Assert.True(AppGlobalSettings.IsSettingExists());
         Assert.Equal("user-42", AppGlobalSettings.Instance.AnalyticsUserID);
         Assert.Equal(1280, AppGlobalSettings.Instance.ScanPreviewMaximizedWindowWidth);
-        Assert.Equal(1, AppGlobalSettings.Instance.IsAcceptedGA);
+        Assert.Equal(720, AppGlobalSettings.Instance.ScanPreviewMaximizedWindowHeight);
       }
       finally
       {
