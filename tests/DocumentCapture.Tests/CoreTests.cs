@@ -137,6 +137,25 @@ namespace DocumentCapture.Tests
     }
 
     [Fact]
+    public void LogHelper_WritesTheJobIndexFileFromPageProperties()
+    {
+      var pages = new InnerImageDB(new System.Collections.Generic.List<string> { Path.Combine(dir, "p1.jpg"), Path.Combine(dir, "p2.jpg") }, false);
+      pages.SetImageProperty(0, "JobName", "Invoices");
+      pages.SetImageProperty(0, "User.Barcode.Text", "INV-1");
+      pages.SetImageProperty(1, "JobName", "Invoices");
+      pages.SetImageProperty(1, "User.Barcode.Text", "say \"hi\"");
+      var setting = new LogOutputSetting { CreateLog = true, LogFormat = LogOutputSetting.LogFormatIndex.CSV };
+      setting.AddIndex("JobName", "Job name", "Job");
+      setting.AddIndex("User.Barcode.Text", "Barcode", "Code");
+
+      LogHelper.OutputIndexInfoPerJob(setting, dir, pages);
+
+      string[] index = Directory.GetFiles(dir, "*.csv");
+      Assert.Single(index);
+      Assert.Equal(new[] { "\"Job\",\"Code\"", "\"Invoices\",\"INV-1\"", "\"Invoices\",\"say \"\"hi\"\"\"" }, File.ReadAllLines(index[0]));
+    }
+
+    [Fact]
     public void AppGlobalSettings_WrittenAndReadBack()
     {
       string oldConfig = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
