@@ -189,14 +189,6 @@ namespace DocumentCapture
         }
         public int DefaultProjectId { get; set; }
 
-        /// <summary>
-        /// The button number of a job event, e.g. 3 for event 203.
-        /// </summary>
-        public int GetButtonIndex()
-        {
-            return Id - 200;
-        }
-
         #endregion
     }
 }

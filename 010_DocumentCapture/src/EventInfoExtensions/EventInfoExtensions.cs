@@ -6,7 +6,7 @@ namespace DocumentCapture.EventInfoExtensions
         /// Ids from 200 upward are long presses and map 200→0, 201→1. Lower ids are short presses
         /// and map 100→1, 101→2, so the two ranges use different bases.
         /// </summary>
-        internal static int GetButtonIndex(this Mivolix.DocumentCaptureCore.EventInfo eventInfo)
+        internal static int GetButtonIndex(this DocumentCapture.EventInfo eventInfo)
         {
             if (eventInfo.Id >= 200)
             {
