@@ -73,7 +73,7 @@ namespace JobRunner
                     progress.ProgressTitle = jobContext.Project.Name;
                     if (!Utility.CheckJobLicenseStatus(jobContext.Device, jobContext.Project))
                     {
-                        message = Properties.Resources.Message_BatchFail;
+                        message = JobRunner.Properties.Resources.Message_BatchFail;
                     }
                     else
                     {
@@ -82,20 +82,20 @@ namespace JobRunner
                             case ProjectResultCode.Success:
                                 break;
                             case ProjectResultCode.ErrorNoDocument:
-                                message = Properties.Resources.Message_NoDocument;
+                                message = JobRunner.Properties.Resources.Message_NoDocument;
                                 break;
                             case ProjectResultCode.ErrorIgnoreConfirmation:
-                                message = Properties.Resources.Message_Error_ConfirmationIgnore;
+                                message = JobRunner.Properties.Resources.Message_Error_ConfirmationIgnore;
                                 break;
                             default:
-                                message = Properties.Resources.Message_BatchFail;
+                                message = JobRunner.Properties.Resources.Message_BatchFail;
                                 break;
                         }
                     }
                 }
                 catch (Exception)
                 {
-                    message = Properties.Resources.Message_UnknownError;
+                    message = JobRunner.Properties.Resources.Message_UnknownError;
                 }
 
                 if (message != null && !jobContext.IsSilentProgress)
