@@ -53,9 +53,10 @@ namespace StandInScanner
 
         /// <summary>
         /// Copies every page image of the Pages folder, in name order, into outDir under new names,
-        /// and returns the copies. A preview takes only the first sheet.
+        /// and returns the copies, announcing each to pageDone as it is made. A preview takes only
+        /// the first sheet.
         /// </summary>
-        public List<string> Scan(string outDir, bool preview)
+        public List<string> Scan(string outDir, bool preview, Action<string> pageDone)
         {
             string pagesDir = Path.Combine(baseDir, this["Pages"]);
             var pages = Directory.Exists(pagesDir) ? Directory.GetFiles(pagesDir).OrderBy(f => f, StringComparer.Ordinal).ToList() : new List<string>();
@@ -70,6 +71,7 @@ namespace StandInScanner
                 string copy = Path.Combine(outDir, "scan" + stamp + "_" + (copies.Count + 1).ToString(CultureInfo.InvariantCulture) + Path.GetExtension(page));
                 File.Copy(page, copy, true);
                 copies.Add(copy);
+                pageDone(copy);
             }
             return copies;
         }
@@ -81,6 +83,10 @@ namespace StandInScanner
         /// </summary>
         public static Stream OpenPipe(string handle)
         {
+            if (string.IsNullOrEmpty(handle))
+            {
+                return Stream.Null;
+            }
             try
             {
                 return new AnonymousPipeClientStream(PipeDirection.Out, handle);
@@ -91,6 +97,15 @@ namespace StandInScanner
                 string parent = stat.Substring(stat.LastIndexOf(')') + 2).Split(' ')[1];
                 return new FileStream("/proc/" + parent + "/fd/" + handle, FileMode.Open, FileAccess.Write);
             }
+        }
+
+        /// <summary>Writes one message as a 1024-byte frame, zero-padded.</summary>
+        public static void WriteFrame(Stream pipe, byte[] text)
+        {
+            byte[] message = new byte[1024];
+            Buffer.BlockCopy(text, 0, message, 0, Math.Min(text.Length, message.Length));
+            pipe.Write(message, 0, message.Length);
+            pipe.Flush();
         }
 
         /// <summary>A driver value "type:value" as the runner's JSON: {"int":300}, {"array":[1,2]}.</summary>

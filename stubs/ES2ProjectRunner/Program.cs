@@ -61,7 +61,7 @@ namespace ES2ProjectRunner
 
             // Every other command is for one device, named by /ds or by /modelId.
             bool online = opts.ContainsKey("/modelId") ? device.HasModelId(Opt("/modelId")) : device.IsNamed(Opt("/ds"));
-            if (!online)
+            if (!online && command != "/s" && command != "/su")
             {
                 return DeviceNotOnline;
             }
@@ -86,7 +86,7 @@ namespace ES2ProjectRunner
                     return Success;
                 case "/s":
                 case "/su":
-                    return Scan(device, Opt("/out"), Opt("/duplex") == "1", Opt("/serverPipe"));
+                    return Scan(online ? device : null, Opt("/out"), Opt("/duplex") == "1", Opt("/serverPipe"));
                 default:
                     return Failure;
             }
@@ -138,12 +138,18 @@ namespace ES2ProjectRunner
         /// <summary>
         /// Hands back the device's pages beside the result file: [file] count, 1..n = path;
         /// [prop] n.ActualPageIndex (the sheet), n.IsBackside (duplex: every second page);
-        /// [ScanResult] ReturnCode. No pages in the feeder is a failure.
+        /// [ScanResult] ReturnCode. No pages in the feeder is a failure; no device (null), not online.
         /// </summary>
         private static int Scan(Device device, string resultFile, bool duplex, string pipeHandle)
         {
-            var pages = device.Scan(Path.GetDirectoryName(Path.GetFullPath(resultFile)), false);
-            int code = pages.Count == 0 ? Failure : Success;
+            // progress: one UTF-16 message of 1024 bytes per page as it is handed back
+            var pages = new List<string>();
+            using (var pipe = Device.OpenPipe(pipeHandle))
+            {
+                pages = device?.Scan(Path.GetDirectoryName(Path.GetFullPath(resultFile)), false,
+                    page => Device.WriteFrame(pipe, Encoding.Unicode.GetBytes("{\"filename\":" + Device.JsonString(page) + "}"))) ?? pages;
+            }
+            int code = device == null ? DeviceNotOnline : pages.Count == 0 ? Failure : Success;
             var files = new List<KeyValuePair<string, string>> { Pair("count", pages.Count) };
             var props = new List<KeyValuePair<string, string>>();
             for (int i = 0; i < pages.Count; i++)
@@ -159,20 +165,6 @@ namespace ES2ProjectRunner
                 new KeyValuePair<string, List<KeyValuePair<string, string>>>("prop", props),
                 new KeyValuePair<string, List<KeyValuePair<string, string>>>("ScanResult", new List<KeyValuePair<string, string>> { Pair("ReturnCode", code) }),
             });
-            if (!string.IsNullOrEmpty(pipeHandle))
-            {
-                // progress: one UTF-16 message of 1024 bytes per page handed back
-                using (var pipe = Device.OpenPipe(pipeHandle))
-                {
-                    foreach (string page in pages)
-                    {
-                        byte[] message = new byte[1024];
-                        byte[] text = Encoding.Unicode.GetBytes("{\"filename\":" + Device.JsonString(page) + "}");
-                        Buffer.BlockCopy(text, 0, message, 0, Math.Min(text.Length, message.Length));
-                        pipe.Write(message, 0, message.Length);
-                    }
-                }
-            }
             return code;
         }
 

@@ -37,7 +37,13 @@ namespace ProjectRunner
             int code = DeviceNotOnlineCode;
             if (device.IsNamed(deviceName))
             {
-                pages = device.Scan(Path.GetDirectoryName(Path.GetFullPath(resultFile)), preview);
+                // Each page is announced as it is handed back, in the 1024-byte UTF-8 JSON frames
+                // DeviceRunner ends with {"filename":"::EndOfData"}.
+                using (var pipe = Device.OpenPipe(pipeHandle))
+                {
+                    pages = device.Scan(Path.GetDirectoryName(Path.GetFullPath(resultFile)), preview,
+                        page => Device.WriteFrame(pipe, Encoding.UTF8.GetBytes("{\"filename\":" + Device.JsonString(page) + "}")));
+                }
                 code = pages.Count == 0 ? FailureCode : NoErrorCode;
             }
 
@@ -60,21 +66,6 @@ namespace ProjectRunner
                 new KeyValuePair<string, List<KeyValuePair<string, string>>>("ScanResult", new List<KeyValuePair<string, string>> { Pair("ReturnCode", code) }),
             });
 
-            if (!string.IsNullOrEmpty(pipeHandle))
-            {
-                // Each page is announced as it is handed back, in the 1024-byte UTF-8 JSON frames
-                // DeviceRunner ends with {"filename":"::EndOfData"}.
-                using (var pipe = Device.OpenPipe(pipeHandle))
-                {
-                    foreach (string page in pages)
-                    {
-                        byte[] message = new byte[1024];
-                        byte[] text = Encoding.UTF8.GetBytes("{\"filename\":" + Device.JsonString(page) + "}");
-                        Buffer.BlockCopy(text, 0, message, 0, Math.Min(text.Length, message.Length));
-                        pipe.Write(message, 0, message.Length);
-                    }
-                }
-            }
             return code;
         }
 

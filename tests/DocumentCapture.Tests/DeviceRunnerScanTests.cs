@@ -13,27 +13,31 @@ namespace DocumentCapture.Tests
   /// turns the result file into a ScanImageResult of renamed page files. DoScan itself also
   /// reaches WPF (Application, Dispatcher), which Mono cannot load, so its steps run one by one.
   /// </summary>
+  [Collection(ScanningTests.ScannerCollection)]
   public class DeviceRunnerScanTests
   {
-    private static ScanImageResult ScanWithProjectRunner(ScanContext context)
+    /// <summary>What DoScan does between building the command line and reading the result file.</summary>
+    private static ScanImageResult ScanWith(ScanContext context, bool useES2ProjectRunner)
     {
       const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Static;
       string resultFile = Path.GetTempFileName();
-      string args = (string)typeof(DeviceRunner).GetMethod("MakeScanCommandToProjectRunner", Private).Invoke(null, new object[] { context, resultFile, null });
-      string runner = (string)typeof(DeviceRunner).GetProperty("ProjectRunnerPath", Private).GetValue(null);
+      string args = useES2ProjectRunner
+        ? (string)typeof(DeviceRunner).GetMethod("MakeScanCommandToES2ProjectRunner", Private).Invoke(null, new object[] { context, resultFile })
+        : (string)typeof(DeviceRunner).GetMethod("MakeScanCommandToProjectRunner", Private).Invoke(null, new object[] { context, resultFile, null });
+      string runner = (string)typeof(DeviceRunner).GetProperty(useES2ProjectRunner ? "ES2ProjectRunnerPath" : "ProjectRunnerPath", Private).GetValue(null);
       using (var process = Process.Start(new ProcessStartInfo(runner, args) { UseShellExecute = false }))
       {
         process.WaitForExit();
       }
-      var result = (ScanImageResult)typeof(DeviceRunner).GetMethod("CreateResult", Private).Invoke(null, new object[] { resultFile, false, false });
+      var result = (ScanImageResult)typeof(DeviceRunner).GetMethod("CreateResult", Private).Invoke(null, new object[] { resultFile, false, useES2ProjectRunner });
       File.Delete(resultFile);
       return result;
     }
 
     [Fact]
-    public void Scan_GivesTheDevicesPagesAsNumberedFilesWithTheirSheetIndex()
+    public void ProjectRunnerScan_GivesTheDevicesPagesAsNumberedFilesWithTheirSheetIndex()
     {
-      var result = ScanWithProjectRunner(new ScanContext(IntPtr.Zero, ScanningTests.ScannerName, "job.scp", "USB") { IsSilent = true });
+      var result = ScanWith(new ScanContext(IntPtr.Zero, ScanningTests.ScannerName, "job.scp", "USB") { IsSilent = true }, false);
       try
       {
         Assert.Equal(ScanResult.Success, result.Code);
@@ -50,11 +54,28 @@ namespace DocumentCapture.Tests
     }
 
     [Fact]
-    public void Scan_ScannerNotConnected_MapsTheRunnersCodeToDeviceNotOnline()
+    public void ProjectRunnerScan_ScannerNotConnected_MapsTheRunnersCodeToDeviceNotOnline()
     {
-      var result = ScanWithProjectRunner(new ScanContext(IntPtr.Zero, "FM-Scanner 2000", "job.scp", "USB") { IsSilent = true });
+      var result = ScanWith(new ScanContext(IntPtr.Zero, "FM-Scanner 2000", "job.scp", "USB") { IsSilent = true }, false);
       Assert.Equal(ScanResult.DeviceNotOnline, result.Code);
       Assert.Equal(0, result.ImageCount);
+    }
+
+    [Fact]
+    public void ES2ProjectRunnerScan_FoundThroughTheRegistry_GivesTheDevicesPages()
+    {
+      Assert.True(Directory.Exists(ScanningTests.ProgramDir)); // the runner is installed
+      var result = ScanWith(new ScanContext(IntPtr.Zero, ScanningTests.ScannerName, "job.ssf", "USB") { IsSilent = true, IsExistsSsfFile = true }, true);
+      try
+      {
+        Assert.Equal(ScanResult.Success, result.Code);
+        Assert.Equal(2, result.ImageCount);
+        Assert.All(result.Files, file => Assert.True(File.Exists(file)));
+      }
+      finally
+      {
+        foreach (string file in result.Files) File.Delete(file);
+      }
     }
   }
 }

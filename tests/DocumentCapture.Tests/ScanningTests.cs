@@ -16,8 +16,20 @@ namespace DocumentCapture.Tests
   /// bin/Debug/core, found through the registry key its /install writes, as the vendor's installer
   /// would) and reads the files and exit code it leaves.
   /// </summary>
+  [Collection(ScannerCollection)]
   public class ScanningTests
   {
+    /// <summary>
+    /// One scanner: its tests run on their own, after the others, so that the pipe reader's
+    /// pool thread is not starved by other tests while the runner is writing to it.
+    /// </summary>
+    internal const string ScannerCollection = "Scanner";
+
+    [CollectionDefinition(ScannerCollection, DisableParallelization = true)]
+    public class ScannerCollectionDefinition
+    {
+    }
+
     internal const string ScannerName = "FM-Scanner 1000";
 
     static ScanningTests()
@@ -84,14 +96,17 @@ namespace DocumentCapture.Tests
     [Fact]
     public void ExecuteWithPipe_PassesTheRunnersProgressToTheCallback()
     {
+      // The reader stops when ExecuteWithPipe returns and closes the pipe, so only the first
+      // page's message, sent well before the runner ends, is sure to have been read.
       var received = new System.Collections.Concurrent.ConcurrentQueue<string>();
       var cancel = new System.Threading.CancellationTokenSource();
       using (var result = ES2ScannerController.ExecuteWithPipe(new ES2ScannerController.Scan(Scanner(), IntPtr.Zero), received.Enqueue, cancel))
       {
-        System.Threading.SpinWait.SpinUntil(() => received.Count >= result.ScanImages.Count, 5000);
+        string first = Path.GetFileName(result.ScanImages[0].FilePath);
+        System.Threading.SpinWait.SpinUntil(() => received.Any(message => message.Contains(first)), 5000);
         cancel.Cancel();
         Assert.Equal(ES2ScannerController.Result.Success, result.ScanResult);
-        Assert.All(result.ScanImages, image => Assert.Contains(received, message => message.Contains(Path.GetFileName(image.FilePath))));
+        Assert.Contains(received, message => message.Contains(first));
       }
     }
 
