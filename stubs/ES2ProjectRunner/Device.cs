@@ -138,10 +138,10 @@ namespace StandInScanner
             return sb.Append('"').ToString();
         }
 
-        /// <summary>The kept scan profile as a JSON object of its values.</summary>
+        /// <summary>The kept scan profile as a JSON object of its values: {"ESDocResolution":{"int":300},…}.</summary>
         public string ProfileJson()
         {
-            return "{" + string.Join(",", Section("Profile").Select(p => JsonString(p.Key) + ":" + p.Value)) + "}";
+            return "{" + string.Join(",", Section("Profile").Select(p => JsonString(p.Key) + ":" + JsonValue(p.Value))) + "}";
         }
 
         public static Dictionary<string, Dictionary<string, string>> ReadIni(string path)

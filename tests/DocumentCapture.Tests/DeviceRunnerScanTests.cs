@@ -78,4 +78,38 @@ namespace DocumentCapture.Tests
       }
     }
   }
+
+  /// <summary>
+  /// A job whose scan settings lack the deskew, double-feed and text-enhancement choices takes
+  /// them from the scanner's profile, which ScanSetting asks the runner for (/getConnectInfo and
+  /// /getval with the model id of the job's Model folder).
+  /// </summary>
+  [Collection(ScanningTests.ScannerCollection)]
+  public class ScanSettingTests
+  {
+    [Fact]
+    public void Load_JobWithoutProfile_TakesTheMissingChoicesFromTheScannersProfile()
+    {
+      Assert.True(Directory.Exists(ScanningTests.ProgramDir)); // the runner is installed
+      string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName(), "Model160");
+      Directory.CreateDirectory(dir);
+      string file = Path.Combine(dir, "job.scp");
+      File.WriteAllText(file, "[General]\r\nName=Job\r\n[Advanced]\r\nExtProfilePath=job.ssf\r\n");
+      try
+      {
+        var setting = new ScanSetting(file);
+        Assert.True(setting.CorrectDocumentSkew);
+        Assert.True(setting.DoubleFeedDetection);
+        Assert.True(setting.TextEnhancement);
+        var saved = new IniDocument();
+        saved.Load(file);
+        Assert.Equal(1, saved.GetValueAsInt("Advanced", "CorrectDocumentSkew", 0));
+        Assert.Contains("ESDocContentDeskew", File.ReadAllText(Path.Combine(dir, "job_merge.ssf"), System.Text.Encoding.Unicode));
+      }
+      finally
+      {
+        Directory.Delete(Path.GetDirectoryName(dir), true);
+      }
+    }
+  }
 }
