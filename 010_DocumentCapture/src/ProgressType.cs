@@ -1,17 +1,17 @@
 namespace DocumentCapture
 {
     /// <summary>
-    /// The CALLBACKMESSAGE_* codes the download library reports through its progress callback, in
-    /// the order the stages run.
+    /// The download library's progress stages, by the CALLBACKMESSAGE_* code the native callback
+    /// reports for each.
     /// </summary>
     public enum ProgressType
     {
-        PROCESS_START = 0,
-        DOWNLOAD_START = 1,
-        DOWNLOAD_EXECUTE = 2,
-        DOWNLOAD_END = 3,
-        EXPAND_START = 4,
-        EXPAND_END = 5,
-        PROCESS_END = 6,
+        PROCESS_START = DownloadLibraryController.CALLBACKMESSAGE_ALLSTART,
+        EXPAND_START = DownloadLibraryController.CALLBACKMESSAGE_EXPAND_S,
+        EXPAND_END = DownloadLibraryController.CALLBACKMESSAGE_EXPAND_E,
+        PROCESS_END = DownloadLibraryController.CALLBACKMESSAGE_ALLEND,
+        DOWNLOAD_EXECUTE = DownloadLibraryController.CALLBACKMESSAGE_DOWN_BASE,
+        DOWNLOAD_START = DownloadLibraryController.CALLBACKMESSAGE_DOWNSTART,
+        DOWNLOAD_END = DownloadLibraryController.CALLBACKMESSAGE_DOWNFINISH,
     }
 }
