@@ -1,18 +1,12 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Reflection;
 using Mivolix.Action.Ftp;
 using Xunit;
 
 namespace DocumentCapture.Tests
 {
-  /// <summary>
-  /// FtpActionImpl against pyftpdlib (Debian: python3-pyftpdlib) on 127.0.0.1. The action reads the
-  /// program's folder from Assembly.GetEntryAssembly(), which xunit's AppDomain lacks: so each test
-  /// runs in an AppDomain that has first run one of the program's executables (EncryptedJobDeployCmd,
-  /// which does nothing without a RunOnce folder).
-  /// </summary>
+  /// <summary>FtpActionImpl against pyftpdlib (Debian: python3-pyftpdlib) on 127.0.0.1.</summary>
   public class FtpActionTests : IDisposable
   {
     private readonly string root = ActionTestSupport.NewFolder();
@@ -43,83 +37,47 @@ namespace DocumentCapture.Tests
       server.WaitForExit();
     }
 
-    private void Run(CrossAppDomainDelegate test)
+    private FtpActionImpl CreateAction(string password, bool overwrite)
     {
-      AppDomain domain = AppDomain.CreateDomain("ftp", null, AppDomain.CurrentDomain.SetupInformation);
-      try
-      {
-        domain.ExecuteAssembly(Assembly.Load("EncryptedJobDeployCmd").Location);
-        domain.SetData("root", root);
-        domain.SetData("local", local);
-        domain.SetData("port", port);
-        domain.DoCallBack(test);
-      }
-      finally
-      {
-        AppDomain.Unload(domain);
-      }
-    }
-
-    private static string Root { get { return (string)AppDomain.CurrentDomain.GetData("root"); } }
-
-    private static string Local { get { return (string)AppDomain.CurrentDomain.GetData("local"); } }
-
-    private static FtpActionImpl CreateAction(string password, bool overwrite)
-    {
-      return new FtpActionImpl { DestinationUri = new Uri("ftp://127.0.0.1:" + AppDomain.CurrentDomain.GetData("port") + "/"), UserName = "scan", Password = password, OverwriteFie = overwrite };
+      return new FtpActionImpl { DestinationUri = new Uri("ftp://127.0.0.1:" + port + "/"), UserName = "scan", Password = password, OverwriteFie = overwrite };
     }
 
     [Fact]
     public void DoAction_UploadsTwoFilesIntoTheSubFolderItCreates()
     {
-      Run(DoAction_UploadsTwoFilesIntoTheSubFolderItCreatesBody);
-    }
-
-    private static void DoAction_UploadsTwoFilesIntoTheSubFolderItCreatesBody()
-    {
       var action = CreateAction("secret", false);
-      action.AddFile(new TestFileInfo(ActionTestSupport.WriteFile(Local, "a.txt", "page one"), "TARGET_DIR", "scans/day1"));
-      action.AddFile(new TestFileInfo(ActionTestSupport.WriteFile(Local, "b.txt", "page two"), "TARGET_DIR", "scans/day1"));
+      action.AddFile(new TestFileInfo(ActionTestSupport.WriteFile(local, "a.txt", "page one"), "TARGET_DIR", "scans/day1"));
+      action.AddFile(new TestFileInfo(ActionTestSupport.WriteFile(local, "b.txt", "page two"), "TARGET_DIR", "scans/day1"));
       action.DoAction();
-      Assert.Equal("page one", File.ReadAllText(Path.Combine(Root, "scans", "day1", "a.txt")));
-      Assert.Equal("page two", File.ReadAllText(Path.Combine(Root, "scans", "day1", "b.txt")));
+      Assert.Equal("page one", File.ReadAllText(Path.Combine(root, "scans", "day1", "a.txt")));
+      Assert.Equal("page two", File.ReadAllText(Path.Combine(root, "scans", "day1", "b.txt")));
     }
 
     [Fact]
     public void DoAction_ReplacesAnExistingFileOnlyWhenOverwriteIsSet()
     {
-      Run(DoAction_ReplacesAnExistingFileOnlyWhenOverwriteIsSetBody);
-    }
-
-    private static void DoAction_ReplacesAnExistingFileOnlyWhenOverwriteIsSetBody()
-    {
-      ActionTestSupport.WriteFile(Root, "a.txt", "old");
-      string file = ActionTestSupport.WriteFile(Local, "a.txt", "new");
+      ActionTestSupport.WriteFile(root, "a.txt", "old");
+      string file = ActionTestSupport.WriteFile(local, "a.txt", "new");
       var keep = CreateAction("secret", false);
       keep.AddFile(new TestFileInfo(file));
       Assert.ThrowsAny<Exception>(() => keep.DoAction());
-      Assert.Equal("old", File.ReadAllText(Path.Combine(Root, "a.txt")));
+      Assert.Equal("old", File.ReadAllText(Path.Combine(root, "a.txt")));
 
       var replace = CreateAction("secret", true);
       replace.AddFile(new TestFileInfo(file));
       replace.DoAction();
-      Assert.Equal("new", File.ReadAllText(Path.Combine(Root, "a.txt")));
+      Assert.Equal("new", File.ReadAllText(Path.Combine(root, "a.txt")));
     }
 
     [Fact]
     public void DoAction_FailsWithAWrongPasswordAndSendsNothing()
     {
-      Run(DoAction_FailsWithAWrongPasswordAndSendsNothingBody);
-    }
-
-    private static void DoAction_FailsWithAWrongPasswordAndSendsNothingBody()
-    {
       var action = CreateAction("wrong", true);
-      action.AddFile(new TestFileInfo(ActionTestSupport.WriteFile(Local, "a.txt", "page one")));
+      action.AddFile(new TestFileInfo(ActionTestSupport.WriteFile(local, "a.txt", "page one")));
       // The action's own message is hidden in its string table, so the lookup of it is what
       // surfaces here (see README).
       Assert.ThrowsAny<Exception>(() => action.DoAction());
-      Assert.False(File.Exists(Path.Combine(Root, "a.txt")));
+      Assert.False(File.Exists(Path.Combine(root, "a.txt")));
     }
   }
 }
