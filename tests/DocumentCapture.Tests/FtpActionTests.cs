@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Threading;
 using Mivolix.Action.Ftp;
 using Xunit;
 
@@ -42,6 +43,16 @@ namespace DocumentCapture.Tests
       return new FtpActionImpl { DestinationUri = new Uri("ftp://127.0.0.1:" + port + "/"), UserName = "scan", Password = password, OverwriteFie = overwrite };
     }
 
+    /// <summary>
+    /// The server may still be writing a file when the action returns: waits up to 5 s for the
+    /// expected text and gives what the file then holds.
+    /// </summary>
+    private static string ServerFile(string path, string expected)
+    {
+      for (int i = 0; i < 50 && !(File.Exists(path) && File.ReadAllText(path) == expected); i++) Thread.Sleep(100);
+      return File.Exists(path) ? File.ReadAllText(path) : null;
+    }
+
     [Fact]
     public void DoAction_UploadsTwoFilesIntoTheSubFolderItCreates()
     {
@@ -49,8 +60,8 @@ namespace DocumentCapture.Tests
       action.AddFile(new TestFileInfo(ActionTestSupport.WriteFile(local, "a.txt", "page one"), "TARGET_DIR", "scans/day1"));
       action.AddFile(new TestFileInfo(ActionTestSupport.WriteFile(local, "b.txt", "page two"), "TARGET_DIR", "scans/day1"));
       action.DoAction();
-      Assert.Equal("page one", File.ReadAllText(Path.Combine(root, "scans", "day1", "a.txt")));
-      Assert.Equal("page two", File.ReadAllText(Path.Combine(root, "scans", "day1", "b.txt")));
+      Assert.Equal("page one", ServerFile(Path.Combine(root, "scans", "day1", "a.txt"), "page one"));
+      Assert.Equal("page two", ServerFile(Path.Combine(root, "scans", "day1", "b.txt"), "page two"));
     }
 
     [Fact]
@@ -66,7 +77,7 @@ namespace DocumentCapture.Tests
       var replace = CreateAction("secret", true);
       replace.AddFile(new TestFileInfo(file));
       replace.DoAction();
-      Assert.Equal("new", File.ReadAllText(Path.Combine(root, "a.txt")));
+      Assert.Equal("new", ServerFile(Path.Combine(root, "a.txt"), "new"));
     }
 
     [Fact]
