@@ -7,7 +7,11 @@ using Xunit;
 
 namespace DocumentCapture.Tests
 {
-  /// <summary>FtpActionImpl against pyftpdlib (Debian: python3-pyftpdlib) on 127.0.0.1.</summary>
+  /// <summary>
+  /// FtpActionImpl against pyftpdlib (Debian: python3-pyftpdlib) on 127.0.0.1. The action reads the
+  /// program's folder from Assembly.GetEntryAssembly(): the tests run in the test host's own
+  /// AppDomain (xunit.runner.json), where it is set, as in the program.
+  /// </summary>
   public class FtpActionTests : IDisposable
   {
     private readonly string root = ActionTestSupport.NewFolder();
