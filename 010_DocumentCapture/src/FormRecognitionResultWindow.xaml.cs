@@ -17,7 +17,7 @@ namespace DocumentCapture
 	/// <summary>
 	/// FormRecognizationResultWindow.xaml の相互作用ロジック
 	/// </summary>
-	public partial class FormRecognitionResultWindow : Window, INotifyPropertyChanged, Mivolix.DocumentCaptureCore.IRecognitionResultWindow
+	public partial class FormRecognitionResultWindow : Window, INotifyPropertyChanged, IRecognitionResultWindow
 	{
         //
         // Constructor
@@ -389,7 +389,7 @@ namespace DocumentCapture
 		{
 			// Works on a clone, so each filter is created from a copy and not from the caller's
 			// setting.
-			return (FormFilter)((DocumentCaptureCore.IImageFilterSetting)this.formFilterSettings.Clone()).CreateFilter();
+			return (FormFilter)((IImageFilterSetting)this.formFilterSettings.Clone()).CreateFilter();
 		}
 
         #endregion // Methods
@@ -398,10 +398,10 @@ namespace DocumentCapture
         /// Show the UI for verification.
         /// </summary>
         /// <returns>Verification result.</returns>
-        public ProcessResult ShowConfirmation(DocumentCaptureCore.IImageFilterSetting setting, IImageDatabase database, DcImageFilterType imageFilterType)
+        public ProcessResult ShowConfirmation(IImageFilterSetting setting, IImageDatabase database, DcImageFilterType imageFilterType)
 		{
 			this.formFilterSettings = setting as FormFilterSetting;
-			if(imageFilterType == DcImageFilterType.Folder)
+			if(imageFilterType == DcImageFilterType.FolderDepth0)
 			{
 				// Example key: "Folder.<type id>.Text". Only the prefix differs between folder and
 				// file jobs.
@@ -421,12 +421,12 @@ namespace DocumentCapture
 
 			// Set before the dialog opens. LoadImage does not read it, but ApplyCurrentProperty
 			// does.
-			this.IsSeparator = (imageFilterType == DcImageFilterType.Folder);
+			this.IsSeparator = (imageFilterType == DcImageFilterType.FolderDepth0);
 
 			var dialogResult = this.ShowDialog();
 			if (dialogResult == true)
 			{
-				return ProcessResult.Success;
+				return ProcessResult.OK;
 			}
 			else
 			{

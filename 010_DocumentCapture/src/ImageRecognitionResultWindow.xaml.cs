@@ -58,7 +58,7 @@ namespace DocumentCapture
         /// </summary>
         private bool DetectAll {
             get {
-                if (this.RecognitionMode == RecognitionMode.OBR) {
+                if (this.RecognitionMode == RecognitionMode.Barcode) {
                     return BarcodeSetting.DetectAllArea;
                 } else {
                     return OcrSetting.DetectAllArea;
@@ -254,7 +254,7 @@ namespace DocumentCapture
                 this.database = database;
                 InitializeRecognitionInfo(database);
 
-                ProcessResult result = ProcessResult.DCTWAINLIB_CANCEL;
+                ProcessResult result = ProcessResult.Cancel;
 
                 // Runs the first detection and the modal dialog on the window's dispatcher, then
                 // blocks the caller until the dialog closes. `result` is written inside the
@@ -275,16 +275,16 @@ namespace DocumentCapture
                     this.DataContext = this;
                     if (this.ShowDialog() == true)
                     {
-                        result = ProcessResult.DCTWAINLIB_SUCCESS;
+                        result = ProcessResult.OK;
                     }
                     else
                     {
-                        result = ProcessResult.DCTWAINLIB_CANCEL;
+                        result = ProcessResult.Cancel;
                     }
                 }).Wait();
                 return result;
             }
-            return ProcessResult.DCTWAINLIB_SUCCESS;
+            return ProcessResult.OK;
         }
 
         /// <summary>
@@ -296,7 +296,7 @@ namespace DocumentCapture
             correctedText.Clear();
             bool detectAll;
             DcRectangleF targetArea;
-            if (RecognitionMode == RecognitionMode.OBR) {
+            if (RecognitionMode == RecognitionMode.Barcode) {
                 detectAll = BarcodeSetting.DetectAllArea;
                 targetArea = BarcodeSetting.TargetArea;
             } else {
@@ -341,7 +341,7 @@ namespace DocumentCapture
             try
             {
                 string path = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-                if (RecognitionMode == RecognitionMode.OBR)
+                if (RecognitionMode == RecognitionMode.Barcode)
                 {
                     // 認識フィルターのアセンブリを読み込む
                     Assembly assembly = Assembly.LoadFile(System.IO.Path.Combine(path, "OBRFilter.dll"));
@@ -393,7 +393,7 @@ namespace DocumentCapture
             this.OcrSetting = (filter as OcrFilterSetting).OcrSettings;
             switch (imageFilterType)
             {
-                case DcImageFilterType.FILENAME:
+                case DcImageFilterType.FileName:
                     {
                         // The database key combines the target ("File." or "Folder.") with the
                         // naming item's type id. A type not listed in the switch keeps the
@@ -401,22 +401,22 @@ namespace DocumentCapture
                         ImageDatabaseKey = "File." + OcrCharacterNamingItem.GetTypeId().ToString() + ".Text";
                         break;
                     }
-                case DcImageFilterType.FOLDERPATH:
+                case DcImageFilterType.FolderDepth0:
                     {
                         ImageDatabaseKey = "Folder." + OcrCharacterNamingItem.GetTypeId().ToString() + ".Text";
                         break;
                     }
-                case DcImageFilterType.FOLDERPATH_KEYWORD:
+                case DcImageFilterType.FolderDepth1:
                     {
                         // The keyword key embeds the numeric value of `FOLDERPATH`, written with
                         // the invariant culture, so it does not vary with locale.
-                        ImageDatabaseKey = "Folder." + ((int)DcImageFilterType.FOLDERPATH).ToString(System.Globalization.CultureInfo.InvariantCulture) + "." + OcrCharacterNamingItem.GetTypeId().ToString() + ".Text";
+                        ImageDatabaseKey = "Folder." + ((int)DcImageFilterType.FolderDepth0).ToString(System.Globalization.CultureInfo.InvariantCulture) + "." + OcrCharacterNamingItem.GetTypeId().ToString() + ".Text";
                         break;
                     }
             }
             // Only folder-path targets count as separators. `CorrectText` adjusts separator
             // references only in that case.
-            if (imageFilterType == DcImageFilterType.FOLDERPATH || imageFilterType == DcImageFilterType.FOLDERPATH_KEYWORD)
+            if (imageFilterType == DcImageFilterType.FolderDepth0 || imageFilterType == DcImageFilterType.FolderDepth1)
             {
                 IsSeparator = true;
             }
@@ -456,28 +456,28 @@ namespace DocumentCapture
 
         private void SetBarcodeProperty(DcImageFilterType imageFilterType, IImageFilterSetting filter)
         {
-            RecognitionMode = RecognitionMode.OBR;
+            RecognitionMode = RecognitionMode.Barcode;
 
             this.BarcodeSetting = (filter as BarcodeFilterSetting).BarcodeSettings;
             switch (imageFilterType)
             {
-                case DcImageFilterType.FILENAME:
+                case DcImageFilterType.FileName:
                     {
                         ImageDatabaseKey = "File." + BarcodeCharacterNamingItem.GetTypeId().ToString() + ".Text";
                         break;
                     }
-                case DcImageFilterType.FOLDERPATH:
+                case DcImageFilterType.FolderDepth0:
                     {
                         ImageDatabaseKey = "Folder." + BarcodeCharacterNamingItem.GetTypeId().ToString() + ".Text";
                         break;
                     }
-                case DcImageFilterType.FOLDERPATH_KEYWORD:
+                case DcImageFilterType.FolderDepth1:
                     {
-                        ImageDatabaseKey = "Folder." + ((int)DcImageFilterType.FOLDERPATH).ToString(System.Globalization.CultureInfo.InvariantCulture) + "." + BarcodeCharacterNamingItem.GetTypeId().ToString() + ".Text";
+                        ImageDatabaseKey = "Folder." + ((int)DcImageFilterType.FolderDepth0).ToString(System.Globalization.CultureInfo.InvariantCulture) + "." + BarcodeCharacterNamingItem.GetTypeId().ToString() + ".Text";
                         break;
                     }
             }
-            if (imageFilterType == DcImageFilterType.FOLDERPATH || imageFilterType == DcImageFilterType.FOLDERPATH_KEYWORD)
+            if (imageFilterType == DcImageFilterType.FolderDepth0 || imageFilterType == DcImageFilterType.FolderDepth1)
             {
                 IsSeparator = true;
             }
@@ -601,39 +601,39 @@ namespace DocumentCapture
                 // The per-page target area is passed only when not detecting the whole page.
                 filter.SetFilterProperty("TargetArea", targetArea[pageIndex]);
             }
-            if (RecognitionMode == RecognitionMode.OBR)
+            if (RecognitionMode == RecognitionMode.Barcode)
             {
-                // `Any` alone enables all types. Each single type is enabled only when all bits of
+                // All the types together enable the all-types flag. Each single type is enabled only when all bits of
                 // its flag are set in `TargetType`.
-                filter.SetFilterProperty("AllType_Enabled", (BarcodeTargetType.Any == BarcodeSetting.TargetType));
-                filter.SetFilterProperty("CODABAR_Enabled", BarcodeTargetType.CodaBar == (BarcodeSetting.TargetType & BarcodeTargetType.CodaBar));
-                filter.SetFilterProperty("CODE128_Enabled", BarcodeTargetType.Code128 == (BarcodeSetting.TargetType & BarcodeTargetType.Code128));
-                filter.SetFilterProperty("CODE39_Enabled", BarcodeTargetType.Code39 == (BarcodeSetting.TargetType & BarcodeTargetType.Code39));
-                filter.SetFilterProperty("ITF_Enabled", BarcodeTargetType.Itf == (BarcodeSetting.TargetType & BarcodeTargetType.Itf));
-                filter.SetFilterProperty("PDF417_Enabled", BarcodeTargetType.Pdf417 == (BarcodeSetting.TargetType & BarcodeTargetType.Pdf417));
-                filter.SetFilterProperty("QR_Enabled", BarcodeTargetType.Qr == (BarcodeSetting.TargetType & BarcodeTargetType.Qr));
-                filter.SetFilterProperty("UPC_Enabled", BarcodeTargetType.Upc == (BarcodeSetting.TargetType & BarcodeTargetType.Upc));
-                filter.SetFilterProperty("DataMatrix_Enabled", BarcodeTargetType.DataMatrix == (BarcodeSetting.TargetType & BarcodeTargetType.DataMatrix));
+                filter.SetFilterProperty("AllType_Enabled", ((BarcodeType.CODABAR | BarcodeType.CODE128 | BarcodeType.CODE39 | BarcodeType.UPC | BarcodeType.ITF | BarcodeType.QR | BarcodeType.PDF417) == BarcodeSetting.TargetType));
+                filter.SetFilterProperty("CODABAR_Enabled", BarcodeType.CODABAR == (BarcodeSetting.TargetType & BarcodeType.CODABAR));
+                filter.SetFilterProperty("CODE128_Enabled", BarcodeType.CODE128 == (BarcodeSetting.TargetType & BarcodeType.CODE128));
+                filter.SetFilterProperty("CODE39_Enabled", BarcodeType.CODE39 == (BarcodeSetting.TargetType & BarcodeType.CODE39));
+                filter.SetFilterProperty("ITF_Enabled", BarcodeType.ITF == (BarcodeSetting.TargetType & BarcodeType.ITF));
+                filter.SetFilterProperty("PDF417_Enabled", BarcodeType.PDF417 == (BarcodeSetting.TargetType & BarcodeType.PDF417));
+                filter.SetFilterProperty("QR_Enabled", BarcodeType.QR == (BarcodeSetting.TargetType & BarcodeType.QR));
+                filter.SetFilterProperty("UPC_Enabled", BarcodeType.UPC == (BarcodeSetting.TargetType & BarcodeType.UPC));
+                filter.SetFilterProperty("DataMatrix_Enabled", BarcodeType.DataMatrix == (BarcodeSetting.TargetType & BarcodeType.DataMatrix));
             }
             else
             {
                 if(RecognitionMode == RecognitionMode.OCR)
                 {
-                    // Every font type other than `Ocr` selects OCRB.
-                    if(OcrSetting.FontType == OcrFontType.Ocr)
+                    // Every font type other than OCRA selects OCRB.
+                    if(OcrSetting.FontType == OcrFontType.OCRA)
                     {
-                        filter.SetFilterProperty("OcrMode", (int)Mivolix.DocumentCaptureCore.ImagingDataStructure.OcrMode.OCR);
+                        filter.SetFilterProperty("OcrMode", 0);
                     }
                     else
                     {
-                        filter.SetFilterProperty("OcrMode", (int)Mivolix.DocumentCaptureCore.ImagingDataStructure.OcrMode.OCRB);
+                        filter.SetFilterProperty("OcrMode", 1);
                     }
-                    // `All` alone enables every character class. The others test their flag bits
+                    // All the classes together enable the all-classes flag. The others test their flag bits
                     // as for barcode types.
-                    filter.SetFilterProperty("AllCharacterType_Enabled", (OcrTargetCharacter.All == OcrSetting.TargetCharacter));
-                    filter.SetFilterProperty("NumericCharacter_Enabled", OcrTargetCharacter.Number == (OcrSetting.TargetCharacter & OcrTargetCharacter.Number));
-                    filter.SetFilterProperty("SmallAlphabetType_Enabled", OcrTargetCharacter.Letter == (OcrSetting.TargetCharacter & OcrTargetCharacter.Letter));
-                    filter.SetFilterProperty("CapitalAlphabetCharacter_Enabled", OcrTargetCharacter.LetterUpper == (OcrSetting.TargetCharacter & OcrTargetCharacter.LetterUpper));
+                    filter.SetFilterProperty("AllCharacterType_Enabled", ((OcrTargetCharacter.SmallAlphabet | OcrTargetCharacter.CapitalAlphabet | OcrTargetCharacter.Numeric | OcrTargetCharacter.Symbol) == OcrSetting.TargetCharacter));
+                    filter.SetFilterProperty("NumericCharacter_Enabled", OcrTargetCharacter.Numeric == (OcrSetting.TargetCharacter & OcrTargetCharacter.Numeric));
+                    filter.SetFilterProperty("SmallAlphabetType_Enabled", OcrTargetCharacter.SmallAlphabet == (OcrSetting.TargetCharacter & OcrTargetCharacter.SmallAlphabet));
+                    filter.SetFilterProperty("CapitalAlphabetCharacter_Enabled", OcrTargetCharacter.CapitalAlphabet == (OcrSetting.TargetCharacter & OcrTargetCharacter.CapitalAlphabet));
                     filter.SetFilterProperty("SymbolCharacter_Enabled", OcrTargetCharacter.Symbol == (OcrSetting.TargetCharacter & OcrTargetCharacter.Symbol));
                 }
             }
@@ -645,7 +645,7 @@ namespace DocumentCapture
             if (RecognitionMode == RecognitionMode.OCR)
             {
                 //AI-OCR 使用はオペレータ指定ありのときだけ
-                if (OcrSetting.OcrMode == OcrMode.AI)
+                if (OcrSetting.OcrMode == OcrMode.MultiLang)
                 {
                     // The engine mode is set on the filter only for AI. Otherwise the filter keeps
                     // the mode it already has.
@@ -847,7 +847,7 @@ namespace DocumentCapture
 
         private void helpButton_Click(object sender, RoutedEventArgs e)
         {
-            if (RecognitionMode == RecognitionMode.OBR)
+            if (RecognitionMode == RecognitionMode.Barcode)
             {
                 HelpUtility.ShowHelp(this, HelpTopics.ImageRecognition);
             }

@@ -59,7 +59,7 @@ namespace DocumentCapture
         /// <param name="e">イベントの引数<see cref="RoutedEventArgs"/>.</param>
         private void okButton_Click(object sender, RoutedEventArgs e)
         {
-            this.ProcessResult = ProcessResult.Complete;
+            this.ProcessResult = ProcessResult.No;
             this.DialogResult = true;
         }
 
@@ -70,7 +70,7 @@ namespace DocumentCapture
         /// <param name="e">イベントの引数<see cref="RoutedEventArgs"/>.</param>
         private void discardButton_Click(object sender, RoutedEventArgs e)
         {
-            this.ProcessResult = ProcessResult.Discard;
+            this.ProcessResult = ProcessResult.Abort;
             this.DialogResult = false;
         }
 

@@ -560,19 +560,19 @@ namespace DocumentCapture
             viewModel.ProgressValue = 100;
             viewModel.ShowCancelButton = false;
             viewModel.ProgressText = Properties.Resources.Message_JobComplete;
-            if (result == ProjectResultCode.None)
+            if (result == ProjectResultCode.ErrorNoDocument)
             {
                 viewModel.ShowCloseButton = true;
                 viewModel.ProgressText = Properties.Resources.Message_NoDocument;
                 await ForceCloseAfterSecWindow(30);
             }
-            else if (result == ProjectResultCode.ConfirmationIgnore)
+            else if (result == ProjectResultCode.ErrorIgnoreConfirmation)
             {
                 viewModel.ShowCloseButton = true;
                 viewModel.ProgressText = Properties.Resources.Message_Error_ConfirmationIgnore;
                 await ForceCloseAfterSecWindow(30);
             }
-            else if (result == ProjectResultCode.InvalidLicense)
+            else if (result == ProjectResultCode.ErrorNoActiveLicnse)
             {
                 viewModel.ShowCloseButton = true;
                 viewModel.ProgressText = Properties.Resources.ERROR_RUNJOB_INVALID_LICENSE;
@@ -673,7 +673,7 @@ namespace DocumentCapture
                 return await StartJobwithoutPreview(jobContext);
             }
 
-            ProjectResultCode result = ProjectResultCode.Complete;
+            ProjectResultCode result = ProjectResultCode.Success;
             try
             {
                 using (var server = new ScanServer())
@@ -710,7 +710,7 @@ namespace DocumentCapture
                         DocumentCaptureCore.Utility.CheckJobLicenseStatus(jobContext.Device, jobContext.Project);
                         result = await JobRunnerImpl.RunProject(jobContext,
                             e=> {
-                                if (e.result.Code == ScanResult.Canceled)
+                                if (e.result.Code == ScanResult.Cancelled)
                                 {
                                     //Scanprocess was aborted. Delete file added to database if exist.
                                     Application.Current.Dispatcher.Invoke(() =>
@@ -752,7 +752,7 @@ namespace DocumentCapture
         {
             DCPLog.Info("");
 
-            ProjectResultCode result = ProjectResultCode.Complete;
+            ProjectResultCode result = ProjectResultCode.Success;
             try
             {
                 using (var server = new ScanServer())
@@ -777,9 +777,9 @@ namespace DocumentCapture
                     {
                         if (!DocumentCaptureCore.Utility.CheckJobLicenseStatus(jobContext.Device, jobContext.Project))
                         {
-                            result = ProjectResultCode.InvalidLicense;
+                            result = ProjectResultCode.ErrorNoActiveLicnse;
                         }
-                        if (result != ProjectResultCode.InvalidLicense)
+                        if (result != ProjectResultCode.ErrorNoActiveLicnse)
                         {
                             result = await JobRunnerImpl.RunProject(jobContext, null, null);
                         }
@@ -1484,7 +1484,7 @@ namespace DocumentCapture
                         stepCompletedEvent.Set();
                         if (IsLoadFromFile)
                         {
-                            _ = ShowJobResult(ProjectResultCode.Complete);
+                            _ = ShowJobResult(ProjectResultCode.Success);
                         }
                         break;
                 }

@@ -1,5 +1,6 @@
 using DocumentCapture.Properties;
 using DocumentCaptureCore;
+using Mivolix.DocumentCaptureCore;
 using Mivolix.Action;
 using System;
 using System.ComponentModel;
@@ -79,7 +80,7 @@ namespace DocumentCapture
                 return selectWindow.Status;
             }
 
-            AppGlobalSettings.Instance.SaveToXmlFile();
+            AppGlobalSettings.SaveToXmlFile();
             try
             {
                 await SaveAndSend(database, owner, selectWindow.GetCurrentSaveSetting(), selectWindow.GetCurrentAction(), selectWindow.IsSaveLocal());

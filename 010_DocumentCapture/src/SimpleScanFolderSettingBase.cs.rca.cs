@@ -147,9 +147,9 @@ namespace DocumentCapture
                     // activation notice, trial, then hidden when there is no licence and no
                     // internal Office. A licensed device falls through and shows the format with
                     // no icon.
-                    case Mivolix.Imaging.IO.SaveFormat.DOCX:
-                    case Mivolix.Imaging.IO.SaveFormat.PPTX:
-                    case Mivolix.Imaging.IO.SaveFormat.XLSX:
+                    case SaveFormat.DOCX:
+                    case SaveFormat.PPTX:
+                    case SaveFormat.XLSX:
                         // C/C2否判定
                         if (IsSupportEnhancedFunction)
                         {
@@ -199,7 +199,7 @@ namespace DocumentCapture
             // 保存設定の形式が利用できない場合はPDFに変更
             if (EnumInfoEx.Find(AvailableSaveFormats, (int)saveSetting.Format) == null)
             {
-                saveSetting.Format = Mivolix.Imaging.IO.SaveFormat.PDF;
+                saveSetting.Format = SaveFormat.PDF;
             }
 
             // An Office format can still be listed but not selectable when IsNeedActivate is true,
@@ -211,7 +211,7 @@ namespace DocumentCapture
                 if (IsNeedActivate)
                 {
                     // ライセンス無効の為、保存設定を"pdf"に変更
-                    saveSetting.Format = Mivolix.Imaging.IO.SaveFormat.PDF;
+                    saveSetting.Format = SaveFormat.PDF;
                 }
             }
 
@@ -237,7 +237,7 @@ namespace DocumentCapture
         protected static void SortAvailableSaveFormats(List<EnumInfoEx> formats)
         {
             EnumInfoEx searchable = EnumInfoEx.Find(formats, (int)SaveFormat.JPEG);
-            EnumInfoEx pdf = EnumInfoEx.Find(formats, (int)SaveFormat.SearchablePDF);
+            EnumInfoEx pdf = EnumInfoEx.Find(formats, (int)SaveFormat.PDF);
 
             int need = formats.IndexOf(searchable);
             int have = formats.IndexOf(pdf);
@@ -320,9 +320,9 @@ namespace DocumentCapture
         }
 
         internal static bool IsOfficeFormatSelected(SaveSetting setting) =>
-            setting.Format == Mivolix.Imaging.IO.SaveFormat.DOCX
-                || setting.Format == Mivolix.Imaging.IO.SaveFormat.XLSX
-                || setting.Format == Mivolix.Imaging.IO.SaveFormat.PPTX;
+            setting.Format == SaveFormat.DOCX
+                || setting.Format == SaveFormat.XLSX
+                || setting.Format == SaveFormat.PPTX;
 
         protected void fileTypeCombo_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
@@ -366,7 +366,7 @@ namespace DocumentCapture
             switch (format)
             {
                 case SaveFormat.TIFF:
-                case SaveFormat.Multi_TIFF:
+                case SaveFormat.MultiTiff:
                 case SaveFormat.JPEG:
                     // Creating the encoder UI and syncing both ways normalises the encoder options
                     // for the new format; any failure is ignored.
@@ -484,7 +484,7 @@ namespace DocumentCapture
                 {
                     saveFolder = value;
                     saveSetting.TargetFolder = value;
-                    saveSetting.TargetFolderIndex = TargetFolderIndex.Select;
+                    saveSetting.TargetFolderIndex = TargetFolderIndex.Custom;
                 }
             }
         }

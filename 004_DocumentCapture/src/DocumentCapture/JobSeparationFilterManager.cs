@@ -950,6 +950,44 @@ namespace DocumentCapture
         }
 
         /// <summary>
+        /// A separation value was given to a page by hand (the recognition result windows): the
+        /// page counts one more separator key, as the filter counts its hits. A key that already
+        /// has a value is counted once.
+        /// </summary>
+        public static void AddSeparatorKeyReference(IImageDatabase database, int index, string key)
+        {
+            if (!string.IsNullOrEmpty(database.GetImageProperty(index, key) as string))
+            {
+                return;
+            }
+            var count = database.GetImageProperty(index, "SeparatorCount") as int? ?? 0;
+            database.SetImageProperty(index, "SeparatorCount", count + 1);
+            database.SetImageProperty(index, "IsSeparator", true);
+        }
+
+        /// <summary>
+        /// A page's separation value was removed by hand: the page counts one separator key less
+        /// and stops being a separator at none.
+        /// </summary>
+        public static void DecreaseSeparatorkeyReference(IImageDatabase database, int index, string key)
+        {
+            if (string.IsNullOrEmpty(database.GetImageProperty(index, key) as string))
+            {
+                return;
+            }
+            var count = database.GetImageProperty(index, "SeparatorCount") as int? ?? 0;
+            if (count >= 1)
+            {
+                count--;
+                database.SetImageProperty(index, "SeparatorCount", count);
+                if (count == 0)
+                {
+                    database.SetImageProperty(index, "IsSeparator", false);
+                }
+            }
+        }
+
+        /// <summary>
         /// Collects the filter settings from file-naming items and the items of their groups,
         /// skipping directory items. A later item of the same TypeId replaces an earlier one, so
         /// each filter type runs once.

@@ -188,13 +188,13 @@ namespace DocumentCapture.V3.StorageModel
                     // Formats not listed here give no icon (null).
                     switch (Format)
                     {
-                        case SaveFormat.Bitmap:
+                        case SaveFormat.BMP:
                             return new Uri("Resources/BMP.png", UriKind.Relative);
                         case SaveFormat.DOCX:
                             return new Uri("Resources/DOCX.png", UriKind.Relative);
                         case SaveFormat.JPEG:
                             return new Uri("Resources/JPEG.png", UriKind.Relative);
-                        case SaveFormat.MultiPageTIFF:
+                        case SaveFormat.MultiTiff:
                             return new Uri("Resources/MultiTIFF.png", UriKind.Relative);
                         case SaveFormat.PDF:
                             return new Uri("Resources/PDF.png", UriKind.Relative);

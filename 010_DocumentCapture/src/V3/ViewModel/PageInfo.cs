@@ -849,8 +849,8 @@ namespace DocumentCapture.V3.ViewModel
                     return false;
                 }
                 DcRectangleF rect = (DcRectangleF)o;
-                prop.Left = rect.Left;
-                prop.Top = rect.Top;
+                prop.Left = rect.X;
+                prop.Top = rect.Y;
                 prop.Width = rect.Width;
                 prop.Height = rect.Height;
             }
@@ -959,8 +959,8 @@ namespace DocumentCapture.V3.ViewModel
                     return false;
                 }
                 DcRectangleF rect = (DcRectangleF)o;
-                prop.Left = rect.Left;
-                prop.Top = rect.Top;
+                prop.Left = rect.X;
+                prop.Top = rect.Y;
                 prop.Width = rect.Width;
                 prop.Height = rect.Height;
             }
@@ -1069,8 +1069,8 @@ namespace DocumentCapture.V3.ViewModel
                     return false;
                 }
                 DcRectangleF rect = (DcRectangleF)o;
-                prop.Left = rect.Left;
-                prop.Top = rect.Top;
+                prop.Left = rect.X;
+                prop.Top = rect.Y;
                 prop.Width = rect.Width;
                 prop.Height = rect.Height;
             }
@@ -1176,8 +1176,8 @@ namespace DocumentCapture.V3.ViewModel
                     return false;
                 }
                 DcRectangleF rect = (DcRectangleF)o;
-                prop.Left = rect.Left;
-                prop.Top = rect.Top;
+                prop.Left = rect.X;
+                prop.Top = rect.Y;
                 prop.Width = rect.Width;
                 prop.Height = rect.Height;
             }
@@ -1349,7 +1349,7 @@ namespace DocumentCapture.V3.ViewModel
             get
             {
                 var pageSize = this.database.GetImageSize(this.PageIndex);
-                if (pageSize == DcSize.Empty) { return null; }
+                if (pageSize.Equals(DcSize.Empty)) { return null; }
 
                 var fw = pageSize.Width / this.ThumbnailSize.Width;
                 var fh = pageSize.Height / this.ThumbnailSize.Height;

@@ -47,7 +47,7 @@ namespace DocumentCapture.V3.ViewModel
             {
                 // Front walks the targets in reverse, placing each before the one placed before
                 // it, so A,B before T gives A,B,T.
-                foreach (var target in targetItems.Reverse())
+                foreach (var target in Enumerable.Reverse(targetItems))
                 {
                     if (imageDatabase != null)
                     {
@@ -87,7 +87,7 @@ namespace DocumentCapture.V3.ViewModel
             }
             else
             {
-                foreach (var target in targetItems.Reverse())
+                foreach (var target in Enumerable.Reverse(targetItems))
                 {
                     if (rootDir != null)
                     {

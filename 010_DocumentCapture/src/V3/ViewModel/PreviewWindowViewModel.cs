@@ -707,7 +707,7 @@ namespace DocumentCapture.V3.ViewModel
         #region recognition values
 
         private List<PageProperty> MrzProperties =>
-            SelectedPageInfo?.Properties.Where(p => p.IndexItem != null || p.PropertyId.Contains(PassportCharacterNamingItem.GetTypeId()) || p.PropertyId.Contains(TD1DocCharacterNamingItem.GetTypeId())).ToList()
+            SelectedPageInfo?.Properties.Where(p => p.IndexItem != null || p.PropertyId.Contains(PassportCharacterNamingItem.GetTypeId().ToString()) || p.PropertyId.Contains(TD1DocCharacterNamingItem.GetTypeId().ToString())).ToList()
             ?? new List<PageProperty>();
 
         /// <summary>
