@@ -120,7 +120,7 @@ namespace DocumentCapture
                 encodeManager.AddSourceFile(database.GetImageFile(i));
             }
             var directory = new DcpImageStorageDirectory(setting.GetSaveFolder(), !setting.IsMultiPageFormat);
-            encodeManager.FileSystem = new ScanPreviewWindow.VirtualFileSystem(directory);
+            encodeManager.FileSystem = new VirtualFileSystem(directory);
             encodeManager.EncoderFactoryMethod = () => new VirtualEncoder(setting, directory);
             await Task.Run(() => encodeManager.Save(setting, DoFileNamePrompt));
             return directory;

@@ -70,54 +70,6 @@ namespace DocumentCapture
         private const int PixelHeight = 4093;
         private const int MagnifierWindowOffset = 16;
 
-        internal class VirtualFileSystem : IFileSystem
-        {
-            DcpImageStorageDirectory _directory;
-            public VirtualFileSystem(DcpImageStorageDirectory directory)
-            {
-                _directory = directory;
-            }
-
-            public void CreateDirectory(string path)
-            {
-            }
-
-            public bool ExistsDirectory(string path)
-            {
-                return true;
-            }
-
-            public bool ExistsFile(string path)
-            {
-
-                DcpImageStorageDirectory parentDir = GetDirectoryNode(path);
-
-                string ext = string.Empty;
-                if (parentDir.Files.Count > 0)
-                {
-                    ext = SaveSetting.GetFileExtension(parentDir.Files[0].Format);
-                }
-                if (parentDir.Files.Where(item => item.FullPath + ext == path).FirstOrDefault() == null)
-                {
-                    if (!File.Exists(path))
-                    {
-                        return false;
-                    }
-                }
-                return true;
-            }
-
-            private DcpImageStorageDirectory GetDirectoryNode(string path)
-            {
-                string dirName = Path.GetDirectoryName(path);
-                if (dirName == _directory.Path)
-                {
-                    return _directory;
-                }
-                return (DcpImageStorageDirectory)_directory.GetChildNode(dirName);
-            }
-        }
-
         public ScanPreviewWindow()
 		{
 			this.InitializeComponent();
