@@ -452,6 +452,25 @@ namespace DocumentCapture
 			return Path.Combine(SpecialPath.JobIconFolder, "job" + jobIconIndex.ToString("D2", CultureInfo.InvariantCulture) + ".png");
 		}
 
+		/// <summary>
+		/// The built-in job icons: the files job00.png, job01.png ... of the icon folder, up to
+		/// the first number missing.
+		/// </summary>
+		public static string[] DefaultIconFileNames
+		{
+			get
+			{
+				var names = new System.Collections.Generic.List<string>();
+				while (File.Exists(GetJobIconPath(names.Count)))
+				{
+					names.Add(Path.GetFileName(GetJobIconPath(names.Count)));
+				}
+				return names.ToArray();
+			}
+		}
+
+		public static int NumberJobIcon => DefaultIconFileNames.Length;
+
 		public ProjectInfo(string fileName, bool predfined)
 		{
 			Predefined = predfined;
