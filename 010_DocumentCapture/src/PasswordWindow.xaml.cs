@@ -1,4 +1,3 @@
-using DocumentCapture.Properties;
 using DocumentCaptureCore;
 using System.Windows;
 
@@ -47,8 +46,8 @@ namespace DocumentCapture
         {
             if (this.NewPasswordMode && this.confirmPasswordBox.Password != this.passwordBox.Password)
             {
-                MessageBox.Show(this, Resources.Message_ConfirmPasswordError,
-                    Resources.String_AppName,
+                MessageBox.Show(this, Properties.Resources.Message_ConfirmPasswordError,
+                    Properties.Resources.String_AppName,
                     MessageBoxButton.OK, MessageBoxImage.Warning,
                     MessageBoxResult.OK,
                     ProjectUtility.GetMessageBoxOptions());
