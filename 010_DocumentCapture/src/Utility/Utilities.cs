@@ -77,7 +77,7 @@ namespace DocumentCapture.Utility
         /// </summary>
         /// <param name="key">The key.</param>
         /// <returns></returns>
-        public static string GetFriendlyName(string key)
+        public static string GetFriendlyName(this string key)
         {
             switch (key)
             {
@@ -224,7 +224,7 @@ namespace DocumentCapture.Utility
         /// Returns the localized category of a key produced by GetIndexKey; unmatched keys are
         /// returned as is.
         /// </summary>
-        public static string GetIndexCategory(string key)
+        public static string GetIndexCategory(this string key)
         {
             switch (key)
             {
