@@ -1,11 +1,12 @@
+using DocumentCaptureCore;
+using Microsoft.Win32;
 using System.Windows;
 using System.Windows.Controls;
 
 namespace DocumentCapture
 {
     /// <summary>
-    /// The support tab of the settings: exports the diagnostic log (the program's log folder,
-    /// zipped) for the support desk.
+    /// The support tab of EnvironmentSettings: exports the diagnostic logs as a zip file.
     /// </summary>
     public partial class AppSetting_SupportControl : UserControl
     {
@@ -15,25 +16,36 @@ namespace DocumentCapture
             ApplicationUtility.SetLayout(this);
         }
 
-        private void ExportLogButton_Click(object sender, RoutedEventArgs e)
-        {
-            var dialog = new Microsoft.Win32.SaveFileDialog { Filter = "ZIP (*.zip)|*.zip", FileName = "DiagnosticLog.zip" };
-            if (dialog.ShowDialog(Window.GetWindow(this)) == true)
-            {
-                System.IO.File.Delete(dialog.FileName);
-                if (!ApplicationUtility.ExportDiagnosticLog(dialog.FileName))
-                {
-                    MessageBox.Show(Window.GetWindow(this), Properties.Resources.Message_UnknownError, Properties.Resources.String_AppName,
-                        MessageBoxButton.OK, MessageBoxImage.Warning);
-                }
-            }
-        }
-
         /// <summary>
-        /// The tab has no setting of its own to keep.
+        /// The tab has no setting of its own to save.
         /// </summary>
         public void Save()
         {
+        }
+
+        private void exportLogButton_Click(object sender, RoutedEventArgs e)
+        {
+            var dialog = new SaveFileDialog()
+            {
+                Filter = "ZIP|*.zip",
+                DefaultExt = ".zip",
+                OverwritePrompt = true,
+            };
+            if (dialog.ShowDialog(Window.GetWindow(this)) != true)
+            {
+                return;
+            }
+            // The zip cannot be written over an existing file, so the confirmed one goes first.
+            if (System.IO.File.Exists(dialog.FileName))
+            {
+                System.IO.File.Delete(dialog.FileName);
+            }
+            if (!ApplicationUtility.ExportDiagnosticLog(dialog.FileName))
+            {
+                MessageBox.Show(Window.GetWindow(this), Properties.Resources.Message_UnknownError,
+                    Properties.Resources.String_AppName, MessageBoxButton.OK, MessageBoxImage.Warning,
+                    MessageBoxResult.OK, ProjectUtility.GetMessageBoxOptions());
+            }
         }
     }
 }
