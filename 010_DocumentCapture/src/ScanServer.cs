@@ -13,7 +13,7 @@ namespace DocumentCapture
     /// 1024-byte frame per page holding {"filename":"..."}, the core's DeviceRunner closes with a
     /// "::EndOfData" frame. StartTask reports every page file until then.
     /// </summary>
-    internal sealed class ScanServer : IDisposable
+    public sealed class ScanServer : IDisposable
     {
         private const int FrameSize = 1024;
         private const string EndOfData = "::EndOfData";
