@@ -14,6 +14,7 @@ using DocumentCapture.Properties;
 using System.Net.NetworkInformation;
 
 using Mivolix.DocumentCaptureCore;
+using DocumentCaptureCore;
 using System.Collections;
 
 namespace DocumentCapture

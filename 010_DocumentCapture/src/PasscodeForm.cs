@@ -43,7 +43,7 @@ namespace DocumentCapture
                         Resources.String_AppName,
                         MessageBoxButtons.OK, MessageBoxIcon.Warning,
                         MessageBoxDefaultButton.Button1,
-                        ProjectUtility.GetMessageBoxOptions(this));
+                        (MessageBoxOptions)ProjectUtility.GetMessageBoxOptions());
                     return;
                 }
             }
