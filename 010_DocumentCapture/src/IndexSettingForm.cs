@@ -95,7 +95,7 @@ namespace DocumentCapture
 					inputItemList.Items.Clear();
 					outputItemList.Items.Clear();
 					overwriteCheck.Checked = _setting.OverwriteFile;
-					if (_setting.LogFormat == LogSetting.LogFormatIndex.Csv)
+					if (_setting.LogFormat == LogSetting.LogFormatIndex.CSV)
 					{
 						csvButton.Checked = true;
 					}
@@ -147,7 +147,7 @@ namespace DocumentCapture
 		public IndexSettingForm()
 		{
 			InitializeComponent();
-			ReadOnlyCollection<string> keys = IndexKeys.GetKeys(IsPremiumMode());
+			IEnumerable<string> keys = IndexKeys.GetKeys(IsPremiumMode());
 			foreach (string item in keys)
 			{
 				inputItemList.Items.Add(item);
@@ -400,7 +400,7 @@ namespace DocumentCapture
 			}
 			else
 			{
-				_setting.LogLocation = LogSetting.LogLocationIndex.SpecifyFolder;
+				_setting.LogLocation = LogSetting.LogLocationIndex.CustomFolder;
 				// A stored path that no longer exists is replaced with the Documents folder.
 				if (!Directory.Exists(_setting.LogPath))
 				{
@@ -453,11 +453,11 @@ namespace DocumentCapture
 		{
 			if (csvButton.Checked)
 			{
-				_setting.LogFormat = LogSetting.LogFormatIndex.Csv;
+				_setting.LogFormat = LogSetting.LogFormatIndex.CSV;
 			}
 			else
 			{
-				_setting.LogFormat = LogSetting.LogFormatIndex.Xml;
+				_setting.LogFormat = LogSetting.LogFormatIndex.XML;
 			}
 		}
 
