@@ -183,8 +183,8 @@ namespace DocumentCapture
                     }
                     catch { }
                 }
-                else if (ret == (int)Mivolix.OfficeSolution.License.LicenseDll.ErrorType.LICENSE_E_CONNECTION_ERROR ||
-                         ret == (int)Mivolix.OfficeSolution.License.LicenseDll.ErrorType.LICENSE_E_TIMEOUT_RESULT)
+                else if (ret == (int)Mivolix.OfficeSolution.License.LicenseDll.RegistErrInfo.REGISTER_OFFLINE_ACCESS ||
+                         ret == Mivolix.OfficeSolution.License.LicenseDll.EPOSL_ERR_ACTIVATE_SERVER_5XX_GATEWAY_TIME_OUT)
                 {
                     // Connection errors and timeouts share this message. Every other non-zero code
                     // gets the generic failure message below.
