@@ -19,13 +19,13 @@ namespace DocumentCapture
             switch (value)
             {
                 case EnumInfo enumInfo:
-                    // TIFF and MULTI_TIFF both show "tif". Formats not named here use the
+                    // TIFF and MultiTiff both show "tif". Formats not named here use the
                     // lowercased name, so an entry named "PDF" gives "pdf".
-                    return enumInfo.Value == (int)SaveFormat.MULTI_TIFF || enumInfo.Value == (int)SaveFormat.TIFF ? "tif" :
+                    return enumInfo.Value == (int)SaveFormat.MultiTiff || enumInfo.Value == (int)SaveFormat.TIFF ? "tif" :
                         enumInfo.Value == (int)SaveFormat.JPEG ? "jpg" : enumInfo.Value == (int)SaveFormat.JPEG2000 ? "jp2" : enumInfo.Name.ToLowerInvariant();
                 case SaveFormat saveFormat:
                     return saveFormat == SaveFormat.JPEG ? "jpg" :
-                        saveFormat == SaveFormat.MULTI_TIFF || saveFormat == SaveFormat.TIFF ? "tif" :
+                        saveFormat == SaveFormat.MultiTiff || saveFormat == SaveFormat.TIFF ? "tif" :
                         saveFormat == SaveFormat.JPEG2000 ? "jp2" :
                         PropertyFormatter.GetString(saveFormat).ToLowerInvariant();
                 case LogOutputSetting.LogFormatIndex logFormat:
