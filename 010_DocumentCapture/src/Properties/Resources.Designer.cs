@@ -1852,6 +1852,39 @@ namespace DocumentCapture.Properties
         }
 
         /// <summary>
+        ///   Looks up a localized string similar to Place the next pages and scan more, or finish the scan..
+        /// </summary>
+        internal static string String_ScanCompletion_Message
+        {
+            get
+            {
+                return ResourceManager.GetString("String_ScanCompletion_Message", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Scan more.
+        /// </summary>
+        internal static string String_ScanMore
+        {
+            get
+            {
+                return ResourceManager.GetString("String_ScanMore", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Finish.
+        /// </summary>
+        internal static string String_Finish
+        {
+            get
+            {
+                return ResourceManager.GetString("String_Finish", resourceCulture);
+            }
+        }
+
+        /// <summary>
         ///   Looks up a localized string similar to Cancel.
         /// </summary>
         internal static string String_Button_Cancel
