@@ -1,28 +1,35 @@
+using Microsoft.WindowsAPICodePack.Dialogs;
+using System;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 
 namespace DocumentCapture
 {
     /// <summary>
-    /// One monitored folder of the folder settings: the folder, how often it is checked, and the
-    /// job that runs on the files put in it.
+    /// One monitored folder of the Folder tab: the folder, the monitored-folder job run on the
+    /// files put there, and how often the folder is checked.
     /// </summary>
     public partial class MonitorFolderSettingsControl : UserControl
     {
         public MonitorFolderSettingsControl()
         {
             InitializeComponent();
+            ApplicationUtility.SetLayout(this);
         }
 
         /// <summary>
-        /// The folder event this folder is mapped through.
+        /// The folder event this folder raises (WatchFolder2 3000 to 3002).
         /// </summary>
         internal EventInfo EventInfo { get; set; }
 
+        /// <summary>
+        /// The monitored folder; empty when the folder is not monitored.
+        /// </summary>
         public string TargetFolder
         {
-            get { return folderTextBox.Text; }
-            set { folderTextBox.Text = value ?? string.Empty; }
+            get { return this.folderText.Text ?? string.Empty; }
+            set { this.folderText.Text = value; }
         }
 
         /// <summary>
@@ -30,30 +37,58 @@ namespace DocumentCapture
         /// </summary>
         public int MonitoringInterval
         {
-            get { return intervalUpDown.Value; }
-            set { intervalUpDown.Value = value; }
-        }
-
-        internal FolderActionProjectInfo SelectedProject
-        {
-            get { return projectCombo.SelectedItem as FolderActionProjectInfo; }
-            set { projectCombo.SelectedItem = value; }
+            get { return this.intervalUpDown.Value; }
+            set { this.intervalUpDown.Value = value; }
         }
 
         internal void SetProjectList(FolderActionProjectInfo[] projects)
         {
-            projectCombo.ItemsSource = projects;
+            var selected = this.SelectedProject;
+            this.projectCombo.ItemsSource = projects.Select(project => new FolderJob(project)).ToList();
+            this.SelectedProject = selected;
         }
 
-        private void BrowseButton_Click(object sender, RoutedEventArgs e)
+        /// <summary>
+        /// The job run for this folder; the "take no action" entry when none is chosen.
+        /// </summary>
+        internal FolderActionProjectInfo SelectedProject
         {
-            using (var dialog = new System.Windows.Forms.FolderBrowserDialog { SelectedPath = TargetFolder })
+            get { return (this.projectCombo.SelectedItem as FolderJob)?.project; }
+            set
             {
-                if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                this.projectCombo.SelectedItem = (this.projectCombo.ItemsSource as System.Collections.Generic.List<FolderJob>)?
+                    .FirstOrDefault(job => value != null && job.project.Id == value.Id);
+            }
+        }
+
+        private void browseButton_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                var diag = new CommonOpenFileDialog();
+                diag.IsFolderPicker = true;
+                diag.InitialDirectory = this.TargetFolder;
+                if (diag.ShowDialog(Window.GetWindow(this)) == CommonFileDialogResult.Ok)
                 {
-                    TargetFolder = dialog.SelectedPath;
+                    this.TargetFolder = diag.FileName;
                 }
             }
+            catch (PlatformNotSupportedException)
+            {
+                using (var diag = new System.Windows.Forms.FolderBrowserDialog())
+                {
+                    diag.SelectedPath = this.TargetFolder;
+                    if (diag.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                    {
+                        this.TargetFolder = diag.SelectedPath;
+                    }
+                }
+            }
+        }
+
+        private void clearButton_Click(object sender, RoutedEventArgs e)
+        {
+            this.TargetFolder = string.Empty;
         }
     }
 }
