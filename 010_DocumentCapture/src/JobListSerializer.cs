@@ -377,7 +377,9 @@ namespace DocumentCapture
                     copy.Save(Path.Combine(customPlgDir, projectInfo.Id.ToString(CultureInfo.InvariantCulture) + ".plg"));
                     if (!string.IsNullOrEmpty(projectInfo.ProjectFile))
                     {
-                        copy.CopyImageFiles(projectInfo.SupportDataDirectory, copy.SupportDataDirectory);
+                        // The images stand in the support-data folder beside the job file, named by Uid.
+                        copy.CopyImageFiles(Path.Combine(Path.GetDirectoryName(projectInfo.ProjectFile), projectInfo.Uid.ToString()),
+                            Path.Combine(customPlgDir, copy.Uid.ToString()));
                     }
                 }
                 ConvertPathToEnvironmentVariable(customPlgDir);

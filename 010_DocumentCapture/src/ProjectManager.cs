@@ -268,13 +268,13 @@ namespace DocumentCapture {
         public async Task<ProjectResultCode> RunProject(JobContext context){
             //ライセンスが有効でないプロジェクトははじかれる　ProjectResultCode.ErrorProject
 
-            if (!Utility.CheckJobLicenseStatus(context.Device, context.Project))
+            if (!DocumentCaptureCore.Utility.CheckJobLicenseStatus(context.Device, context.Project))
             {
                 return ProjectResultCode.ErrorProject;
             }
 
             // A preset that fails the licence check never reaches the job runner.
-            return await JobRunnerImpl.RunProject(context, null, ((Mivolix.DocumentCaptureCore.ProjectInfoBase)context.Project).ProjectFile);
+            return await JobRunnerImpl.RunProject(context, null, ((ProjectInfoBase)context.Project).ProjectFile);
         }
 
         //プロジェクトをDUPLICATE
