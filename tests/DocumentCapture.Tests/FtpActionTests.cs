@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Reflection;
+using System.Threading;
 using Mivolix.Action.Ftp;
 using Xunit;
 
@@ -42,74 +42,57 @@ namespace DocumentCapture.Tests
       server.WaitForExit();
     }
 
-    private void Run(CrossAppDomainDelegate test)
+    private FtpActionImpl CreateAction(string password, bool overwrite)
     {
-      AppDomain.CurrentDomain.SetData("root", root);
-      AppDomain.CurrentDomain.SetData("local", local);
-      AppDomain.CurrentDomain.SetData("port", port);
-      test();
+      return new FtpActionImpl { DestinationUri = new Uri("ftp://127.0.0.1:" + port + "/"), UserName = "scan", Password = password, OverwriteFie = overwrite };
     }
 
-    private static string Root { get { return (string)AppDomain.CurrentDomain.GetData("root"); } }
-
-    private static string Local { get { return (string)AppDomain.CurrentDomain.GetData("local"); } }
-
-    private static FtpActionImpl CreateAction(string password, bool overwrite)
+    /// <summary>
+    /// The server may still be writing a file when the action returns: waits up to 5 s for the
+    /// expected text and gives what the file then holds.
+    /// </summary>
+    private static string ServerFile(string path, string expected)
     {
-      return new FtpActionImpl { DestinationUri = new Uri("ftp://127.0.0.1:" + AppDomain.CurrentDomain.GetData("port") + "/"), UserName = "scan", Password = password, OverwriteFie = overwrite };
+      for (int i = 0; i < 50 && !(File.Exists(path) && File.ReadAllText(path) == expected); i++) Thread.Sleep(100);
+      return File.Exists(path) ? File.ReadAllText(path) : null;
     }
 
     [Fact]
     public void DoAction_UploadsTwoFilesIntoTheSubFolderItCreates()
     {
-      Run(DoAction_UploadsTwoFilesIntoTheSubFolderItCreatesBody);
-    }
-
-    private static void DoAction_UploadsTwoFilesIntoTheSubFolderItCreatesBody()
-    {
       var action = CreateAction("secret", false);
-      action.AddFile(new TestFileInfo(ActionTestSupport.WriteFile(Local, "a.txt", "page one"), "TARGET_DIR", "scans/day1"));
-      action.AddFile(new TestFileInfo(ActionTestSupport.WriteFile(Local, "b.txt", "page two"), "TARGET_DIR", "scans/day1"));
+      action.AddFile(new TestFileInfo(ActionTestSupport.WriteFile(local, "a.txt", "page one"), "TARGET_DIR", "scans/day1"));
+      action.AddFile(new TestFileInfo(ActionTestSupport.WriteFile(local, "b.txt", "page two"), "TARGET_DIR", "scans/day1"));
       action.DoAction();
-      Assert.Equal("page one", File.ReadAllText(Path.Combine(Root, "scans", "day1", "a.txt")));
-      Assert.Equal("page two", File.ReadAllText(Path.Combine(Root, "scans", "day1", "b.txt")));
+      Assert.Equal("page one", ServerFile(Path.Combine(root, "scans", "day1", "a.txt"), "page one"));
+      Assert.Equal("page two", ServerFile(Path.Combine(root, "scans", "day1", "b.txt"), "page two"));
     }
 
     [Fact]
     public void DoAction_ReplacesAnExistingFileOnlyWhenOverwriteIsSet()
     {
-      Run(DoAction_ReplacesAnExistingFileOnlyWhenOverwriteIsSetBody);
-    }
-
-    private static void DoAction_ReplacesAnExistingFileOnlyWhenOverwriteIsSetBody()
-    {
-      ActionTestSupport.WriteFile(Root, "a.txt", "old");
-      string file = ActionTestSupport.WriteFile(Local, "a.txt", "new");
+      ActionTestSupport.WriteFile(root, "a.txt", "old");
+      string file = ActionTestSupport.WriteFile(local, "a.txt", "new");
       var keep = CreateAction("secret", false);
       keep.AddFile(new TestFileInfo(file));
       Assert.ThrowsAny<Exception>(() => keep.DoAction());
-      Assert.Equal("old", File.ReadAllText(Path.Combine(Root, "a.txt")));
+      Assert.Equal("old", File.ReadAllText(Path.Combine(root, "a.txt")));
 
       var replace = CreateAction("secret", true);
       replace.AddFile(new TestFileInfo(file));
       replace.DoAction();
-      Assert.Equal("new", File.ReadAllText(Path.Combine(Root, "a.txt")));
+      Assert.Equal("new", ServerFile(Path.Combine(root, "a.txt"), "new"));
     }
 
     [Fact]
     public void DoAction_FailsWithAWrongPasswordAndSendsNothing()
     {
-      Run(DoAction_FailsWithAWrongPasswordAndSendsNothingBody);
-    }
-
-    private static void DoAction_FailsWithAWrongPasswordAndSendsNothingBody()
-    {
       var action = CreateAction("wrong", true);
-      action.AddFile(new TestFileInfo(ActionTestSupport.WriteFile(Local, "a.txt", "page one")));
+      action.AddFile(new TestFileInfo(ActionTestSupport.WriteFile(local, "a.txt", "page one")));
       // The action's own message is hidden in its string table, so the lookup of it is what
       // surfaces here (see README).
       Assert.ThrowsAny<Exception>(() => action.DoAction());
-      Assert.False(File.Exists(Path.Combine(Root, "a.txt")));
+      Assert.False(File.Exists(Path.Combine(root, "a.txt")));
     }
   }
 }
