@@ -62,14 +62,14 @@ namespace DocumentCapture
             var di = deviceInfo;
             switch (di.EventType)
             {
-                case ScannerEventType.Job:
+                case ScannerEventType.Job_Registration:
                     InitilizeJobTypeEventId(di);
                     break;
-                case ScannerEventType.Button:
-                case ScannerEventType.ButtonWithMenu:
+                case ScannerEventType.HW_FixedButton:
+                case ScannerEventType.MFP_FixedEvent:
                     this.InitializeButtonTypeEventId(di);
                     break;
-                case ScannerEventType.None:
+                case ScannerEventType.FolderMonitor:
                     this.eventIdTable = new int[0];
                     break;
                 default:
