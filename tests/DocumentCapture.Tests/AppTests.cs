@@ -1,17 +1,16 @@
 using System;
+using System.Collections;
 using System.IO;
+using System.Linq;
 using System.Reflection;
-using System.Security.Cryptography;
-using Mivolix.IO;
 using Xunit;
 
 namespace DocumentCapture.Tests
 {
   /// <summary>
-  /// The parts of DocumentCapture.exe that touch no WPF type: the encrypted job list the start
-  /// window imports, and the job-settings protection check.
+  /// The parts of DocumentCapture.exe that touch no WPF type: the scanner buttons' job mapping.
   /// </summary>
-  public class AppTests
+  public partial class AppTests
   {
     private static readonly Assembly App = Assembly.Load("DocumentCapture");
 
@@ -34,61 +33,45 @@ namespace DocumentCapture.Tests
       }
     }
 
-    /// <summary>
-    /// A job list as the export writes it (Setting.ini naming the device), zipped and encrypted
-    /// with the serializer's own file encryption.
-    /// </summary>
-    private static string MakeEncryptedJobList(string dir, string device, string password)
+
+    private static object NewEventManager(DeviceInfo device)
     {
-      var data = Path.Combine(dir, "data");
-      Directory.CreateDirectory(data);
-      File.WriteAllText(Path.Combine(data, "Setting.ini"), "[Export]\r\nModelId=4660\r\nDevice=" + device + "\r\nHasDepend=1\r\n");
-      var jxz = Path.Combine(dir, "jobs.jxz");
-      var zip = new ZipHelper();
-      zip.ZipDirectory(data);
-      zip.Save(jxz);
-      Call(App.GetType("DocumentCapture.JobListSerializer", true), "EncryptFile", jxz, password);
-      return jxz;
+      var table = Activator.CreateInstance(App.GetType("DocumentCapture.EventIdTable", true), BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { device }, null);
+      return Activator.CreateInstance(App.GetType("DocumentCapture.DeviceEventManager", true), BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null,
+        new object[] { table, device.DriverInfo.Name, device.EventType, device.ModelId }, null);
+    }
+
+    private static object[] Events(object manager)
+    {
+      return ((IEnumerable)manager.GetType().GetProperty("Events").GetValue(manager)).Cast<object>().ToArray();
     }
 
     [Fact]
-    public void EncryptedJobList_NamesItsDeviceWithTheRightPassword()
+    public void ButtonMapping_IsSavedAndReadBackPerDevice()
     {
-      var dir = Path.Combine(Path.GetTempPath(), "AppTests-" + Guid.NewGuid().ToString("N"));
+      var device = new DeviceInfo { DriverInfo = new DriverProperty("App Test Scanner", 1, 0, false), EventType = ScannerEventType.Job_Registration, EventCount = 3 };
+      var mappingFile = SpecialPath.EventMappingFile;
+      var existing = File.Exists(mappingFile) ? File.ReadAllBytes(mappingFile) : null;
       try
       {
-        var jxz = MakeEncryptedJobList(dir, "Test Scanner", "secret");
-        var serializer = NewSerializer();
+        var manager = NewEventManager(device);
+        var events = Events(manager);
+        // A job-registration scanner has one event per job button: 201, 202, 203.
+        Assert.Equal(new[] { 201, 202, 203 }, events.Select(e => (int)e.GetType().GetProperty("Id").GetValue(e)).ToArray());
 
-        Assert.True((bool)Call(serializer, "IsEncrypted", jxz));
-        Assert.Equal("Test Scanner", Call(serializer, "GetDeviceName", jxz, "secret"));
-        // A wrong password fails in the decryption; the start window asks again on this exception.
-        Assert.ThrowsAny<CryptographicException>(() => Call(serializer, "GetDeviceName", jxz, "wrong"));
+        var job = new ProjectInfo { Id = 702 };
+        Call(manager, "SetProject", events[1], job);
+        Call(manager, "Save");
+
+        var reloaded = NewEventManager(device);
+        var found = (Array)Call(reloaded, "FindEventsForProject", job);
+        Assert.Single(found.Cast<object>());
+        Assert.Equal(202, (int)found.GetValue(0).GetType().GetProperty("Id").GetValue(found.GetValue(0)));
+        Assert.Equal(702, (int)Call(reloaded, "GetMappedProjectId", Events(reloaded)[1]));
       }
       finally
       {
-        Directory.Delete(dir, true);
-      }
-    }
-
-    [Fact]
-    public void JobProtection_NeedsSaltAndHashInProtectIni()
-    {
-      var ini = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Mivolix", "Document Capture", "protect.ini");
-      var utility = App.GetType("DocumentCapture.ApplicationUtility", true);
-      Func<bool> isProtected = () => (bool)utility.GetProperty("IsJobProtected").GetValue(null);
-      var existing = File.Exists(ini) ? File.ReadAllBytes(ini) : null;
-      Directory.CreateDirectory(Path.GetDirectoryName(ini));
-      try
-      {
-        File.WriteAllText(ini, "[JobProtection]\r\nSalt=5c1b0d3e\r\n");
-        Assert.False(isProtected());
-        File.WriteAllText(ini, "[JobProtection]\r\nSalt=5c1b0d3e\r\nHash=9f86d081884c7d65\r\n");
-        Assert.True(isProtected());
-      }
-      finally
-      {
-        if (existing != null) File.WriteAllBytes(ini, existing); else File.Delete(ini);
+        if (existing != null) File.WriteAllBytes(mappingFile, existing); else if (File.Exists(mappingFile)) File.Delete(mappingFile);
       }
     }
   }
