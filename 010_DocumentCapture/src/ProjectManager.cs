@@ -266,11 +266,11 @@ namespace DocumentCapture {
         //ProjectのRUN処理
         [SecurityPermission(SecurityAction.LinkDemand, Flags = SecurityPermissionFlag.UnmanagedCode)]
         public async Task<ProjectResultCode> RunProject(JobContext context){
-            //ライセンスが有効でないプロジェクトははじかれる　ProjectResultCode.ErrorProject
+            //ライセンスが有効でないプロジェクトははじかれる　ProjectResultCode.ErrorNoActiveLicnse
 
             if (!DocumentCaptureCore.Utility.CheckJobLicenseStatus(context.Device, context.Project))
             {
-                return ProjectResultCode.ErrorProject;
+                return ProjectResultCode.ErrorNoActiveLicnse;
             }
 
             // A preset that fails the licence check never reaches the job runner.
