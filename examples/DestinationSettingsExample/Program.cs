@@ -13,6 +13,8 @@ namespace DestinationSettingsExample
     ///   DestinationSettingsExample.exe programFolder                        lists the action types
     ///   DestinationSettingsExample.exe programFolder typeId actionsFolder   edits the type's first
     ///                                                                       saved action (or a new one)
+    ///   ... typeId actionsFolder dialog   opens the type's setting dialog (its list of saved actions)
+    ///   ... typeId actionsFolder runner   opens the type's runner form on its first saved action
     /// OK saves the action as actionsFolder\&lt;Uid&gt;.xml, the settings file ActionExecExample runs.
     /// </summary>
     static class Program
@@ -20,9 +22,9 @@ namespace DestinationSettingsExample
         [STAThread]
         static int Main(string[] args)
         {
-            if (args.Length != 1 && args.Length != 3)
+            if (args.Length < 1 || args.Length == 2 || args.Length > 4)
             {
-                Console.Error.WriteLine("usage: DestinationSettingsExample.exe programFolder [typeId actionsFolder]");
+                Console.Error.WriteLine("usage: DestinationSettingsExample.exe programFolder [typeId actionsFolder [dialog|runner]]");
                 return 2;
             }
 
@@ -40,6 +42,11 @@ namespace DestinationSettingsExample
             store.Location = Path.GetFullPath(args[2]);
             store.Load();
             ActionManager manager = store.GetActionManager(new Guid(args[1]));
+            if (args.Length == 4)
+            {
+                return args[3] == "runner" ? ShowRunnerForm(store, manager) : ShowSettingForm(store, manager);
+            }
+
             IActionSettingUI2 settingUI = manager?.CreateSettingControl();
             if (settingUI == null)
             {
@@ -87,6 +94,74 @@ namespace DestinationSettingsExample
                 if (string.IsNullOrEmpty(action.Name))
                 {
                     action.Name = current != null ? current.Name : manager.Name;
+                }
+                store.Update(manager.TypeId, new[] { action });
+                Console.WriteLine(Path.Combine(store.Location, action.Id + ".xml"));
+            }
+            return 0;
+        }
+
+        /// <summary>
+        /// The setting dialog edits all saved actions of the type; OK saves the list it gives back.
+        /// </summary>
+        static int ShowSettingForm(ActionStore store, ActionManager manager)
+        {
+            using (IActionSettingUI ui = manager?.CreateSettingForm())
+            {
+                if (ui == null)
+                {
+                    Console.Error.WriteLine("No action type with a setting dialog has this id.");
+                    return 1;
+                }
+                var actions = new System.Collections.Generic.List<IAction>();
+                foreach (ActionProject project in manager.Actions)
+                {
+                    IAction action = store.CreateAction(manager.TypeId, project.Uid);
+                    if (action != null)
+                    {
+                        actions.Add(action);
+                    }
+                }
+                ui.SetActions(actions.ToArray());
+                if (ui.ShowSetting(null) != DialogResult.OK)
+                {
+                    return 1;
+                }
+                store.Update(manager.TypeId, ui.GetActions());
+                foreach (ActionProject project in manager.Actions)
+                {
+                    Console.WriteLine(Path.Combine(store.Location, project.Uid + ".xml"));
+                }
+            }
+            return 0;
+        }
+
+        /// <summary>
+        /// The runner form picks the action to run once; OK saves it as the type's first action.
+        /// </summary>
+        static int ShowRunnerForm(ActionStore store, ActionManager manager)
+        {
+            using (IActionRunnerUI ui = manager?.CreateRunnerForm())
+            {
+                if (ui == null)
+                {
+                    Console.Error.WriteLine("No action type with a runner form has this id.");
+                    return 1;
+                }
+                IAction current = manager.Actions.Count > 0 ? store.CreateAction(manager.TypeId, manager.Actions[0].Uid) : null;
+                if (current != null)
+                {
+                    ui.SelectedAction = current;
+                }
+                if (ui.ShowSetting(null) != DialogResult.OK)
+                {
+                    return 1;
+                }
+                IAction action = ui.SelectedAction;
+                action.Id = current != null ? current.Id : Guid.NewGuid();
+                if (string.IsNullOrEmpty(action.Name))
+                {
+                    action.Name = manager.Name;
                 }
                 store.Update(manager.TypeId, new[] { action });
                 Console.WriteLine(Path.Combine(store.Location, action.Id + ".xml"));
