@@ -87,7 +87,7 @@ namespace DocumentCapture
 
         public int OrderHint { get; set; }
 
-        public bool Enabled { get; private set; }
+        public bool Enabled { get; set; }
 
         public bool IsOnetimeActionSupported { get; private set; }
 
