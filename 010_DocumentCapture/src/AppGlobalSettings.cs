@@ -531,7 +531,7 @@ private bool IsPdfPassword(JobData job){
 var keys = new string[] { "OpenEncryptPassword", "PrivilegesEncryptPassword" };
 foreach (var key in keys)
 {
-var password = job.Project.ScanProfile.SaveSettings.FileFormatSettings.GetData(SaveFormat.Pdf, key, string.Empty);
+var password = job.Project.ScanProfile.SaveSettings.FileFormatSettings.GetData(SaveFormat.PDF, key, string.Empty);
 if (!string.IsNullOrEmpty(password)) { return true; }
 }
 return false;
@@ -632,11 +632,11 @@ return project?.ScanProfile?.SaveSettings?.FileNamingScheme?.ToString()  ?? stri
 }
 public string DocumentSource{
 get{
-var source = project?.ScanProfile?.DocumentSource ?? Mivolix.ScanLib.DocumentSource.ADFDuplex;
-if (source == Mivolix.ScanLib.DocumentSource.ADFDuplex){
+var source = project?.ScanProfile?.DocumentSource ?? DocumentCapture.DocumentSource.DuplexADF;
+if (source == DocumentCapture.DocumentSource.DuplexADF){
 // The ADFDuplex default is shown as Flatbed on devices that only support a flatbed.
 if (DocumentCapture.Utility.Utilities.IsOnlyFlatbedSupported(this.projectManager.Device.Capability)){
-source = Mivolix.ScanLib.DocumentSource.Flatbed;
+source = DocumentCapture.DocumentSource.Flatbed;
 }
 }
 return PropertyFormatter.GetString(source, projectManager.Device);
@@ -644,8 +644,8 @@ return PropertyFormatter.GetString(source, projectManager.Device);
 }
 public string PaperSize{
 get{
-var ps = project?.ScanProfile?.PaperSize ?? Mivolix.ScanLib.PaperSize.PS_AUTO;
-if (ps == Mivolix.ScanLib.PaperSize.PS_AUTO){
+var ps = project?.ScanProfile?.PaperSize ?? DocumentCapture.PaperSize.AutoDetect;
+if (ps == DocumentCapture.PaperSize.AutoDetect){
 // Automatic size is shown as the default paper size when the device can't detect sizes.
 if (!DocumentCapture.Utility.Utilities.IsSupportAutoSizeDetection(this.projectManager.Device.Capability))
 {
@@ -655,8 +655,8 @@ ps = DocumentCapture.Utility.Utilities.GetDefaultPaperSize();
 return PropertyFormatter.GetString(ps);
 }
 }
-public string ImageType => PropertyFormatter.GetString(project?.ScanProfile?.ImageType ?? Mivolix.ScanLib.ImageType.Color, project?.ScanProfile?.CustomDSData);
-public string FileType => PropertyFormatter.GetString(project?.ScanProfile?.SaveSettings?.Format ?? SaveFormat.Bmp);
+public string ImageType => PropertyFormatter.GetString(project?.ScanProfile?.ImageType ?? DocumentCapture.ImageType.Color, project?.ScanProfile?.CustomDSData);
+public string FileType => PropertyFormatter.GetString(project?.ScanProfile?.SaveSettings?.Format ?? SaveFormat.BMP);
 public string SaveLocation => project?.ScanProfile?.SaveSettings?.GetSaveFolder() ?? string.Empty;
 public string Separator{
 get{

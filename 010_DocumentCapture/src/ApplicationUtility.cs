@@ -50,11 +50,11 @@ namespace DocumentCapture
             public FileNameCreationMode DoFileNamePrompt(FileNameCreationMode defaultFileNameCreationMode)
             {
                 FileNameCreationMode result = defaultFileNameCreationMode;
-                // The user is asked only when the caller reports Error. Closing the dialog or
-                // confirming it with no choice made ends in Cancel.
-                if (result == FileNameCreationMode.Error)
+                // The user is asked only when the caller asks for the confirm dialog. Closing the dialog or
+                // confirming it with no choice made ends in DontSave.
+                if (result == FileNameCreationMode.ShowConfirmDialog)
                 {
-                    result = FileNameCreationMode.Cancel;
+                    result = FileNameCreationMode.DontSave;
                     // Invoke blocks the calling job thread until the modal dialog closes, so the
                     // chosen mode is known before returning.
                     Application.Current.Dispatcher.Invoke(() => {
@@ -63,9 +63,9 @@ namespace DocumentCapture
                         bool? b = w.ShowDialog();
                         if (b == true)
                         {
-                            if (w.AddCounter) result = FileNameCreationMode.AddCounter;
+                            if (w.AddCounter) result = FileNameCreationMode.Counter;
                             else if (w.OverwriteFile) result = FileNameCreationMode.Overwrite;
-                            else if (w.CancelSaving) result = FileNameCreationMode.Cancel;
+                            else if (w.CancelSaving) result = FileNameCreationMode.DontSave;
                         }
                     });
                 }
@@ -618,15 +618,15 @@ namespace DocumentCapture
             var waitTime = 5;
             switch (result)
             {
-                case ProjectResultCode.Failed_InvalidLicense:
+                case ProjectResultCode.ErrorNoActiveLicnse:
                     progress.ProgressText = Resources.ERROR_RUNJOB_INVALID_LICENSE;
                     waitTime = 30;
                     break;
-                case ProjectResultCode.Cancel:
+                case ProjectResultCode.ErrorIgnoreConfirmation:
                     progress.ProgressText = DocumentCapture.Properties.Resources.Message_Error_ConfirmationIgnore;
                     waitTime = 30;
                     break;
-                case ProjectResultCode.NoDocument:
+                case ProjectResultCode.ErrorNoDocument:
                     progress.ProgressText = DocumentCapture.Properties.Resources.Message_NoDocument;
                     waitTime = 30;
                     break;
@@ -983,7 +983,7 @@ namespace DocumentCapture
             int directoryDepth = 0;
 
             // DS operation pack
-            if (saveSettings.JobSeparationSettings.UseJobSeparation && saveSettings.JobSeparationSettings.Action == SeparatorAction.Folder)
+            if (saveSettings.JobSeparationSettings.UseJobSeparation && saveSettings.JobSeparationSettings.Action == SeparatorAction.CreateFolder)
             {
                 // MS operation pack
                 if (saveSettings.JobSeparationSettings.Child?.UseJobSeparation ?? false)

@@ -301,10 +301,10 @@ namespace DocumentCapture
                 // stays the result only when no ModelID is found below.
                 if (lReturnCode == P_ERR_DEVICE_NOT_ONLINE)
                 {
-                    // Goto ConnectImpossible
+                    // Goto NotOnline
                     di = new DeviceInfo
                     {
-                        DeviceStatus = DeviceStatus.ConnectImpossible
+                        DeviceStatus = DeviceStatus.NotOnline
                     };
                 }
 
@@ -327,7 +327,7 @@ namespace DocumentCapture
                 }
                 di = ReadDeviceInfo(deviceName, conInfo, doc);
 
-                if (di.DeviceStatus != DeviceStatus.ConnectImpossible
+                if (di.DeviceStatus != DeviceStatus.NotOnline
                     && doc.GetValueAsInt(deviceName, "IsMivolixScan2", 0) == 1)
                 {
                     conInfo = GetConnectInfo(deviceName);
@@ -364,9 +364,9 @@ namespace DocumentCapture
                 // types are shown as "USB" in the same way as USB.
                 case ES2ScannerController.ConnectType.Network:
                     di.ConnectInfo = conInfo.Address;
-                    // For a network device in Error status that supports the panel function, the
+                    // For a network device not online that supports the panel function, the
                     // address is sent to the pairing controller.
-                    if (di.DeviceStatus == DeviceStatus.Error)
+                    if (di.DeviceStatus == DeviceStatus.NotOnline)
                     {
                         if (di.IsSupportShowPanelFunction)
                         {
@@ -403,7 +403,7 @@ namespace DocumentCapture
             devInfo.Capability = GetCapability(devInfo, connectInfo, ref deviceStatus);
             if (deviceStatus == P_ERR_DEVICE_NOT_ONLINE)
             {
-                devInfo.DeviceStatus = DeviceStatus.ConnectImpossible;
+                devInfo.DeviceStatus = DeviceStatus.NotOnline;
             }
             return devInfo;
         }

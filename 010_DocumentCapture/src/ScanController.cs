@@ -117,7 +117,7 @@ namespace DocumentCapture
                 throw new ArgumentException("Cannot load device info", deviceName);
             }
 
-            if (device.DeviceStatus == DeviceStatus.MISCONNECT) 
+            if (device.DeviceStatus == DeviceStatus.NotOnline) 
             {
                 Application.Current.Dispatcher.Invoke(() =>
                 {
@@ -323,7 +323,7 @@ namespace DocumentCapture
                 setting.Save(scanSettingTempPath);
 
                 var context = new ScanContext(windowHandle, this.projectManager?.Device?.DriverInfo?.Name, scanSettingTempPath, device.ConnectInfo);
-                connection = new DeviceConnection(useEntryPoint: false);
+                connection = new DeviceConnection(isPushScanPanelOperationMode: false);
                 context.IsPreviewScan = false;
                 context.IsSilent = false;
                 context.IsContinueScanMode = setting.ShowConfirmation;
@@ -343,9 +343,9 @@ namespace DocumentCapture
                     context.PipeServerHandleString = PipeServerHandleString;
                 }
 
-                var result = await DeviceRunner.DoScan(context);
+                var result = await DeviceRunner.DoScan(context, null, null);
 
-                return new ScanResponse(result?.Code ?? ScanResult.ScanError, result?.Files?.ToList()) { Detail = result};
+                return new ScanResponse(result?.Code ?? ScanResult.Failure, result?.Files?.ToList()) { Detail = result};
             }
             catch (OperationCanceledException ex)
             {
@@ -373,7 +373,7 @@ namespace DocumentCapture
             }
             
             DCPLog.Info("ScanController.DoScan[END]");
-            return new ScanResponse(ScanResult.ScanError, new List<string>());
+            return new ScanResponse(ScanResult.Failure, new List<string>());
         }
 
         private async Task<ScanResponse> BeginScan(Window window, ScanSetting setting, IntPtr windowHandle)

@@ -102,7 +102,7 @@ namespace DocumentCapture
             // フラットベッドの場合は「スキャン」ボタンを表示
             // フラットベッドしかサポートしていないスキャナはDSプラスのサポート外だが 昔のソースに実装があったので一応入れておく
             // 基本的にはありえない
-            if (scanSettingsControlViewModel.DocumentSource.Value == (int)DocumentSource.FlatBed ||
+            if (scanSettingsControlViewModel.DocumentSource.Value == (int)DocumentSource.Flatbed ||
                 isSupport == false)
             {
                 IsShowDuplexSideScanButton = false;

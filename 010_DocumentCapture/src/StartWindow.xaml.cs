@@ -226,12 +226,12 @@ namespace DocumentCapture
                     // 既定のデバイスを選択する
                     // 前回使用分が見つからなかった場合は、ドライバのデバイス一覧で最初のデバイスが選択される
                     // ドライバのデバイス一覧にデバイスが無い場合はここで選択されない
-                    await this.scanController.Initialize(null, this);
+                    await this.scanController.Initialize(null, this, null);
                 }
             }
             else
             {
-                await this.scanController.Initialize(null, this);
+                await this.scanController.Initialize(null, this, null);
             }
 
             // ドライバリストがなかった場合にはcancelされて終了する。
@@ -506,11 +506,11 @@ namespace DocumentCapture
                     {
                         // ScanSizeは取得不可能なので、
                         // SourceはEPSON PERFECTION V39は平置きが無いので、ADFに置き換える
-                        if (scanProfile.Stitching == Stitching.None)
+                        if (scanProfile.Stitching == StitchingMode.None)
                         {
                             if (scanController?.DriverName == "MIVOLIX Perfection V39II" || scanController?.DriverName == "MIVOLIX GT-S660")
                             {
-                                scanProfile.DocumentSource = DocumentSource.ADFUsingSensor;
+                                scanProfile.DocumentSource = DocumentSource.ADF;
                             }
                             else
                             {

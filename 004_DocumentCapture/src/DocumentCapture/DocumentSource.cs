@@ -12,6 +12,13 @@ namespace DocumentCapture {
         ADF_Stiching = 5,
         ADF_Duplex_Carrier_Sheet = 6,
         Auto_Duplex = 10,
+        // the feeder names other drivers give their one-sided / two-sided ADF (SimpleScanControl switches between them)
+        Feeder = 20,
+        DuplexFeeder = 21,
+        OneSidedAutomaticDocumentFeeder = 22,
+        AutomaticDocumentDuplexFeeder = 23,
+        ADFFront = 24,
+        ADFFrontAndBack = 25,
     }	
 
 }

@@ -34,6 +34,19 @@ namespace DocumentCaptureCore
         [XmlIgnore]
         private DeviceInfo _devInfo;
 
+    public DeviceSettings()
+    {
+    }
+
+    /// <summary>
+    /// 指定された機器の新しい設定
+    /// </summary>
+    /// <param name="devInfo">デバイス情報</param>
+    public DeviceSettings(DeviceInfo devInfo)
+    {
+      _devInfo = devInfo;
+    }
+
     /// <summary>
     /// 指定された機器の設定ファイルを読み込み
     /// </summary>

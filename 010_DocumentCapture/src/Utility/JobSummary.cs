@@ -27,30 +27,30 @@ namespace DocumentCapture.Utility
 
         /// <summary>
         /// Builds display strings for one project's scan job. Missing profile values fall back to
-        /// AutoDetection paper size, Platen source, FullColor and JPEG, but projectManager, its
+        /// AutoDetect paper size, Flatbed source, Color and JPEG, but projectManager, its
         /// Device and deviceEventManager must be non-null.
         /// </summary>
         internal static JobSummary CreateJobSummary(ProjectInfo info, ProjectManager projectManager, DeviceEventManager deviceEventManager)
         {
             JobSummary jobSummary = new JobSummary();
-            PaperSize paperSize = info?.ScanProfile?.PaperSize ?? Mivolix.DocumentCaptureCore.PaperSize.AutoDetection;
-            // AutoDetection is replaced by the locale default (Letter or A4) when the device
+            DocumentCapture.PaperSize paperSize = info?.ScanProfile?.PaperSize ?? DocumentCapture.PaperSize.AutoDetect;
+            // AutoDetect is replaced by the locale default (Letter or A4) when the device
             // cannot auto-detect on every source it has, so the summary never shows a size the
             // scanner can't honour.
-            if (paperSize == Mivolix.DocumentCaptureCore.PaperSize.AutoDetection && !Utilities.IsSupportAutoSizeDetection(projectManager.Device.Capability))
+            if (paperSize == DocumentCapture.PaperSize.AutoDetect && !Utilities.IsSupportAutoSizeDetection(projectManager.Device.Capability))
             {
                 paperSize = Utilities.GetDefaultPaperSize();
             }
             jobSummary.PaperSize = PropertyFormatter.GetString(paperSize);
 
-            DocumentSource documentSource = info?.ScanProfile?.DocumentSource ?? DocumentSource.Platen;
-            // A saved ADF source is shown as Platen on a flatbed-only device.
+            DocumentSource documentSource = info?.ScanProfile?.DocumentSource ?? DocumentSource.Flatbed;
+            // A saved ADF source is shown as Flatbed on a flatbed-only device.
             if (documentSource == DocumentSource.ADF && Utilities.IsOnlyFlatbedSupported(projectManager.Device.Capability))
             {
-                documentSource = DocumentSource.Platen;
+                documentSource = DocumentSource.Flatbed;
             }
             jobSummary.DocumentSouce = PropertyFormatter.GetString(documentSource, projectManager.Device);
-            jobSummary.ImageType = PropertyFormatter.GetString(info?.ScanProfile?.ImageType ?? Mivolix.DocumentCaptureCore.ImageType.FullColor, info?.ScanProfile?.CustomDSData);
+            jobSummary.ImageType = PropertyFormatter.GetString(info?.ScanProfile?.ImageType ?? DocumentCapture.ImageType.Color, info?.ScanProfile?.CustomDSData);
             jobSummary.Format = PropertyFormatter.GetString(info?.ScanProfile?.SaveSettings?.Format ?? SaveFormat.JPEG);
             // SetFormNameItem runs before ToString so the file name text reflects the form name
             // item.
