@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Windows;
 using DocumentCaptureCore;
 using Mivolix.DocumentCaptureCore;
@@ -23,6 +24,15 @@ namespace DocumentCapture
             DCPLog.Info("App.OnStartup");
 
             AppGlobalSettings.LoadFromXmlFile();
+
+            // The action plug-ins load their connector assemblies from the extensions folder
+            // (or its lib folder); only the DLLs shipped there are resolved.
+            var extensionsDir = SpecialPath.ActionExtensionsDir;
+            if (Directory.Exists(extensionsDir))
+            {
+                var connectorFiles = Directory.GetFiles(extensionsDir, "*.dll", SearchOption.AllDirectories).Select(Path.GetFileName).ToArray();
+                Utility.ConnectorAssemblyResolver.Install(new[] { extensionsDir }, connectorFiles);
+            }
 
             // Encrypted jobs handed over on the command line wait in the pending-import folder;
             // StartWindow imports them once the device is ready.
