@@ -81,13 +81,13 @@ namespace DocumentCapture
         private static string GetDescriptionString(ProjectManager projectManager, ProjectInfo pi)
         {
             PaperSize size = pi.ScanProfile.PaperSize;
-            if (size == PaperSize.Auto && Utilities.IsSupportAutoSizeDetection(projectManager.Device.Capability) == false)
+            if (size == PaperSize.AutoDetect && Utilities.IsSupportAutoSizeDetection(projectManager.Device.Capability) == false)
             {
                 size = Utilities.GetDefaultPaperSize();
             }
 
             DocumentSource source = pi.ScanProfile.DocumentSource;
-            if (source == DocumentSource.Adff && Utilities.IsOnlyFlatbedSupported(projectManager.Device.Capability))
+            if (source == DocumentSource.ADF && Utilities.IsOnlyFlatbedSupported(projectManager.Device.Capability))
             {
                 source = DocumentSource.Flatbed;
             }

@@ -39,9 +39,9 @@ namespace DocumentCapture
             {
                 if (!new FileEncodeManager().IsValidEncoder((SaveFormat)fileSaveType, this))
                 {
-                    // The dialog stays open with the format switched to Native, so the user can
+                    // The dialog stays open with the format switched to BMP, so the user can
                     // confirm or pick again.
-                    this.SaveSettings.Format = SaveFormat.Native;
+                    this.SaveSettings.Format = SaveFormat.BMP;
                     // Assigning the same object again goes back through the view model setter, so
                     // the changed format reaches the settings control.
                     this.SaveSettings = this.SaveSettings;

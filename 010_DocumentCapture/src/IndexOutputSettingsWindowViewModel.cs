@@ -261,13 +261,13 @@ namespace DocumentCapture
                 if (this.LogOutputSettings == null)
                     return false;
 
-                return this.LogOutputSettings.LogLocation == LogOutputSetting.LogLocationIndex.Custom;
+                return this.LogOutputSettings.LogLocation == LogOutputSetting.LogLocationIndex.CustomFolder;
             }
             set
             {
                 if (value)
                 {
-                    this.LogOutputSettings.LogLocation = LogOutputSetting.LogLocationIndex.Custom;
+                    this.LogOutputSettings.LogLocation = LogOutputSetting.LogLocationIndex.CustomFolder;
                     PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("IsSaveInImageFolder"));
                     PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("IsSaveInSeparationFolder"));
                     PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("IsSaveInCustomFolder"));
@@ -449,10 +449,10 @@ namespace DocumentCapture
                         this.LogOutputSettings.LogLocation = LogOutputSetting.LogLocationIndex.SeparationFolder;
                         break;
                     case 2:
-                        this.LogOutputSettings.LogLocation = LogOutputSetting.LogLocationIndex.Custom;
+                        this.LogOutputSettings.LogLocation = LogOutputSetting.LogLocationIndex.CustomFolder;
                         break;
                     case 3:
-                        this.LogOutputSettings.LogLocation = LogOutputSetting.LogLocationIndex.ScanSettings;
+                        this.LogOutputSettings.LogLocation = LogOutputSetting.LogLocationIndex.Other;
                         break;
                     default:
                         this.LogOutputSettings.LogLocation = LogOutputSetting.LogLocationIndex.ImageFolder;
@@ -629,7 +629,7 @@ namespace DocumentCapture
                 var values = Enum.GetValues(typeof(LogOutputSetting.LogLocationIndex)).Cast<LogOutputSetting.LogLocationIndex>().ToList();
                 foreach (var value in values)
                 {
-                    if (value == LogOutputSetting.LogLocationIndex.Custom)
+                    if (value == LogOutputSetting.LogLocationIndex.CustomFolder)
                     {
                         logFormatList.Add(CustomLogFolder);
                     }

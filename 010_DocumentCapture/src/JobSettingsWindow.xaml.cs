@@ -466,10 +466,10 @@ namespace DocumentCapture
 				GoogleAnalytics4.GA_LabelConnection = manager.Device.isConnectUSB ? GALabel.CONNECTION_USB : GALabel.CONNECTION_NETWORK;
 				GoogleAnalytics4.GA_CategoryScan = GALabel.SCAN_JOB;
 				GoogleAnalytics4.GA_LabelMethod = GALabel.METHOD_TEST;
-				GoogleAnalytics4.SCAN_DETAIL_SCAN = (int)GALabel.SCAN_DETAIL_SCAN.SCAN_TEST;
+				GoogleAnalytics4.SCAN_DETAIL_SCAN = (int)GoogleAnalytics4.ScanDetailButton.SCAN_TEST;
 				// 0 for USB, 1 for network, following the connection label set just above.
 				GoogleAnalytics4.SCAN_DETAIL_CONNECTION = GoogleAnalytics4.GA_LabelConnection == GALabel.CONNECTION_USB ? 0 : 1;
-				GoogleAnalytics4.SCAN_DETAIL_METHOD = (int)GALabel.SCAN_DETAIL_METHOD.SCAN_METHOD_JOB_TEST;
+				GoogleAnalytics4.SCAN_DETAIL_METHOD = (int)GoogleAnalytics4.ScanDetailMethod.JOB_TEST;
 
 				// Projects in preview mode run in the preview window instead of the progress
 				// dialog.

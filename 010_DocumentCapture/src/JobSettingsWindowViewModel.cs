@@ -748,7 +748,7 @@ namespace DocumentCapture
 			// ジョブ分離かつジョブ分離設定が存在するなら
 			if (isSeparate && filter != null)
 			{
-				usingFolderSeparation = SaveSettings.JobSeparationSettings.Action == SeparatorAction.SeparatorActionFolder;
+				usingFolderSeparation = SaveSettings.JobSeparationSettings.Action == SeparatorAction.CreateFolder;
 				
 				if (usingFolderSeparation)
 				{
@@ -836,14 +836,14 @@ namespace DocumentCapture
 					Filename = logSampleName,
 					Image = "Resources/i_job_file.png"
 				};
-				if (IndexSettingsViewModel.LogOutputSettings.LogLocation == Mivolix.DocumentCaptureCore.LogOutputSetting.LogLocationIndex.AnyFolder)
+				if (IndexSettingsViewModel.LogOutputSettings.LogLocation == LogOutputSetting.LogLocationIndex.CustomFolder)
 				{
 					indexFile.Filename = IndexSettingsViewModel.LogOutputSettings.LogPath;
 					indexFile.Image = "Resources/i_job_folder.png";
 					indexFile.Children = new VirtualFile();
 					indexFile.Children.Add(logSampleFile);
 				}
-				else if (IndexSettingsViewModel.LogOutputSettings.LogLocation == Mivolix.DocumentCaptureCore.LogOutputSetting.LogLocationIndex.ImageOutputFolder)
+				else if (IndexSettingsViewModel.LogOutputSettings.LogLocation == LogOutputSetting.LogLocationIndex.ImageFolder)
 				{
 					// The folder subtree is rebuilt here so the index sample sits beside the page
 					// files in each sample folder. The nodes built above are replaced.

@@ -279,6 +279,19 @@ namespace DocumentCapture
             }
         }
 
+        /// <summary>
+        /// Writes the format chosen in the combo into the settings and tells the job window, so
+        /// the job is saved with what the step shows even when no change was raised.
+        /// </summary>
+        public void ForceSaveSettings()
+        {
+            if (this.selectedFormat != null)
+            {
+                this.saveSettings.Format = (SaveFormat)this.selectedFormat.Value;
+            }
+            RaiseSaveSettingsChanged();
+        }
+
         private void RaiseSaveSettingsChanged()
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(SaveSettings)));

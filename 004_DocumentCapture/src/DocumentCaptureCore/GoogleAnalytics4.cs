@@ -129,13 +129,13 @@ namespace DocumentCaptureCore
         private static GoogleAnalytics4 _instance = null;
 
         /// <summary>SCAN_DETAIL_SCAN の値（スキャンの開始元）</summary>
-        public enum ScanDetailButton { SCAN = 0, SIMPLE_SCAN }
+        public enum ScanDetailButton { SCAN = 0, SIMPLE_SCAN, SCAN_TEST }
 
         /// <summary>SCAN_DETAIL_CONNECTION の値</summary>
         public enum ScanDetailConnection { USB = 0, NETWORK }
 
         /// <summary>SCAN_DETAIL_METHOD の値</summary>
-        public enum ScanDetailMethod { PUSH = 0 }
+        public enum ScanDetailMethod { PUSH = 0, JOB_TEST = 2 }
 
         /// <summary>SCAN_DETAIL_DESTINATION の値</summary>
         public enum ScanDetailDestination

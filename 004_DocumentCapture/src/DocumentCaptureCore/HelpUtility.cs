@@ -35,6 +35,16 @@ namespace DocumentCaptureCore
         /// Nothing happens when the page is missing.
         /// </summary>
         /// <param name="topicId">The topic number</param>
+        /// <summary>
+        /// Topic numbers of the windows that name their help page.
+        /// </summary>
+        public enum WinAppId
+        {
+            DCP_CONFIGURATION = 3000,
+        }
+
+        public static void ShowHelpOnBrowser(WinAppId topic) => ShowHelpOnBrowser((int)topic);
+
         public static void ShowHelpOnBrowser(int topicId)
         {
             string page = Path.Combine(SpecialPath.ExecutingAssemblyDirectory, "Help",
