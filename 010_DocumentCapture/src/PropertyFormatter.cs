@@ -13,7 +13,7 @@ namespace DocumentCapture
         /// The value's name in words: "LetterRotate" gives "Letter Rotate", "MULTI_TIFF" gives
         /// "MULTI TIFF", "PDF" stays "PDF".
         /// </summary>
-        public static string GetString(Enum value)
+        public static string GetString(this Enum value)
         {
             if (value == null)
             {
@@ -26,7 +26,7 @@ namespace DocumentCapture
         /// <summary>
         /// The document source as the device names it; the same words for every device.
         /// </summary>
-        internal static string GetString(Enum value, DeviceInfo device)
+        internal static string GetString(this Enum value, DeviceInfo device)
         {
             return GetString(value);
         }

@@ -64,7 +64,7 @@ namespace DocumentCapture
             {
                         DocumentCapture.PaperSize.A3, DocumentCapture.PaperSize.A4, DocumentCapture.PaperSize.A5, DocumentCapture.PaperSize.B4, DocumentCapture.PaperSize.B5, DocumentCapture.PaperSize.Folio, DocumentCapture.PaperSize.Legal,
                         DocumentCapture.PaperSize.B6,DocumentCapture.PaperSize.A6,DocumentCapture.PaperSize.P417,DocumentCapture.PaperSize.Letter,DocumentCapture.PaperSize.P295,DocumentCapture.PaperSize.P240,DocumentCapture.PaperSize.P197,
-                        DocumentCapture.PaperSize.Executive,DocumentCapture.PaperSize.Unknown,DocumentCapture.PaperSize.LetterRotate,DocumentCapture.PaperSize.Auto
+                        DocumentCapture.PaperSize.Executive,DocumentCapture.PaperSize.UserDefined,DocumentCapture.PaperSize.LetterRotate,DocumentCapture.PaperSize.AutoDetect
             };
         private bool isProfileVisible = true;
         private ObservableCollection<ScanSetting> profiles = new ObservableCollection<ScanSetting>();
@@ -157,8 +157,8 @@ namespace DocumentCapture
                 {
                     // Computed before the assignment because it needs the old size. It is true
                     // only when moving from Unknown (a custom size) to a standard size.
-                    var isCustom = this.ScanSetting.PaperSize == DocumentCapture.PaperSize.Unknown
-                        && (PaperSize)value.Value != DocumentCapture.PaperSize.Unknown;
+                    var isCustom = this.ScanSetting.PaperSize == DocumentCapture.PaperSize.UserDefined
+                        && (PaperSize)value.Value != DocumentCapture.PaperSize.UserDefined;
 
                     this.ScanSetting.PaperSize = (PaperSize)value.Value;
                     this.ScanSetting.Orientation = deviceInfo.Capability.GetOrientation(this.ScanSetting.DocumentSource, this.ScanSetting.PaperSize);
@@ -166,7 +166,7 @@ namespace DocumentCapture
                     var mivolixScanSetting = LoadMivolixScanSetting();
                     // Unknown is never written into the driver data, so selecting it leaves the
                     // driver's paper size as it was.
-                    if (mivolixScanSetting != null && this.ScanSetting.PaperSize != DocumentCapture.PaperSize.Unknown)
+                    if (mivolixScanSetting != null && this.ScanSetting.PaperSize != DocumentCapture.PaperSize.UserDefined)
                     {
                         mivolixScanSetting.PaperSize = this.ScanSetting.PaperSize;
                         UpdateCustomData(mivolixScanSetting);
@@ -287,9 +287,9 @@ namespace DocumentCapture
                         // The previous source is read from the driver data before it is
                         // overwritten below. Read afterwards, it would already report the new
                         // source and this carrier-sheet check could never succeed.
-                        if (setting.DocumentSource == DocumentCapture.DocumentSource.Career
-                            || setting.DocumentSource == DocumentCapture.DocumentSource.ADFCareer
-                            || setting.DocumentSource == DocumentCapture.DocumentSource.CareerDuplex)
+                        if (setting.DocumentSource == DocumentCapture.DocumentSource.ADF_Stiching
+                            || setting.DocumentSource == DocumentCapture.DocumentSource.ADF_Single_Carrier_Sheet
+                            || setting.DocumentSource == DocumentCapture.DocumentSource.ADF_Duplex_Carrier_Sheet)
                         {
                             if (!IsMivolixScanDocumentSource(this.ScanSetting.DocumentSource))
                             {
@@ -307,7 +307,7 @@ namespace DocumentCapture
                             // a carrier-sheet source. The current source is kept if it is still
                             // listed, else AutoSensing is chosen, else the first entry.
                             InitializeDocumentSource();
-                            this.ScanSetting.DocumentSource = (DocumentSource)SelectItem(AvailableDocumentSource, (int)this.ScanSetting.DocumentSource, (int)DocumentCapture.DocumentSource.AutoSensing);
+                            this.ScanSetting.DocumentSource = (DocumentSource)SelectItem(AvailableDocumentSource, (int)this.ScanSetting.DocumentSource, (int)DocumentCapture.DocumentSource.Auto);
                         }
                     }
                     UpdateBlankPageState();
@@ -675,9 +675,9 @@ namespace DocumentCapture
             // is Custom.
             switch (resolution)
             {
-                case 600: return DocumentCapture.ResolutionIndex._600dpi;
-                case 300: return DocumentCapture.ResolutionIndex._300dpi;
-                case 200: return DocumentCapture.ResolutionIndex._200dpi;
+                case 600: return DocumentCapture.ResolutionIndex.High;
+                case 300: return DocumentCapture.ResolutionIndex.Middle;
+                case 200: return DocumentCapture.ResolutionIndex.Low;
                 default: return DocumentCapture.ResolutionIndex.Custom;
             }
         }
@@ -693,14 +693,14 @@ namespace DocumentCapture
             InitializeDocumentSource();
             InitializeImageType();
             this.ScanSetting.ImageType = (ImageType)SelectItem(AvailableImageType, (int)this.ScanSetting.ImageType, (int)DocumentCapture.ImageType.Color);
-            this.ScanSetting.DocumentSource = (DocumentSource)SelectItem(AvailableDocumentSource, (int)this.ScanSetting.DocumentSource, (int)DocumentCapture.DocumentSource.AutoSensing);
+            this.ScanSetting.DocumentSource = (DocumentSource)SelectItem(AvailableDocumentSource, (int)this.ScanSetting.DocumentSource, (int)DocumentCapture.DocumentSource.Auto);
             InitializeOrinentation(scanSetting);
             // If the stored size is not offered for this source, the PaperSize setter runs with
             // the replacement and writes it into the driver data as well.
             UpdateDocumentSize(this.ScanSetting, false);
             // Falls back to 300 dpi, then to the first listed entry, when the stored preset is not
             // offered for this device.
-            this.ScanSetting.ResolutionIndex = (ResolutionIndex)SelectItem(AvailableResolution, (int)scanSetting.ResolutionIndex, (int)DocumentCapture.ResolutionIndex._300dpi);
+            this.ScanSetting.ResolutionIndex = (ResolutionIndex)SelectItem(AvailableResolution, (int)scanSetting.ResolutionIndex, (int)DocumentCapture.ResolutionIndex.Middle);
 
             // DeviceInfo情報と設定値の最大解像度を比較し、上回っている場合は、最大解像度に置き換える
             if (window != null && deviceInfo.Capability.MaxResolution < this.ScanSetting.Resolution)
@@ -766,7 +766,7 @@ namespace DocumentCapture
                 // In job settings mode, a two-in-one dock model offers only ADF and ADFDuplex.
                 if (deviceInfo.IsTwoInOneDockModel && IsJobSettingsMode)
                 {
-                    if (documentSource == DocumentCapture.DocumentSource.ADF || documentSource == DocumentCapture.DocumentSource.ADFDuplex)
+                    if (documentSource == DocumentCapture.DocumentSource.ADF || documentSource == DocumentCapture.DocumentSource.DuplexADF)
                         sourceItems.Add(new EnumInfo((int)documentSource, documentSource.GetString(deviceInfo)));
                 }
                 else
@@ -774,11 +774,11 @@ namespace DocumentCapture
                     sourceItems.Add(new EnumInfo((int)documentSource, documentSource.GetString(deviceInfo)));
                     // AutoSensingDuplex is inserted directly after AutoSensing, and only when
                     // DriverInfo.IsMivolixScan2 is set and a duplex ADF is available.
-                    if (documentSource == DocumentCapture.DocumentSource.AutoSensing
+                    if (documentSource == DocumentCapture.DocumentSource.Auto
                         && deviceInfo.DriverInfo.IsMivolixScan2
                         && this.deviceInfo.Capability.DuplexAdfAvailable)
                     {
-                        sourceItems.Add(new EnumInfo((int)DocumentCapture.DocumentSource.AutoSensingDuplex, DocumentCapture.DocumentSource.AutoSensingDuplex.GetString(deviceInfo)));
+                        sourceItems.Add(new EnumInfo((int)DocumentCapture.DocumentSource.Auto_Duplex, DocumentCapture.DocumentSource.Auto_Duplex.GetString(deviceInfo)));
                     }
                 }
             }
@@ -797,7 +797,7 @@ namespace DocumentCapture
                 if (mivolixScanSetting != null)
                 {
                     var setting = mivolixScanSetting.CreateSetting();
-                    if (setting.DocumentSource == DocumentCapture.DocumentSource.Career || setting.DocumentSource == DocumentCapture.DocumentSource.ADFCareer || setting.DocumentSource == DocumentCapture.DocumentSource.CareerDuplex)
+                    if (setting.DocumentSource == DocumentCapture.DocumentSource.ADF_Stiching || setting.DocumentSource == DocumentCapture.DocumentSource.ADF_Single_Carrier_Sheet || setting.DocumentSource == DocumentCapture.DocumentSource.ADF_Duplex_Carrier_Sheet)
                     {
                         // While the driver data is on a carrier-sheet source, the panel's current
                         // source is appended so the selection can still be found in the list.
@@ -833,7 +833,7 @@ namespace DocumentCapture
                     continue;
                 }
 
-                if (size != DocumentCapture.PaperSize.Unknown)
+                if (size != DocumentCapture.PaperSize.UserDefined)
                 {
                     paperSizes.Add(new EnumInfo((int)size, size.GetString()));
                 }
@@ -843,10 +843,10 @@ namespace DocumentCapture
             // data itself holds a custom size and the caller did not ask for a reset; a source
             // change does ask.
             if (profile != null
-                && profile.PaperSize == DocumentCapture.PaperSize.Unknown
+                && profile.PaperSize == DocumentCapture.PaperSize.UserDefined
                 && !resetCustomSize)
             {
-                paperSizes.Add(new EnumInfo((int)DocumentCapture.PaperSize.Unknown, DocumentCapture.PaperSize.Unknown.GetString()));
+                paperSizes.Add(new EnumInfo((int)DocumentCapture.PaperSize.UserDefined, DocumentCapture.PaperSize.UserDefined.GetString()));
             }
 
             // Sorted by position in paperSizeOrder. A size missing from that list gets IndexOf -1
@@ -858,8 +858,8 @@ namespace DocumentCapture
 
         private static bool IsCareerSheet(ScanSetting setting)
         {
-            return setting.DocumentSource == DocumentCapture.DocumentSource.ADFCareer
-                || setting.DocumentSource == DocumentCapture.DocumentSource.Career;
+            return setting.DocumentSource == DocumentCapture.DocumentSource.ADF_Single_Carrier_Sheet
+                || setting.DocumentSource == DocumentCapture.DocumentSource.ADF_Stiching;
         }
 
         /// <summary>
@@ -1125,7 +1125,7 @@ namespace DocumentCapture
             {
                 // Default driver data starts with stitching off. Data that fails to parse is
                 // returned unchanged.
-                if (setting.Stitching != StitchingMode.Off)
+                if (setting.Stitching != StitchingMode.None)
                 {
                     setting.ResetStitching();
                     data = setting.ToString();
@@ -1164,11 +1164,11 @@ namespace DocumentCapture
                 // 200.
                 case (DocumentCapture.ResolutionIndex.Custom):
                     return this.ScanSetting.Resolution;
-                case (DocumentCapture.ResolutionIndex._600dpi):
+                case (DocumentCapture.ResolutionIndex.High):
                     return 600;
-                case (DocumentCapture.ResolutionIndex._300dpi):
+                case (DocumentCapture.ResolutionIndex.Middle):
                     return 300;
-                case (DocumentCapture.ResolutionIndex._200dpi):
+                case (DocumentCapture.ResolutionIndex.Low):
                     return 200;
                 default:
                     return 200;
@@ -1186,8 +1186,8 @@ namespace DocumentCapture
                     // For this model in job settings mode, InitializeDocumentSource lists only ADF
                     // and ADFDuplex. Sources the list cannot show are therefore rewritten to ADF,
                     // in both the parsed settings and the driver text.
-                    if (scandata.DocumentSource == DocumentCapture.DocumentSource.AutoSensing
-                       || scandata.DocumentSource == DocumentCapture.DocumentSource.AutoSensingDuplex
+                    if (scandata.DocumentSource == DocumentCapture.DocumentSource.Auto
+                       || scandata.DocumentSource == DocumentCapture.DocumentSource.Auto_Duplex
                        || scandata.DocumentSource == DocumentCapture.DocumentSource.Flatbed)
                     {
                         scandata.DocumentSource = DocumentCapture.DocumentSource.ADF;
@@ -1208,7 +1208,7 @@ namespace DocumentCapture
             // On devices without either blank-page skip, both flags stay unchanged.
             if (deviceInfo.Capability.SupportBlankPageSkip || deviceInfo.Capability.SupportAdfBlankPageSkip)
             {
-                var StitchingMode = DocumentCapture.Scanner.StitchingMode.Off;
+                var StitchingMode = DocumentCapture.Scanner.StitchingMode.None;
                 if (this.ScanSetting.CustomDSData != null && !string.IsNullOrEmpty(this.ScanSetting.CustomDSData))
                 {
                     var mivolixScanSetting = MivolixScanProfile.Create(this.ScanSetting.CustomDSData, deviceInfo.Capability);
@@ -1220,19 +1220,19 @@ namespace DocumentCapture
                     }
                     // ADF and Career force stitching off, whatever the driver data says.
                     if (this.ScanSetting.DocumentSource == DocumentCapture.DocumentSource.ADF
-                        || this.ScanSetting.DocumentSource == DocumentCapture.DocumentSource.Career)
+                        || this.ScanSetting.DocumentSource == DocumentCapture.DocumentSource.ADF_Stiching)
                     {
-                        StitchingMode = DocumentCapture.Scanner.StitchingMode.Off;
+                        StitchingMode = DocumentCapture.Scanner.StitchingMode.None;
                     }
                 }
                 // Blank-page skip is unavailable for flatbed, any carrier-sheet source, or active
                 // stitching. Disabling it also clears the flag through the setter, which updates
                 // the driver data.
                 if (this.ScanSetting.DocumentSource == DocumentCapture.DocumentSource.Flatbed
-                    || this.ScanSetting.DocumentSource == DocumentCapture.DocumentSource.Career
-                    || this.ScanSetting.DocumentSource == DocumentCapture.DocumentSource.CareerDuplex
-                    || this.ScanSetting.DocumentSource == DocumentCapture.DocumentSource.ADFCareer
-                    || StitchingMode != DocumentCapture.Scanner.StitchingMode.Off
+                    || this.ScanSetting.DocumentSource == DocumentCapture.DocumentSource.ADF_Stiching
+                    || this.ScanSetting.DocumentSource == DocumentCapture.DocumentSource.ADF_Duplex_Carrier_Sheet
+                    || this.ScanSetting.DocumentSource == DocumentCapture.DocumentSource.ADF_Single_Carrier_Sheet
+                    || StitchingMode != DocumentCapture.Scanner.StitchingMode.None
                     )
                 {
                     BlankPageSkipEnabled = false;
@@ -1252,7 +1252,7 @@ namespace DocumentCapture
         {
             // Covers all three carrier-sheet sources, unlike IsCareerSheet, which leaves out
             // CareerDuplex.
-            return documentSource == DocumentCapture.DocumentSource.CareerDuplex || documentSource == DocumentCapture.DocumentSource.Career || documentSource == DocumentCapture.DocumentSource.ADFCareer;
+            return documentSource == DocumentCapture.DocumentSource.ADF_Duplex_Carrier_Sheet || documentSource == DocumentCapture.DocumentSource.ADF_Stiching || documentSource == DocumentCapture.DocumentSource.ADF_Single_Carrier_Sheet;
         }
 
         public void SaveProfile(string name)

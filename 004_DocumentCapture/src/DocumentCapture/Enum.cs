@@ -173,6 +173,15 @@ namespace DocumentCapture
 		/// B3-JIS
 		/// </summary>
 		B3_JIS,
+		// Sizes the scan step offers where the device lists them.
+		Folio,
+		B6,
+		Executive,
+		LetterRotate,
+		P417,
+		P295,
+		P240,
+		P197,
 		//Max
 		MaxSize = -1,
 	}
