@@ -140,7 +140,7 @@ namespace DocumentCapture
                     }
                     SaveFolderList.Add(saveFolderItem);
                 }
-                else if (index == LogOutputSetting.LogLocationIndex.Other)
+                else if (index == LogOutputSetting.LogLocationIndex.CustomFolder)
                 {
                     ComboBoxItem saveFolderItem = new ComboBoxItem();
 
@@ -161,7 +161,7 @@ namespace DocumentCapture
                     }
                     SaveFolderList.Add(saveFolderItem);
                 }
-                else if (index == LogOutputSetting.LogLocationIndex.Browse)
+                else if (index == LogOutputSetting.LogLocationIndex.Other)
                 {
                     ComboBoxItem saveFolderItem = new ComboBoxItem()
                     {
@@ -430,11 +430,11 @@ namespace DocumentCapture
             switch (SaveUnitComboBox.SelectedIndex)
             {
                 case 0:
-                    LogOutputSettings.LogUnit = LogOutputSetting.LogUnitIndex.Batch;
+                    LogOutputSettings.LogUnit = LogOutputSetting.LogUnitIndex.Job;
                     break;
                 case 1:
                     // Job units need a license or an unlimited trial. Resetting SelectedIndex to 0
-                    // fires this handler again, and that pass stores Batch.
+                    // fires this handler again, and that pass stores the per-job unit.
                     if (IsSupportUserInfex && IsNeedActivate)
                     {
                         MessageBox.Show(Properties.Resources.License_Available_Message.Replace("\\n", Environment.NewLine), Properties.Resources.String_AppName, MessageBoxButton.OK);
@@ -442,11 +442,11 @@ namespace DocumentCapture
                     }
                     else
                     {
-                        LogOutputSettings.LogUnit = LogOutputSetting.LogUnitIndex.Job;
+                        LogOutputSettings.LogUnit = LogOutputSetting.LogUnitIndex.Document;
                     }
                     break;
                 default:
-                    LogOutputSettings.LogUnit = LogOutputSetting.LogUnitIndex.Batch;
+                    LogOutputSettings.LogUnit = LogOutputSetting.LogUnitIndex.Job;
                     break;
             }
             // The combo is rebuilt because whether the separation folder can be chosen depends on
@@ -513,10 +513,10 @@ namespace DocumentCapture
                     LogOutputSettings.LogLocation = LogOutputSetting.LogLocationIndex.SeparationFolder;
                     break;
                 case 2:
-                    LogOutputSettings.LogLocation = LogOutputSetting.LogLocationIndex.Other;
+                    LogOutputSettings.LogLocation = LogOutputSetting.LogLocationIndex.CustomFolder;
                     break;
                 case 3:
-                    LogOutputSettings.LogLocation = LogOutputSetting.LogLocationIndex.Browse;
+                    LogOutputSettings.LogLocation = LogOutputSetting.LogLocationIndex.Other;
                     // If the browse is cancelled, the previous location is restored. In either
                     // case the list is rebuilt, so a newly chosen path appears in the Other slot
                     // and Browse is displayed as Other.

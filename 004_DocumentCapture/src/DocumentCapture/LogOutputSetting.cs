@@ -26,6 +26,10 @@ namespace DocumentCapture
             CSV,
             XML,
             TXT,
+            // The index window's Excel and unified choices; the log is written as CSV for them.
+            SeparateExcel,
+            UnifyExcel,
+            UnifyCSV,
         }
 
         /// <summary>
