@@ -266,15 +266,15 @@ namespace DocumentCapture {
         //ProjectのRUN処理
         [SecurityPermission(SecurityAction.LinkDemand, Flags = SecurityPermissionFlag.UnmanagedCode)]
         public async Task<ProjectResultCode> RunProject(JobContext context){
-            //ライセンスが有効でないプロジェクトははじかれる　ProjectResultCode.ErrorProject
+            //ライセンスが有効でないプロジェクトははじかれる　ProjectResultCode.ErrorNoActiveLicnse
 
-            if (!Utility.CheckJobLicenseStatus(context.Device, context.Project))
+            if (!DocumentCaptureCore.Utility.CheckJobLicenseStatus(context.Device, context.Project))
             {
-                return ProjectResultCode.ErrorProject;
+                return ProjectResultCode.ErrorNoActiveLicnse;
             }
 
             // A preset that fails the licence check never reaches the job runner.
-            return await JobRunnerImpl.RunProject(context, null, ((Mivolix.DocumentCaptureCore.ProjectInfoBase)context.Project).ProjectFile);
+            return await JobRunnerImpl.RunProject(context, null, ((ProjectInfoBase)context.Project).ProjectFile);
         }
 
         //プロジェクトをDUPLICATE
