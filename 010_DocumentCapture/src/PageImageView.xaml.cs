@@ -115,6 +115,51 @@ namespace DocumentCapture
 
 			item.ShowSelectionBorder = (bool)e.NewValue;
 		}
+
+		/// <summary>
+		/// 画像の表示高さを取得/設定します
+		/// </summary>
+		public double ImageHeight
+		{
+			get { return (double)GetValue(ImageHeightProperty); }
+			set { SetValue(ImageHeightProperty, value); }
+		}
+		/// <summary>
+		/// ImageHeightプロパティに対するDependencyProperty
+		/// </summary>
+		public static readonly DependencyProperty ImageHeightProperty =
+			DependencyProperty.Register("ImageHeight", typeof(double), typeof(PageImageView),
+				new FrameworkPropertyMetadata(double.NaN));
+
+		/// <summary>
+		/// 1ページ表示での画像の幅を取得/設定します
+		/// </summary>
+		public double ScanImageWidthPx
+		{
+			get { return (double)GetValue(ScanImageWidthPxProperty); }
+			set { SetValue(ScanImageWidthPxProperty, value); }
+		}
+		/// <summary>
+		/// ScanImageWidthPxプロパティに対するDependencyProperty
+		/// </summary>
+		public static readonly DependencyProperty ScanImageWidthPxProperty =
+			DependencyProperty.Register("ScanImageWidthPx", typeof(double), typeof(PageImageView),
+				new FrameworkPropertyMetadata(double.NaN));
+
+		/// <summary>
+		/// 1ページ表示での画像の高さを取得/設定します
+		/// </summary>
+		public double ScanImageHeightPx
+		{
+			get { return (double)GetValue(ScanImageHeightPxProperty); }
+			set { SetValue(ScanImageHeightPxProperty, value); }
+		}
+		/// <summary>
+		/// ScanImageHeightPxプロパティに対するDependencyProperty
+		/// </summary>
+		public static readonly DependencyProperty ScanImageHeightPxProperty =
+			DependencyProperty.Register("ScanImageHeightPx", typeof(double), typeof(PageImageView),
+				new FrameworkPropertyMetadata(double.NaN));
 		#endregion
 
 
