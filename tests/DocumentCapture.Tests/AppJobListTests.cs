@@ -1,6 +1,9 @@
 using System;
 using System.IO;
+using System.Reflection;
+using System.Diagnostics;
 using System.Security.Cryptography;
+using Microsoft.Win32;
 using Mivolix.IO;
 using Xunit;
 
@@ -45,6 +48,55 @@ namespace DocumentCapture.Tests
       finally
       {
         Directory.Delete(dir, true);
+      }
+    }
+
+    [Fact]
+    public void JobList_ExportedAndImportedBack_BringsTheJobAndSaveFormatRegistry()
+    {
+      var device = new DeviceInfo { DriverInfo = new DriverProperty("Export Test Scanner", 1, 0, false), EventType = ScannerEventType.Job_Registration, EventCount = 3 };
+      device.SetModelId(0x4a51);
+      var regKey = (string)Call(typeof(ProjectUtility), "GetDocumentCaptureSaveFormatRegsitryKey", device);
+      var dir = Path.Combine(Path.GetTempPath(), "AppTests-" + Guid.NewGuid().ToString("N"));
+      // reg.exe is started by bare name: the stand-in (bin/<Configuration>/reg.exe) is found on PATH once executable.
+      var testDir = Path.GetDirectoryName(typeof(AppTests).Assembly.Location);
+      var regDir = Path.GetFullPath(Path.Combine(testDir, "..", "..", "..", "..", "bin", Path.GetFileName(testDir)));
+      Process.Start("chmod", "+x \"" + Path.Combine(regDir, "reg.exe") + "\"").WaitForExit();
+      var path = Environment.GetEnvironmentVariable("PATH");
+      var mappingFile = SpecialPath.EventMappingFile;
+      var existing = File.Exists(mappingFile) ? File.ReadAllBytes(mappingFile) : null;
+      Environment.SetEnvironmentVariable("PATH", regDir + Path.PathSeparator + path);
+      try
+      {
+        // The device folder's actions, as the program keeps them: the action table beside the action files.
+        Directory.CreateDirectory(Path.Combine(dir, "actions"));
+        File.WriteAllText(Path.Combine(dir, "actions", "actionTable.ini"), "");
+        using (var key = Registry.CurrentUser.CreateSubKey(regKey + "\\Save"))
+        {
+          key.SetValue("FileFormat", 3, RegistryValueKind.DWord);
+        }
+        var jxz = Path.Combine(dir, "jobs.jxz");
+        var serializer = NewSerializer();
+        Call(serializer, "ExportJxzFile", new[] { new ProjectInfo { Id = 703 } }, device, dir, jxz, "secret", null, null);
+        Registry.CurrentUser.DeleteSubKeyTree(regKey);
+
+        Assert.Equal("Export Test Scanner", Call(serializer, "ImportJxzFile", jxz, "secret"));
+        using (var key = Registry.CurrentUser.OpenSubKey(regKey + "\\Save"))
+        {
+          Assert.Equal(3, key.GetValue("FileFormat"));
+        }
+        var manager = Activator.CreateInstance(App.GetType("DocumentCapture.ProjectManager", true), BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { device }, null);
+        var settings = (string)manager.GetType().GetProperty("CustomSettingDir").GetValue(manager);
+        Assert.True(File.Exists(Path.Combine(settings, "703.plg")));
+      }
+      finally
+      {
+        Environment.SetEnvironmentVariable("PATH", path);
+        Registry.CurrentUser.DeleteSubKeyTree(regKey, false);
+        if (existing != null) File.WriteAllBytes(mappingFile, existing); else if (File.Exists(mappingFile)) File.Delete(mappingFile);
+        Directory.Delete(dir, true);
+        var deviceDir = SpecialPath.GetDeviceDirectory(device);
+        if (Directory.Exists(deviceDir)) Directory.Delete(deviceDir, true);
       }
     }
 
