@@ -28,12 +28,7 @@ namespace DeviceRunner
             {
                 return Failure;
             }
-            var opts = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-            foreach (string arg in args.Skip(1))
-            {
-                int colon = arg.IndexOf(':');
-                opts[colon < 0 ? arg : arg.Substring(0, colon)] = colon < 0 ? string.Empty : arg.Substring(colon + 1).Trim('"');
-            }
+            var opts = Device.ParseOptions(args.Skip(1));
             string Opt(string name) => opts.TryGetValue(name, out var v) ? v : string.Empty;
 
             var device = new Device();

@@ -179,6 +179,34 @@ namespace StandInScanner
         }
 
         /// <summary>Writes sections of "key=value" lines, in the order given.</summary>
+        /// <summary>A runner's "/name:value" switches, names without case; a switch with no value maps to "".</summary>
+        public static Dictionary<string, string> ParseOptions(IEnumerable<string> args)
+        {
+            var opts = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            foreach (string arg in args)
+            {
+                int colon = arg.IndexOf(':');
+                opts[colon < 0 ? arg : arg.Substring(0, colon)] = colon < 0 ? string.Empty : arg.Substring(colon + 1).Trim('"');
+            }
+            return opts;
+        }
+
+        public static KeyValuePair<string, string> Pair(string key, object value)
+        {
+            return new KeyValuePair<string, string>(key, Convert.ToString(value, CultureInfo.InvariantCulture));
+        }
+
+        /// <summary>The result file the runners' callers read: [file] count and pages, [prop], [ScanResult] ReturnCode.</summary>
+        public static void WriteScanResult(string resultFile, List<KeyValuePair<string, string>> files, List<KeyValuePair<string, string>> props, int code)
+        {
+            WriteIni(resultFile, new[]
+            {
+                new KeyValuePair<string, List<KeyValuePair<string, string>>>("file", files),
+                new KeyValuePair<string, List<KeyValuePair<string, string>>>("prop", props),
+                new KeyValuePair<string, List<KeyValuePair<string, string>>>("ScanResult", new List<KeyValuePair<string, string>> { Pair("ReturnCode", code) }),
+            });
+        }
+
         public static void WriteIni(string path, IEnumerable<KeyValuePair<string, List<KeyValuePair<string, string>>>> sections)
         {
             var sb = new StringBuilder();

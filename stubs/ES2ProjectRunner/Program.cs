@@ -31,12 +31,7 @@ namespace ES2ProjectRunner
             {
                 return Failure;
             }
-            var opts = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-            foreach (string arg in args.Skip(1))
-            {
-                int colon = arg.IndexOf(':');
-                opts[colon < 0 ? arg : arg.Substring(0, colon)] = colon < 0 ? string.Empty : arg.Substring(colon + 1).Trim('"');
-            }
+            var opts = Device.ParseOptions(args.Skip(1));
             string Opt(string name) => opts.TryGetValue(name, out var v) ? v : string.Empty;
 
             string command = args[0].ToLowerInvariant();
@@ -159,19 +154,11 @@ namespace ES2ProjectRunner
                 props.Add(Pair(n + ".ActualPageIndex", duplex ? i / 2 : i));
                 props.Add(Pair(n + ".IsBackside", duplex ? i % 2 : 0));
             }
-            Device.WriteIni(resultFile, new[]
-            {
-                new KeyValuePair<string, List<KeyValuePair<string, string>>>("file", files),
-                new KeyValuePair<string, List<KeyValuePair<string, string>>>("prop", props),
-                new KeyValuePair<string, List<KeyValuePair<string, string>>>("ScanResult", new List<KeyValuePair<string, string>> { Pair("ReturnCode", code) }),
-            });
+            Device.WriteScanResult(resultFile, files, props, code);
             return code;
         }
 
-        private static KeyValuePair<string, string> Pair(string key, object value)
-        {
-            return new KeyValuePair<string, string>(key, Convert.ToString(value, CultureInfo.InvariantCulture));
-        }
+        private static KeyValuePair<string, string> Pair(string key, object value) => Device.Pair(key, value);
 
         private static void WriteIni(string path, string section, params string[] keyValues)
         {

@@ -59,19 +59,11 @@ namespace ProjectRunner
                     props.Add(Pair(n + ".IsActualLastPage", 1));
                 }
             }
-            Device.WriteIni(resultFile, new[]
-            {
-                new KeyValuePair<string, List<KeyValuePair<string, string>>>("file", files),
-                new KeyValuePair<string, List<KeyValuePair<string, string>>>("prop", props),
-                new KeyValuePair<string, List<KeyValuePair<string, string>>>("ScanResult", new List<KeyValuePair<string, string>> { Pair("ReturnCode", code) }),
-            });
+            Device.WriteScanResult(resultFile, files, props, code);
 
             return code;
         }
 
-        private static KeyValuePair<string, string> Pair(string key, object value)
-        {
-            return new KeyValuePair<string, string>(key, Convert.ToString(value, CultureInfo.InvariantCulture));
-        }
+        private static KeyValuePair<string, string> Pair(string key, object value) => Device.Pair(key, value);
     }
 }
