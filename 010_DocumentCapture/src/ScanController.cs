@@ -223,7 +223,8 @@ namespace DocumentCapture
             }
             else 
             {
-                window.SelectedScanner = this.projectManager?.Device?.DriverInfo?.Name ?? String.Empty;
+                // With no device loaded yet, the first device of the driver's list is taken.
+                window.SelectedScanner = this.projectManager?.Device?.DriverInfo?.Name ?? new DeviceManager().Devices.FirstOrDefault()?.Name ?? String.Empty;
             }
             
             if (window.ShowDialog() == true)

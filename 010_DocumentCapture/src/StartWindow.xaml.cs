@@ -921,14 +921,9 @@ namespace DocumentCapture
                 return false;
             }
 
-            if (!AppGlobalSettings.Instance.ShowJobAuthenticationNotice)
-            {
-                return false;
-            }
-
-            var confirmDialog = new AuthConfirmDialog() { Owner = this };
-
-            if (confirmDialog.ShowDialog() != true)
+            // The notice is shown until the user turns it off; the import runs either way.
+            if (AppGlobalSettings.Instance.ShowJobAuthenticationNotice
+                && new AuthConfirmDialog() { Owner = this }.ShowDialog() != true)
             {
                 return false;
             }
