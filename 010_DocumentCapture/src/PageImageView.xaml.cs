@@ -5,6 +5,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Linq;
+using DocumentCapture.V3.Behaviors;
 using DocumentCapture.V3.ViewModel;
 
 namespace DocumentCapture
@@ -129,36 +130,6 @@ namespace DocumentCapture
 		/// </summary>
 		public static readonly DependencyProperty ImageHeightProperty =
 			DependencyProperty.Register("ImageHeight", typeof(double), typeof(PageImageView),
-				new FrameworkPropertyMetadata(double.NaN));
-
-		/// <summary>
-		/// 1ページ表示での画像の幅を取得/設定します
-		/// </summary>
-		public double ScanImageWidthPx
-		{
-			get { return (double)GetValue(ScanImageWidthPxProperty); }
-			set { SetValue(ScanImageWidthPxProperty, value); }
-		}
-		/// <summary>
-		/// ScanImageWidthPxプロパティに対するDependencyProperty
-		/// </summary>
-		public static readonly DependencyProperty ScanImageWidthPxProperty =
-			DependencyProperty.Register("ScanImageWidthPx", typeof(double), typeof(PageImageView),
-				new FrameworkPropertyMetadata(double.NaN));
-
-		/// <summary>
-		/// 1ページ表示での画像の高さを取得/設定します
-		/// </summary>
-		public double ScanImageHeightPx
-		{
-			get { return (double)GetValue(ScanImageHeightPxProperty); }
-			set { SetValue(ScanImageHeightPxProperty, value); }
-		}
-		/// <summary>
-		/// ScanImageHeightPxプロパティに対するDependencyProperty
-		/// </summary>
-		public static readonly DependencyProperty ScanImageHeightPxProperty =
-			DependencyProperty.Register("ScanImageHeightPx", typeof(double), typeof(PageImageView),
 				new FrameworkPropertyMetadata(double.NaN));
 		#endregion
 
@@ -454,8 +425,38 @@ namespace DocumentCapture
             else
             {
                 PreviewImageMouseMove?.Invoke(this, e);
+                // A page is dragged onto another one to move it there (PageInfo's drop).
+                Vector move = e.GetPosition(this) - dragStart;
+                if (e.LeftButton == MouseButtonState.Pressed && ImageInfo?.IsDragEnable == true
+                    && (Math.Abs(move.X) > SystemParameters.MinimumHorizontalDragDistance || Math.Abs(move.Y) > SystemParameters.MinimumVerticalDragDistance))
+                {
+                    DragDrop.DoDragDrop(this, new DataObject(typeof(PageInfo), ImageInfo), DragDropEffects.Move);
+                }
             }
             base.OnMouseMove(e);
+        }
+
+        Point dragStart;
+        protected override void OnPreviewMouseLeftButtonDown(MouseButtonEventArgs e)
+        {
+            dragStart = e.GetPosition(this);
+            base.OnPreviewMouseLeftButtonDown(e);
+        }
+
+        protected override void OnDragOver(DragEventArgs e)
+        {
+            ImageInfo?.PreviewDropAcceptDescription.OnDragOver(new PreviewDragEventArgs { DragEventArgs = e });
+            e.Handled = true;
+            base.OnDragOver(e);
+        }
+
+        protected override void OnDrop(DragEventArgs e)
+        {
+            // Dropped on the left half of a page, the pages go before it; on the right half, after it.
+            var insertPos = e.GetPosition(this).X < ActualWidth / 2 ? InsertPos.Front : InsertPos.Back;
+            ImageInfo?.PreviewDropAcceptDescription.OnDrop(new PreviewDragEventArgs { InsertPos = insertPos, DragEventArgs = e });
+            e.Handled = true;
+            base.OnDrop(e);
         }
 
         protected override void OnMouseUp(MouseButtonEventArgs e)

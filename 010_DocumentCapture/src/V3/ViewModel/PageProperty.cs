@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows;
+using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using DocumentCaptureCore;
 using DcRectangleF = Mivolix.DocumentCaptureCore.ImagingCore.DcRectangleF;
@@ -46,24 +47,23 @@ namespace DocumentCapture.V3.ViewModel
         }
 
         private PageProperty(string kind, string propertyId, string value, string label, PageInfo parent, bool isShow,
-            IImageFilterSetting filterSetting, int depth, string depthItemName)
+            int depth, string depthItemName)
             : this(kind, value, string.IsNullOrEmpty(depthItemName) ? label : depthItemName, parent)
         {
             PropertyId = propertyId;
             IsEditable = isShow;
-            FilterSetting = filterSetting;
             Depth = depth;
         }
 
         public static PageProperty CreateIndexProperty(string key, string value, string name, PageInfo parent, bool isShow)
         {
-            return new PageProperty("index", key, value, name, parent, isShow, null, 0, null);
+            return new PageProperty("index", key, value, name, parent, isShow, 0, null);
         }
 
         public static PageProperty CreateFormProperty(string key, string value, string name, PageInfo parent, bool isShow,
             IImageFilterSetting filterSetting, List<string> formNames, Dictionary<string, object> formImages)
         {
-            return new PageProperty("form", key, value, name, parent, isShow, filterSetting, 0, null)
+            return new PageProperty("form", key, value, name, parent, isShow, 0, null)
             {
                 FormValues = formNames ?? new List<string>(),
                 FormImages = formImages ?? new Dictionary<string, object>(),
@@ -76,7 +76,7 @@ namespace DocumentCapture.V3.ViewModel
             IImageFilterSetting filterSetting, bool showRect, int depth, string depthItemName)
         {
             var first = candidates?.FirstOrDefault();
-            return new PageProperty("barcode", key, first?.Text, GetLabel(key), parent, isShow, filterSetting, depth, depthItemName)
+            return new PageProperty("barcode", key, first?.Text, GetLabel(key), parent, isShow, depth, depthItemName)
             {
                 BarcodeValues = candidates ?? new List<PropertyItem>(),
                 detectedArea = showRect && first != null ? first.Area : DcRectangleF.Empty,
@@ -86,7 +86,7 @@ namespace DocumentCapture.V3.ViewModel
         public static PageProperty CreateOCRProperty(string key, string value, PageInfo parent, bool isShow,
             IImageFilterSetting filterSetting, bool showRect, DcRectangleF area, int depth, string depthItemName)
         {
-            return new PageProperty("ocr", key, value, GetLabel(key), parent, isShow, filterSetting, depth, depthItemName)
+            return new PageProperty("ocr", key, value, GetLabel(key), parent, isShow, depth, depthItemName)
             {
                 detectedArea = showRect ? area : DcRectangleF.Empty,
             };
@@ -95,7 +95,7 @@ namespace DocumentCapture.V3.ViewModel
         public static PageProperty CreatePassportProperty(string key, string value, PageInfo parent, bool isShow,
             IImageFilterSetting filterSetting, bool showRect, DcRectangleF area, IndexItem indexItem, int depth, string depthItemName)
         {
-            return new PageProperty("passport", key, value, GetLabel(key), parent, isShow, filterSetting, depth, depthItemName)
+            return new PageProperty("passport", key, value, GetLabel(key), parent, isShow, depth, depthItemName)
             {
                 detectedArea = showRect ? area : DcRectangleF.Empty,
                 IndexItem = indexItem,
@@ -105,7 +105,7 @@ namespace DocumentCapture.V3.ViewModel
         public static PageProperty CreateTD1DocProperty(string key, string value, PageInfo parent, bool isShow,
             IImageFilterSetting filterSetting, bool showRect, DcRectangleF area, IndexItem indexItem, int depth, string depthItemName)
         {
-            return new PageProperty("td1", key, value, GetLabel(key), parent, isShow, filterSetting, depth, depthItemName)
+            return new PageProperty("td1", key, value, GetLabel(key), parent, isShow, depth, depthItemName)
             {
                 detectedArea = showRect ? area : DcRectangleF.Empty,
                 IndexItem = indexItem,
@@ -126,8 +126,6 @@ namespace DocumentCapture.V3.ViewModel
         public string PropertyId { get; }
 
         public PageInfo ParentImage { get; }
-
-        public IImageFilterSetting FilterSetting { get; private set; }
 
         public int Depth { get; private set; }
 
@@ -171,6 +169,12 @@ namespace DocumentCapture.V3.ViewModel
         }
 
         public string NameString => Value;
+
+        /// <summary>
+        /// Puts back the value the file name took for this index: "File.{id}.00.Text" takes
+        /// "File.{id}.Text", as the page fills its index values.
+        /// </summary>
+        public ICommand ImportCommand => new DelegateCommand(_ => Value = ParentImage?.GetImageProperty(PropertyId.Replace(".00.Text", ".Text")) as string);
 
         /// <summary>
         /// Whether the value is offered for editing (otherwise only shown).

@@ -19,9 +19,9 @@ namespace DocumentCapture.V3.ViewModel
     /// <summary>
     /// The view model of ScanPreviewWindow: the pages of the job (one PageInfo per image of the
     /// window's image database), the selection, the view (single page or a grid of pages, fit
-    /// mode and zoom), the file tree of a save confirmation, the progress overlay, and the page
-    /// commands (rotate, deskew, delete, reorder, add from file, scan more). It is also the job's
-    /// image-database factory: the scanned pages land in the window's database.
+    /// mode and zoom), the file tree of a save confirmation, the progress overlay, and the pages'
+    /// reordering by drag and drop. It is also the job's image-database factory: the scanned
+    /// pages land in the window's database.
     /// </summary>
     public class PreviewWindowViewModel : INotifyPropertyChanged, IImageDatabaseFactory, IDisposable
     {
@@ -103,18 +103,13 @@ namespace DocumentCapture.V3.ViewModel
             ZoomToImageCommand = new DelegateCommand(_ => ZoomToImage());
             FitWidthPageCommand = new DelegateCommand(_ => PageFitMode = PageFitMode.Width);
             GridCommand = new DelegateCommand(_ => PageFitMode = PageFitMode.WidthAndHeight);
-            BackgroundCommand = new DelegateCommand(_ => IsSinglePageMode = !IsSinglePageMode);
+            // The toggle's two-way IsChecked switches the view; the command only keeps it off while
+            // scanning, when the view stays on one page.
+            BackgroundCommand = new DelegateCommand(_ => { }, () => !IsScanning);
             ViewLayoutSettingCommand = new DelegateCommand(_ => ShowLayoutSetting());
             DetectedAreaImageCommand = new DelegateCommand(_ => SelectNextProperty(), () => SelectedPageInfo?.Properties.Count > 0);
             MrzInputCommand1 = new DelegateCommand(_ => SelectMrzProperty(0), () => MrzProperties.Count > 0);
             MrzInputCommand2 = new DelegateCommand(_ => SelectMrzProperty(1), () => MrzProperties.Count > 1);
-            RotateCommand = new DelegateCommand(p => _ = RotateSelectedPages(Convert.ToDouble(p, CultureInfo.InvariantCulture)), () => CanEditPages);
-            DeskewCommand = new DelegateCommand(p => _ = DeskewSelectedPages(p is DeskewCommandType t ? t : DeskewCommandType.Auto), () => CanEditPages);
-            DeleteCommand = new DelegateCommand(_ => DeleteSelectedPages(), () => CanEditPages);
-            AddFromFileCommand = new DelegateCommand(_ => _ = AddFromFile(), () => !IsBusy && !IsScanning);
-            ScanNextCommand = new DelegateCommand(_ => _ = ScanNext(), () => !IsBusy && !IsScanning && ScanCommand != null);
-            ScanSettingCommand = new DelegateCommand(_ => ShowScanSetting(), () => !IsBusy && !IsScanning && JobContext != null);
-            MagnifierCommand = new DelegateCommand(_ => service.ShowDialog("Magnifier", null), () => HasImages);
             DropCommand = new DelegateCommand(p => MovePage(p as DropPageInfo), () => IsDragEnable);
         }
 
@@ -194,7 +189,7 @@ namespace DocumentCapture.V3.ViewModel
 
         private PageInfo CreatePageInfo(ImageDatabase database, Guid id)
         {
-            var page = new PageInfo(database, id) { DoDropItem = DropCommand };
+            var page = new PageInfo(database, id) { DoDropItem = DropCommand, IsDragEnable = IsDragEnable };
             if (!thumbnailSize.IsEmpty)
             {
                 page.ThumbnailSize = thumbnailSize;
@@ -203,7 +198,7 @@ namespace DocumentCapture.V3.ViewModel
         }
 
         /// <summary>
-        /// Asks for image files and adds them as pages ("open files", "add from file").
+        /// Asks for image files and adds them as pages ("open files").
         /// </summary>
         public async Task AddFromFile()
         {
@@ -339,7 +334,8 @@ namespace DocumentCapture.V3.ViewModel
         }
 
         /// <summary>
-        /// Scans more pages into the job ("scan next").
+        /// The scanner of the job's device, as the window sets it (no control of the window scans
+        /// more pages through it).
         /// </summary>
         internal ScanCommand ScanCommand { get; set; }
 
@@ -367,7 +363,7 @@ namespace DocumentCapture.V3.ViewModel
         public bool IsScanning
         {
             get => isScanning;
-            set { isScanning = value; OnPropertyChanged(); OnPropertyChanged(nameof(IsSinglePageMode)); OnPropertyChanged(nameof(CanEditPages)); }
+            set { isScanning = value; OnPropertyChanged(); OnPropertyChanged(nameof(IsSinglePageMode)); }
         }
 
         public bool IsRecognizing
@@ -394,7 +390,7 @@ namespace DocumentCapture.V3.ViewModel
         public bool IsBusy
         {
             get => isBusy;
-            set { isBusy = value; OnPropertyChanged(); OnPropertyChanged(nameof(CanEditPages)); }
+            set { isBusy = value; OnPropertyChanged(); }
         }
 
         /// <summary>
@@ -467,8 +463,6 @@ namespace DocumentCapture.V3.ViewModel
             get => progressText;
             set { progressText = value; OnPropertyChanged(); }
         }
-
-        private bool CanEditPages => !IsBusy && !IsScanning && HasImages;
 
         #endregion
 
@@ -578,10 +572,8 @@ namespace DocumentCapture.V3.ViewModel
         public double PageContentImageHeight => IsSinglePageModeIgnoreScanning ? SinglePageContentImageHeight : Math.Max(1, PageViewportHeight / GridRows - 32);
 
         /// <summary>
-        /// The single page's size: fitted to the view by the fit mode, times the zoom.
+        /// The single page's height: fitted to the view by the fit mode, times the zoom.
         /// </summary>
-        public double SinglePageContentImageWidth => GetFittedSize().Width * ZoomValue;
-
         public double SinglePageContentImageHeight => GetFittedSize().Height * ZoomValue;
 
         private Size GetFittedSize()
@@ -686,8 +678,6 @@ namespace DocumentCapture.V3.ViewModel
 
         private void OnPageSizeChanged()
         {
-            OnPropertyChanged(nameof(SinglePageContentImageWidth));
-            OnPropertyChanged(nameof(SinglePageContentImageHeight));
             OnPropertyChanged(nameof(PageContentImageHeight));
             OnPropertyChanged(nameof(ImagePreviewWidth));
             foreach (var cell in FileContentViewModel)
@@ -775,97 +765,10 @@ namespace DocumentCapture.V3.ViewModel
         public ICommand DetectedAreaImageCommand { get; }
         public ICommand MrzInputCommand1 { get; }
         public ICommand MrzInputCommand2 { get; }
-        /// <summary>Turns the selected pages by the angle (degrees) given as parameter.</summary>
-        public ICommand RotateCommand { get; }
-        /// <summary>Straightens the selected pages (DeskewCommandType: automatic, or by an angle the user sets).</summary>
-        public ICommand DeskewCommand { get; }
-        public ICommand DeleteCommand { get; }
-        public ICommand AddFromFileCommand { get; }
-        public ICommand ScanNextCommand { get; }
-        public ICommand ScanSettingCommand { get; }
-        public ICommand MagnifierCommand { get; }
         /// <summary>A page was dropped onto another (DropPageInfo).</summary>
         public ICommand DropCommand { get; }
 
         private List<PageInfo> SelectedPages => Images.Where(p => p.IsSelected).ToList();
-
-        private async Task RotateSelectedPages(double angle)
-        {
-            await TransformSelectedPages(() => new RotateCommandImpl(angle));
-        }
-
-        private async Task DeskewSelectedPages(DeskewCommandType type)
-        {
-            if (type == DeskewCommandType.Auto)
-            {
-                await TransformSelectedPages(() => new AutoDeskewTransform());
-                return;
-            }
-            var page = SelectedPageInfo;
-            if (page == null)
-            {
-                return;
-            }
-            var result = service.ShowDialog("Adjust Angle", page.GetPageImage(page.PixelWidth, page.PixelHeight));
-            if (result?.Result == true && result.GetData("Angle") is double angle)
-            {
-                // The transform takes tenths of a degree.
-                await TransformSelectedPages(() => new ManualDeskewTransform((int)Math.Round(angle * 10.0)));
-            }
-        }
-
-        private async Task TransformSelectedPages(Func<IImageTransform> createTransform)
-        {
-            var pages = SelectedPages;
-            if (pages.Count == 0)
-            {
-                return;
-            }
-            IsBusy = true;
-            try
-            {
-                foreach (var page in pages)
-                {
-                    BusyIndex = Images.IndexOf(page);
-                    var transform = createTransform();
-                    await Task.Run(() => imageDatabase.DoImageTransform(page.PageIndex, transform));
-                    page.InvalidateBitmap();
-                }
-            }
-            finally
-            {
-                BusyIndex = -1;
-                IsBusy = false;
-            }
-            OnPageSizeChanged();
-        }
-
-        private void DeleteSelectedPages()
-        {
-            var pages = SelectedPages;
-            if (pages.Count == 0)
-            {
-                return;
-            }
-            if (service.ConfirmBeforeChanges() != MessageBoxResult.Yes)
-            {
-                return;
-            }
-            int first = Images.IndexOf(pages[0]);
-            var root = RootDirectory as DcpImageStorageDirectory;
-            foreach (var page in pages)
-            {
-                var file = root?.FindFile(page.ImageId);
-                var treePage = file?.Pages.FirstOrDefault(p => ((DcpImagePage)p).ImageFile.GetImageId() == page.ImageId);
-                if (treePage != null)
-                {
-                    file.Pages.Remove(treePage);
-                }
-                RemovePage(page.ImageId);
-            }
-            root?.DeleteEmpties();
-            MoveToSelectedIndex(Math.Min(first, Images.Count - 1));
-        }
 
         private void MovePage(DropPageInfo info)
         {
@@ -911,33 +814,6 @@ namespace DocumentCapture.V3.ViewModel
                 {
                     return name;
                 }
-            }
-        }
-
-        private async Task ScanNext()
-        {
-            IsScanning = true;
-            try
-            {
-                var command = ScanCommand;
-                if (JobContext != null)
-                {
-                    command.ScanSetting = JobContext.Project.ScanProfile;
-                }
-                await command.Scan(file => Application.Current.Dispatcher.Invoke(() => AddPage(file, true)));
-            }
-            finally
-            {
-                IsScanning = false;
-            }
-        }
-
-        private void ShowScanSetting()
-        {
-            var result = service.ShowDialog("Scan Setting", JobContext);
-            if (result?.Result == true && result.GetData("ScanSetting") is ScanSetting setting)
-            {
-                JobContext.Project.ScanProfile = setting;
             }
         }
 
@@ -1065,17 +941,11 @@ namespace DocumentCapture.V3.ViewModel
 
         public double PageContentImageHeight => owner.PageContentImageHeight;
 
-        public double SinglePageContentImageWidth => owner.SinglePageContentImageWidth;
-
-        public double SinglePageContentImageHeight => owner.SinglePageContentImageHeight;
-
         public double ImagePreviewWidth => owner.ImagePreviewWidth;
 
         internal void OnSizeChanged()
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(PageContentImageHeight)));
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(SinglePageContentImageWidth)));
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(SinglePageContentImageHeight)));
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(ImagePreviewWidth)));
         }
     }
