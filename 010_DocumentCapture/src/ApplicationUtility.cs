@@ -670,7 +670,7 @@ namespace DocumentCapture
 
             ctx.ConfirmationDialogFactoryMethod = () =>
             {
-                return new JobCompletionWindow();
+                return new ScanCompletionWindow();
             };
 
             ctx.SetCustomEncoder((SaveSetting saveSetting, IImageDatabase database) =>
@@ -713,7 +713,7 @@ namespace DocumentCapture
 
             ctx.ConfirmationDialogFactoryMethod = () =>
             {
-                return new JobCompletionWindow();
+                return new ScanCompletionWindow();
             };
 
             ctx.IsSilentProgress = IsSilentProgress();

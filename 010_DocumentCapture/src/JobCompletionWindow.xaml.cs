@@ -142,7 +142,7 @@ namespace DocumentCapture
         /// </summary>
         public bool Visible
         {
-            get { return this.isClosed; }
+            get { return this.IsVisible; }
         }
 
         #endregion

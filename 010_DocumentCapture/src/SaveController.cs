@@ -34,9 +34,8 @@ namespace DocumentCapture
 
         /// <param name="saveSetting">Format, folder, naming and separation of the files.</param>
         /// <param name="owner">Owner of the file-name confirmation window.</param>
-        /// <param name="applyFilters">True where no job runner has applied the save setting's page
-        /// modifiers and separation filters to the database yet (simple scan, loaded files): Prepare
-        /// applies them.</param>
+        /// <param name="applyFilters">Whether Prepare applies the save setting's page modifiers and
+        /// separation filters to the database (a save outside a job: simple scan, loaded files).</param>
         public SaveController(SaveSetting saveSetting, Window owner, bool applyFilters)
         {
             this.saveSetting = saveSetting;
@@ -67,11 +66,11 @@ namespace DocumentCapture
         }
 
         /// <summary>
-        /// Prepares and saves the database; the encoder a job context calls.
+        /// Saves the database; the encoder a job context calls, after the job runner has applied
+        /// the save setting's modifiers and separation filters.
         /// </summary>
         public async Task<FilesDatabase> DoSave(IImageDatabase database, object[] args)
         {
-            Prepare(database);
             return await SaveFiles(database);
         }
 

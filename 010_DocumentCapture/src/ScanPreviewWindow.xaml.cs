@@ -260,8 +260,7 @@ namespace DocumentCapture
                 {
                     DCPLog.Info("ConfirmationDialogFactoryMethod");
                     WaitDispatcher();
-                    JobCompletionWindow window = new JobCompletionWindow();
-                    return window;
+                    return new ScanCompletionWindow();
                 },
             };
 
@@ -466,9 +465,7 @@ namespace DocumentCapture
                 });
             }
 
-            await StartJob(device, projectInfo, dumWindow);
-
-            return 0;
+            return (int)await StartJob(device, projectInfo, dumWindow);
         }
 
         public async Task StartLoadFileAsDialog(DeviceInfo device, ProjectInfo projectInfo, Window parent = null)
@@ -659,8 +656,9 @@ namespace DocumentCapture
                         .ContinueWith(a => { server.Dispose(); });
                     try
                     {
-                        DocumentCaptureCore.Utility.CheckJobLicenseStatus(jobContext.Device, jobContext.Project);
-                        result = await JobRunnerImpl.RunProject(jobContext,
+                        result = !DocumentCaptureCore.Utility.CheckJobLicenseStatus(jobContext.Device, jobContext.Project)
+                            ? ProjectResultCode.ErrorNoActiveLicnse
+                            : await JobRunnerImpl.RunProject(jobContext,
                             e=> {
                                 if (e.result.Code == ScanResult.Cancelled)
                                 {
@@ -684,6 +682,9 @@ namespace DocumentCapture
                     {
                         try
                         {
+                            // The job is over: the pipe's writing end is released, so that the
+                            // reader ends even where no scan wrote its end of data.
+                            server.Dispose();
                             task.Wait();
                             task.Dispose();
                         }

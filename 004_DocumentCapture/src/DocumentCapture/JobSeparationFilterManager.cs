@@ -447,7 +447,14 @@ namespace DocumentCapture
         }
 
         /// <summary>
-        /// A dialog is offered only for recognition settings whose ShowConfirmationDialog is true.
+        /// The program's result window for a recognition setting (null: none), which
+        /// ShowFilterResultConfirmation shows; the program hands it in at its start.
+        /// </summary>
+        public static CreateFilterRecognitionResultWindowDelegate CreateRecognitionResultWindow { get; set; }
+
+        /// <summary>
+        /// A dialog is offered only for recognition settings whose ShowConfirmationDialog is true,
+        /// in the window CreateRecognitionResultWindow gives (OK where it gives none).
         /// A SizeFilterSetting whose split was cancelled shows a warning and returns Cancel. Every
         /// other setting returns OK.
         /// </summary>
@@ -473,8 +480,8 @@ namespace DocumentCapture
                     (setting as PassportFilterSetting)?.SetIndexKey(id);
                     (setting as TD1DocFilterSetting)?.SetIndexKey(id);
                     (setting as FormFilterSetting)?.SetIndexKey(id);
+                    res = CreateRecognitionResultWindow?.Invoke(setting)?.ShowConfirmation(setting, database, imageFilterType) ?? ProcessResult.OK;
                 });
-                // res is never changed, so this branch always returns OK.
                 return res;
             }
             else if ((setting as SizeFilterSetting)?.ShowSplitError == true)

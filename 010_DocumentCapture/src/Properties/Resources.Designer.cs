@@ -1269,6 +1269,17 @@ namespace DocumentCapture.Properties
         }
 
         /// <summary>
+        ///   Looks up a localized string similar to A file with this name already exists. OK saves the file with a number added to its name. Close this window to leave the file unsaved..
+        /// </summary>
+        internal static string Message_FileNameConfirmation
+        {
+            get
+            {
+                return ResourceManager.GetString("Message_FileNameConfirmation", resourceCulture);
+            }
+        }
+
+        /// <summary>
         ///   Looks up a localized string similar to The settings have changed. Save them?.
         /// </summary>
         internal static string Message_SaveCaution

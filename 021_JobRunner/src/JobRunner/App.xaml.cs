@@ -25,6 +25,7 @@ namespace JobRunner
             using (var request = new JobRequestContext(args))
             {
                 var progress = new ProgressInfo { IsBusy = true, IsIndeterminateProgress = true };
+                DocumentCapture.JobSeparationFilterManager.CreateRecognitionResultWindow = progress.CreateRecognitionResultWindow;
                 bool isSilent = false;
 
                 if (request.IsMonitorFolderCommand)
