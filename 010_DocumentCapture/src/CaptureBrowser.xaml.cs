@@ -11,6 +11,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using DocumentCapture.Properties;
+using DocumentCapture.StorageModel;
 
 using MessageBox = System.Windows.MessageBox;
 

@@ -1,4 +1,5 @@
 using DocumentCapture.Properties;
+using DocumentCapture.StorageModel;
 using DocumentCaptureCore;
 using Mivolix.Imaging;
 using Mivolix.Imaging.IO;

@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using DocumentCapture.Properties;
 using DocumentCaptureCore;
+using WiaAppUtils;
 
 namespace DocumentCapture
 {

@@ -5,7 +5,9 @@ using System.Text;
 using System.Windows.Forms;
 using System.Diagnostics;
 
+using Mivolix.ScanCore;
 using Mivolix.Imaging.IO;
+using Mivolix.DocumentCapture.Core;
 
 namespace DocumentCapture
 {

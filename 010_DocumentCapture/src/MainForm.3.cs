@@ -5,6 +5,8 @@ using System.Globalization;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Mivolix.DocumentCapture;
+using Mivolix.DocumentCapture.ImageIO;
+using Mivolix.DocumentCapture.TransformFilters;
 using Microsoft.Win32;
 
 namespace DocumentCapture

@@ -1,6 +1,8 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
+using ActionIF;
+using DocumentCapture.Utils;
 
 namespace DocumentCapture {
     public partial class MainForm : Form, ICanvasInfo, IRecognitionResultWindow, IJobToolState {

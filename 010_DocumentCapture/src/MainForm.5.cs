@@ -2,9 +2,26 @@ using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
+using Mivolix.ImageFilter;
+using Mivolix.ImagingService;
 using Mivolix.Imaging;
 using Mivolix.Imaging.Filter;
+using Mivolix.ImageConverter;
+using Mivolix.ZipHelper;
+using Mivolix.AppDataParser;
+using DocGearTwain;
+using ScanSettingForWia;
+using MivolixCommonDialog;
+using Mivolix.ImageCaptureForWia;
+using ImageCaptureForTwain;
+using ActionIF;
+using ActionSettingIF;
+using ActionSettingIF2;
+using Mivolix.ActionEngine;
+using DocumentCapture.Resources;
 using System.ComponentModel;
+using DocumentCapture.Job;
+using Mivolix.ScandAPI;
 
 namespace DocumentCapture
 {

@@ -9,10 +9,16 @@ using System.Xml.Serialization;
 using System.Runtime.Remoting;
 using System.Runtime.InteropServices;
 using System.Linq;
+using FileCabinetApp7.ClassLibrary;
+using ZipHelper;
 using Mivolix.Action;
+using Mivolix.ImageProcessor;
+using Mivolix.ImageFormat;
+using Mivolix.ImageFormat.WICWrapper;
 using Microsoft.Win32;
 using DocumentCapture.Properties;
 using DocumentCaptureCore;
+using Mivolix.ClassLibrary;
 
 namespace DocumentCapture
 {

@@ -1,4 +1,5 @@
 using DocumentCaptureCore;
+using ImageIO;
 using Microsoft.WindowsAPICodePack.Dialogs;
 using System;
 using System.Collections.ObjectModel;
