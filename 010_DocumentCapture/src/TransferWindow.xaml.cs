@@ -12,7 +12,7 @@ namespace DocumentCapture
     /// The destination settings of one action type: its stored settings (choose, save as,
     /// rename, delete), the plug-in's setting control for the one in use, and the file format of
     /// what is sent. OK keeps the settings for the caller, which writes them into its action
-    /// store (GetActions) and sends with TargetActionId or DefaultAction.
+    /// store (GetActions).
     /// </summary>
     public partial class TransferWindow : Window
     {
@@ -22,8 +22,6 @@ namespace DocumentCapture
         private IActionSettingUI3 settingUI3;
         private List<IAction> actions = new List<IAction>();
         private SaveSetting saveSettings = new SaveSetting();
-        private IImageDatabase imageDatabase;
-        private DeviceInfo deviceInfo;
         private bool updating;
 
         public TransferWindow()
@@ -31,11 +29,6 @@ namespace DocumentCapture
             InitializeComponent();
             ApplicationUtility.SetLayout(this);
         }
-
-        /// <summary>
-        /// Lets the user send with a setting that is not stored (the "no selection" entry).
-        /// </summary>
-        public bool AllowTemporarySending { get; set; }
 
         /// <summary>
         /// Hides the file format choice (the files are already saved, or the job saves them).
@@ -50,31 +43,6 @@ namespace DocumentCapture
         {
             get { return this.deleteLocalCopyCheck.Visibility != Visibility.Visible; }
             set { this.deleteLocalCopyCheck.Visibility = value ? Visibility.Collapsed : Visibility.Visible; }
-        }
-
-        public bool DeleteLocalCopy
-        {
-            get { return this.deleteLocalCopyCheck.IsChecked == true; }
-            set { this.deleteLocalCopyCheck.IsChecked = value; }
-        }
-
-        public SaveSetting SaveSettings
-        {
-            get { return this.saveSettings; }
-            set
-            {
-                this.saveSettings = value ?? new SaveSetting();
-                this.formatCombo.SelectedItem = this.saveSettings.Format;
-            }
-        }
-
-        /// <summary>
-        /// The pages to send and the device they came from.
-        /// </summary>
-        public void Initialize(IImageDatabase imageDatabase, DeviceInfo deviceInfo)
-        {
-            this.imageDatabase = imageDatabase;
-            this.deviceInfo = deviceInfo;
         }
 
         /// <summary>
@@ -92,7 +60,7 @@ namespace DocumentCapture
             this.Title = am.Name;
             this.destinationNameText.Text = am.Name;
             var formats = am.GetSupportedFileFormat();
-            this.formatCombo.ItemsSource = formats != null && formats.Length > 0 ? formats : ProjectUtility.GetAvailableSaveFormats(this.deviceInfo?.ModelId ?? 0);
+            this.formatCombo.ItemsSource = formats != null && formats.Length > 0 ? formats : ProjectUtility.GetAvailableSaveFormats(0);
             this.formatCombo.SelectedItem = this.saveSettings.Format;
             BuildActionList();
             try
@@ -111,26 +79,17 @@ namespace DocumentCapture
         public IAction DefaultAction
         {
             get { return this.settingUI3 != null ? this.settingUI3.CreateAction() : this.settingUI?.CreateAction(); }
-            set { SetControlAction(value); }
         }
 
         /// <summary>
-        /// The stored setting chosen; Guid.Empty for the "no selection" entry.
+        /// Chooses the stored setting with this id again after the list is rebuilt.
         /// </summary>
-        public Guid TargetActionId
+        private void SelectAction(Guid id)
         {
-            get
+            int index = this.actions.FindIndex(a => a.Id == id);
+            if (index >= 0)
             {
-                int index = this.settingListCombo.SelectedIndex;
-                return index >= 1 && index - 1 < this.actions.Count ? this.actions[index - 1].Id : Guid.Empty;
-            }
-            set
-            {
-                int index = this.actions.FindIndex(a => a.Id == value);
-                if (index >= 0)
-                {
-                    this.settingListCombo.SelectedIndex = index + 1;
-                }
+                this.settingListCombo.SelectedIndex = index + 1;
             }
         }
 
@@ -200,12 +159,12 @@ namespace DocumentCapture
         }
 
         /// <summary>
-        /// OK needs a valid setting, and a stored one unless temporary sending is allowed.
+        /// OK needs a valid setting, and a stored one.
         /// </summary>
         private void ValidateSettings()
         {
             bool valid = this.settingUI3?.IsValidSetting ?? this.settingUI?.IsValidSetting ?? false;
-            this.okButton.IsEnabled = valid && (this.AllowTemporarySending || this.settingListCombo.SelectedIndex > 0);
+            this.okButton.IsEnabled = valid && this.settingListCombo.SelectedIndex > 0;
         }
 
         private bool IsValidName(Guid actionId, string name)
@@ -264,7 +223,7 @@ namespace DocumentCapture
             this.actions.Add(action);
             this.actionDb.Update(this.actionManager.TypeId, this.actions.ToArray());
             BuildActionList();
-            this.TargetActionId = action.Id;
+            SelectAction(action.Id);
         }
 
         private void renameButton_Click(object sender, RoutedEventArgs e)
@@ -281,7 +240,7 @@ namespace DocumentCapture
                 this.actions[index].Name = name;
                 this.actionDb.Update(this.actionManager.TypeId, this.actions.ToArray());
                 BuildActionList();
-                this.TargetActionId = id;
+                SelectAction(id);
             }
         }
 
