@@ -21,9 +21,10 @@ namespace DocumentCapture
 
         /// <summary>
         /// Index i pairs with list item i, so the order and count (7) must match
-        /// barcodeSelectionCheck.Items. The values are combined as bit flags.
+        /// barcodeSelectionCheck.Items. The values are combined as bit flags; JAN-13 and JAN-8
+        /// are both UPC, which the barcode filter reads as EAN-13 and EAN-8.
         /// </summary>
-        private BarcodeType[] barcodeTypes = { BarcodeType.JAN_13, BarcodeType.JAN_8, BarcodeType.CODE_39, BarcodeType.ITF, BarcodeType.NW_7, BarcodeType.Code128, BarcodeType.QR_CODE };
+        private BarcodeType[] barcodeTypes = { BarcodeType.UPC, BarcodeType.UPC, BarcodeType.CODE39, BarcodeType.ITF, BarcodeType.CODABAR, BarcodeType.CODE128, BarcodeType.QR };
 
         /// <summary>
         /// Gets or sets a value indicating whether show confirmation dialog.
@@ -89,7 +90,7 @@ namespace DocumentCapture
 
             for (int i = 0; i < this.barcodeSelectionCheck.Items.Count; i++)
             {
-                // If TargetType is JAN_13 | QR_CODE, only items 0 and 6 are ticked.
+                // If TargetType is UPC | QR, only items 0, 1 and 6 are ticked.
                 var check = ((int)this.BarcodeSetting.TargetType & (int)this.barcodeTypes[i]) != 0;
                 this.barcodeSelectionCheck.SetItemChecked(i, check);
                 allbarcode &= this.barcodeSelectionCheck.GetItemChecked(i);

@@ -1,9 +1,25 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using Mivolix.DocumentCaptureCore.ImagingCore;
 
 namespace DocumentCapture
 {
+    /// <summary>
+    /// Places page items on the canvas for one PageViewStyle and draws those in view.
+    /// </summary>
+    internal interface IPageLayout
+    {
+        int FindPage(int position);
+        Range GetPageRange(int page);
+        Rectangle GetItemRectangle(int index);
+        int LayoutPageCount { get; }
+        Size TotalSize { get; }
+        void AddPageItem(Size drawSize, bool isLastPage);
+        int[] GetDisplayItemIndexList();
+        Rectangle DrawPage(Graphics g, int itemIndex, ImageDatabase imageDatabase);
+    }
+
     /// <summary>
     /// Lays items out two to a layout page, stacked. Item i has its rectangle at index i, so page p
     /// holds items 2p and 2p+1.
@@ -154,7 +170,7 @@ namespace DocumentCapture
             int page = Range.FindIndex(canvasInfo.VerticalScrollPosition, pageRanges);
             if ((page * 2 == itemIndex || (page * 2 + 1) == itemIndex))
             {
-                Image image = imageDatabase.GetImage(itemIndex);
+                Image image = DcBitmapFactory.ToDrawingBitmap(imageDatabase.GetImage(itemIndex));
                 if (image != null)
                 {
                     int offsetX = Math.Max(16, (canvasInfo.CanvasSize.Width - dr.Width) / 2);
@@ -438,7 +454,7 @@ namespace DocumentCapture
                 int pageOffsetY = canvasInfo.VerticalScrollPosition - pageRanges[page].Top;
                 int pageOffsetX = canvasInfo.HorizontalScrollPosition;
                 AdjustOffset(itemIndex, ref pageOffsetY, ref pageOffsetX);
-                Image image = imageDatabase.GetImage(itemIndex);
+                Image image = DcBitmapFactory.ToDrawingBitmap(imageDatabase.GetImage(itemIndex));
                 if (image != null)
                 {
                     dr = itemRectangles[itemIndex];

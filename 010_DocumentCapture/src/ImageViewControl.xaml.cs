@@ -36,13 +36,13 @@ namespace DocumentCapture
 			= DependencyProperty.Register("ZoomRatio", typeof(double), typeof(ImageViewControl),
 				new PropertyMetadata(new PropertyChangedCallback(OnZoomedChanged)));
 
-		public ImageDbItem ImageItem
+		public IImageDbItem ImageItem
 		{
-			get { return (ImageDbItem)GetValue(ImageItemProperty); }
+			get { return (IImageDbItem)GetValue(ImageItemProperty); }
 			set { SetValue(ImageItemProperty, value); }
 		}
 		public static readonly DependencyProperty ImageItemProperty
-			= DependencyProperty.Register("ImageItem", typeof(ImageDbItem), typeof(ImageViewControl),
+			= DependencyProperty.Register("ImageItem", typeof(IImageDbItem), typeof(ImageViewControl),
 				new PropertyMetadata(null, new PropertyChangedCallback(OnImageItemChanged)));
 
 		/// <summary>

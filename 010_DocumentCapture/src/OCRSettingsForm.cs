@@ -74,36 +74,36 @@ namespace DocumentCapture
             // name a language the installed engine does not offer.
             switch (Thread.CurrentThread.CurrentUICulture.TwoLetterISOLanguageName)
             {
-                case "fr": return OcrLanguage.French;
-                case "ja": return OcrLanguage.Japanese;
-                case "nl": return OcrLanguage.Dutch;
-                case "de": return OcrLanguage.German;
-                case "it": return OcrLanguage.Italian;
-                case "ko": return OcrLanguage.Korean;
-                case "pt": return OcrLanguage.Portuguese;
-                case "ru": return OcrLanguage.Russian;
-                case "es": return OcrLanguage.Spanish;
-                case "uk": return OcrLanguage.Ukrainian;
-                case "pl": return OcrLanguage.Polish;
-                case "cs": return OcrLanguage.Czech;
-                case "sk": return OcrLanguage.Slovakian;
-                case "ro": return OcrLanguage.Romanian;
-                case "hu": return OcrLanguage.Hungarian;
-                case "fi": return OcrLanguage.Finnish;
-                case "sv": return OcrLanguage.Swedish;
-                case "no": return OcrLanguage.Norwegian;
-                case "da": return OcrLanguage.Danish;
-                case "tr": return OcrLanguage.Turkish;
-                case "el": return OcrLanguage.Greek;
+                case "fr": return OcrLanguage.LNG_1BYTE_FR;
+                case "ja": return OcrLanguage.LNG_2BYTE_JP;
+                case "nl": return OcrLanguage.LNG_1BYTE_NL;
+                case "de": return OcrLanguage.LNG_1BYTE_DE;
+                case "it": return OcrLanguage.LNG_1BYTE_IT;
+                case "ko": return OcrLanguage.LNG_2BYTE_KO;
+                case "pt": return OcrLanguage.LNG_1BYTE_PT;
+                case "ru": return OcrLanguage.LNG_1BYTE_RU;
+                case "es": return OcrLanguage.LNG_1BYTE_ES;
+                case "uk": return OcrLanguage.LNG_1BYTE_UK;
+                case "pl": return OcrLanguage.LNG_1BYTE_PL;
+                case "cs": return OcrLanguage.LNG_1BYTE_CS;
+                case "sk": return OcrLanguage.LNG_1BYTE_SK;
+                case "ro": return OcrLanguage.LNG_1BYTE_RO;
+                case "hu": return OcrLanguage.LNG_1BYTE_HU;
+                case "fi": return OcrLanguage.LNG_1BYTE_FI;
+                case "sv": return OcrLanguage.LNG_1BYTE_SV;
+                case "no": return OcrLanguage.LNG_1BYTE_NO;
+                case "da": return OcrLanguage.LNG_1BYTE_DA;
+                case "tr": return OcrLanguage.LNG_1BYTE_TR;
+                case "el": return OcrLanguage.LNG_1BYTE_EL;
                 // All Chinese cultures report "zh", so the LCID decides between the two scripts.
                 // Any other culture falls back to English.
                 default:
                     int lcid = Thread.CurrentThread.CurrentUICulture.LCID;
                     if (lcid == 0x0404 || lcid == 0x0C04)
-                        return OcrLanguage.TraditionalChinese;
+                        return OcrLanguage.LNG_2BYTE_ZHT;
                     if (lcid == 0x0804)
-                        return OcrLanguage.SimplifiedChinese;
-                    return OcrLanguage.English;
+                        return OcrLanguage.LNG_2BYTE_ZHS;
+                    return OcrLanguage.LNG_1BYTE_EN;
             }
         }
 
@@ -129,7 +129,7 @@ namespace DocumentCapture
             if (index >= 0 && index < ocrLanguageCombo.Items.Count)
                 ocrLanguageCombo.SelectedIndex = index;
             else
-                ocrLanguageCombo.SelectedItem = OcrLanguage.English;
+                ocrLanguageCombo.SelectedItem = OcrLanguage.LNG_1BYTE_EN;
         }
 
         /// <summary>
@@ -142,33 +142,33 @@ namespace DocumentCapture
             {
                 if (IsOcrComponentAvailable())
                 {
-                    yield return OcrLanguage.Japanese;
-                    yield return OcrLanguage.SimplifiedChinese;
-                    yield return OcrLanguage.TraditionalChinese;
-                    yield return OcrLanguage.Korean;
-                    yield return OcrLanguage.English;
-                    yield return OcrLanguage.French;
-                    yield return OcrLanguage.Italian;
-                    yield return OcrLanguage.German;
-                    yield return OcrLanguage.Spanish;
-                    yield return OcrLanguage.Portuguese;
-                    yield return OcrLanguage.Dutch;
-                    yield return OcrLanguage.Russian;
-                    yield return OcrLanguage.Ukrainian;
+                    yield return OcrLanguage.LNG_2BYTE_JP;
+                    yield return OcrLanguage.LNG_2BYTE_ZHS;
+                    yield return OcrLanguage.LNG_2BYTE_ZHT;
+                    yield return OcrLanguage.LNG_2BYTE_KO;
+                    yield return OcrLanguage.LNG_1BYTE_EN;
+                    yield return OcrLanguage.LNG_1BYTE_FR;
+                    yield return OcrLanguage.LNG_1BYTE_IT;
+                    yield return OcrLanguage.LNG_1BYTE_DE;
+                    yield return OcrLanguage.LNG_1BYTE_ES;
+                    yield return OcrLanguage.LNG_1BYTE_PT;
+                    yield return OcrLanguage.LNG_1BYTE_NL;
+                    yield return OcrLanguage.LNG_1BYTE_RU;
+                    yield return OcrLanguage.LNG_1BYTE_UK;
 
                     if (IsV3OcrComponentAvailable())
                     {
-                        yield return OcrLanguage.Polish;
-                        yield return OcrLanguage.Czech;
-                        yield return OcrLanguage.Slovakian;
-                        yield return OcrLanguage.Romanian;
-                        yield return OcrLanguage.Hungarian;
-                        yield return OcrLanguage.Finnish;
-                        yield return OcrLanguage.Swedish;
-                        yield return OcrLanguage.Norwegian;
-                        yield return OcrLanguage.Danish;
-                        yield return OcrLanguage.Turkish;
-                        yield return OcrLanguage.Greek;
+                        yield return OcrLanguage.LNG_1BYTE_PL;
+                        yield return OcrLanguage.LNG_1BYTE_CS;
+                        yield return OcrLanguage.LNG_1BYTE_SK;
+                        yield return OcrLanguage.LNG_1BYTE_RO;
+                        yield return OcrLanguage.LNG_1BYTE_HU;
+                        yield return OcrLanguage.LNG_1BYTE_FI;
+                        yield return OcrLanguage.LNG_1BYTE_SV;
+                        yield return OcrLanguage.LNG_1BYTE_NO;
+                        yield return OcrLanguage.LNG_1BYTE_DA;
+                        yield return OcrLanguage.LNG_1BYTE_TR;
+                        yield return OcrLanguage.LNG_1BYTE_EL;
                     }
                 }
             }
@@ -273,17 +273,17 @@ namespace DocumentCapture
         {
             ShowConfirmationDialog = OcrSetting.ShowConfirmationDialog;
             // The radio chosen here may be overridden below. The language radio is checked last,
-            // so it wins in Yondenka mode.
-            ocrAfontRadio.Checked = OcrSetting.FontType == OcrFontType.AFont;
+            // so it wins in MultiLang mode.
+            ocrAfontRadio.Checked = OcrSetting.FontType == OcrFontType.OCRA;
 
-            capitalAlphabetCheck.Checked = (OcrSetting.TargetCharacter & OcrTargetCharacter.CapitalAlphebet) == OcrTargetCharacter.CapitalAlphebet;
-            smallAlphaCheck.Checked = (OcrSetting.TargetCharacter & OcrTargetCharacter.SmallAlphebet) == OcrTargetCharacter.SmallAlphebet;
+            capitalAlphabetCheck.Checked = (OcrSetting.TargetCharacter & OcrTargetCharacter.CapitalAlphabet) == OcrTargetCharacter.CapitalAlphabet;
+            smallAlphaCheck.Checked = (OcrSetting.TargetCharacter & OcrTargetCharacter.SmallAlphabet) == OcrTargetCharacter.SmallAlphabet;
             numericCheck.Checked = (OcrSetting.TargetCharacter & OcrTargetCharacter.Numeric) == OcrTargetCharacter.Numeric;
             symbolCheck.Checked = (OcrSetting.TargetCharacter & OcrTargetCharacter.Symbol) == OcrTargetCharacter.Symbol;
             // The four individual boxes are set first. Checking All then forces them checked and
             // disabled through its CheckedChanged. Clearing All only re-enables them, so their
             // values from above survive.
-            if (OcrTargetCharacter.All == OcrSetting.TargetCharacter)
+            if ((OcrTargetCharacter.SmallAlphabet | OcrTargetCharacter.CapitalAlphabet | OcrTargetCharacter.Numeric | OcrTargetCharacter.Symbol) == OcrSetting.TargetCharacter)
             {
                 allSupportedCharacterCheck.Checked = true;
             }
@@ -296,20 +296,20 @@ namespace DocumentCapture
             maxTextLength.Value = OcrSetting.MaxTextLength;
             try
             {
-                // A saved Yondenka mode is shown only when the engine is installed; otherwise the
+                // A saved MultiLang mode is shown only when the engine is installed; otherwise the
                 // font radios are used.
-                if (OcrSetting.OcrMode == OcrMode.Yondenka && IsOcrComponentAvailable())
+                if (OcrSetting.OcrMode == OcrMode.MultiLang && IsOcrComponentAvailable())
                 {
                     ocrLanguageRadio.Checked = true;
                     // A language the installed engine does not offer is not in the list, so the
                     // culture-based selection from InitOcrLanguage stays.
                     ocrLanguageCombo.SelectedItem = OcrSetting.Language;
                 }
-                else if (OcrSetting.FontType == OcrFontType.AFont)
+                else if (OcrSetting.FontType == OcrFontType.OCRA)
                 {
                     ocrAfontRadio.Checked = true;
                 }
-                else if (OcrSetting.FontType == OcrFontType.BFont)
+                else if (OcrSetting.FontType == OcrFontType.OCRB)
                 {
                     ocrBfontRadio.Checked = true;
                 }
@@ -329,11 +329,11 @@ namespace DocumentCapture
             OcrSetting.ShowConfirmationDialog = ShowConfirmationDialog;
             if (ocrAfontRadio.Checked)
             {
-                OcrSetting.FontType = OcrFontType.AFont;
+                OcrSetting.FontType = OcrFontType.OCRA;
             }
             else if (ocrBfontRadio.Checked)
             {
-                OcrSetting.FontType = OcrFontType.BFont;
+                OcrSetting.FontType = OcrFontType.OCRB;
             }
 
             SetCharacterType();
@@ -346,31 +346,31 @@ namespace DocumentCapture
                 // is visible, because the list is then non-empty and InitOcrLanguage selected an
                 // item.
                 OcrSetting.Language = (OcrLanguage)ocrLanguageCombo.SelectedItem;
-                OcrSetting.OcrMode = OcrMode.Yondenka;
+                OcrSetting.OcrMode = OcrMode.MultiLang;
             }
             else
             {
-                OcrSetting.OcrMode = OcrMode.BuildIn;
+                OcrSetting.OcrMode = OcrMode.OcrAb;
             }
         }
 
 
         /// <summary>
-        /// With All checked the stored value is exactly All, not the union of the four flags. With
+        /// With All checked the stored value is the union of the four flags. With
         /// no box checked it is None.
         /// </summary>
         private void SetCharacterType()
         {
             if (allSupportedCharacterCheck.Checked)
             {
-                OcrSetting.TargetCharacter = OcrTargetCharacter.All;
+                OcrSetting.TargetCharacter = (OcrTargetCharacter.SmallAlphabet | OcrTargetCharacter.CapitalAlphabet | OcrTargetCharacter.Numeric | OcrTargetCharacter.Symbol);
             }
             else
             {
                 OcrSetting.TargetCharacter = OcrTargetCharacter.None;
                 if (capitalAlphabetCheck.Checked)
                 {
-                    OcrSetting.TargetCharacter |= OcrTargetCharacter.CapitalAlphebet;
+                    OcrSetting.TargetCharacter |= OcrTargetCharacter.CapitalAlphabet;
                 }
                 if (numericCheck.Checked)
                 {
@@ -378,7 +378,7 @@ namespace DocumentCapture
                 }
                 if (smallAlphaCheck.Checked)
                 {
-                    OcrSetting.TargetCharacter |= OcrTargetCharacter.SmallAlphebet;
+                    OcrSetting.TargetCharacter |= OcrTargetCharacter.SmallAlphabet;
                 }
                 if (symbolCheck.Checked)
                 {
@@ -433,30 +433,30 @@ namespace DocumentCapture
         {
             switch (lang)
             {
-                case OcrLanguage.German: return Properties.Resources.String_Lang_DE;
-                case OcrLanguage.English: return Properties.Resources.String_Lang_EN;
-                case OcrLanguage.Spanish: return Properties.Resources.String_Lang_ES;
-                case OcrLanguage.French: return Properties.Resources.String_Lang_FR;
-                case OcrLanguage.Italian: return Properties.Resources.String_Lang_IT;
-                case OcrLanguage.Dutch: return Properties.Resources.String_Lang_NL;
-                case OcrLanguage.Portuguese: return Properties.Resources.String_Lang_PT;
-                case OcrLanguage.Russian: return Properties.Resources.String_Lang_RU;
-                case OcrLanguage.Ukrainian: return Properties.Resources.String_Lang_UK;
-                case OcrLanguage.Japanese: return Properties.Resources.String_Lang_JA;
-                case OcrLanguage.Korean: return Properties.Resources.String_Lang_KO;
-                case OcrLanguage.SimplifiedChinese: return Properties.Resources.String_Lang_ZH_CN;
-                case OcrLanguage.TraditionalChinese: return Properties.Resources.String_Lang_ZH_TW;
-                case OcrLanguage.Polish: return Properties.Resources.String_Lang_PL;
-                case OcrLanguage.Czech: return Properties.Resources.String_Lang_CS;
-                case OcrLanguage.Slovakian: return Properties.Resources.String_Lang_SK;
-                case OcrLanguage.Romanian: return Properties.Resources.String_Lang_RO;
-                case OcrLanguage.Hungarian: return Properties.Resources.String_Lang_HU;
-                case OcrLanguage.Finnish: return Properties.Resources.String_Lang_FI;
-                case OcrLanguage.Swedish: return Properties.Resources.String_Lang_SV;
-                case OcrLanguage.Norwegian: return Properties.Resources.String_Lang_NO;
-                case OcrLanguage.Danish: return Properties.Resources.String_Lang_DA;
-                case OcrLanguage.Turkish: return Properties.Resources.String_Lang_TR;
-                case OcrLanguage.Greek: return Properties.Resources.String_Lang_EL;
+                case OcrLanguage.LNG_1BYTE_DE: return Properties.Resources.String_Lang_DE;
+                case OcrLanguage.LNG_1BYTE_EN: return Properties.Resources.String_Lang_EN;
+                case OcrLanguage.LNG_1BYTE_ES: return Properties.Resources.String_Lang_ES;
+                case OcrLanguage.LNG_1BYTE_FR: return Properties.Resources.String_Lang_FR;
+                case OcrLanguage.LNG_1BYTE_IT: return Properties.Resources.String_Lang_IT;
+                case OcrLanguage.LNG_1BYTE_NL: return Properties.Resources.String_Lang_NL;
+                case OcrLanguage.LNG_1BYTE_PT: return Properties.Resources.String_Lang_PT;
+                case OcrLanguage.LNG_1BYTE_RU: return Properties.Resources.String_Lang_RU;
+                case OcrLanguage.LNG_1BYTE_UK: return Properties.Resources.String_Lang_UK;
+                case OcrLanguage.LNG_2BYTE_JP: return Properties.Resources.String_Lang_JA;
+                case OcrLanguage.LNG_2BYTE_KO: return Properties.Resources.String_Lang_KO;
+                case OcrLanguage.LNG_2BYTE_ZHS: return Properties.Resources.String_Lang_ZH_CN;
+                case OcrLanguage.LNG_2BYTE_ZHT: return Properties.Resources.String_Lang_ZH_TW;
+                case OcrLanguage.LNG_1BYTE_PL: return Properties.Resources.String_Lang_PL;
+                case OcrLanguage.LNG_1BYTE_CS: return Properties.Resources.String_Lang_CS;
+                case OcrLanguage.LNG_1BYTE_SK: return Properties.Resources.String_Lang_SK;
+                case OcrLanguage.LNG_1BYTE_RO: return Properties.Resources.String_Lang_RO;
+                case OcrLanguage.LNG_1BYTE_HU: return Properties.Resources.String_Lang_HU;
+                case OcrLanguage.LNG_1BYTE_FI: return Properties.Resources.String_Lang_FI;
+                case OcrLanguage.LNG_1BYTE_SV: return Properties.Resources.String_Lang_SV;
+                case OcrLanguage.LNG_1BYTE_NO: return Properties.Resources.String_Lang_NO;
+                case OcrLanguage.LNG_1BYTE_DA: return Properties.Resources.String_Lang_DA;
+                case OcrLanguage.LNG_1BYTE_TR: return Properties.Resources.String_Lang_TR;
+                case OcrLanguage.LNG_1BYTE_EL: return Properties.Resources.String_Lang_EL;
             }
             return string.Empty;
         }

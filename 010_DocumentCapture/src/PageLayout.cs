@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using Mivolix.DocumentCaptureCore.ImagingCore;
 
 namespace DocumentCapture
 {
@@ -145,7 +146,7 @@ namespace DocumentCapture
             int currentIndex = Range.FindIndex(canvasInfo.VerticalScrollPosition, this.pageRanges);
             if ((itemIndex == currentIndex * 2) || (itemIndex == currentIndex * 2 + 1))
             {
-                Image img = imageDatabase.GetImage(itemIndex);
+                Image img = DcBitmapFactory.ToDrawingBitmap(imageDatabase.GetImage(itemIndex));
                 // A missing image draws nothing and returns an empty rectangle.
                 if (img != null)
                 {
@@ -284,7 +285,7 @@ namespace DocumentCapture
             Rectangle canvasRC = new Rectangle(-canvasInfo.HorizontalScrollPosition, top, canvasInfo.CanvasSize.Width, canvasInfo.CanvasSize.Height);
             if (canvasRC.IntersectsWith(destRect))
             {
-                Image img = imageDatabase.GetImage(itemIndex);
+                Image img = DcBitmapFactory.ToDrawingBitmap(imageDatabase.GetImage(itemIndex));
                 destRect.Offset(canvasInfo.HorizontalScrollPosition, -top);
                 ImageRenderer.DrawImage(g, (Bitmap)img, destRect);
             }

@@ -183,7 +183,7 @@ namespace DocumentCapture
             // ignored.
             if (imageInfo.DpiX <= 0.0f || imageInfo.DpiY <= 0.0f)
             {
-                return imageInfo.Size;
+                return new Size(imageInfo.Size.Width, imageInfo.Size.Height);
             }
             else
             {

@@ -5,6 +5,7 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
 using System.Runtime.InteropServices;
+using Mivolix.DocumentCaptureCore.ImagingCore;
 
 namespace DocumentCapture
 {
@@ -36,8 +37,8 @@ namespace DocumentCapture
             {
                 return new Size(0, 0);
             }
-            Size screenSize = screenInfo.Size;
-            Size imageSize = imageInfo.Size;
+            Size screenSize = new Size(screenInfo.Size.Width, screenInfo.Size.Height);
+            Size imageSize = new Size(imageInfo.Size.Width, imageInfo.Size.Height);
             // 32 pixels are kept for margins, 16 per side; Math.Max keeps the size at least 1 so
             // the ratios below never divide by zero.
             screenSize.Width = Math.Max(1, screenSize.Width - 32);
@@ -96,8 +97,8 @@ namespace DocumentCapture
             {
                 return new Size(0, 0);
             }
-            Size screenSize = screenInfo.Size;
-            Size imageSize = imageInfo.Size;
+            Size screenSize = new Size(screenInfo.Size.Width, screenInfo.Size.Height);
+            Size imageSize = new Size(imageInfo.Size.Width, imageInfo.Size.Height);
 
             if (pageViewStyle == PageViewStyle.VerticalTwoUp || pageViewStyle == PageViewStyle.FourUp)
             {
@@ -134,8 +135,8 @@ namespace DocumentCapture
         /// </summary>
         public Size CalcDrawSize(ImageInfo screenInfo, ImageInfo imageInfo, PageViewStyle pageViewStyle)
         {
-            Size screenSize = screenInfo.Size;
-            Size imageSize = imageInfo.Size;
+            Size screenSize = new Size(screenInfo.Size.Width, screenInfo.Size.Height);
+            Size imageSize = new Size(imageInfo.Size.Width, imageInfo.Size.Height);
 
             switch (pageViewStyle)
             {
@@ -528,7 +529,7 @@ namespace DocumentCapture
             int currentIndex = Range.FindIndex(canvasInfo.VerticalScrollPosition, this.pageRanges);
             if (itemIndex == currentIndex && itemIndex >= 0 && itemIndex < pageRanges.Count)
             {
-                Image img = imageDatabase.GetImage(itemIndex);
+                Image img = DcBitmapFactory.ToDrawingBitmap(imageDatabase.GetImage(itemIndex));
                 // dy is how far the page has been scrolled within its own range, used to slide a
                 // tall page up.
                 int dy = canvasInfo.VerticalScrollPosition - pageRanges[currentIndex].Top;
@@ -641,7 +642,7 @@ namespace DocumentCapture
             Rectangle canvasRC = new Rectangle(-canvasInfo.HorizontalScrollPosition, top, canvasInfo.CanvasSize.Width, canvasInfo.CanvasSize.Height);
             if (canvasRC.IntersectsWith(destRect))
             {
-                Image img = imageDatabase.GetImage(itemIndex);
+                Image img = DcBitmapFactory.ToDrawingBitmap(imageDatabase.GetImage(itemIndex));
                 // The offset here adds the scroll amount back instead of subtracting it.
                 destRect.Offset(canvasInfo.HorizontalScrollPosition, -top);
                 ImageRenderer.DrawImage(g, (Bitmap)img, destRect);

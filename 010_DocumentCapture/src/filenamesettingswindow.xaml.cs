@@ -537,8 +537,8 @@ namespace DocumentCapture
                 TimeFormat currentFormat = (TimeFormat)value.Value;
 
                 // Builds a new item stamped with the current time and keeps the existing date
-                // format. Expects a non-null selection.
-                this.settings[item.TypeId] = new DateTimeCharacterNamingItem( DateTime.Now, item.DateFormat, currentFormat );
+                // format and separator. Expects a non-null selection.
+                this.settings[item.TypeId] = new DateTimeCharacterNamingItem( DateTime.Now, item.DateFormat, currentFormat, item.DateSeparatorFormat );
                 ApplyFileNaming();
 
                 if ( this.PropertyChanged != null )
@@ -629,8 +629,8 @@ namespace DocumentCapture
                 DateFormat currentFormat = (DateFormat)value.Value;
 
                 // Builds a new item stamped with the current time and keeps the existing time
-                // format. Expects a non-null selection.
-                this.settings[item.TypeId] = new DateTimeCharacterNamingItem( DateTime.Now, currentFormat, item.TimeFormat );
+                // format and date separator. Expects a non-null selection.
+                this.settings[item.TypeId] = new DateTimeCharacterNamingItem( DateTime.Now, currentFormat, item.TimeFormat, item.DateSeparatorFormat );
                 ApplyFileNaming();
 
                 if ( this.PropertyChanged != null )

@@ -61,5 +61,20 @@ namespace Mivolix.DocumentCaptureCore.ImagingCore
         {
             return new DcBitmapImage((BitmapSource)source);
         }
+
+        /// <summary>
+        /// A System.Drawing copy of the image (through PNG), which WinForms screens draw; null for
+        /// null. GDI+ reads the stream for the bitmap's lifetime, so the stream is left open.
+        /// </summary>
+        public static System.Drawing.Bitmap ToDrawingBitmap(IBitmapImage image)
+        {
+            if (image == null)
+            {
+                return null;
+            }
+            var stream = new MemoryStream();
+            DcBitmapEncoder.Save(image, stream, ImageFileType.Png, null);
+            return new System.Drawing.Bitmap(stream);
+        }
     }
 }

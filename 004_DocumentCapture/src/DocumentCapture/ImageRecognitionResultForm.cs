@@ -8,6 +8,7 @@ using System.Reflection;
 using System.Windows.Forms;
 
 using Mivolix.Imaging.Filter;
+using Mivolix.DocumentCaptureCore.ImagingCore;
 
 using DocumentCaptureCore;
 using DocumentCaptureCore.Properties;
@@ -169,7 +170,7 @@ namespace DocumentCapture
 
                     targetArea.Clear();
                     correctedText.Clear();
-                    RectangleF tmpTargetRect;
+                    DcRectangleF tmpTargetRect;
                     if (recogMode == RecognitionMode.Barcode)
                     {
                         // Reads the mode's setting object, so the setting for the current mode
@@ -190,7 +191,7 @@ namespace DocumentCapture
                             // Whole-page mode sets each page's target to the full page, measured
                             // in inches. Both axes divide by the X resolution. For example,
                             // 2480x3508 px at 300 dpi gives 8.27x11.69 in.
-                            Size imageSize = imageDb.GetImageSize(i);
+                            DcSize imageSize = imageDb.GetImageSize(i);
                             float dpi = ImageDb.GetResolutionX(i);
                             targetArea.Add(new RectangleF(0, 0, imageSize.Width / dpi, imageSize.Height / dpi));
                         }
@@ -198,7 +199,7 @@ namespace DocumentCapture
                         {
                             // Otherwise every page begins with the same configured rectangle, also
                             // in inches.
-                            targetArea.Add(tmpTargetRect);
+                            targetArea.Add(new RectangleF((float)tmpTargetRect.X, (float)tmpTargetRect.Y, (float)tmpTargetRect.Width, (float)tmpTargetRect.Height));
                         }
                     }
                 }
@@ -227,7 +228,7 @@ namespace DocumentCapture
             // before that second try.
             if (ImageDb != null && pageIndex >= 0 && pageIndex < targetArea.Count)
             {
-                Image img = ImageDb.GetImage(pageIndex);
+                Image img = DcBitmapFactory.ToDrawingBitmap(ImageDb.GetImage(pageIndex));
                 bool done = false;
                 try
                 {
@@ -255,7 +256,7 @@ namespace DocumentCapture
                 {
                     try
                     {
-                        img = ImageDb.GetImage(pageIndex);
+                        img = DcBitmapFactory.ToDrawingBitmap(ImageDb.GetImage(pageIndex));
                         DrawPageImage(e, img);
                     }
                     catch
@@ -534,7 +535,7 @@ namespace DocumentCapture
             // Follows the same fetch, purge, collect and retry pattern as the page paint.
             if (ImageDb != null && pageIndex >= 0 && pageIndex < targetArea.Count)
             {
-                Image img = ImageDb.GetImage(pageIndex);
+                Image img = DcBitmapFactory.ToDrawingBitmap(ImageDb.GetImage(pageIndex));
                 bool done = false;
                 try
                 {
@@ -560,7 +561,7 @@ namespace DocumentCapture
                 {
                     try
                     {
-                        img = ImageDb.GetImage(pageIndex);
+                        img = DcBitmapFactory.ToDrawingBitmap(ImageDb.GetImage(pageIndex));
                         DrawAreaImage(e, img);
                     }
                     catch
@@ -670,7 +671,7 @@ namespace DocumentCapture
 
         /// <summary>
         /// Runs the filter on the current page and shows the first hit. areaIndex is reset because
-        /// results from an earlier run no longer apply. The image must be a Bitmap for the filter.
+        /// results from an earlier run no longer apply.
         /// </summary>
         private void RecognizeAll(bool detectAll)
         {
@@ -678,7 +679,7 @@ namespace DocumentCapture
             areaIndex = 0;
             if (ImageDb != null)
             {
-                Image img = ImageDb.GetImage(pageIndex);
+                IBitmapImage img = ImageDb.GetImage(pageIndex);
                 if (img != null)
                 {
                     SetupFilterParam(detectAll);
@@ -687,7 +688,7 @@ namespace DocumentCapture
                     {
                         /*Bitmapに変換可能なイメージファイルでないとダメ */
                         /* Error process */
-                        filter.ProcessImage((Bitmap)img);
+                        filter.ProcessImage(img);
 
                     }
                     catch (System.NotSupportedException)
@@ -791,10 +792,10 @@ namespace DocumentCapture
                 filter.SetFilterProperty("UPC_Enabled",
                     (this.BarcodeSetting.TargetType & BarcodeType.UPC) != 0);
             }
-            else if (recogMode == RecognitionMode.Ocr)
+            else if (recogMode == RecognitionMode.OCR)
             {
-                // MICR selects OCR mode 0, and every other font selects 1.
-                if (OcrSetting.FontType == OcrFontType.MICR)
+                // OCR-A selects OCR mode 0, and every other font selects 1.
+                if (OcrSetting.FontType == OcrFontType.OCRA)
                 {
                     filter.SetFilterProperty("OcrMode", 0);
                 }
@@ -822,7 +823,7 @@ namespace DocumentCapture
         {
             // Failures while setting the multi-language engine are ignored, and recognition goes
             // on with the filter's current engine.
-            if (recogMode == RecognitionMode.Ocr && OcrSetting.OcrMode == OcrMode.MultiLang)
+            if (recogMode == RecognitionMode.OCR && OcrSetting.OcrMode == OcrMode.MultiLang)
             {
                 try
                 {

@@ -537,6 +537,34 @@ namespace DocumentCapture
 
         #endregion
 
+        #region WinForms
+
+        /// <summary>
+        /// Right-aligned, right-to-left reading for a right-to-left form or UI culture.
+        /// </summary>
+        public static System.Windows.Forms.MessageBoxOptions GetMessageBoxOptions(System.Windows.Forms.Control control)
+        {
+            if ((control != null && control.RightToLeft == System.Windows.Forms.RightToLeft.Yes)
+                || CultureInfo.CurrentUICulture.TextInfo.IsRightToLeft)
+            {
+                return System.Windows.Forms.MessageBoxOptions.RightAlign | System.Windows.Forms.MessageBoxOptions.RtlReading;
+            }
+            return 0;
+        }
+
+        /// <summary>
+        /// Mirrors the control's children across its width, for a right-to-left form.
+        /// </summary>
+        public static void SetRtlLayout(System.Windows.Forms.Control control)
+        {
+            foreach (System.Windows.Forms.Control child in control.Controls)
+            {
+                child.Left = control.Width - (child.Left + child.Width);
+            }
+        }
+
+        #endregion
+
         public static void ForceGC()
         {
             try

@@ -4,6 +4,7 @@ using System.IO;
 using System.Windows.Forms;
 using Mivolix.Imaging.Filter;
 using Mivolix.Imaging;
+using Mivolix.DocumentCaptureCore.ImagingCore;
 using System.Globalization;
 
 namespace DocumentCaptureCore
@@ -122,22 +123,20 @@ namespace DocumentCaptureCore
             {
                 originalPicture.Image.Dispose();
             }
-            Image img = _imageDatabase.GetImage(currentIndex);//サムネイルを表示
+            IBitmapImage img = _imageDatabase.GetImage(currentIndex);//サムネイルを表示
 
             // The thumbnail is a new bitmap, so disposing it on the next load leaves the database
             // image alone.
-            originalPicture.Image = createThumbnail(img, 1024, 1024);
+            originalPicture.Image = createThumbnail(DcBitmapFactory.ToDrawingBitmap(img), 1024, 1024);
 
             RecognizeForm(img);
         }
 
-        private void RecognizeForm(Image img)
+        private void RecognizeForm(IBitmapImage img)
         {
             try
             {
-                // An image that is not a Bitmap throws here, and the catch shows the page as
-                // unrecognized.
-                filter.ProcessImage((Bitmap)img);
+                filter.ProcessImage(img);
 
                 this.SuspendLayout();
 
@@ -343,7 +342,7 @@ namespace DocumentCaptureCore
         {
             try
             {
-                Image img = _imageDatabase.GetImage(currentIndex);
+                IBitmapImage img = _imageDatabase.GetImage(currentIndex);
                 // Re-running recognition replaces any form the user picked by hand for this page.
                 RecognizeForm(img);
             }
