@@ -56,8 +56,8 @@ namespace Mivolix.DocumentCapture.Engine
 
             // OCRSYS reads 1bpp and 8bpp only; any other page is read as 8bpp grey.
             IBitmapImage bitmap = bmp;
-            if (bmp.PixelFormat != DcPixelFormats.BlackWhite && bmp.PixelFormat != DcPixelFormats.Indexed8)
-                bitmap = bmp.Clone(DcPixelFormats.Gray8);
+            if (bmp.PixelFormat != DcPixelFormats.Format1bppIndexed && bmp.PixelFormat != DcPixelFormats.Format8bppIndexed)
+                bitmap = bmp.Clone(DcPixelFormats.Format8bppGrayScale);
 
             // The target area is in inches; it is turned into pixels and kept inside the page.
             int x = Math.Max(0, (int)(m_targetRectangle.X * bitmap.HorizontalResolution));
@@ -67,7 +67,7 @@ namespace Mivolix.DocumentCapture.Engine
             if (w <= 0 || h <= 0)
                 return;
 
-            int bitCount = bitmap.PixelFormat == DcPixelFormats.BlackWhite ? 1 : 8;
+            int bitCount = bitmap.PixelFormat == DcPixelFormats.Format1bppIndexed ? 1 : 8;
             int stride = ((w * bitCount + 31) / 32) * 4;
             int paletteSize = (bitCount == 1 ? 2 : 256) * sizeof(tagRGBQUAD);
             byte[] dib = new byte[sizeof(tagBITMAPINFOHEADER) + paletteSize + stride * h];

@@ -324,9 +324,9 @@ namespace Mivolix.DocumentCapture.Engine
         private unsafe void CreatePalette(IBitmapImage bitmap, tagBITMAPINFOHEADER* bmHeader, tagRGBQUAD* pPalette)
         {
             // initialize the color palette
-            if (DcPixelFormats.Indexed8 == bitmap.PixelFormat)
+            if (DcPixelFormats.Format8bppIndexed == bitmap.PixelFormat)
             {
-                // For Indexed8, entry j is the grey level j, an identity palette.
+                // For Format8bppIndexed, entry j is the grey level j, an identity palette.
                 bmHeader->biClrUsed = 256;
                 for (uint j = 0; j < bmHeader->biClrUsed; j++)
                 {
@@ -340,9 +340,9 @@ namespace Mivolix.DocumentCapture.Engine
             }
             else
             {
-                // Any format other than BlackWhite gets 256 entries here.
+                // Any format other than Format1bppIndexed gets 256 entries here.
                 bmHeader->biClrUsed = 256;
-                if (DcPixelFormats.BlackWhite == bitmap.PixelFormat)
+                if (DcPixelFormats.Format1bppIndexed == bitmap.PixelFormat)
                 {
                     bmHeader->biClrUsed = 2;
                 }

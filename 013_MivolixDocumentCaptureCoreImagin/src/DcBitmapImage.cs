@@ -14,27 +14,26 @@ namespace Mivolix.DocumentCaptureCore.ImagingCore
     {
         /// <summary>
         /// Each DcPixelFormats value and the WPF format that holds it. The first match wins both
-        /// ways, so the other formats read as a value (Rgb24 as Bpp24BGR) come after its own.
+        /// ways, so the other formats read as a value (Rgb24 as Format24bppRgb) come after its own.
         /// </summary>
         private static readonly KeyValuePair<DcPixelFormats, PixelFormat>[] FormatTable =
         {
-            new KeyValuePair<DcPixelFormats, PixelFormat>(DcPixelFormats.BlackWhite, PixelFormats.BlackWhite),
-            new KeyValuePair<DcPixelFormats, PixelFormat>(DcPixelFormats.BlackWhite, PixelFormats.Indexed1),
-            new KeyValuePair<DcPixelFormats, PixelFormat>(DcPixelFormats.Bpp4Indexed, PixelFormats.Indexed4),
-            new KeyValuePair<DcPixelFormats, PixelFormat>(DcPixelFormats.Bpp8Indexed, PixelFormats.Indexed8),
-            new KeyValuePair<DcPixelFormats, PixelFormat>(DcPixelFormats.Gray8, PixelFormats.Gray8),
-            new KeyValuePair<DcPixelFormats, PixelFormat>(DcPixelFormats.Bpp16Gray, PixelFormats.Gray16),
-            new KeyValuePair<DcPixelFormats, PixelFormat>(DcPixelFormats.RGB16, PixelFormats.Bgr565),
-            new KeyValuePair<DcPixelFormats, PixelFormat>(DcPixelFormats.RGB16, PixelFormats.Bgr555),
-            new KeyValuePair<DcPixelFormats, PixelFormat>(DcPixelFormats.Bpp24BGR, PixelFormats.Bgr24),
-            new KeyValuePair<DcPixelFormats, PixelFormat>(DcPixelFormats.Bpp24BGR, PixelFormats.Rgb24),
-            new KeyValuePair<DcPixelFormats, PixelFormat>(DcPixelFormats.Bpp32BGR, PixelFormats.Bgr32),
-            new KeyValuePair<DcPixelFormats, PixelFormat>(DcPixelFormats.Bpp32ARGB, PixelFormats.Bgra32),
-            new KeyValuePair<DcPixelFormats, PixelFormat>(DcPixelFormats.Bpp32PARGB, PixelFormats.Pbgra32),
-            new KeyValuePair<DcPixelFormats, PixelFormat>(DcPixelFormats.Bpp48BGR, PixelFormats.Rgb48),
-            new KeyValuePair<DcPixelFormats, PixelFormat>(DcPixelFormats.Bpp64ARGB, PixelFormats.Rgba64),
-            new KeyValuePair<DcPixelFormats, PixelFormat>(DcPixelFormats.Bpp48ARGB, PixelFormats.Rgba64),
-            new KeyValuePair<DcPixelFormats, PixelFormat>(DcPixelFormats.Bpp64PARGB, PixelFormats.Prgba64),
+            new KeyValuePair<DcPixelFormats, PixelFormat>(DcPixelFormats.Format1bppIndexed, PixelFormats.BlackWhite),
+            new KeyValuePair<DcPixelFormats, PixelFormat>(DcPixelFormats.Format1bppIndexed, PixelFormats.Indexed1),
+            new KeyValuePair<DcPixelFormats, PixelFormat>(DcPixelFormats.Format4bppIndexed, PixelFormats.Indexed4),
+            new KeyValuePair<DcPixelFormats, PixelFormat>(DcPixelFormats.Format8bppIndexed, PixelFormats.Indexed8),
+            new KeyValuePair<DcPixelFormats, PixelFormat>(DcPixelFormats.Format8bppGrayScale, PixelFormats.Gray8),
+            new KeyValuePair<DcPixelFormats, PixelFormat>(DcPixelFormats.Format16bppGrayScale, PixelFormats.Gray16),
+            new KeyValuePair<DcPixelFormats, PixelFormat>(DcPixelFormats.Format16bppRgb, PixelFormats.Bgr565),
+            new KeyValuePair<DcPixelFormats, PixelFormat>(DcPixelFormats.Format16bppRgb, PixelFormats.Bgr555),
+            new KeyValuePair<DcPixelFormats, PixelFormat>(DcPixelFormats.Format24bppRgb, PixelFormats.Bgr24),
+            new KeyValuePair<DcPixelFormats, PixelFormat>(DcPixelFormats.Format24bppRgb, PixelFormats.Rgb24),
+            new KeyValuePair<DcPixelFormats, PixelFormat>(DcPixelFormats.Format32bppRgb, PixelFormats.Bgr32),
+            new KeyValuePair<DcPixelFormats, PixelFormat>(DcPixelFormats.Format32bppArgb, PixelFormats.Bgra32),
+            new KeyValuePair<DcPixelFormats, PixelFormat>(DcPixelFormats.Format32bppPArgb, PixelFormats.Pbgra32),
+            new KeyValuePair<DcPixelFormats, PixelFormat>(DcPixelFormats.Format48bppRgb, PixelFormats.Rgb48),
+            new KeyValuePair<DcPixelFormats, PixelFormat>(DcPixelFormats.Format64bppArgb, PixelFormats.Rgba64),
+            new KeyValuePair<DcPixelFormats, PixelFormat>(DcPixelFormats.Format64bppPArgb, PixelFormats.Prgba64),
         };
 
         private BitmapSource[] frames;
@@ -54,7 +53,7 @@ namespace Mivolix.DocumentCaptureCore.ImagingCore
                 if (pair.Value == format)
                     return pair.Key;
             }
-            return DcPixelFormats.Undefined;
+            return DcPixelFormats.DontCare;
         }
 
         internal static PixelFormat ToWpfFormat(DcPixelFormats format)

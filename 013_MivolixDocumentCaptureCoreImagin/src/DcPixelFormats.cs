@@ -5,19 +5,19 @@ namespace Mivolix.DocumentCaptureCore.ImagingCore
     /// </summary>
     public enum DcPixelFormats
     {
-        BlackWhite, Monochrome = BlackWhite, BlackWhite1Bit = BlackWhite, BlackWhiteBitmap1 = BlackWhite, OneBpp = BlackWhite,
-        Bpp4Indexed,
-        Bpp8Indexed, Indexed8 = Bpp8Indexed,
-        Bpp24BGR, Bgr24 = Bpp24BGR, RGB24Bit = Bpp24BGR, Rgb888 = Bpp24BGR, PixelFormat24bppRGB = Bpp24BGR,
-        Bpp32BGR,
-        Bpp32ARGB, Bgra32 = Bpp32ARGB, Bpp32BppArgb = Bpp32ARGB,
-        Bpp32PARGB,
-        Bpp48BGR,
-        Bpp64ARGB,
-        Bpp64PARGB,
-        Bpp16Gray,
-        Gray8, RGB16, Bpp48ARGB,
-        Undefined = -2, Unknown = Undefined,
+        Format1bppIndexed,
+        Format4bppIndexed,
+        Format8bppIndexed,
+        Format24bppRgb,
+        Format32bppRgb,
+        Format32bppArgb,
+        Format32bppPArgb,
+        Format48bppRgb,
+        Format64bppArgb,
+        Format64bppPArgb,
+        Format16bppGrayScale,
+        Format8bppGrayScale,
+        Format16bppRgb,
         /// <summary>
         /// -1 lies outside the sequential values, so it never collides with a real format.
         /// </summary>

@@ -655,7 +655,7 @@ namespace DocumentCapture
 
         private static void GetLine(IBitmapImage bmp, byte[] srcBuf, int yIndex)
         {
-            bmp.CopyPixels(new DcRectangle(0, yIndex, bmp.PixelWidth, 1), srcBuf, srcBuf.Length, 0, DcPixelFormats.Bpp24BGR);
+            bmp.CopyPixels(new DcRectangle(0, yIndex, bmp.PixelWidth, 1), srcBuf, srcBuf.Length, 0, DcPixelFormats.Format24bppRgb);
         }
 
         public int ItemCount
@@ -689,7 +689,7 @@ namespace DocumentCapture
             ImageDbItem item = GetItem(index);
             if (item != null)
                 return item.ImageInfo.PixelFormat;
-            return DcPixelFormats.Undefined;
+            return DcPixelFormats.DontCare;
         }
         public void SetImageProperty(int index, string keyword, object value)
         {
@@ -755,13 +755,13 @@ namespace DocumentCapture
                 return 0;
             switch (bmp.PixelFormat)
             {
-                case DcPixelFormats.Bpp24BGR:
+                case DcPixelFormats.Format24bppRgb:
                     return bmp.PixelWidth * 3 * bmp.PixelHeight;
-                case DcPixelFormats.Bpp32ARGB:
-                case DcPixelFormats.Bpp32BGR:
-                case DcPixelFormats.Bpp32PARGB:
+                case DcPixelFormats.Format32bppArgb:
+                case DcPixelFormats.Format32bppRgb:
+                case DcPixelFormats.Format32bppPArgb:
                     return bmp.PixelWidth * 4 * bmp.PixelHeight;
-                case DcPixelFormats.BlackWhite:
+                case DcPixelFormats.Format1bppIndexed:
                     // 1-bit rows are packed to whole bytes. Example: a width of 10 needs 2 bytes
                     // per row.
                     return ((bmp.PixelWidth + 7) / 8) * bmp.PixelHeight;
@@ -1024,15 +1024,15 @@ namespace DocumentCapture
         {
             switch (i0.ImageInfo.PixelFormat)
             {
-                case DcPixelFormats.Bpp24BGR:
+                case DcPixelFormats.Format24bppRgb:
                     return 24;
-                case DcPixelFormats.Bpp32ARGB:
+                case DcPixelFormats.Format32bppArgb:
                     return 32;
-                case DcPixelFormats.BlackWhite:
+                case DcPixelFormats.Format1bppIndexed:
                     return 1;
-                case DcPixelFormats.Bpp16Gray:
+                case DcPixelFormats.Format16bppGrayScale:
                     return 16;
-                case DcPixelFormats.Bpp8Indexed:
+                case DcPixelFormats.Format8bppIndexed:
                     return 8;
             }
             // Formats not listed sort as 24-bit.
@@ -1400,7 +1400,7 @@ namespace DocumentCapture
                 try
                 {
                     IBitmapImage img = CreateBitmap(file);
-                    if (img.PixelFormat == DcPixelFormats.Bpp32ARGB || img.PixelFormat == DcPixelFormats.Bpp32BGR)
+                    if (img.PixelFormat == DcPixelFormats.Format32bppArgb || img.PixelFormat == DcPixelFormats.Format32bppRgb)
                     {
                         return new DbImage(ConvertBitmapAs24bpp(img));
                     }
@@ -1426,7 +1426,7 @@ namespace DocumentCapture
             [PermissionSetAttribute(SecurityAction.Demand, Name = "FullTrust")]
             private static IBitmapImage ConvertBitmapAs24bpp(IBitmapImage bmp)
             {
-                return bmp.Clone(DcPixelFormats.Bpp24BGR);
+                return bmp.Clone(DcPixelFormats.Format24bppRgb);
             }
 
             private class CacheLock : IImageDatabaseLock
@@ -1810,7 +1810,7 @@ namespace DocumentCapture
                 get
                 {
                     if (page != null) return page.PixelFormat;
-                    return DcPixelFormats.BlackWhite;
+                    return DcPixelFormats.Format1bppIndexed;
                 }
             }
 
@@ -1864,10 +1864,10 @@ namespace DocumentCapture
                 if (image != null && image != null)
                 {
                     var format = image.PixelFormat;
-                    if (format == DcPixelFormats.Bpp48ARGB ||
-                        format == DcPixelFormats.Bpp48BGR ||
-                        format == DcPixelFormats.Bpp64ARGB ||
-                        format == DcPixelFormats.Bpp16Gray)
+                    if (format == DcPixelFormats.Format64bppPArgb ||
+                        format == DcPixelFormats.Format48bppRgb ||
+                        format == DcPixelFormats.Format64bppArgb ||
+                        format == DcPixelFormats.Format16bppGrayScale)
                     {
                         Dispose();
                         throw new IOException();
@@ -2075,17 +2075,17 @@ namespace DocumentCapture
                     switch (infoHeader.biBitCount)
                     {
                         case 1:
-                            return DcPixelFormats.BlackWhite;
+                            return DcPixelFormats.Format1bppIndexed;
                         case 4:
-                            return DcPixelFormats.Bpp4Indexed;
+                            return DcPixelFormats.Format4bppIndexed;
                         case 8:
-                            return DcPixelFormats.Bpp8Indexed;
+                            return DcPixelFormats.Format8bppIndexed;
                         case 24:
-                            return DcPixelFormats.Bpp24BGR;
+                            return DcPixelFormats.Format24bppRgb;
                         case 32:
-                            return DcPixelFormats.Bpp32BGR;
+                            return DcPixelFormats.Format32bppRgb;
                         default:
-                            return DcPixelFormats.Bpp24BGR;
+                            return DcPixelFormats.Format24bppRgb;
                     }
                 }
             }

@@ -66,7 +66,7 @@ namespace DocumentCapture
             this.dpiY = dpiY;
             // This constructor always assumes 24-bit RGB, so callers with another pixel format
             // must use the four-argument overload.
-            this.PixelFormat = DcPixelFormats.PixelFormat24bppRGB;
+            this.PixelFormat = DcPixelFormats.Format24bppRgb;
         }
 
         public ImageInfo(DcSize imageSize, float dpiX, float dpiY, DcPixelFormats pixelFormat)

@@ -61,7 +61,7 @@ namespace DocumentCapture
             // CompressedFilePath and the recorded settings as they were.
             if (File.Exists(this.OriginalFile.FileName))
             {
-                if (this.OriginalFile.PixelFormat != DcPixelFormats.Unknown)
+                if (this.OriginalFile.PixelFormat != DcPixelFormats.DontCare)
                 {
                     try
                     {

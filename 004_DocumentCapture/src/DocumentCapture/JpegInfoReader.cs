@@ -225,10 +225,10 @@ namespace DocumentCapture
             switch (numOfComponents)
             {
                 case 0x01: // Mono
-                    PixelFormat = DcPixelFormats.Gray8;
+                    PixelFormat = DcPixelFormats.Format8bppGrayScale;
                     break;
                 case 0x03: // RGB or YCC/PhotoYCC
-                    PixelFormat = DcPixelFormats.Bgr24;
+                    PixelFormat = DcPixelFormats.Format24bppRgb;
                     break;
                 default:
                     throw new InvalidDataException();

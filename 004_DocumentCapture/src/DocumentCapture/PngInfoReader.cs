@@ -188,7 +188,7 @@ namespace DocumentCapture
             {
                 if (bitDepth == 8)
                 {
-                    PixelFormat = DcPixelFormats.Gray8;
+                    PixelFormat = DcPixelFormats.Format8bppGrayScale;
                     return true;
                 }
             }
@@ -196,12 +196,12 @@ namespace DocumentCapture
             {
                 if (bitDepth == 1)
                 {
-                    PixelFormat = DcPixelFormats.Monochrome;
+                    PixelFormat = DcPixelFormats.Format1bppIndexed;
                     return true;
                 }
                 if (bitDepth == 8)
                 {
-                    PixelFormat = DcPixelFormats.Bgr24;
+                    PixelFormat = DcPixelFormats.Format24bppRgb;
                     return true;
                 }
             }
@@ -209,12 +209,12 @@ namespace DocumentCapture
             {
                 if (bitDepth == 1)
                 {
-                    PixelFormat = DcPixelFormats.Monochrome;
+                    PixelFormat = DcPixelFormats.Format1bppIndexed;
                     return true;
                 }
                 if (bitDepth == 8)
                 {
-                    PixelFormat = DcPixelFormats.Gray8;
+                    PixelFormat = DcPixelFormats.Format8bppGrayScale;
                     return true;
                 }
             }
@@ -222,7 +222,7 @@ namespace DocumentCapture
             {
                 if (bitDepth == 8)
                 {
-                    PixelFormat = DcPixelFormats.Bgra32;
+                    PixelFormat = DcPixelFormats.Format32bppArgb;
                     return true;
                 }
             }

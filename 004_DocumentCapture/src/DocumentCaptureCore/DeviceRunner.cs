@@ -509,7 +509,7 @@ namespace DocumentCaptureCore
             try
             {
                 using (IBitmapImage bmpSour = DcBitmapFactory.CreateBitmap(file))
-                using (IBitmapImage bmpDest = bmpSour.Clone(DcPixelFormats.OneBpp))
+                using (IBitmapImage bmpDest = bmpSour.Clone(DcPixelFormats.Format1bppIndexed))
                 {
                     file = CreateNewImageFile(file, bmpDest);
                 }

@@ -526,8 +526,8 @@ namespace DocumentCaptureCore
                 return bitmap.PixelFormat;
             }
 
-            // RGB16 is the value returned when the image cannot be loaded.
-            return DcPixelFormats.RGB16;
+            // Format16bppRgb is the value returned when the image cannot be loaded.
+            return DcPixelFormats.Format16bppRgb;
         }
 
         /// <summary>

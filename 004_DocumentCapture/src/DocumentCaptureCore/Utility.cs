@@ -35,13 +35,13 @@ namespace DocumentCaptureCore
 		/// <returns>Bit depth</returns>
 		public static int GetBitDepth(DcPixelFormats format)
 		{
-			// Any format not listed, Rgb888 included, counts as 24-bit.
+			// Any format not listed, Format24bppRgb included, counts as 24-bit.
 			switch (format) {
-			case DcPixelFormats.Gray8:
+			case DcPixelFormats.Format8bppGrayScale:
 				return 8;
-			case DcPixelFormats.BlackWhiteBitmap1:
+			case DcPixelFormats.Format1bppIndexed:
 				return 1;
-			case DcPixelFormats.Rgb888:
+			case DcPixelFormats.Format24bppRgb:
 			default:
 				return 24;
 			}

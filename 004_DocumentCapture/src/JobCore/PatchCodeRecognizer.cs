@@ -65,7 +65,7 @@ namespace JobCore
             int width = bmp.PixelWidth;
             int height = bmp.PixelHeight;
             var gray = new byte[width * height];
-            bmp.CopyPixels(new DcRectangle(0, 0, width, height), gray, width, 0, DcPixelFormats.Gray8);
+            bmp.CopyPixels(new DcRectangle(0, 0, width, height), gray, width, 0, DcPixelFormats.Format8bppGrayScale);
 
             // バーは縦にも横にも置かれうるので、両方向に走査する
             int found = Scan(gray, width, height, width, 1, bmp.HorizontalResolution);

@@ -442,7 +442,7 @@ namespace Mivolix.Action.Print
 				BitmapData data = bmp.LockBits(new Rectangle(0, 0, bmp.Width, bmp.Height), ImageLockMode.WriteOnly, bmp.PixelFormat);
 				try
 				{
-					image.CopyPixels(new DcRectangle(0, 0, bmp.Width, bmp.Height), data.Scan0, data.Stride, data.Stride * data.Height, DcPixelFormats.Bgra32);
+					image.CopyPixels(new DcRectangle(0, 0, bmp.Width, bmp.Height), data.Scan0, data.Stride, data.Stride * data.Height, DcPixelFormats.Format32bppArgb);
 				}
 				finally
 				{

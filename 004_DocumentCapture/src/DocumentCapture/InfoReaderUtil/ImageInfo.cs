@@ -73,7 +73,7 @@ namespace DocumentCapture.InfoReaderUtil
 				{
 					// A new 1x1 32-bit ARGB bitmap at 96 dpi is built on each call; this object
 					// does not keep it, so the caller owns it and must dispose it.
-					return DcBitmapFactory.CreateBitmap(1, 1, 96, 96, DcPixelFormats.Bpp32BppArgb);
+					return DcBitmapFactory.CreateBitmap(1, 1, 96, 96, DcPixelFormats.Format32bppArgb);
 				}
 				return bmp;
 			}

@@ -52,7 +52,7 @@ namespace Mivolix.DocumentCapture.Engine {
             this.m_rcDetect = DcRectangle.Empty;
 
             // The SDK is given 8bpp grey, or 1bpp as it stands.
-            IBitmapImage bitmap = bmp.PixelFormat == DcPixelFormats.BlackWhite1Bit ? bmp : bmp.Clone(DcPixelFormats.Gray8);
+            IBitmapImage bitmap = bmp.PixelFormat == DcPixelFormats.Format1bppIndexed ? bmp : bmp.Clone(DcPixelFormats.Format8bppGrayScale);
 
             // The target area is in inches; it is turned into pixels and kept inside the page.
             int x = Math.Max(0, (int)(this.m_targetRectangle.X * bitmap.HorizontalResolution));
@@ -63,7 +63,7 @@ namespace Mivolix.DocumentCapture.Engine {
                 return;
             }
 
-            int bitCount = bitmap.PixelFormat == DcPixelFormats.BlackWhite1Bit ? 1 : 8;
+            int bitCount = bitmap.PixelFormat == DcPixelFormats.Format1bppIndexed ? 1 : 8;
             int stride = ((w * bitCount + 31) / 32) * 4;
             int paletteSize = (bitCount == 1 ? 2 : 256) * sizeof(tagRGBQUAD);
             byte[] dib = new byte[sizeof(tagBITMAPINFOHEADER) + paletteSize + stride * h];

@@ -314,7 +314,7 @@ namespace Mivolix.DocumentCapture.Engine {
         }
 
         private unsafe void CreatePalette(IBitmapImage bitmap, tagBITMAPINFOHEADER* bmHeader, tagRGBQUAD* pPalette) {
-            if (DcPixelFormats.RGB24Bit == bitmap.PixelFormat) {
+            if (DcPixelFormats.Format24bppRgb == bitmap.PixelFormat) {
                 *((int*)((byte*)bmHeader + 0x20)) = 0x100;
                 // Builds an identity grey ramp: entry i gets blue, green and red all equal to i,
                 // from 0 to 255.
@@ -332,7 +332,7 @@ namespace Mivolix.DocumentCapture.Engine {
                 while (num3 < (uint)*((int*)((byte*)bmHeader + 0x20)));
             } else {
                 *((int*)((byte*)bmHeader + 0x20)) = 0x100;
-                if (bitmap.PixelFormat == DcPixelFormats.BlackWhite1Bit) {
+                if (bitmap.PixelFormat == DcPixelFormats.Format1bppIndexed) {
                     *((int*)((byte*)bmHeader + 0x20)) = 2;
                 }
                 uint num = 0;

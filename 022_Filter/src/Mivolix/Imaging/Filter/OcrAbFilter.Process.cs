@@ -29,7 +29,7 @@ namespace Mivolix.Imaging.Filter
             if (w > 0 && h > 0)
             {
                 byte[] gray = new byte[w * h];
-                bmp.CopyPixels(new DcRectangle(x, y, w, h), gray, w, 0, DcPixelFormats.Gray8);
+                bmp.CopyPixels(new DcRectangle(x, y, w, h), gray, w, 0, DcPixelFormats.Format8bppGrayScale);
                 string text;
                 int left, top, right, bottom;
                 if (MrzReader.Read(gray, w, h, w, m_mrzType, out text, out left, out top, out right, out bottom))

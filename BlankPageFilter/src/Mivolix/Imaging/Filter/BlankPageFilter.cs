@@ -62,7 +62,7 @@ namespace Mivolix.Imaging.Filter
                 long dark = 0;
                 for (int y = 0; y < h; y++)
                 {
-                    bmp.CopyPixels(new DcRectangle(left, top + y, w, 1), row, w, 0, DcPixelFormats.Gray8);
+                    bmp.CopyPixels(new DcRectangle(left, top + y, w, 1), row, w, 0, DcPixelFormats.Format8bppGrayScale);
                     foreach (byte value in row)
                     {
                         if (value < 128) dark++;

@@ -236,7 +236,7 @@ namespace Mivolix.Imaging.Filter
         private static double[] GetFeature(IBitmapImage bmp)
         {
             byte[] gray = new byte[bmp.PixelWidth * bmp.PixelHeight];
-            bmp.CopyPixels(new DcRectangle(0, 0, bmp.PixelWidth, bmp.PixelHeight), gray, bmp.PixelWidth, 0, DcPixelFormats.Gray8);
+            bmp.CopyPixels(new DcRectangle(0, 0, bmp.PixelWidth, bmp.PixelHeight), gray, bmp.PixelWidth, 0, DcPixelFormats.Format8bppGrayScale);
             return GetFeature(gray, bmp.PixelWidth, bmp.PixelHeight);
         }
 

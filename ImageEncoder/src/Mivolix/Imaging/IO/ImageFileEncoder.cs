@@ -134,7 +134,7 @@ namespace Mivolix.Imaging.IO
                 case EncoderFormat.Jpeg:
                     return new JpegBitmapEncoder { QualityLevel = Math.Max(1, Math.Min(100, quality)) };
                 default:
-                    bool blackWhite = pages.TrueForAll(p => p.PixelFormat == DcPixelFormats.BlackWhite);
+                    bool blackWhite = pages.TrueForAll(p => p.PixelFormat == DcPixelFormats.Format1bppIndexed);
                     return new TiffBitmapEncoder { Compression = blackWhite ? TiffCompressOption.Ccitt4 : TiffCompressOption.Lzw };
             }
         }
@@ -152,7 +152,7 @@ namespace Mivolix.Imaging.IO
                 foreach (IImageFile file in pages)
                 {
                     IBitmapImage bitmap = file.GetBitmap();
-                    BitmapEncoder encoder = bitmap.PixelFormat == DcPixelFormats.BlackWhite
+                    BitmapEncoder encoder = bitmap.PixelFormat == DcPixelFormats.Format1bppIndexed
                         ? (BitmapEncoder)new PngBitmapEncoder()
                         : new JpegBitmapEncoder { QualityLevel = Math.Max(1, Math.Min(100, quality)) };
                     encoder.Frames.Add(BitmapFrame.Create(bitmap.Bitmap));

@@ -87,7 +87,7 @@ namespace Mivolix.Imaging.Filter
             if (w > 0 && h > 0)
             {
                 byte[] gray = new byte[w * h];
-                bmp.CopyPixels(new DcRectangle(x, y, w, h), gray, w, 0, DcPixelFormats.Gray8);
+                bmp.CopyPixels(new DcRectangle(x, y, w, h), gray, w, 0, DcPixelFormats.Format8bppGrayScale);
                 foreach (Result result in Decode(gray, w, h, GetFormats()))
                 {
                     properties.Add(new BarcodeProperty(result, x, y));

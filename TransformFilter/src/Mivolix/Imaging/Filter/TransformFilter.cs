@@ -105,7 +105,7 @@ namespace Mivolix.Imaging.Filter
             width = small.PixelWidth;
             height = small.PixelHeight;
             var gray = new byte[width * height];
-            small.CopyPixels(new DcRectangle(0, 0, width, height), gray, width, 0, DcPixelFormats.Gray8);
+            small.CopyPixels(new DcRectangle(0, 0, width, height), gray, width, 0, DcPixelFormats.Format8bppGrayScale);
             var ink = new bool[gray.Length];
             for (int i = 0; i < gray.Length; i++)
             {
