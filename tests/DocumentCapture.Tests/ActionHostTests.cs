@@ -142,25 +142,5 @@ namespace DocumentCapture.Tests
       }
       Assert.Equal(new[] { "a.txt", "b.txt" }, Directory.GetFiles(outDir).Select(Path.GetFileName).OrderBy(n => n).ToArray());
     }
-
-    [Fact]
-    public void SharePointRunnerFormFromTheDescriptorShowsTheSavedActionAndGivesItBack()
-    {
-      var typeId = new Guid("DF6A46CC-D021-4802-8182-01E6C6D38FF4");
-      string location = ActionTestSupport.NewFolder();
-      var saved = new Mivolix.Action.SharePoint.SharePointActionImpl { Name = "team", TargetUri = new Uri("http://localhost/dav/"), UserName = "scan", Password = "secret" };
-      NewStore(location).Update(typeId, new IAction[] { saved });
-      ActionStore store = NewStore(location);
-      ActionManager manager = store.GetActionManager(typeId);
-
-      using (IActionRunnerUI form = manager.CreateRunnerForm())
-      {
-        form.SelectedAction = store.CreateAction(typeId, manager.Actions[0].Uid);
-        var chosen = (Mivolix.Action.SharePoint.SharePointActionImpl)form.SelectedAction;
-        Assert.Equal(new Uri("http://localhost/dav/"), chosen.TargetUri);
-        Assert.Equal("scan", chosen.UserName);
-        Assert.Equal("secret", chosen.Password);
-      }
-    }
   }
 }

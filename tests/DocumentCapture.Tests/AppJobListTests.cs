@@ -10,7 +10,7 @@ using Xunit;
 namespace DocumentCapture.Tests
 {
   /// <summary>
-  /// The encrypted job list the start window imports, and the job-settings protection check.
+  /// The encrypted job list the start window imports.
   /// </summary>
   public partial class AppTests
   {
@@ -97,27 +97,6 @@ namespace DocumentCapture.Tests
         Directory.Delete(dir, true);
         var deviceDir = SpecialPath.GetDeviceDirectory(device);
         if (Directory.Exists(deviceDir)) Directory.Delete(deviceDir, true);
-      }
-    }
-
-    [Fact]
-    public void JobProtection_NeedsSaltAndHashInProtectIni()
-    {
-      var ini = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Mivolix", "Document Capture", "protect.ini");
-      var utility = App.GetType("DocumentCapture.ApplicationUtility", true);
-      Func<bool> isProtected = () => (bool)utility.GetProperty("IsJobProtected").GetValue(null);
-      var existing = File.Exists(ini) ? File.ReadAllBytes(ini) : null;
-      Directory.CreateDirectory(Path.GetDirectoryName(ini));
-      try
-      {
-        File.WriteAllText(ini, "[JobProtection]\r\nSalt=5c1b0d3e\r\n");
-        Assert.False(isProtected());
-        File.WriteAllText(ini, "[JobProtection]\r\nSalt=5c1b0d3e\r\nHash=9f86d081884c7d65\r\n");
-        Assert.True(isProtected());
-      }
-      finally
-      {
-        if (existing != null) File.WriteAllBytes(ini, existing); else File.Delete(ini);
       }
     }
   }

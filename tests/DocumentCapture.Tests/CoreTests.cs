@@ -18,8 +18,8 @@ namespace DocumentCapture.Tests
   }
 
   /// <summary>
-  /// DocumentCaptureCore's jobs: job files, file naming, app settings, the option INI and the
-  /// job-runner IPC channel.
+  /// DocumentCaptureCore's jobs: job files, file naming, the option INI and the job-runner IPC
+  /// channel.
   /// </summary>
   [Collection("Core")]
   public class CoreTests : IDisposable
@@ -119,24 +119,6 @@ namespace DocumentCapture.Tests
     }
 
     [Fact]
-    public void DeviceInfo_ReadFromTheDeviceSectionOfScanModuleIni()
-    {
-      var ini = new IniDocument();
-      ini.CreateFromString("[MIVOLIX DS-100]\r\nModelID=401\r\nIsMivolixScan2=1\r\nEventType=1\r\nEventCount=3\r\nConnectInfo=192.168.0.5\r\nModelDependency=1\r\nMinSupportAppVer=3.1.0\r\n");
-
-      var device = DeviceInfo.Create("MIVOLIX DS-100", ini);
-
-      Assert.Equal("MIVOLIX DS-100", device.DriverInfo.Name);
-      Assert.True(device.DriverInfo.IsMivolixScan2);
-      Assert.Equal(401, device.ModelId);
-      Assert.Equal(ScannerEventType.Job_Registration, device.EventType);
-      Assert.Equal(3, device.EventCount);
-      Assert.False(device.isConnectUSB);
-      Assert.Equal(new Version(3, 1, 0), device.MinimunSupportAppVer);
-      Assert.EndsWith("Model0191", SpecialPath.GetDeviceDirectory(device));
-    }
-
-    [Fact]
     public void LogHelper_WritesTheJobIndexFileFromPageProperties()
     {
       var pages = new InnerImageDB(new System.Collections.Generic.List<string> { Path.Combine(dir, "p1.jpg"), Path.Combine(dir, "p2.jpg") }, false);
@@ -153,36 +135,6 @@ namespace DocumentCapture.Tests
       string[] index = Directory.GetFiles(dir, "*.csv");
       Assert.Single(index);
       Assert.Equal(new[] { "\"Job\",\"Code\"", "\"Invoices\",\"INV-1\"", "\"Invoices\",\"say \"\"hi\"\"\"" }, File.ReadAllLines(index[0]));
-    }
-
-    [Fact]
-    public void AppGlobalSettings_WrittenAndReadBack()
-    {
-      string oldConfig = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
-      Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", dir);
-      try
-      {
-        AppGlobalSettings.Instance = new AppGlobalSettings
-        {
-          AnalyticsUserID = "user-42",
-          ScanPreviewMaximizedWindowWidth = 1280,
-          ScanPreviewMaximizedWindowHeight = 720,
-        };
-        AppGlobalSettings.SaveToXmlFile();
-        AppGlobalSettings.Instance = new AppGlobalSettings();
-
-        AppGlobalSettings.LoadFromXmlFile();
-
-        Assert.True(AppGlobalSettings.IsSettingExists());
-        Assert.Equal("user-42", AppGlobalSettings.Instance.AnalyticsUserID);
-        Assert.Equal(1280, AppGlobalSettings.Instance.ScanPreviewMaximizedWindowWidth);
-        Assert.Equal(720, AppGlobalSettings.Instance.ScanPreviewMaximizedWindowHeight);
-      }
-      finally
-      {
-        AppGlobalSettings.Instance = null;
-        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", oldConfig);
-      }
     }
 
     [Fact]

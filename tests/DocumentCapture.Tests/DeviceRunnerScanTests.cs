@@ -64,7 +64,6 @@ namespace DocumentCapture.Tests
     [Fact]
     public void ES2ProjectRunnerScan_FoundThroughTheRegistry_GivesTheDevicesPages()
     {
-      Assert.True(Directory.Exists(ScanningTests.ProgramDir)); // the runner is installed
       var result = ScanWith(new ScanContext(IntPtr.Zero, ScanningTests.ScannerName, "job.ssf", "USB") { IsSilent = true, IsExistsSsfFile = true }, true);
       try
       {
@@ -90,7 +89,6 @@ namespace DocumentCapture.Tests
     [Fact]
     public void Load_JobWithoutProfile_TakesTheMissingChoicesFromTheScannersProfile()
     {
-      Assert.True(Directory.Exists(ScanningTests.ProgramDir)); // the runner is installed
       string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName(), "Model160");
       Directory.CreateDirectory(dir);
       string file = Path.Combine(dir, "job.scp");

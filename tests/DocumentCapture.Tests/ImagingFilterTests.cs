@@ -1,9 +1,6 @@
 using System;
-using System.IO;
 using System.Linq;
-using System.Reflection;
 using Mivolix.Imaging.Filter;
-using Mivolix.Imaging.IO;
 using Xunit;
 using ZXing;
 using ZXing.Common;
@@ -12,25 +9,11 @@ namespace DocumentCapture.Tests
 {
   public class ImagingFilterTests
   {
-    /// <summary>
-    /// The program's output folder, where the build puts every filter and encoder DLL.
-    /// </summary>
-    private static readonly string ProgramFolder = Path.GetFullPath(Path.Combine(
-      Path.GetDirectoryName(new Uri(typeof(ImagingFilterTests).Assembly.CodeBase).LocalPath), "..", "..", "..", "..", "bin", "Debug"));
-
-    [Theory]
-    [InlineData("MRZFilter.dll", "Mivolix.Imaging.Filter.MRZFilter")]
-    [InlineData("OCRFilter.dll", "Mivolix.Imaging.Filter.OCRFilter")]
-    [InlineData("FormFilter.dll", "Mivolix.Imaging.Filter.FormFilter")]
-    [InlineData("BlankPageFilter.dll", "Mivolix.Imaging.Filter.BlankPageFilter")]
-    [InlineData("OBRFilter.dll", "Mivolix.Imaging.Filter.OBRFilter")]
-    [InlineData("ImageEncoder.dll", "Mivolix.Imaging.IO.FileEncoderFactory2")]
-    public void LoaderCreatesEachModuleFromTheProgramFolder(string file, string className)
+    [Fact]
+    public void EachRecognitionSettingCreatesItsFilterFromTheProgramFolder()
     {
-      // What ProjectUtility.CreateInstance does: load the file from the program's folder and
-      // create the class by name.
-      object instance = Assembly.LoadFile(Path.Combine(ProgramFolder, file)).CreateInstance(className);
-      Assert.True(instance is IImageFilter || instance is IFileEncoderFactory2, className);
+      var settings = new IImageFilterSetting[] { new BlankPageFilterSetting(), new BarcodeFilterSetting(), new OcrFilterSetting(), new FormFilterSetting(), new PassportFilterSetting() };
+      Assert.Equal(new[] { "BlankPageFilter", "OBRFilter", "OCRFilter", "FormFilter", "MRZFilter" }, settings.Select(s => s.CreateFilter().GetType().Name));
     }
 
     [Fact]
@@ -86,26 +69,23 @@ namespace DocumentCapture.Tests
     }
 
     [Fact]
-    public void Ocr_KeepsOnlyEnabledCharacterTypes()
+    public void Ocr_KeepsOnlyTheJobsCharacterTypes()
     {
-      var filter = new OCRFilter();
-      Assert.Equal("Inv No. 42-a", filter.FilterText("Inv No. 42-a"));
-      filter.SetFilterProperty("AllCharacterType_Enabled", false);
-      filter.SetFilterProperty("SmallAlphabetType_Enabled", false);
-      filter.SetFilterProperty("SymbolCharacter_Enabled", false);
-      Assert.Equal("I N 42", filter.FilterText("Inv No. 42-a"));
+      var setting = new OcrFilterSetting();
+      Assert.Equal("Inv No. 42-a", ((OCRFilter)setting.CreateFilter()).FilterText("Inv No. 42-a"));
+      setting.OcrSettings.TargetCharacter = OcrTargetCharacter.CapitalAlphabet | OcrTargetCharacter.Numeric;
+      Assert.Equal("I N 42", ((OCRFilter)setting.CreateFilter()).FilterText("Inv No. 42-a"));
     }
 
     [Fact]
     public void Encoder_WritesTheOfferedFormatsOnly()
     {
-      var factory = new FileEncoderFactory2();
-      foreach (var mime in new[] { "image/bmp", "image/jpeg", "image/tiff", "application/vnd.dcp.mtiff", "application/pdf" })
-        Assert.NotNull(factory.CreateEncoder(mime));
-      Assert.Null(factory.CreateEncoder("image/jp2"));
-      Assert.False(factory.ValidateEncoder("application/vnd.openxmlformats-officedocument.wordprocessingml.document", IntPtr.Zero));
-      Assert.Equal(85, factory.CreateEncoderUI("image/jpeg").Settings.GetValue("Quality"));
-      Assert.Null(factory.CreateEncoderUI("image/tiff"));
+      var manager = new FileEncodeManager();
+      foreach (var format in new[] { SaveFormat.BMP, SaveFormat.JPEG, SaveFormat.TIFF, SaveFormat.MultiTiff, SaveFormat.PDF })
+        Assert.NotNull(manager.CreateEncoder(new SaveSetting { Format = format }));
+      Assert.Null(manager.CreateEncoder(new SaveSetting { Format = SaveFormat.JPEG2000 }));
+      Assert.Equal(85, manager.CreateEncoderUI(SaveFormat.JPEG).Settings.GetValue("Quality"));
+      Assert.Null(manager.CreateEncoderUI(SaveFormat.TIFF));
     }
   }
 }

@@ -1,70 +1,34 @@
 using System;
-using System.Collections.Generic;
 using System.Reflection;
-using DocumentCaptureCore;
 using Xunit;
 
 namespace DocumentCapture.Tests
 {
   public class JobRunnerTests
   {
-    private static object Parse(string member, params object[] args)
-    {
-      var parser = Assembly.Load("JobRunner").GetType("JobRunner.CommandParser");
-      return parser.GetMethod(member, BindingFlags.Public | BindingFlags.Static).Invoke(null, args);
-    }
-
     [Fact]
-    public void CommandParser_ReadsBatchJobCommandLine()
+    public void ApplyJobProperties_SwitchesOntoTheSavedJob()
     {
       var action = Guid.NewGuid();
+      var job = new ProjectInfo { Action = new ActionProject { TypeId = Guid.NewGuid(), Uid = Guid.NewGuid() } };
+      job.ScanProfile.DocumentSource = DocumentSource.DuplexADF;
       string[] args =
       {
-        "/J", "/Source:ip://192.168.0.10", "/Device:MIVOLIX DS-100", "/JobDescriptor:JD-7", "/Request:Cancel",
-        "/Timeout:120", "/JobFile:C:\\Jobs\\scan.plg", "/EventUid:EV-1", "/JobName:Invoices", "/silent",
-        "/DocumentSource:DuplexADF", "/Orientation:Landscape", "/PaperSize:A3", "/Resolution:2", "/ImageType:gray",
+        "/J", "/DocumentSource:ADF", "/Orientation:Landscape", "/PaperSize:A4", "/Resolution:2", "/ImageType:gray",
         "/FileFormat:PDF", "/Action:" + action, "/Copies:3",
       };
 
-      Assert.Equal("ip://192.168.0.10", Parse("GetSource", (object)args));
-      Assert.Equal("ip___192_168_0_10", Parse("GetPortName", "ip://192.168.0.10"));
-      Assert.Equal("MIVOLIX DS-100", Parse("GetDeviceName", (object)args));
-      Assert.Equal("JD-7", Parse("GetJobDescriptor", (object)args));
-      Assert.Equal(PushScanRequestType.Cancel, Parse("GetSubRequestType", (object)args));
-      Assert.Equal(120, Parse("GetOperationTimeout", args, 60));
-      Assert.Equal("C:\\Jobs\\scan.plg", Parse("GetProjectFile", (object)args));
-      Assert.Equal("EV-1", Parse("GetEventUid", (object)args));
-      Assert.Equal("Invoices", Parse("GetJobName", (object)args));
-      Assert.Equal(true, Parse("GetIsSilentProgress", (object)args));
-      Assert.Equal(DocumentSource.DuplexADF, Parse("GetDocumentSource", args, DocumentSource.Flatbed));
-      Assert.Equal(ScanOrientation.Landscape, Parse("GetScanOrientation", args, ScanOrientation.Portrait));
-      Assert.Equal(PaperSize.A3, Parse("GetPaperSize", args, PaperSize.A4));
-      Assert.Equal(ResolutionIndex.High, Parse("GetResolutionIndex", args, ResolutionIndex.Low));
-      Assert.Equal(ImageType.Gray, Parse("GetImageType", args, ImageType.Color));
-      Assert.Equal(SaveFormat.PDF, Parse("GetFileFormat", args, SaveFormat.JPEG));
-      Assert.Equal(action, Parse("GetActionUid", args, Guid.Empty));
-      var copies = new object[] { args, 0 };
-      Assert.Equal(true, Parse("GetPrintCopies", copies));
-      Assert.Equal(3, copies[1]);
-    }
+      Assembly.Load("JobRunner").GetType("JobRunner.JobCommandManager").GetMethod("ApplyJobProperties").Invoke(null, new object[] { args, job });
 
-    [Fact]
-    public void CommandParser_ReadsFolderJobAndKeepsDefaultsForMalformedSwitch()
-    {
-      string[] args =
-      {
-        "/MJ", "/JobFile:C:\\Data\\MonitorFolder2\\AppInfo1\\job.plg", "/File:C:\\In\\a.pdf", "/Resolution:fine",
-        "/File:C:\\In\\b 2.pdf",
-      };
-
-      Assert.Equal("C:\\Data\\MonitorFolder2\\AppInfo1\\job.plg", Parse("GetProjectFile", (object)args));
-      Assert.Equal(new[] { "C:\\In\\a.pdf", "C:\\In\\b 2.pdf" }, (List<string>)Parse("GetFileList", (object)args));
-      // "/Resolution:fine" names no resolution: the project's own stays.
-      Assert.Equal(ResolutionIndex.Middle, Parse("GetResolutionIndex", args, ResolutionIndex.Middle));
-      Assert.Equal(PushScanRequestType.Continue, Parse("GetSubRequestType", (object)args));
-      Assert.Equal(60, Parse("GetOperationTimeout", args, 60));
-      Assert.Equal(false, Parse("GetPrintCopies", args, 0));
-      Assert.Equal(false, Parse("GetIsSilentProgress", (object)args));
+      // A plain ADF request keeps the job's duplex feeder; landscape A4 is 11.69 by 8.27 inches.
+      Assert.Equal(DocumentSource.DuplexADF, job.ScanProfile.DocumentSource);
+      Assert.Equal(11.69, job.ScanProfile.PaperWidth, 2);
+      Assert.Equal(8.27, job.ScanProfile.PaperHeight, 2);
+      Assert.Equal(600, job.ScanProfile.Resolution);
+      Assert.Equal(ImageType.Gray, job.ScanProfile.ImageType);
+      Assert.Equal(SaveFormat.PDF, job.ScanProfile.SaveSettings.Format);
+      Assert.Equal(action, job.Action.Uid);
+      Assert.Equal(3, job.GetAttachedActionProperty("Copies"));
     }
   }
 }

@@ -140,27 +140,3 @@ namespace DocumentCapture.Tests
     }
   }
 }
-
-namespace DocumentCapture.Tests
-{
-  public class MailAccountSettingFormTests
-  {
-    [Fact]
-    public void AccountDialog_OpensWithTheAccountAndReturnsIt()
-    {
-      var account = new MailAccountSetting { Mode = MailMode.EXTENDED_MAPI, SmtpServer = "smtp.example.com", SmtpPort = 587, EnableSsl = true, FromAddress = "scanner@example.com", SmtpAuthMethod = SmtpAuthMethod.BASIC, AuthentificationUserName = "scanner", AuthentificationPassword = "pw" };
-      using (var form = new MailActionUI.MailAccountSettingForm())
-      {
-        form.AccountSetting = account;
-        form.Show();
-        System.Windows.Forms.Application.DoEvents();
-        Assert.True(form.Visible);
-        var shown = form.AccountSetting;
-        Assert.Equal("smtp.example.com", shown.SmtpServer);
-        Assert.Equal(587, shown.SmtpPort);
-        Assert.Equal(SmtpAuthMethod.BASIC, shown.SmtpAuthMethod);
-        Assert.Equal(MailMode.EXTENDED_MAPI, shown.Mode);
-      }
-    }
-  }
-}

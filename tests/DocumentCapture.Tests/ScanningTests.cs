@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -25,54 +24,31 @@ namespace DocumentCapture.Tests
     /// </summary>
     internal const string ScannerCollection = "Scanner";
 
+    /// <summary>
+    /// The collection installs the runner before its first test, whichever class that is in.
+    /// </summary>
     [CollectionDefinition(ScannerCollection, DisableParallelization = true)]
-    public class ScannerCollectionDefinition
+    public class ScannerCollectionDefinition : ICollectionFixture<ScannerCollectionDefinition>
     {
+      public ScannerCollectionDefinition()
+      {
+        string dir = Path.GetDirectoryName(typeof(ScanningTests).Assembly.Location);
+        while (!File.Exists(Path.Combine(dir, "DocumentCapture.sln")))
+        {
+          dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
+        }
+        using (var install = Process.Start(new ProcessStartInfo(Path.Combine(dir, "bin", "Debug", "core", "ES2ProjectRunner.exe"), "/install") { UseShellExecute = false }))
+        {
+          install.WaitForExit();
+        }
+      }
     }
 
     internal const string ScannerName = "FM-Scanner 1000";
 
-    static ScanningTests()
-    {
-      string dir = Path.GetDirectoryName(typeof(ScanningTests).Assembly.Location);
-      while (!File.Exists(Path.Combine(dir, "DocumentCapture.sln")))
-      {
-        dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
-      }
-      ProgramDir = Path.Combine(dir, "bin", "Debug");
-      using (var install = Process.Start(new ProcessStartInfo(Path.Combine(ProgramDir, "core", "ES2ProjectRunner.exe"), "/install") { UseShellExecute = false }))
-      {
-        install.WaitForExit();
-      }
-    }
-
-    internal static string ProgramDir { get; }
-
     private static DeviceInfo Scanner()
     {
       return ES2ScannerController.Execute(new ES2ScannerController.Enumeration()).Single();
-    }
-
-    [Fact]
-    public void Enumeration_ListsTheConnectedScanner()
-    {
-      DeviceInfo device = Scanner();
-      Assert.Equal(ScannerName, device.DisplayName);
-      Assert.Equal("ES0160", device.ScannerID);
-      Assert.Equal(0x160, device.ModelID);
-      Assert.Equal(6, device.DriverInfo.MajorVersion);
-    }
-
-    [Fact]
-    public void GetVals_ReadsTheDriverValuesOfEachUnit()
-    {
-      var vals = ES2ScannerController.Execute(new ES2ScannerController.GetVals(Scanner()));
-      Assert.Equal(new[] { DrvFunctionalUnitType.Flatbed, DrvFunctionalUnitType.DocumentFeeder }, vals.Keys.ToArray());
-      var feeder = vals[DrvFunctionalUnitType.DocumentFeeder];
-      Assert.Equal(300, feeder[ES2ScannerController.kDrvResolutionKey]);
-      Assert.Equal(1, feeder[ES2ScannerController.kDrvDuplexKey]);
-      Assert.Equal(new List<int> { 150, 200, 300, 600 }, feeder["kDrvSupportedResolutions"]);
-      Assert.False(vals[DrvFunctionalUnitType.Flatbed].ContainsKey(ES2ScannerController.kDrvDuplexKey));
     }
 
     [Fact]

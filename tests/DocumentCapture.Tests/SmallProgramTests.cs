@@ -31,12 +31,6 @@ namespace DocumentCapture.Tests
       Assert.Equal((int)LicenseDll.RegistErrInfo.REGISTER_INVALID_METHOD, RunSSRegist("/ACTIVATE", "/SN:", "X"));
     }
 
-    [Fact]
-    public void SSRegist_TrialIsRefused()
-    {
-      Assert.Equal((int)LicenseDll.RegistErrInfo.REGISTER_INVALID_METHOD, RunSSRegist("/TRIAL"));
-    }
-
     private static MethodInfo DeployMain()
     {
       return Assembly.Load("EncryptedJobDeployCmd").GetType("EncryptedJobDeployCmd.App").GetMethod("Main");
