@@ -124,6 +124,9 @@ namespace DocumentCapture
 
         private void jobListView_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            // A job chosen in the list (by keyboard, or by the drag code) becomes the selected job.
+            if (e.AddedItems.Count > 0 && e.AddedItems[0] is JobManagementControlViewModel.JobData data)
+                viewModel.UpdateSelection(data.ProjectId);
         }
 
         private void job_Click(object sender, RoutedEventArgs e)
@@ -255,7 +258,7 @@ namespace DocumentCapture
         /// <returns></returns>
         private int? GetItemIndex(ItemsControl itemsControl, object data)
         {
-            // ItemsSource is expected to be an IList (the bound JobList); anything else makes list
+            // ItemsSource is expected to be an IList (the bound Jobs); anything else makes list
             // null here.
             IList list = itemsControl.ItemsSource as IList;
             var index = list.IndexOf(data);
