@@ -21,7 +21,7 @@ namespace DocumentCapture
 
         /// <summary>
         /// Each separator type gets a filter setting in the job's separation settings (an
-        /// existing one is reused) and a view model over it for its panel.
+        /// existing one is reused) and, where it has a panel, a view model over it.
         /// </summary>
         public JobSeparationSettingsViewModel(JobSeparationSetting jobSeparationSettings,
             IEnumerable<INamingSchemeItem> folderName,
@@ -44,6 +44,7 @@ namespace DocumentCapture
             this.BlankPageSettingsViewModel = new BlankPageSettingsViewModel(GetOrAddFilter<BlankPageFilterSetting>());
             this.FixedPageSettingsViewModel = new FixedPageSeparatorSettingsViewModel(GetOrAddFilter<FixedPageFilterSetting>());
             this.FileSizeSeparationSettingsViewModel = new FileSizeSeparationSettingsViewModel(GetOrAddFilter<SizeFilterSetting>());
+            GetOrAddFilter<PatchCodeFilterSetting>();
 
             foreach (var item in folderName ?? Enumerable.Empty<INamingSchemeItem>())
             {

@@ -310,7 +310,10 @@ namespace DocumentCapture
 
         private void fileNameCreationModeCombo_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            // Currently empty
+            if (fileNameCreationModeCombo.SelectedItem is EnumInfo mode)
+            {
+                ViewModel.SaveSettings.FileNameCreationMode = (FileNameCreationMode)mode.Value;
+            }
         }
 
         internal static void ShowDownloadConfirmation(Window parent)

@@ -105,6 +105,22 @@ namespace DocumentCapture
             }
         }
 
+        /// <summary>
+        /// What saving does with a file name that is taken: ask, add a counter, overwrite or skip.
+        /// </summary>
+        public IReadOnlyList<EnumInfo> AvailableFileNameCreationModes { get; } = new List<EnumInfo>
+        {
+            new EnumInfo((int)DocumentCaptureCore.FileNameCreationMode.ShowConfirmDialog, Properties.Resources.FileNameCreationMode_Ask),
+            new EnumInfo((int)DocumentCaptureCore.FileNameCreationMode.Counter, Properties.Resources.FileNameCreationMode_Counter),
+            new EnumInfo((int)DocumentCaptureCore.FileNameCreationMode.Overwrite, Properties.Resources.FileNameCreationMode_Overwrite),
+            new EnumInfo((int)DocumentCaptureCore.FileNameCreationMode.DontSave, Properties.Resources.FileNameCreationMode_DontSave),
+        };
+
+        public EnumInfo SelectedFileNameCreationMode
+        {
+            get { return EnumInfo.Find(AvailableFileNameCreationModes, (int)this.saveSettings.FileNameCreationMode); }
+        }
+
         public ReadOnlyCollection<ItemInfo> AvailableSeparatorInfo { get; private set; }
 
         /// <summary>

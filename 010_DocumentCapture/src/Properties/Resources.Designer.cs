@@ -367,6 +367,50 @@ namespace DocumentCapture.Properties
         }
 
         /// <summary>
+        ///   Looks up a localized string similar to Ask what to do.
+        /// </summary>
+        internal static string FileNameCreationMode_Ask
+        {
+            get
+            {
+                return ResourceManager.GetString("FileNameCreationMode_Ask", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Add a counter to the name.
+        /// </summary>
+        internal static string FileNameCreationMode_Counter
+        {
+            get
+            {
+                return ResourceManager.GetString("FileNameCreationMode_Counter", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Overwrite the file.
+        /// </summary>
+        internal static string FileNameCreationMode_Overwrite
+        {
+            get
+            {
+                return ResourceManager.GetString("FileNameCreationMode_Overwrite", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Do not save the file.
+        /// </summary>
+        internal static string FileNameCreationMode_DontSave
+        {
+            get
+            {
+                return ResourceManager.GetString("FileNameCreationMode_DontSave", resourceCulture);
+            }
+        }
+
+        /// <summary>
         ///   Looks up a localized string similar to File name example.
         /// </summary>
         internal static string FileNameExample_Text
