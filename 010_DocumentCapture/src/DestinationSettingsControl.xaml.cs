@@ -152,6 +152,12 @@ namespace DocumentCapture
 
         private void settingsList_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
+            // Another stored setting of the type is shown in the setting control.
+            if (settingsList.SelectedValue is Guid id && id != viewModel.ActionId)
+            {
+                viewModel.ActionId = id;
+                CreateControlAsThreadSafe();
+            }
         }
 
         private void editSettingMenu_Click(object sender, RoutedEventArgs e)

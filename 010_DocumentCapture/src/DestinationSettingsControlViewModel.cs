@@ -57,6 +57,7 @@ namespace DocumentCapture
             {
                 this.actionTypeId = value;
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(DestinationTypeName)));
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(CurrentActionManager)));
             }
         }
 
@@ -66,6 +67,7 @@ namespace DocumentCapture
             set
             {
                 this.actionId = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(ActionId)));
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(DestinationSettingName)));
             }
         }
@@ -83,9 +85,19 @@ namespace DocumentCapture
             }
         }
 
+        /// <summary>
+        /// The destination type; choosing another in the type combo selects it.
+        /// </summary>
         public ActionManager CurrentActionManager
         {
             get { return this.actionStore?.GetActionManager(this.actionTypeId); }
+            set
+            {
+                if (value != null && value.TypeId != this.actionTypeId)
+                {
+                    SelectActionType(value.TypeId);
+                }
+            }
         }
 
         /// <summary>
@@ -101,7 +113,7 @@ namespace DocumentCapture
         /// </summary>
         public IEnumerable<ActionProject> ActionSettings
         {
-            get { return CurrentActionManager?.Actions ?? new List<ActionProject>(); }
+            get { return CurrentActionManager?.Actions.ToList() ?? new List<ActionProject>(); }
         }
 
         public string DestinationTypeName
@@ -141,9 +153,10 @@ namespace DocumentCapture
             {
                 return null;
             }
+            var control = this.settingUI3.CreateControl();
             this.settingUI3.Action = CreateCurrentAction();
             this.settingUI3.SettingValueChanged += SettingValueChanged;
-            return this.settingUI3.CreateControl();
+            return control;
         }
 
         /// <summary>
@@ -158,9 +171,10 @@ namespace DocumentCapture
             {
                 return null;
             }
+            var control = this.settingUI2.CreateControl();
             this.settingUI2.Action = CreateCurrentAction();
             this.settingUI2.SettingValueChanged += SettingValueChanged;
-            return this.settingUI2.CreateControl();
+            return control;
         }
 
         public void UpdateSettingArea()
@@ -230,8 +244,9 @@ namespace DocumentCapture
 
         /// <summary>
         /// Writes the destination into the job: the setting control's action is saved into the
-        /// store (a new one gets its own id) and the job names its type and id; no destination
-        /// type leaves the job without an action.
+        /// store in place of the stored setting it shows (keeping its id and name; a new one gets
+        /// its own id) and the job names its type and id; no destination type leaves the job
+        /// without an action.
         /// </summary>
         public void UpdateProject(ActionStore store, ProjectInfo project)
         {
@@ -243,18 +258,20 @@ namespace DocumentCapture
             var manager = CurrentActionManager;
             if (manager == null)
             {
-                project.Action = new ActionProject();
+                project.Action = null;
                 return;
             }
-            IAction action = this.settingUI3?.CreateAction() ?? this.settingUI2?.CreateAction() ?? CreateCurrentAction();
+            IAction stored = CreateCurrentAction();
+            IAction action = this.settingUI3?.CreateAction() ?? this.settingUI2?.CreateAction() ?? stored;
             if (action == null)
             {
                 project.Action = new ActionProject() { TypeId = manager.TypeId };
                 return;
             }
-            if (!this.isEditMode && this.actionId == Guid.Empty)
+            action.Id = this.actionId;
+            if (this.actionId != Guid.Empty && stored != null)
             {
-                action.Id = Guid.Empty;
+                action.Name = stored.Name;
             }
             SaveAction(manager, action);
             this.ActionId = action.Id;

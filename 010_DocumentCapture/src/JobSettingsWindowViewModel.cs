@@ -227,8 +227,8 @@ namespace DocumentCapture
 			DestinationSettingsViewModel = new DestinationSettingsControlViewModel(projectManager.ActionDataStore)
 			{
 				DeleteLocalFile = project.DeleteFileAfterSent,
-				ActionTypeId = project.Action.TypeId,
-				ActionId = project.Action.Uid,
+				ActionTypeId = project.Action?.TypeId ?? Guid.Empty,
+				ActionId = project.Action?.Uid ?? Guid.Empty,
 				modelId = projectManager.Device.ModelId
 			};
 
@@ -438,11 +438,12 @@ namespace DocumentCapture
 
 		internal bool IsValidFormat(Window window)
 		{
-			ActionManager manager = this.projectManager.ActionDataStore.GetActionManager(this.Project.Action.TypeId);
-			SaveFormat[] fileFormats = manager.GetSupportedFileFormat();
+			ActionManager manager = this.projectManager.ActionDataStore.GetActionManager(this.Project.Action?.TypeId ?? Guid.Empty);
+			SaveFormat[] fileFormats = manager?.GetSupportedFileFormat();
 
-			// Only the format of the first save setting is checked against the destination.
-			if (!manager.IsSupported(project.ScanProfile.SaveSettings.Format))
+			// Only the format of the first save setting is checked against the destination; a job
+			// with no destination saves in any format.
+			if (manager != null && !manager.IsSupported(project.ScanProfile.SaveSettings.Format))
 			{
 				ShowFileFormatError(window, fileFormats);
 				return false;

@@ -145,5 +145,70 @@ namespace DocumentCapture.Tests
         Directory.Delete(dir, true);
       }
     }
+
+    /// <summary>
+    /// The send step as the job window joins it, on two jobs of one device: one given no
+    /// destination, one a WebDAV address typed into the plug-in's control. Both are saved and
+    /// read back by the device's ProjectManager; reopening the WebDAV job's step shows the saved
+    /// address, and an edit keeps its one stored setting. The core then names each job's
+    /// destination as the run starts.
+    /// </summary>
+    [Fact]
+    public void SendStep_JobsWithNoDestinationAndWithWebDav_AreSavedEditedAndRun()
+    {
+      var device = new DeviceInfo { DriverInfo = new DriverProperty("Send Step Scanner", 1, 0, false) };
+      device.SetModelId(0x4a52);
+      var managerType = App.GetType("DocumentCapture.ProjectManager", true);
+      Func<object> newManager = () => Activator.CreateInstance(managerType, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { device }, null);
+      Func<object, ProjectInfo> newJob = manager => (ProjectInfo)managerType.GetMethod("CreateProject", Type.EmptyTypes).Invoke(manager, null);
+      var webDav = new Guid("DE39C694-1CB9-41D0-B59B-A52843D7FBF3");
+      try
+      {
+        var manager = newManager();
+        var store = (ActionStore)managerType.GetProperty("ActionDataStore").GetValue(manager);
+        var plain = newJob(manager);
+        plain.Name = "Plain";
+        new DestinationSettingsControlViewModel(store).UpdateProject(store, plain);
+        Call(manager, "AddProject", plain);
+        var dav = newJob(manager);
+        dav.Name = "To WebDAV";
+        var step = new DestinationSettingsControlViewModel(store) { ActionTypeId = webDav };
+        step.CreateWinFormUI().Controls.Find("addressText", true)[0].Text = "http://127.0.0.1:8080/dav/";
+        step.UpdateProject(store, dav);
+        Call(manager, "AddProject", dav);
+        Call(manager, "Save", plain);
+        Call(manager, "Save", dav);
+
+        var edit = new DestinationSettingsControlViewModel(store) { ActionTypeId = dav.Action.TypeId, ActionId = dav.Action.Uid };
+        var control = edit.CreateWinFormUI();
+        Assert.Equal("http://127.0.0.1:8080/dav/", control.Controls.Find("addressText", true)[0].Text);
+        control.Controls.Find("userNameText", true)[0].Text = "scanner";
+        edit.UpdateProject(store, dav);
+        Call(manager, "Save", dav);
+
+        var reloaded = newManager();
+        var jobs = ((IEnumerable)managerType.GetProperty("Projects").GetValue(reloaded)).Cast<ProjectInfo>().Where(p => !p.Predefined).ToArray();
+        var savedStore = (ActionStore)managerType.GetProperty("ActionDataStore").GetValue(reloaded);
+        Assert.Null(jobs.Single(p => p.Name == "Plain").Action);
+        var davJob = jobs.Single(p => p.Name == "To WebDAV");
+        var setting = savedStore.GetActionManager(webDav).Actions.Single();
+        Assert.Equal(setting.Uid, davJob.Action.Uid);
+        var action = (Mivolix.Action.WebDAV.WebDavActionImpl)savedStore.CreateAction(webDav, setting.Uid);
+        Assert.Equal("http://127.0.0.1:8080/dav/", action.TargetUri.ToString());
+        Assert.Equal("scanner", action.UserName);
+        var setRunInfo = typeof(JobRunnerImpl).GetMethod("SetRunProjectInfo", BindingFlags.NonPublic | BindingFlags.Static);
+        foreach (var job in jobs)
+        {
+          var context = new JobContext(IntPtr.Zero, device, job);
+          setRunInfo.Invoke(null, new object[] { context });
+          Assert.Equal(job == davJob ? "WebDAV" : string.Empty, context.ExecutionInfo.DestinationType);
+        }
+      }
+      finally
+      {
+        var deviceDir = SpecialPath.GetDeviceDirectory(device);
+        if (Directory.Exists(deviceDir)) Directory.Delete(deviceDir, true);
+      }
+    }
   }
 }

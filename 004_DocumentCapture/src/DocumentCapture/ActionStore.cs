@@ -23,7 +23,8 @@ namespace DocumentCapture
             foreach (string adiFile in adiFiles)
             {
                 var manager = new ActionManager(adiFile);
-                if (manager.IsForModel(modelId))
+                // A descriptor with no type id names no type the host can create or a job can name.
+                if (manager.IsForModel(modelId) && manager.TypeId != Guid.Empty)
                 {
                     managers.Add(manager);
                 }
@@ -39,7 +40,7 @@ namespace DocumentCapture
         public ActionManager[] Item => managers.ToArray();
 
         /// <summary>
-        /// Lists the saved actions under Location into the Actions of their types.
+        /// Lists the saved actions under Location, with their names, into the Actions of their types.
         /// </summary>
         public void Load()
         {
@@ -63,7 +64,7 @@ namespace DocumentCapture
                 ActionManager manager = typeId.Length > 0 ? GetActionManager(new Guid(typeId)) : null;
                 if (manager != null)
                 {
-                    var project = new ActionProject { Uid = new Guid(uid), TypeId = manager.TypeId, SettingBaseLocation = Location };
+                    var project = new ActionProject { Uid = new Guid(uid), TypeId = manager.TypeId, SettingBaseLocation = Location, Name = CreateAction(manager.TypeId, new Guid(uid))?.Name };
                     found.Add(new KeyValuePair<int, ActionProject>(table.GetValueAsInt(uid, "Index", 0), project));
                 }
             }

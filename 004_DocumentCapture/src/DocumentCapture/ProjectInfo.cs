@@ -59,7 +59,7 @@ namespace DocumentCapture
 			{
 				// Only action id 900 is checked against the registry; every other action counts as
 				// valid.
-				if (base.Action.Id == 900)
+				if (base.Action?.Id == 900)
 				{
 					return ValidateActionIsInstalled();
 				}
@@ -487,7 +487,8 @@ namespace DocumentCapture
 				Uid = new System.Guid(iniDocument.GetValueAsString(ProjectInfoBase.EventLaunchKey, "ExtActionUid", System.Guid.Empty.ToString())),
 				TypeId = new System.Guid(iniDocument.GetValueAsString(ProjectInfoBase.EventLaunchKey, "ExtActionTypeId", System.Guid.Empty.ToString()))
 			};
-			base.Action = action;
+			// A job saved with no destination (no type, ActionID -1) has no action.
+			base.Action = action.TypeId == System.Guid.Empty && action.Id == NoActionId ? null : action;
 			// Stored as hex text such as "0x1F". Base 16 accepts the 0x prefix; non-hex text
 			// throws FormatException.
 			ShowFlag = System.Convert.ToInt32(iniDocument.GetValueAsString(LaunchKey, "Show", "0x0").Trim(), 16);

@@ -114,7 +114,7 @@ namespace DocumentCapture
 		{
 			document.SetValueAsInt(LaunchKey, "ProjectID", Id);
 			document.SetValueAsString(LaunchKey, "ProjectUid", Uid.ToString());
-			document.SetValueAsInt(LaunchKey, "ActionID", Action.Id);
+			document.SetValueAsInt(LaunchKey, "ActionID", Action?.Id ?? NoActionId);
 			document.SetValueAsString(LaunchKey, "ProjectType", ProjectUtility.CreateHexString(ProjectTypeMask));
 			document.SetValueAsString(LaunchKey, "ProjectVersion", "3.0");
 			document.SetValueAsString(EventLaunchKey, "ProjectAppName", string.Empty);

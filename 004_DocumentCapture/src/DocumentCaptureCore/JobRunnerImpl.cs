@@ -1374,7 +1374,7 @@ namespace DocumentCaptureCore
             ActionManager tran = null;
 
             var store = GetActionStore(device);
-            if (store != null)
+            if (store != null && project.Action != null)
             {
                 tran = store.GetActionManager(project.Action.TypeId);
             }
