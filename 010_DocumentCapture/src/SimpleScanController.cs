@@ -42,14 +42,15 @@ namespace DocumentCapture
         public event ProgressChangedEventHandler ActionProgressChanged;
 
         /// <summary>
-        /// Makes a project a simple scan of the device: the simple-scan scan setting (automatic
-        /// paper size), shown in the preview, saved with the simple-scan save setting.
+        /// Makes a project a simple scan of the device: the device's simple-scan profile (as the
+        /// simple-scan control shows it), shown in the preview, saved with the simple-scan save
+        /// setting.
         /// </summary>
         public static void SetSimpleScanProjectParam(ProjectInfo project, DeviceInfo device)
         {
             project.IsSimpleScan = true;
             project.Name = Resources.String_SimpleScan_Title;
-            project.ScanProfile = ScanSetting.CrerateSimpleScanSetting();
+            project.ScanProfile = new ScanSettingsControlViewModel(device, true).ScanSetting;
             project.ScanProfile.ShowScanPreview = true;
             project.ScanProfile.SaveSettings = CreateTransferSaveSetting();
         }
@@ -81,6 +82,7 @@ namespace DocumentCapture
             }
 
             AppGlobalSettings.SaveToXmlFile();
+            selectWindow.GetCurrentSaveSetting().Save(ApplicationUtility.GetSaveSettingPath());
             try
             {
                 await SaveAndSend(database, owner, selectWindow.GetCurrentSaveSetting(), selectWindow.GetCurrentAction(), selectWindow.IsSaveLocal());

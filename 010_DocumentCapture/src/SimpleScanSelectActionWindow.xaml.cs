@@ -273,16 +273,25 @@ namespace DocumentCapture
                         object settingControl2 = null;
 
                         // Plugins with the third UI extension get the newer setting interface; the
-                        // others fall back to IActionSettingUI2.
+                        // others fall back to IActionSettingUI2, and those with no setting control
+                        // to their runner form, which picks the action before the window opens.
                         if (action.HasUIExtension3)
                         {
                             settingControl2 = action.CreateSettingControl3();
                             control = ((IActionSettingUI3)settingControl2).CreateControl();
                         }
-                        else
+                        else if (action.HasUIExtension2)
                         {
                             settingControl2 = action.CreateSettingControl();
                             control = ((IActionSettingUI2)settingControl2).CreateControl();
+                        }
+                        else
+                        {
+                            settingControl2 = action.CreateRunnerForm();
+                            if (((IActionRunnerUI)settingControl2).ShowSetting(null) != System.Windows.Forms.DialogResult.OK)
+                            {
+                                return;
+                            }
                         }
                         var shouldDeleteFile = false;
                         if (AppGlobalSettings.Instance.ActionOptions.ContainsKey(typeId.ToString()))
@@ -419,9 +428,8 @@ namespace DocumentCapture
                 foreach (var item in this.SimpleActionList.Items)
                 {
                     var candidate = item as ActionManager;
-                    // DefaultSimpleScanActionId must not be null here; a null would throw on
-                    // Equals. A cast that yields null would also throw.
-                    if (globalActionId.Equals(candidate.TypeId.ToString(), StringComparison.OrdinalIgnoreCase))
+                    // A null DefaultSimpleScanActionId (a fresh profile) matches no item.
+                    if (string.Equals(globalActionId, candidate.TypeId.ToString(), StringComparison.OrdinalIgnoreCase))
                     {
                         action = candidate;
                         break;

@@ -570,13 +570,13 @@ namespace DocumentCapture
             {
                 return;
             }
-            isJobProcessing = true;
             // For simple scan, the sender is the ProjectInfo itself, not a control.
             ProjectInfo project = (sender as ProjectInfo);
             if (project == null)
             {
                 return;
             }
+            isJobProcessing = true;
 
             if (project.ScanProfile.ShowScanPreview == false)
             {

@@ -142,9 +142,18 @@ namespace DocumentCapture
             return uiModule.Length > 0 ? ((IActionSettingUIFactory)CreateInstance(uiModule, SettingUIFactoryName)).Create(TypeId) : null;
         }
 
+        /// <summary>
+        /// The plug-in's runner form; where the descriptor names no setting UI, the host's, which
+        /// shows nothing and gives a new action of the plug-in's action class.
+        /// </summary>
         public IActionRunnerUI CreateRunnerForm()
         {
-            return uiModule.Length > 0 ? ((IActionSettingUIFactory)CreateInstance(uiModule, SettingUIFactoryName)).CreateRunnerUI(TypeId) : null;
+            if (uiModule.Length > 0)
+            {
+                return ((IActionSettingUIFactory)CreateInstance(uiModule, SettingUIFactoryName)).CreateRunnerUI(TypeId);
+            }
+            Type actionType = Array.Find(Assembly.LoadFrom(ExtModule).GetExportedTypes(), t => typeof(IAction).IsAssignableFrom(t) && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null);
+            return new HostRunnerUI { SelectedAction = (IAction)Activator.CreateInstance(actionType) };
         }
 
         public IActionSettingUI2 CreateSettingControl()
@@ -171,6 +180,20 @@ namespace DocumentCapture
                 throw new FileLoadException("Cannot load module.", module);
             }
             return instance;
+        }
+
+        private class HostRunnerUI : IActionRunnerUI
+        {
+            public IAction SelectedAction { get; set; }
+
+            public System.Windows.Forms.DialogResult ShowSetting(System.Windows.Forms.IWin32Window parent)
+            {
+                return System.Windows.Forms.DialogResult.OK;
+            }
+
+            public void Dispose()
+            {
+            }
         }
 
         private static string GetFile(string appDir, string name)

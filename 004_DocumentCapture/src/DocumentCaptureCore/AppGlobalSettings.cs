@@ -299,11 +299,10 @@ namespace DocumentCaptureCore
             set { this.selectedJobId = value; }
         }
 
-        private SerializableDictionary<string, ActionOption> actionSettings;
+        private SerializableDictionary<string, ActionOption> actionSettings = new SerializableDictionary<string, ActionOption>();
         /// <summary>
-        /// Null until assigned or loaded. A file without this element leaves it null, so readers
-        /// must check before use. The same applies to SimpleModeActionOptions and
-        /// ConnectorLatestVersionInfo.
+        /// Empty on a fresh profile and where a file has no such element. SimpleModeActionOptions
+        /// and ConnectorLatestVersionInfo stay null until assigned or loaded.
         /// </summary>
         public SerializableDictionary<string, ActionOption> ActionOptions
         {

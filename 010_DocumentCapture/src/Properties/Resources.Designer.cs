@@ -1885,6 +1885,28 @@ namespace DocumentCapture.Properties
         }
 
         /// <summary>
+        ///   Looks up a localized string similar to Back.
+        /// </summary>
+        internal static string String_Button_Back
+        {
+            get
+            {
+                return ResourceManager.GetString("String_Button_Back", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Browse....
+        /// </summary>
+        internal static string String_Button_Browse
+        {
+            get
+            {
+                return ResourceManager.GetString("String_Button_Browse", resourceCulture);
+            }
+        }
+
+        /// <summary>
         ///   Looks up a localized string similar to Cancel.
         /// </summary>
         internal static string String_Button_Cancel
@@ -1995,6 +2017,17 @@ namespace DocumentCapture.Properties
         }
 
         /// <summary>
+        ///   Looks up a localized string similar to Options....
+        /// </summary>
+        internal static string String_Button_Options
+        {
+            get
+            {
+                return ResourceManager.GetString("String_Button_Options", resourceCulture);
+            }
+        }
+
+        /// <summary>
         ///   Looks up a localized string similar to Save.
         /// </summary>
         internal static string String_Button_Save
@@ -2002,6 +2035,17 @@ namespace DocumentCapture.Properties
             get
             {
                 return ResourceManager.GetString("String_Button_Save", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Send.
+        /// </summary>
+        internal static string String_Button_Send
+        {
+            get
+            {
+                return ResourceManager.GetString("String_Button_Send", resourceCulture);
             }
         }
 
