@@ -91,6 +91,28 @@ namespace DocumentCapture.Tests
     }
 
     [Fact]
+    public void SimpleScanListsTheOneTimeDestinationsOfAFreshProfile_TypesWithNoRunnerFormGetTheirActionFromTheHosts()
+    {
+      AppGlobalSettings.Instance = new AppGlobalSettings();
+      Assembly app = Assembly.Load("DocumentCapture");
+      var device = new DeviceInfo { DriverInfo = new DriverProperty("Simple Scan Test Scanner", 1, 0, false) };
+      object projectManager = Activator.CreateInstance(app.GetType("DocumentCapture.ProjectManager", true), device);
+      var listed = (List<ActionManager>)app.GetType("DocumentCapture.Utility.SimpleScanUtility", true).GetMethod("GetAvailableActionsForSimpleScan").Invoke(null, new[] { projectManager });
+
+      Assert.Equal(new[] { "FTP", "E-mail", "Folder", "Print", "SharePoint", "WebDAV", "SugarSync", "Google Drive", "Evernote", "Open with application" }, listed.OrderBy(m => m.OrderHint).Select(m => m.Name).ToArray());
+      ActionStore store = NewStore(ActionTestSupport.NewFolder());
+      foreach (string name in new[] { "E-mail", "Folder", "Print", "SugarSync", "Evernote", "Open with application" })
+      {
+        ActionManager manager = store.GetActionManager(listed.Single(m => m.Name == name).TypeId);
+        using (IActionRunnerUI runner = manager.CreateRunnerForm())
+        {
+          Assert.Equal(System.Windows.Forms.DialogResult.OK, runner.ShowSetting(null));
+          Assert.Equal(Path.GetFileName(manager.ExtModule), Path.GetFileName(runner.SelectedAction.GetType().Assembly.Location));
+        }
+      }
+    }
+
+    [Fact]
     public void UpdateDeletesTheSettingsFilesOfDroppedActions()
     {
       string location = ActionTestSupport.NewFolder();
