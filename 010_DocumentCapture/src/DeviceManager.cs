@@ -364,9 +364,9 @@ namespace DocumentCapture
                 // types are shown as "USB" in the same way as USB.
                 case ES2ScannerController.ConnectType.Network:
                     di.ConnectInfo = conInfo.Address;
-                    // For a network device not online that supports the panel function, the
+                    // For a network device in Error status that supports the panel function, the
                     // address is sent to the pairing controller.
-                    if (di.DeviceStatus == DeviceStatus.NotOnline)
+                    if (di.DeviceStatus == DeviceStatus.Error)
                     {
                         if (di.IsSupportShowPanelFunction)
                         {

@@ -15,10 +15,10 @@ namespace DocumentCapture
 			var profile = SpecialPath.EventSettingFile;
 			var iniDoc = new IniDocument();
 			iniDoc.Load(profile);
-			// A missing key defaults to 1, so the tray icon and update notice are on unless stored
-			// as 0.
+			// A missing key defaults to 1, so the tray icon is on unless stored as 0.
 			ShowTrayIcon = iniDoc.GetValueAsInt(TrayIconKey, TrayIconShowKey, 1) != 0;
-			IsConfirmConnectorVesion = iniDoc.GetValueAsInt(UpdateKey, UpdateNotifyKey, 1) != 0;
+			// The update notice shows what the start window acts on; Save mirrors it into the INI.
+			IsConfirmConnectorVesion = AppGlobalSettings.Instance.IsNotifyCanUpdateConnector;
 		}
 
 		public void Save()

@@ -510,7 +510,7 @@ namespace DocumentCapture
                         {
                             if (scanController?.DriverName == "MIVOLIX Perfection V39II" || scanController?.DriverName == "MIVOLIX GT-S660")
                             {
-                                scanProfile.DocumentSource = DocumentSource.ADF;
+                                scanProfile.DocumentSource = DocumentSource.ADFUsingSensor;
                             }
                             else
                             {

@@ -1,5 +1,7 @@
 using System;
 using System.Globalization;
+using System.IO;
+using System.IO.Compression;
 using System.Reflection;
 using Xunit;
 
@@ -7,7 +9,8 @@ namespace DocumentCapture.Tests
 {
   /// <summary>
   /// The General tab's job-settings password: written through JobProtectionTool with the
-  /// arguments the tab builds, then checked the way the tab and the job list check it.
+  /// arguments the tab builds, then checked the way the tab and the job list check it; and the
+  /// Support tab's export of the log.
   /// </summary>
   public class EnvironmentSettingsTests
   {
@@ -44,6 +47,38 @@ namespace DocumentCapture.Tests
       finally
       {
         JobProtectionTool.App.Main(new[] { "/delete" });
+      }
+    }
+
+    [Fact]
+    public void SupportExport_ZipsTheLogThatDCPLogWrites()
+    {
+      var zip = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".zip");
+      // Left behind, a folder that differs from the data folder only in case would take the data
+      // folder's new files under MONO_IOMAP.
+      var logRoot = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "MIVOLIX", "Document Capture");
+      var existed = Directory.Exists(logRoot);
+      // The program reads the log configuration from its own folder; the test host's is another.
+      var core = typeof(Mivolix.DocumentCaptureCore.DCPLog).Assembly;
+      var logs = log4net.LogManager.GetRepository(core);
+      log4net.Config.XmlConfigurator.Configure(logs, new FileInfo(Path.Combine(Path.GetDirectoryName(core.Location), "DocumentCaptureCore.log4net.config")));
+      try
+      {
+        Mivolix.DocumentCaptureCore.DCPLog.EnableLog(true);
+        Mivolix.DocumentCaptureCore.DCPLog.Info("Support export test");
+
+        Assert.True((bool)CallUtility("ExportDiagnosticLog", zip));
+        using (var archive = ZipFile.OpenRead(zip))
+        {
+          Assert.Contains(archive.Entries, entry => entry.Name == "DocumentCapture.log" && entry.Length > 0);
+        }
+      }
+      finally
+      {
+        Mivolix.DocumentCaptureCore.DCPLog.EnableLog(false);
+        logs.ResetConfiguration();
+        File.Delete(zip);
+        if (!existed) Directory.Delete(logRoot, true);
       }
     }
   }

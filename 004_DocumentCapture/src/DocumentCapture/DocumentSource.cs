@@ -19,6 +19,8 @@ namespace DocumentCapture {
         AutomaticDocumentDuplexFeeder = 23,
         ADFFront = 24,
         ADFFrontAndBack = 25,
+        // the document feeder with the paper sensor (StartWindow's job start picks it for two models)
+        ADFUsingSensor = 26,
     }	
 
 }

@@ -63,6 +63,10 @@ namespace DocumentCapture
         /// 不在线
         /// </summary>
         NotOnline = 2,
+        /// <summary>
+        /// 错误
+        /// </summary>
+        Error = 3,
     }
 
     /// <summary>
