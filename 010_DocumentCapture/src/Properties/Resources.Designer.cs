@@ -1588,6 +1588,17 @@ namespace DocumentCapture.Properties
         }
 
         /// <summary>
+        ///   Looks up a localized string similar to Show on the scanner panel.
+        /// </summary>
+        internal static string ShowOnPanel_MenuItem
+        {
+            get
+            {
+                return ResourceManager.GetString("ShowOnPanel_MenuItem", resourceCulture);
+            }
+        }
+
+        /// <summary>
         ///   Looks up a localized string similar to Setting up the scanner panel....
         /// </summary>
         internal static string ShowOnPanel_Progress_Setting
