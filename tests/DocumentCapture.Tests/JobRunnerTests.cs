@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
 using System.Reflection;
 using DocumentCaptureCore;
 using Xunit;
@@ -65,6 +67,50 @@ namespace DocumentCapture.Tests
       Assert.Equal(60, Parse("GetOperationTimeout", args, 60));
       Assert.Equal(false, Parse("GetPrintCopies", args, 0));
       Assert.Equal(false, Parse("GetIsSilentProgress", (object)args));
+    }
+
+    [Fact]
+    public void JobName_FindsTheJobSavedForTheStandInScanner()
+    {
+      // The device's section of the device info file, as DeviceManager has DeviceRunner write it.
+      var infoFile = SpecialPath.DeviceInfoFile;
+      var existing = File.Exists(infoFile) ? File.ReadAllBytes(infoFile) : null;
+      var runner = new ProcessStartInfo(Path.Combine(ScanningTests.ProgramDir, "DeviceRunner.exe"),
+        "/M /DS:\"" + ScanningTests.ScannerName + "\" /F:\"" + infoFile + "\"") { UseShellExecute = false };
+      using (var process = Process.Start(runner))
+      {
+        process.WaitForExit();
+      }
+      var ini = new IniDocument();
+      ini.Load(infoFile);
+      // A job saved as the job settings save it, in the folder ProjectManager keeps the device's jobs.
+      var manager = Activator.CreateInstance(Assembly.Load("DocumentCapture").GetType("DocumentCapture.ProjectManager", true),
+        BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { DeviceInfo.Create(ScanningTests.ScannerName, ini) }, null);
+      var job = (ProjectInfo)manager.GetType().GetMethod("CreateProject", Type.EmptyTypes).Invoke(manager, null);
+      job.Name = "Invoices " + Guid.NewGuid().ToString("N");
+      manager.GetType().GetMethod("Save", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(manager, new object[] { job });
+      var jobFile = Path.Combine((string)manager.GetType().GetProperty("CustomSettingDir").GetValue(manager), job.Id + ".plg");
+      var contextType = Assembly.Load("JobRunner").GetType("JobRunner.JobRequestContext", true);
+      try
+      {
+        using (var context = (IDisposable)Activator.CreateInstance(contextType, new object[] { new[] { "/Start", "/Device:" + ScanningTests.ScannerName, "/JobName:" + job.Name, "/Resolution:High" } }))
+        {
+          var found = (ProjectInfo)contextType.GetMethod("CreateJob").Invoke(context, null);
+
+          Assert.Equal(jobFile, contextType.GetField("JobFileName").GetValue(context));
+          Assert.Equal(job.Uid, found.Uid);
+          // JobCommandManager applied the command line's options to it.
+          Assert.Equal(ResolutionIndex.High, found.ScanProfile.ResolutionIndex);
+        }
+      }
+      finally
+      {
+        var support = Path.Combine(Path.GetDirectoryName(jobFile), job.Uid.ToString());
+        File.Delete(jobFile);
+        File.Delete(support + ".scp");
+        Directory.Delete(support, true);
+        if (existing != null) File.WriteAllBytes(infoFile, existing); else File.Delete(infoFile);
+      }
     }
   }
 }

@@ -44,6 +44,11 @@ namespace JobRunner
 
                 return (o, e) =>
                 {
+                    // The running action is the sender: the Cancel button asks it to stop.
+                    if (o is Mivolix.Action.IAction action)
+                    {
+                        CancelRequested = delegate { action.Cancel(); };
+                    }
                     SetProgress(e);
 
                     // Only action progress is passed on to listeners; analysing and saving
