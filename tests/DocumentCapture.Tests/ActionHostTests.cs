@@ -17,7 +17,7 @@ namespace DocumentCapture.Tests
   /// </summary>
   public class ActionHostTests
   {
-    private static readonly string ProgramDir = FindProgramDir();
+    internal static readonly string ProgramDir = FindProgramDir();
 
     private static string FindProgramDir()
     {

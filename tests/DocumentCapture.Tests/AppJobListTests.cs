@@ -54,7 +54,7 @@ namespace DocumentCapture.Tests
     [Fact]
     public void JobList_ExportedAndImportedBack_BringsTheJobAndSaveFormatRegistry()
     {
-      var device = new DeviceInfo { DriverInfo = new DriverProperty("Export Test Scanner", 1, 0, false), EventType = ScannerEventType.Job_Registration, EventCount = 3 };
+      var device = new DeviceInfo { DriverInfo = new DriverProperty("Export Test Scanner", 1, 0, false), ModelDependency = true, EventType = ScannerEventType.Job_Registration, EventCount = 3 };
       device.SetModelId(0x4a51);
       var regKey = (string)Call(typeof(ProjectUtility), "GetDocumentCaptureSaveFormatRegsitryKey", device);
       var dir = Path.Combine(Path.GetTempPath(), "AppTests-" + Guid.NewGuid().ToString("N"));

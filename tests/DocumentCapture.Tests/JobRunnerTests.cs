@@ -40,7 +40,7 @@ namespace DocumentCapture.Tests
       // The device's section of the device info file, as DeviceManager has DeviceRunner write it.
       var infoFile = SpecialPath.DeviceInfoFile;
       var existing = File.Exists(infoFile) ? File.ReadAllBytes(infoFile) : null;
-      var runner = new ProcessStartInfo(Path.Combine(ScanningTests.ProgramDir, "DeviceRunner.exe"),
+      var runner = new ProcessStartInfo(Path.Combine(ActionHostTests.ProgramDir, "DeviceRunner.exe"),
         "/M /DS:\"" + ScanningTests.ScannerName + "\" /F:\"" + infoFile + "\"") { UseShellExecute = false };
       using (var process = Process.Start(runner))
       {

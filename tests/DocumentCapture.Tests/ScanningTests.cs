@@ -32,12 +32,7 @@ namespace DocumentCapture.Tests
     {
       public ScannerCollectionDefinition()
       {
-        string dir = Path.GetDirectoryName(typeof(ScanningTests).Assembly.Location);
-        while (!File.Exists(Path.Combine(dir, "DocumentCapture.sln")))
-        {
-          dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
-        }
-        using (var install = Process.Start(new ProcessStartInfo(Path.Combine(dir, "bin", "Debug", "core", "ES2ProjectRunner.exe"), "/install") { UseShellExecute = false }))
+        using (var install = Process.Start(new ProcessStartInfo(Path.Combine(ActionHostTests.ProgramDir, "core", "ES2ProjectRunner.exe"), "/install") { UseShellExecute = false }))
         {
           install.WaitForExit();
         }
