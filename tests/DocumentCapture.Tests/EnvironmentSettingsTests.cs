@@ -54,10 +54,13 @@ namespace DocumentCapture.Tests
     public void SupportExport_ZipsTheLogThatDCPLogWrites()
     {
       var zip = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".zip");
-      // Left behind, a folder that differs from the data folder only in case would take the data
-      // folder's new files under MONO_IOMAP.
+      // On Windows the log folder's parent is the data folder; under MONO_IOMAP it may be too, so
+      // only what the test made is removed: the log folder, and its parent where that is left empty
+      // (left behind, a folder that differs from the data folder only in case would take the data
+      // folder's new files).
       var logRoot = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "MIVOLIX", "Document Capture");
-      var existed = Directory.Exists(logRoot);
+      var logDir = Path.Combine(logRoot, "Logs");
+      var existed = Directory.Exists(logDir);
       // The program reads the log configuration from its own folder; the test host's is another.
       var core = typeof(Mivolix.DocumentCaptureCore.DCPLog).Assembly;
       var logs = log4net.LogManager.GetRepository(core);
@@ -78,7 +81,11 @@ namespace DocumentCapture.Tests
         Mivolix.DocumentCaptureCore.DCPLog.EnableLog(false);
         logs.ResetConfiguration();
         File.Delete(zip);
-        if (!existed) Directory.Delete(logRoot, true);
+        if (!existed)
+        {
+          Directory.Delete(logDir, true);
+          if (Directory.GetFileSystemEntries(logRoot).Length == 0) Directory.Delete(logRoot);
+        }
       }
     }
   }

@@ -156,7 +156,7 @@ namespace DocumentCapture.Tests
     [Fact]
     public void SendStep_JobsWithNoDestinationAndWithWebDav_AreSavedEditedAndRun()
     {
-      var device = new DeviceInfo { DriverInfo = new DriverProperty("Send Step Scanner", 1, 0, false) };
+      var device = new DeviceInfo { DriverInfo = new DriverProperty("Send Step Scanner", 1, 0, false), ModelDependency = true };
       device.SetModelId(0x4a52);
       var managerType = App.GetType("DocumentCapture.ProjectManager", true);
       Func<object> newManager = () => Activator.CreateInstance(managerType, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { device }, null);
