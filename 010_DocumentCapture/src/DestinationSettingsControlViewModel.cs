@@ -109,11 +109,16 @@ namespace DocumentCapture
         }
 
         /// <summary>
-        /// The stored settings of the chosen type.
+        /// The stored settings of the chosen type, with their names.
         /// </summary>
         public IEnumerable<ActionProject> ActionSettings
         {
-            get { return CurrentActionManager?.Actions.ToList() ?? new List<ActionProject>(); }
+            get
+            {
+                var manager = CurrentActionManager;
+                return manager?.Actions.Select(a => this.actionStore.CreateAction(manager.TypeId, a.Uid))
+                    .Where(a => a != null).Select(a => new ActionProject(a)).ToList() ?? new List<ActionProject>();
+            }
         }
 
         public string DestinationTypeName
@@ -138,7 +143,7 @@ namespace DocumentCapture
         public void SelectActionType(Guid typeId)
         {
             this.ActionTypeId = typeId;
-            this.ActionId = ActionSettings.FirstOrDefault()?.Uid ?? Guid.Empty;
+            this.ActionId = CurrentActionManager?.Actions.FirstOrDefault()?.Uid ?? Guid.Empty;
             CreateControlWithoutCatch?.Invoke();
         }
 

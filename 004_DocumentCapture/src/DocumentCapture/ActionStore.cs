@@ -40,7 +40,7 @@ namespace DocumentCapture
         public ActionManager[] Item => managers.ToArray();
 
         /// <summary>
-        /// Lists the saved actions under Location, with their names, into the Actions of their types.
+        /// Lists the saved actions under Location into the Actions of their types.
         /// </summary>
         public void Load()
         {
@@ -64,7 +64,7 @@ namespace DocumentCapture
                 ActionManager manager = typeId.Length > 0 ? GetActionManager(new Guid(typeId)) : null;
                 if (manager != null)
                 {
-                    var project = new ActionProject { Uid = new Guid(uid), TypeId = manager.TypeId, SettingBaseLocation = Location, Name = CreateAction(manager.TypeId, new Guid(uid))?.Name };
+                    var project = new ActionProject { Uid = new Guid(uid), TypeId = manager.TypeId, SettingBaseLocation = Location };
                     found.Add(new KeyValuePair<int, ActionProject>(table.GetValueAsInt(uid, "Index", 0), project));
                 }
             }
