@@ -63,8 +63,8 @@ namespace Mivolix.DocumentCaptureCore.ImagingCore
         }
 
         /// <summary>
-        /// A System.Drawing copy of the image (through PNG), which WinForms screens draw; null for
-        /// null. GDI+ reads the stream for the bitmap's lifetime, so the stream is left open.
+        /// A 32-bit System.Drawing copy of the image with its resolution, which WinForms screens
+        /// and the print code draw; null for null.
         /// </summary>
         public static System.Drawing.Bitmap ToDrawingBitmap(IBitmapImage image)
         {
@@ -72,9 +72,18 @@ namespace Mivolix.DocumentCaptureCore.ImagingCore
             {
                 return null;
             }
-            var stream = new MemoryStream();
-            DcBitmapEncoder.Save(image, stream, ImageFileType.Png, null);
-            return new System.Drawing.Bitmap(stream);
+            var bmp = new System.Drawing.Bitmap(image.PixelWidth, image.PixelHeight, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+            bmp.SetResolution(image.HorizontalResolution, image.VerticalResolution);
+            var data = bmp.LockBits(new System.Drawing.Rectangle(0, 0, bmp.Width, bmp.Height), System.Drawing.Imaging.ImageLockMode.WriteOnly, bmp.PixelFormat);
+            try
+            {
+                image.CopyPixels(new DcRectangle(0, 0, bmp.Width, bmp.Height), data.Scan0, data.Stride, data.Stride * data.Height, DcPixelFormats.Format32bppArgb);
+            }
+            finally
+            {
+                bmp.UnlockBits(data);
+            }
+            return bmp;
         }
     }
 }

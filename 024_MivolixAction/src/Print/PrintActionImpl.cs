@@ -428,27 +428,7 @@ namespace Mivolix.Action.Print
 					((IDisposable)pdfPage).Dispose();
 				}
 				pdfPage = decoder.GetImage(currentIndex);
-				return ToBitmap(pdfPage.Bitmap);
-			}
-
-			/// <summary>
-			/// Copies the decoded page, held as the core's IBitmapImage, into a 32-bit GDI+ bitmap
-			/// with the page's resolution, which the print code draws.
-			/// </summary>
-			private static Bitmap ToBitmap(IBitmapImage image)
-			{
-				Bitmap bmp = new Bitmap(image.PixelWidth, image.PixelHeight, PixelFormat.Format32bppArgb);
-				bmp.SetResolution(image.HorizontalResolution, image.VerticalResolution);
-				BitmapData data = bmp.LockBits(new Rectangle(0, 0, bmp.Width, bmp.Height), ImageLockMode.WriteOnly, bmp.PixelFormat);
-				try
-				{
-					image.CopyPixels(new DcRectangle(0, 0, bmp.Width, bmp.Height), data.Scan0, data.Stride, data.Stride * data.Height, DcPixelFormats.Format32bppArgb);
-				}
-				finally
-				{
-					bmp.UnlockBits(data);
-				}
-				return bmp;
+				return DcBitmapFactory.ToDrawingBitmap(pdfPage.Bitmap);
 			}
 			
 			public bool NextImage()
