@@ -223,8 +223,8 @@ namespace DocumentCapture
             }
             else 
             {
-                // With no device loaded yet, the first device of the driver's list is taken.
-                window.SelectedScanner = this.projectManager?.Device?.DriverInfo?.Name ?? new DeviceManager().Devices.FirstOrDefault()?.Name ?? String.Empty;
+                // With no device loaded yet, the first device the window lists is taken.
+                window.SelectedScanner = this.projectManager?.Device?.DriverInfo?.Name ?? window.scannerList.Items.OfType<string>().FirstOrDefault() ?? String.Empty;
             }
             
             if (window.ShowDialog() == true)
