@@ -71,7 +71,7 @@ namespace Mivolix.DocumentCapture.Action
         private const string KEY_ROOT_FOLDER = "root";
         private const string PATH = "Path";
         private const string QUERY_FOLDER = "mimeType = 'application/vnd.google-apps.folder' and trashed = false";
-        private const string QUERY_FOLDER_NAME_TEMPLATE = " and name = '{0}'";
+        private const string QUERY_FOLDER_NAME_TEMPLATE = " and name = '{0}' and '{1}' in parents";
         private const string FILE_FIELDS = "nextPageToken,files(id, name)";
         private const string BASE_CLASS_VERSION = "1.1.0";
         private const string VERSION = "Version";
@@ -642,7 +642,7 @@ namespace Mivolix.DocumentCapture.Action
         }
 
         /// <summary>
-        /// Enumerate folders, optionally only those with the given name
+        /// Enumerate folders, optionally only those with the given name directly under parentId
         /// </summary>
         /// <param name="path">Folder name to look for</param>
         private IEnumerable<DirectoryInfo> Get_FolderID_fromPath(string parentId, string path)
@@ -671,7 +671,7 @@ namespace Mivolix.DocumentCapture.Action
                     {
                         // The name is escaped before being placed in single quotes in the query.
                         // For example O'Brien becomes O\'Brien.
-                        query += string.Format(QUERY_FOLDER_NAME_TEMPLATE, EscapeStringValue(path));
+                        query += string.Format(QUERY_FOLDER_NAME_TEMPLATE, EscapeStringValue(path), parentId);
                     }
 
                     request.Q = query;

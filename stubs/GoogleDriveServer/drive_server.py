@@ -1,6 +1,6 @@
 #!/usr/bin/env python3
 # Stands in for the Google Drive v3 service on 127.0.0.1: the calls GoogleDriveAction makes
-# (files.list of folders by name, files.create of folders, resumable media upload). Folders
+# (files.list of folders by name and parent, files.create of folders, resumable media upload). Folders
 # become directories and uploaded files are stored under the storage folder given, so
 # "root/Scans/page1.pdf" is what the action uploaded to folder Scans.
 #   usage: drive_server.py PORT STORAGE_DIR
@@ -30,11 +30,12 @@ def path_of(folder_id):
 
 
 def parse_query(q):
-    """Supports the folder query the action sends: mimeType, trashed and an optional name."""
+    """Supports the folder query the action sends: mimeType, trashed and an optional name and parent."""
     if "mimeType = '%s'" % FOLDER not in q:
         raise ValueError(q)
     m = re.search(r"name = '((?:[^'\\]|\\.)*)'", q)
-    return re.sub(r'\\(.)', r'\1', m.group(1)) if m else None
+    p = re.search(r"'(\w+)' in parents", q)
+    return (re.sub(r'\\(.)', r'\1', m.group(1)) if m else None), (p.group(1) if p else None)
 
 
 class Handler(BaseHTTPRequestHandler):
@@ -87,11 +88,11 @@ class Handler(BaseHTTPRequestHandler):
         if url.path != '/drive/v3/files':
             return self.error(404, 'Not Found')
         try:
-            name = parse_query(args.get('q', ''))
+            name, parent = parse_query(args.get('q', ''))
         except ValueError:
             return self.error(400, 'Invalid query')
         with lock:
-            found = [i for i in items.values() if i['mimeType'] == FOLDER and (name is None or i['name'] == name)]
+            found = [i for i in items.values() if i['mimeType'] == FOLDER and (name is None or i['name'] == name) and (parent is None or parent in i['parents'])]
         start = int(args.get('pageToken') or 0)
         size = int(args.get('pageSize') or 100)
         page = found[start:start + size]

@@ -79,6 +79,10 @@ namespace DocumentCapture.Tests
       Environment.SetEnvironmentVariable("GOOGLE_DRIVE_BASE_URI", $"http://127.0.0.1:{port}/drive/v3/");
       var a = WriteFile("page1.pdf", "first page");
       var b = WriteFile("page2.tif", "second page");
+      // A folder of the same name deeper down (Scans/2026/Batch1) is not Scans/Batch1.
+      var older = CreateAction();
+      older.AddFile(new TestFileInfo(WriteFile("old.pdf", "older"), "Path", Path.Combine("2026", "Batch1")));
+      older.DoAction();
 
       CreateAction(a, b).DoAction();
 
