@@ -100,6 +100,23 @@ namespace DocumentCapture.Tests
     }
 
     [Fact]
+    public void RunnerForm_ShowsAndKeepsTheSavedAction()
+    {
+      var saved = CreateAction();
+      // As ActionManager.CreateRunnerForm creates it.
+      var factory = (IActionSettingUIFactory)Assembly.Load("GoogleDriveActionUI").CreateInstance("Mivolix.Action.SettingUIFactory");
+      using (var form = (System.Windows.Forms.Form)factory.CreateRunnerUI(saved.TypeId))
+      {
+        ((IActionRunnerUI)form).SelectedAction = saved;
+        form.Show();
+        Assert.Equal("Drive", form.Controls.Find("nameText", true)[0].Text);
+        Assert.Equal("Scans", form.Controls.Find("folderCombo", true)[0].Text);
+        var kept = (GoogleDriveActionImpl)((IActionRunnerUI)form).SelectedAction;
+        Assert.Equal(("Drive", "Scans", saved.Id), (kept.Name, kept.Folder, kept.Id));
+      }
+    }
+
+    [Fact]
     public void SettingControl_OpensFromTheFactory_NotValidWithoutSignIn()
     {
       Directory.Delete(tokenDir, true);

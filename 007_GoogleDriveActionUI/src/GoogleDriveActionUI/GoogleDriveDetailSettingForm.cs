@@ -34,6 +34,7 @@ namespace GoogleDriveActionUI
 			set
 			{
 				this.gdriveSettingControl1.Action = value;
+				this.nameText.Text = value.Name;
 				this.UpdateAcceptButton();
 			}
 		}
@@ -127,7 +128,8 @@ namespace GoogleDriveActionUI
 		/// <returns>作成されたアクション</returns>
 		private GoogleDriveActionImpl CreateAction()
 		{
-			GoogleDriveActionImpl action = new GoogleDriveActionImpl(new GoogleDriveActionImpl());
+			GoogleDriveActionImpl action = new GoogleDriveActionImpl(this.Action);
+			action.Name = this.nameText.Text;
 			return action;
 		}
 		#endregion
@@ -148,7 +150,9 @@ namespace GoogleDriveActionUI
 		/// UIをアクションで指定された値にアップデート
 		/// </summary>
 		private void UpdateSettingUI(GoogleDriveActionImpl action)
-		{ }
+		{
+			this.Action = new GoogleDriveActionImpl(action);
+		}
 
 		/// <summary>
 		/// 設定UIを開く
