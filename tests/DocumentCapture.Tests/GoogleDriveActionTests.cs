@@ -79,6 +79,10 @@ namespace DocumentCapture.Tests
       Environment.SetEnvironmentVariable("GOOGLE_DRIVE_BASE_URI", $"http://127.0.0.1:{port}/drive/v3/");
       var a = WriteFile("page1.pdf", "first page");
       var b = WriteFile("page2.tif", "second page");
+      // A folder of the same name deeper down (Scans/2026/Batch1) is not Scans/Batch1.
+      var older = CreateAction();
+      older.AddFile(new TestFileInfo(WriteFile("old.pdf", "older"), "Path", Path.Combine("2026", "Batch1")));
+      older.DoAction();
 
       CreateAction(a, b).DoAction();
 
@@ -93,6 +97,23 @@ namespace DocumentCapture.Tests
       Environment.SetEnvironmentVariable("GOOGLE_DRIVE_BASE_URI", $"http://127.0.0.1:{ActionTestSupport.FreePort()}/drive/v3/");
       var action = CreateAction(WriteFile("page1.pdf", "first page"));
       Assert.Throws<ActionException>(() => action.DoAction());
+    }
+
+    [Fact]
+    public void RunnerForm_ShowsAndKeepsTheSavedAction()
+    {
+      var saved = CreateAction();
+      // As ActionManager.CreateRunnerForm creates it.
+      var factory = (IActionSettingUIFactory)Assembly.Load("GoogleDriveActionUI").CreateInstance("Mivolix.Action.SettingUIFactory");
+      using (var form = (System.Windows.Forms.Form)factory.CreateRunnerUI(saved.TypeId))
+      {
+        ((IActionRunnerUI)form).SelectedAction = saved;
+        form.Show();
+        Assert.Equal("Drive", form.Controls.Find("nameText", true)[0].Text);
+        Assert.Equal("Scans", form.Controls.Find("folderCombo", true)[0].Text);
+        var kept = (GoogleDriveActionImpl)((IActionRunnerUI)form).SelectedAction;
+        Assert.Equal(("Drive", "Scans", saved.Id), (kept.Name, kept.Folder, kept.Id));
+      }
     }
 
     [Fact]
