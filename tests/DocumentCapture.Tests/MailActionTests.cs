@@ -75,12 +75,11 @@ namespace DocumentCapture.Tests
       var message = MimeKit.MimeMessage.Load(mail);
       Assert.Equal("Scanned documents", message.Subject);
       Assert.Equal("office@example.com", message.To.Mailboxes.Single().Address);
-      // (Mono's SmtpClient names each attachment after its Attachment.Name, so only the contents
-      // are compared.)
       var parts = message.Attachments.OfType<MimeKit.MimePart>().ToArray();
       Assert.Equal(2, parts.Length);
       foreach (var (part, file) in parts.Zip(new[] { a, b }, (p, f) => (p, f)))
       {
+        Assert.Equal(Path.GetFileName(file), part.ContentType.Name);
         using (var ms = new MemoryStream())
         {
           part.Content.DecodeTo(ms);

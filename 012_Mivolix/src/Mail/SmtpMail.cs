@@ -166,7 +166,7 @@ namespace Mivolix.Mail
           {
             FileStream fileStream = new FileStream( attachment, FileMode.Open, FileAccess.Read ); // Do not forget to close
             files.Add( fileStream );
-            Attachment attachs = new Attachment( fileStream, "application/" + AppSpec.CONTENT_TYPE_OCTET_STREAM );
+            Attachment attachs = new Attachment( fileStream, Path.GetFileName( attachment ), "application/" + AppSpec.CONTENT_TYPE_OCTET_STREAM );
             // Encoded by hand so non-ASCII file names arrive readable; with no language set UTF-8
             // is used.
             attachs.ContentDisposition.FileName = Base64Encode( Path.GetFileName( attachment ), encoding ); // Avoid garbled text problem.
@@ -308,7 +308,7 @@ namespace Mivolix.Mail
           // whatever fails later.
           FileStream fileStream = new FileStream(attachment, FileMode.Open, FileAccess.Read); // Do not forget to close
           files.Add(fileStream);
-          Attachment attachs = new Attachment(fileStream, "application/" + AppSpec.CONTENT_TYPE_OCTET_STREAM);
+          Attachment attachs = new Attachment(fileStream, Path.GetFileName(attachment), "application/" + AppSpec.CONTENT_TYPE_OCTET_STREAM);
           attachs.ContentDisposition.FileName = Base64Encode(Path.GetFileName(attachment), encoding); // Avoid garbled text problem.
           message.Attachments.Add(attachs);
         }
