@@ -70,6 +70,7 @@ namespace DocumentCapture.Tests
         "server.errorlog = \"" + Path.Combine(configDir, "error.log") + "\"",
         "webdav.activate = \"enable\"",
         "webdav.is-readonly = \"disable\"",
+        "webdav.opts = (\"propfind-depth-infinity\" => \"enable\")",
         "auth.backend = \"plain\"",
         "auth.backend.plain.userfile = \"" + users + "\"",
         "auth.require = (\"/\" => (\"method\" => \"basic\", \"realm\" => \"dav\", \"require\" => \"valid-user\"))",

@@ -43,6 +43,12 @@ namespace DocumentCapture.Tests
     }
 
     [Fact]
+    public void TestConnection_SucceedsAgainstTheServer()
+    {
+      Assert.True(CreateAction("secret").TestConnection());
+    }
+
+    [Fact]
     public void DoAction_FailsWhenTheLoginIsRefused()
     {
       var action = CreateAction("wrong");
