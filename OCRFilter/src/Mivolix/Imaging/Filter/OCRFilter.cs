@@ -9,9 +9,9 @@ namespace Mivolix.Imaging.Filter
 {
     /// <summary>
     /// OCR of a page's target area (or the whole page) through an OCR engine: the multi-language
-    /// engine NuOCREngine when EngineMode is "NuanceMultiLanguageOcr", else YdOCREngine. An engine
-    /// that is not installed (its constructor throws NotSupportedException) is passed over for
-    /// the other one. The text keeps only the enabled character types.
+    /// engine NuOCREngine when EngineMode is "NuanceMultiLanguageOcr", else YdOCREngine. When that
+    /// engine is not installed (its constructor throws NotSupportedException) there is no result.
+    /// The text keeps only the enabled character types.
     /// </summary>
     public class OCRFilter : IImageFilter, IDisposable
     {
@@ -119,27 +119,18 @@ namespace Mivolix.Imaging.Filter
         }
 
         /// <summary>
-        /// The engine EngineMode asks for, created once; the other engine when that one is not
-        /// installed; null when neither is.
+        /// The engine EngineMode asks for, created once; null when it is not installed.
         /// </summary>
         private IImageFilter GetEngine()
         {
-            if (engine != null)
-                return engine;
-            var choices = engineMode == NuanceEngineMode
-                ? new Func<IImageFilter>[] { () => new NuOCREngine(), () => new YdOCREngine() }
-                : new Func<IImageFilter>[] { () => new YdOCREngine(), () => new NuOCREngine() };
-            foreach (var create in choices)
+            try
             {
-                try
-                {
-                    return engine = create();
-                }
-                catch (NotSupportedException)
-                {
-                }
+                return engine ?? (engine = engineMode == NuanceEngineMode ? (IImageFilter)new NuOCREngine() : new YdOCREngine());
             }
-            return null;
+            catch (NotSupportedException)
+            {
+                return null;
+            }
         }
 
         private void CloseEngine()
