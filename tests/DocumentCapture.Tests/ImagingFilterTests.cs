@@ -38,7 +38,10 @@ namespace DocumentCapture.Tests
           if (matrix[x, y]) gray[(y + 20) * width + x + 20] = 0;
 
       var filter = new OBRFilter();
-      Assert.Equal("DC-4711", OBRFilter.Decode(gray, width, matrix.Height + 40, filter.GetFormats()).Single().Text);
+      var found = OBRFilter.Decode(gray, width, matrix.Height + 40, filter.GetFormats()).Single();
+      Assert.Equal("DC-4711", found.Text);
+      // The core casts the page's symbol type to int to name it (JobSeparationFilterManager.OutputBarcodeType).
+      Assert.Equal(BarcodeSetting.ESDL_SYMBOLOGY_CODE128, new OBRFilter.BarcodeProperty(found, 0, 0).GetData("SymbolType"));
 
       filter.SetFilterProperty("AllType_Enabled", false);
       filter.SetFilterProperty("CODE128_Enabled", false);

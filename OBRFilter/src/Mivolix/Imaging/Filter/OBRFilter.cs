@@ -10,8 +10,8 @@ namespace Mivolix.Imaging.Filter
 {
     /// <summary>
     /// Reads the barcodes of the enabled types on the page, or in its target area, with ZXing.
-    /// Each barcode found is one property: "Text", "Rectangle" (pixels) and "DetectedArea" (the
-    /// four corners, clockwise from the top left).
+    /// Each barcode found is one property: "Text", "Rectangle" (pixels), "DetectedArea" (the
+    /// four corners, clockwise from the top left) and "SymbolType" (the core's number for its type).
     /// </summary>
     public class OBRFilter : IImageFilter
     {
@@ -28,6 +28,16 @@ namespace Mivolix.Imaging.Filter
             { "QR_Enabled", new[] { BarcodeFormat.QR_CODE } },
             { "UPC_Enabled", new[] { BarcodeFormat.UPC_A, BarcodeFormat.UPC_E, BarcodeFormat.EAN_13, BarcodeFormat.EAN_8 } },
             { "DataMatrix_Enabled", new[] { BarcodeFormat.DATA_MATRIX } },
+        };
+
+        /// <summary>
+        /// The core's symbol type number of each format (its ESDL_SYMBOLOGY values).
+        /// </summary>
+        private static readonly Dictionary<BarcodeFormat, int> SymbolTypes = new Dictionary<BarcodeFormat, int>
+        {
+            { BarcodeFormat.CODABAR, 1 }, { BarcodeFormat.CODE_128, 2 }, { BarcodeFormat.CODE_39, 4 }, { BarcodeFormat.ITF, 16 },
+            { BarcodeFormat.PDF_417, 512 }, { BarcodeFormat.QR_CODE, 256 }, { BarcodeFormat.UPC_A, 65544 }, { BarcodeFormat.UPC_E, 131080 },
+            { BarcodeFormat.EAN_13, 524296 }, { BarcodeFormat.EAN_8, 262152 }, { BarcodeFormat.DATA_MATRIX, 4096 },
         };
 
         private readonly HashSet<string> enabledTypes = new HashSet<string>(TypeKeys.Keys);
@@ -111,14 +121,16 @@ namespace Mivolix.Imaging.Filter
             return reader.DecodeMultiple(new RGBLuminanceSource(gray, width, height, RGBLuminanceSource.BitmapFormat.Gray8)) ?? new Result[0];
         }
 
-        private class BarcodeProperty : IImageProperty
+        public class BarcodeProperty : IImageProperty
         {
             private readonly string text;
+            private readonly int symbolType;
             private readonly DcRectangle rectangle;
 
             public BarcodeProperty(Result result, int offsetX, int offsetY)
             {
                 text = result.Text;
+                symbolType = SymbolTypes[result.BarcodeFormat];
                 // A linear barcode gives the two ends of its scan line, so the box is at least one
                 // pixel high.
                 var points = result.ResultPoints ?? new ResultPoint[0];
@@ -138,6 +150,8 @@ namespace Mivolix.Imaging.Filter
                         return text;
                     case "Rectangle":
                         return rectangle;
+                    case "SymbolType":
+                        return symbolType;
                     case "DetectedArea":
                         return new[]
                         {
