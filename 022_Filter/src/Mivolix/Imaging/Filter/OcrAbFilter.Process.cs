@@ -36,8 +36,8 @@ namespace Mivolix.Imaging.Filter
                 {
                     m_text = text;
                     m_rcDetect = new DcRectangle(x + left, y + top, right - left + 1, bottom - top + 1);
+                    m_isProcessed = true;
                 }
-                m_isProcessed = true;
             }
             raise_ProgressChanged(this, new ProgressChangedEventArgs(100, null));
         }
