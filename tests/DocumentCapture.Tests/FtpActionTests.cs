@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Threading;
 using Mivolix.Action.Ftp;
 using Xunit;
 
@@ -22,14 +21,17 @@ namespace DocumentCapture.Tests
     public FtpActionTests()
     {
       // Mono's FtpWebRequest sends SIZE without a TYPE command before it, and pyftpdlib answers
-      // SIZE only in binary mode: so each session starts in binary mode here.
+      // SIZE only in binary mode: so each session starts in binary mode here. The server reads
+      // uploads at 256 KB/s, slower than the action writes them, as over a network.
       string script = ActionTestSupport.WriteFile(local, "ftpd.py", string.Join("\n",
         "import sys",
         "from pyftpdlib.authorizers import DummyAuthorizer",
-        "from pyftpdlib.handlers import FTPHandler",
+        "from pyftpdlib.handlers import FTPHandler, ThrottledDTPHandler",
         "from pyftpdlib.servers import FTPServer",
         "class Handler(FTPHandler):",
         "    def on_login(self, username): self._current_type = 'i'",
+        "ThrottledDTPHandler.read_limit = 1 << 18",
+        "Handler.dtp_handler = ThrottledDTPHandler",
         "Handler.authorizer = DummyAuthorizer()",
         "Handler.authorizer.add_user('scan', 'secret', sys.argv[2], perm='elradfmw')",
         "FTPServer(('127.0.0.1', int(sys.argv[1])), Handler).serve_forever()"));
@@ -47,25 +49,17 @@ namespace DocumentCapture.Tests
       return new FtpActionImpl { DestinationUri = new Uri("ftp://127.0.0.1:" + port + "/"), UserName = "scan", Password = password, OverwriteFie = overwrite };
     }
 
-    /// <summary>
-    /// The server may still be writing a file when the action returns: waits up to 5 s for the
-    /// expected text and gives what the file then holds.
-    /// </summary>
-    private static string ServerFile(string path, string expected)
-    {
-      for (int i = 0; i < 50 && !(File.Exists(path) && File.ReadAllText(path) == expected); i++) Thread.Sleep(100);
-      return File.Exists(path) ? File.ReadAllText(path) : null;
-    }
-
     [Fact]
     public void DoAction_UploadsTwoFilesIntoTheSubFolderItCreates()
     {
       var action = CreateAction("secret", false);
+      string pageTwo = new string('2', 1 << 20);
       action.AddFile(new TestFileInfo(ActionTestSupport.WriteFile(local, "a.txt", "page one"), "TARGET_DIR", "scans/day1"));
-      action.AddFile(new TestFileInfo(ActionTestSupport.WriteFile(local, "b.txt", "page two"), "TARGET_DIR", "scans/day1"));
+      action.AddFile(new TestFileInfo(ActionTestSupport.WriteFile(local, "b.txt", pageTwo), "TARGET_DIR", "scans/day1"));
       action.DoAction();
-      Assert.Equal("page one", ServerFile(Path.Combine(root, "scans", "day1", "a.txt"), "page one"));
-      Assert.Equal("page two", ServerFile(Path.Combine(root, "scans", "day1", "b.txt"), "page two"));
+      // The whole file is on the server once the action has returned.
+      Assert.Equal("page one", File.ReadAllText(Path.Combine(root, "scans", "day1", "a.txt")));
+      Assert.Equal(pageTwo, File.ReadAllText(Path.Combine(root, "scans", "day1", "b.txt")));
     }
 
     [Fact]
@@ -81,7 +75,7 @@ namespace DocumentCapture.Tests
       var replace = CreateAction("secret", true);
       replace.AddFile(new TestFileInfo(file));
       replace.DoAction();
-      Assert.Equal("new", ServerFile(Path.Combine(root, "a.txt"), "new"));
+      Assert.Equal("new", File.ReadAllText(Path.Combine(root, "a.txt")));
     }
 
     [Fact]

@@ -962,8 +962,8 @@ public class FtpActionImpl : IXmlSerializable, IAction, IExportProtectionInfoPro
 		}
 		while (num != 0);
 		fileStream.Close();
-		ftpWebRequest.Abort();
 		stream.Close();
+		ftpWebRequest.GetResponse().Close();
 	}
 
 	/// <summary>
