@@ -225,13 +225,13 @@ namespace FTPActionUI2
 				{
 					// The combobox index matches action.Protocol, since its change handler copies
 					// it.
-					this.action.TestConnection(ProtocolCombobox.SelectedIndex);
+					bool success = this.action.TestConnection(ProtocolCombobox.SelectedIndex) == 0;
 					MessageBox.Show(
 						this,
-						Resources.Message_ConnectionTest_Success,
+						success ? Resources.Message_ConnectionTest_Success : Resources.Message_ConnectionTest_Fail,
 						Resources.Message_ConnectionTest_Title,
 						MessageBoxButtons.OK,
-						MessageBoxIcon.Information,
+						success ? MessageBoxIcon.Information : MessageBoxIcon.Warning,
 						MessageBoxDefaultButton.Button1,
 						GetMessageBoxOptions(this));
 				}
