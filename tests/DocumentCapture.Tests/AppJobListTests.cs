@@ -58,9 +58,8 @@ namespace DocumentCapture.Tests
       device.SetModelId(0x4a51);
       var regKey = (string)Call(typeof(ProjectUtility), "GetDocumentCaptureSaveFormatRegsitryKey", device);
       var dir = Path.Combine(Path.GetTempPath(), "AppTests-" + Guid.NewGuid().ToString("N"));
-      // reg.exe is started by bare name: the stand-in (bin/<Configuration>/reg.exe) is found on PATH once executable.
-      var testDir = Path.GetDirectoryName(typeof(AppTests).Assembly.Location);
-      var regDir = Path.GetFullPath(Path.Combine(testDir, "..", "..", "..", "..", "bin", Path.GetFileName(testDir)));
+      // reg.exe is started by bare name: the stand-in (in the program folder) is found on PATH once executable.
+      var regDir = ActionHostTests.ProgramDir;
       Process.Start("chmod", "+x \"" + Path.Combine(regDir, "reg.exe") + "\"").WaitForExit();
       var path = Environment.GetEnvironmentVariable("PATH");
       var mappingFile = SpecialPath.EventMappingFile;
