@@ -19,7 +19,7 @@ namespace DocumentCapture.Tests
       return Activator.CreateInstance(App.GetType("DocumentCapture.JobListSerializer", true), true);
     }
 
-    private static object Call(object target, string method, params object[] args)
+    internal static object Call(object target, string method, params object[] args)
     {
       var type = target as Type ?? target.GetType();
       var flags = BindingFlags.Public | BindingFlags.NonPublic | (target is Type ? BindingFlags.Static : BindingFlags.Instance);

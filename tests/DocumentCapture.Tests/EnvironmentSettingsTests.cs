@@ -16,24 +16,12 @@ namespace DocumentCapture.Tests
   {
     private static readonly Type Utility = Assembly.Load("DocumentCapture").GetType("DocumentCapture.ApplicationUtility", true);
 
-    private static object CallUtility(string method, params object[] args)
-    {
-      try
-      {
-        return Utility.GetMethod(method, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, args);
-      }
-      catch (TargetInvocationException e)
-      {
-        throw e.InnerException;
-      }
-    }
-
     [Fact]
     public void JobSettingsPassword_SetThroughTheToolIsCheckedByTheApplication()
     {
       // As AppSetting_GeneralControl.SaveProtectionSettings builds them.
       var salt = Guid.NewGuid();
-      var hash = (string)CallUtility("GetSecureHash", "secret", salt.ToString(), 200000, 32);
+      var hash = (string)AppTests.Call(Utility, "GetSecureHash", "secret", salt.ToString(), 200000, 32);
       var toolOption = string.Format(CultureInfo.InvariantCulture,
         "/update /salt:{0} /hash:{1} /ver:{2} /iter:{3} /dkLen:{4}", salt, hash, "2.0", 200000, 32);
       try
@@ -41,8 +29,8 @@ namespace DocumentCapture.Tests
         Assert.Equal(0, JobProtectionTool.App.Main(toolOption.Split(' ')));
 
         Assert.True((bool)Utility.GetProperty("IsJobProtected").GetValue(null));
-        Assert.True((bool)CallUtility("ValidateJobProtectionHash", "secret"));
-        Assert.False((bool)CallUtility("ValidateJobProtectionHash", "Secret"));
+        Assert.True((bool)AppTests.Call(Utility, "ValidateJobProtectionHash", "secret"));
+        Assert.False((bool)AppTests.Call(Utility, "ValidateJobProtectionHash", "Secret"));
       }
       finally
       {
@@ -70,7 +58,7 @@ namespace DocumentCapture.Tests
         Mivolix.DocumentCaptureCore.DCPLog.EnableLog(true);
         Mivolix.DocumentCaptureCore.DCPLog.Info("Support export test");
 
-        Assert.True((bool)CallUtility("ExportDiagnosticLog", zip));
+        Assert.True((bool)AppTests.Call(Utility, "ExportDiagnosticLog", zip));
         using (var archive = ZipFile.OpenRead(zip))
         {
           Assert.Contains(archive.Entries, entry => entry.Name == "DocumentCapture.log" && entry.Length > 0);

@@ -23,18 +23,6 @@ namespace DocumentCapture.Tests
       return Activator.CreateInstance(App.GetType("DocumentCapture.FolderActionManager", true), true);
     }
 
-    private static object Call(object target, string method, params object[] args)
-    {
-      try
-      {
-        return target.GetType().GetMethod(method, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, args);
-      }
-      catch (TargetInvocationException e)
-      {
-        throw e.InnerException;
-      }
-    }
-
     private static ProjectInfoBase[] Projects(object manager)
     {
       return ((IEnumerable)manager.GetType().GetProperty("Projects").GetValue(manager)).Cast<ProjectInfoBase>().ToArray();
@@ -53,8 +41,8 @@ namespace DocumentCapture.Tests
       try
       {
         var editor = NewFolderActionManager();
-        Call(editor, "LoadProjects", dir);
-        var job = (ProjectInfoBase)Call(editor, "CreateNewProject");
+        AppTests.Call(editor, "LoadProjects", dir);
+        var job = (ProjectInfoBase)AppTests.Call(editor, "CreateNewProject");
         job.Name = "Invoices";
         job.Description = "scanned invoices";
         foreach (var project in Projects(editor).Where(p => p.Uid != Guid.Empty))
@@ -63,7 +51,7 @@ namespace DocumentCapture.Tests
         }
 
         var reader = NewFolderActionManager();
-        Call(reader, "LoadProjects", dir);
+        AppTests.Call(reader, "LoadProjects", dir);
         var projects = Projects(reader);
 
         Assert.Equal(2, projects.Length);
@@ -88,8 +76,8 @@ namespace DocumentCapture.Tests
     public void FolderJob_Duplicate_TakesTheNextFreeIdAndItsOwnUid()
     {
       var manager = NewFolderActionManager();
-      var first = (ProjectInfoBase)Call(manager, "CreateNewProject");
-      var copy = (ProjectInfoBase)Call(manager, "DuplicateProject", first);
+      var first = (ProjectInfoBase)AppTests.Call(manager, "CreateNewProject");
+      var copy = (ProjectInfoBase)AppTests.Call(manager, "DuplicateProject", first);
 
       Assert.Equal(700, first.Id);
       Assert.Equal(701, copy.Id);
@@ -169,22 +157,22 @@ namespace DocumentCapture.Tests
         var plain = newJob(manager);
         plain.Name = "Plain";
         new DestinationSettingsControlViewModel(store).UpdateProject(store, plain);
-        Call(manager, "AddProject", plain);
+        AppTests.Call(manager, "AddProject", plain);
         var dav = newJob(manager);
         dav.Name = "To WebDAV";
         var step = new DestinationSettingsControlViewModel(store) { ActionTypeId = webDav };
         step.CreateWinFormUI().Controls.Find("addressText", true)[0].Text = "http://127.0.0.1:8080/dav/";
         step.UpdateProject(store, dav);
-        Call(manager, "AddProject", dav);
-        Call(manager, "Save", plain);
-        Call(manager, "Save", dav);
+        AppTests.Call(manager, "AddProject", dav);
+        AppTests.Call(manager, "Save", plain);
+        AppTests.Call(manager, "Save", dav);
 
         var edit = new DestinationSettingsControlViewModel(store) { ActionTypeId = dav.Action.TypeId, ActionId = dav.Action.Uid };
         var control = edit.CreateWinFormUI();
         Assert.Equal("http://127.0.0.1:8080/dav/", control.Controls.Find("addressText", true)[0].Text);
         control.Controls.Find("userNameText", true)[0].Text = "scanner";
         edit.UpdateProject(store, dav);
-        Call(manager, "Save", dav);
+        AppTests.Call(manager, "Save", dav);
 
         var reloaded = newManager();
         var jobs = ((IEnumerable)managerType.GetProperty("Projects").GetValue(reloaded)).Cast<ProjectInfo>().Where(p => !p.Predefined).ToArray();
