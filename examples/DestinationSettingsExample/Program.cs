@@ -89,16 +89,24 @@ namespace DestinationSettingsExample
                     return 1;
                 }
 
-                IAction action = settingUI.CreateAction();
-                action.Id = current != null ? current.Id : Guid.NewGuid();
-                if (string.IsNullOrEmpty(action.Name))
-                {
-                    action.Name = current != null ? current.Name : manager.Name;
-                }
-                store.Update(manager.TypeId, new[] { action });
-                Console.WriteLine(Path.Combine(store.Location, action.Id + ".xml"));
+                SaveAction(store, manager, settingUI.CreateAction(), current, current != null ? current.Name : manager.Name);
             }
             return 0;
+        }
+
+        /// <summary>
+        /// Saves the action as the type's first saved action (a new one where there is none),
+        /// named defaultName where it has no name, and prints its settings file.
+        /// </summary>
+        static void SaveAction(ActionStore store, ActionManager manager, IAction action, IAction current, string defaultName)
+        {
+            action.Id = current != null ? current.Id : Guid.NewGuid();
+            if (string.IsNullOrEmpty(action.Name))
+            {
+                action.Name = defaultName;
+            }
+            store.Update(manager.TypeId, new[] { action });
+            Console.WriteLine(Path.Combine(store.Location, action.Id + ".xml"));
         }
 
         /// <summary>
@@ -157,14 +165,7 @@ namespace DestinationSettingsExample
                 {
                     return 1;
                 }
-                IAction action = ui.SelectedAction;
-                action.Id = current != null ? current.Id : Guid.NewGuid();
-                if (string.IsNullOrEmpty(action.Name))
-                {
-                    action.Name = manager.Name;
-                }
-                store.Update(manager.TypeId, new[] { action });
-                Console.WriteLine(Path.Combine(store.Location, action.Id + ".xml"));
+                SaveAction(store, manager, ui.SelectedAction, current, manager.Name);
             }
             return 0;
         }
