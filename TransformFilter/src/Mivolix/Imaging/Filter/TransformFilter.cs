@@ -133,12 +133,7 @@ namespace Mivolix.Imaging.Filter
                     }
                 }
             }
-            double score = 0;
-            foreach (int count in counts)
-            {
-                score += (double)count * count;
-            }
-            return score;
+            return SumOfSquares(counts);
         }
 
         private static double ColumnScore(bool[] ink, int width, int height)
@@ -154,6 +149,11 @@ namespace Mivolix.Imaging.Filter
                     }
                 }
             }
+            return SumOfSquares(counts);
+        }
+
+        private static double SumOfSquares(int[] counts)
+        {
             double score = 0;
             foreach (int count in counts)
             {
