@@ -178,7 +178,6 @@ namespace StandInScanner
             return result;
         }
 
-        /// <summary>Writes sections of "key=value" lines, in the order given.</summary>
         /// <summary>A runner's "/name:value" switches, names without case; a switch with no value maps to "".</summary>
         public static Dictionary<string, string> ParseOptions(IEnumerable<string> args)
         {
@@ -207,6 +206,7 @@ namespace StandInScanner
             });
         }
 
+        /// <summary>Writes sections of "key=value" lines, in the order given.</summary>
         public static void WriteIni(string path, IEnumerable<KeyValuePair<string, List<KeyValuePair<string, string>>>> sections)
         {
             var sb = new StringBuilder();

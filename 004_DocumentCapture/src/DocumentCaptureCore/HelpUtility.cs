@@ -31,11 +31,6 @@ namespace DocumentCaptureCore
         }
 
         /// <summary>
-        /// Opens the HTML page of the topic from the Help folder beside the program in the browser.
-        /// Nothing happens when the page is missing.
-        /// </summary>
-        /// <param name="topicId">The topic number</param>
-        /// <summary>
         /// Topic numbers of the windows that name their help page.
         /// </summary>
         public enum WinAppId
@@ -45,6 +40,11 @@ namespace DocumentCaptureCore
 
         public static void ShowHelpOnBrowser(WinAppId topic) => ShowHelpOnBrowser((int)topic);
 
+        /// <summary>
+        /// Opens the HTML page of the topic from the Help folder beside the program in the browser.
+        /// Nothing happens when the page is missing.
+        /// </summary>
+        /// <param name="topicId">The topic number</param>
         public static void ShowHelpOnBrowser(int topicId)
         {
             string page = Path.Combine(SpecialPath.ExecutingAssemblyDirectory, "Help",
