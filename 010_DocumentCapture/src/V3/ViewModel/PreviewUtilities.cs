@@ -1,4 +1,3 @@
-using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -23,7 +22,7 @@ namespace DocumentCapture.V3.ViewModel
             {
                 return string.Empty;
             }
-            int index = file.Pages.Cast<DcpImagePage>().ToList().FindIndex(p => IsPage(p, page));
+            int index = file.Pages.Cast<DcpImagePage>().ToList().FindIndex(p => p.ImageFile.GetImageId() == page.ImageId);
             return (index + 1).ToString(culture);
         }
 
@@ -65,11 +64,6 @@ namespace DocumentCapture.V3.ViewModel
                 return null;
             }
             return (directory as DcpImageStorageDirectory)?.FindFile(page.ImageId);
-        }
-
-        private static bool IsPage(DcpImagePage p, PageInfo page)
-        {
-            return p.ImageFile.GetProperty("Id") is Guid id && id == page.ImageId;
         }
     }
 }
