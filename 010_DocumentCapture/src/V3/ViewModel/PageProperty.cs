@@ -47,23 +47,22 @@ namespace DocumentCapture.V3.ViewModel
         }
 
         private PageProperty(string kind, string propertyId, string value, string label, PageInfo parent, bool isShow,
-            int depth, string depthItemName)
+            string depthItemName)
             : this(kind, value, string.IsNullOrEmpty(depthItemName) ? label : depthItemName, parent)
         {
             PropertyId = propertyId;
             IsEditable = isShow;
-            Depth = depth;
         }
 
         public static PageProperty CreateIndexProperty(string key, string value, string name, PageInfo parent, bool isShow)
         {
-            return new PageProperty("index", key, value, name, parent, isShow, 0, null);
+            return new PageProperty("index", key, value, name, parent, isShow, null);
         }
 
         public static PageProperty CreateFormProperty(string key, string value, string name, PageInfo parent, bool isShow,
             IImageFilterSetting filterSetting, List<string> formNames, Dictionary<string, object> formImages)
         {
-            return new PageProperty("form", key, value, name, parent, isShow, 0, null)
+            return new PageProperty("form", key, value, name, parent, isShow, null)
             {
                 FormValues = formNames ?? new List<string>(),
                 FormImages = formImages ?? new Dictionary<string, object>(),
@@ -76,7 +75,7 @@ namespace DocumentCapture.V3.ViewModel
             IImageFilterSetting filterSetting, bool showRect, int depth, string depthItemName)
         {
             var first = candidates?.FirstOrDefault();
-            return new PageProperty("barcode", key, first?.Text, GetLabel(key), parent, isShow, depth, depthItemName)
+            return new PageProperty("barcode", key, first?.Text, GetLabel(key), parent, isShow, depthItemName)
             {
                 BarcodeValues = candidates ?? new List<PropertyItem>(),
                 detectedArea = showRect && first != null ? first.Area : DcRectangleF.Empty,
@@ -86,7 +85,7 @@ namespace DocumentCapture.V3.ViewModel
         public static PageProperty CreateOCRProperty(string key, string value, PageInfo parent, bool isShow,
             IImageFilterSetting filterSetting, bool showRect, DcRectangleF area, int depth, string depthItemName)
         {
-            return new PageProperty("ocr", key, value, GetLabel(key), parent, isShow, depth, depthItemName)
+            return new PageProperty("ocr", key, value, GetLabel(key), parent, isShow, depthItemName)
             {
                 detectedArea = showRect ? area : DcRectangleF.Empty,
             };
@@ -95,7 +94,7 @@ namespace DocumentCapture.V3.ViewModel
         public static PageProperty CreatePassportProperty(string key, string value, PageInfo parent, bool isShow,
             IImageFilterSetting filterSetting, bool showRect, DcRectangleF area, IndexItem indexItem, int depth, string depthItemName)
         {
-            return new PageProperty("passport", key, value, GetLabel(key), parent, isShow, depth, depthItemName)
+            return new PageProperty("passport", key, value, GetLabel(key), parent, isShow, depthItemName)
             {
                 detectedArea = showRect ? area : DcRectangleF.Empty,
                 IndexItem = indexItem,
@@ -105,7 +104,7 @@ namespace DocumentCapture.V3.ViewModel
         public static PageProperty CreateTD1DocProperty(string key, string value, PageInfo parent, bool isShow,
             IImageFilterSetting filterSetting, bool showRect, DcRectangleF area, IndexItem indexItem, int depth, string depthItemName)
         {
-            return new PageProperty("td1", key, value, GetLabel(key), parent, isShow, depth, depthItemName)
+            return new PageProperty("td1", key, value, GetLabel(key), parent, isShow, depthItemName)
             {
                 detectedArea = showRect ? area : DcRectangleF.Empty,
                 IndexItem = indexItem,
@@ -126,8 +125,6 @@ namespace DocumentCapture.V3.ViewModel
         public string PropertyId { get; }
 
         public PageInfo ParentImage { get; }
-
-        public int Depth { get; private set; }
 
         /// <summary>
         /// The index column a passport or ID-card value goes to, if any.
