@@ -14,11 +14,7 @@ namespace DocumentCapture.Utility
             {
                 window.WindowState = WindowState.Normal;
             }
-            window.Activate();
-            // Toggling Topmost raises the window above the others even when the system refuses
-            // to hand it the foreground.
-            window.Topmost = true;
-            window.Topmost = false;
+            ApplicationUtility.BringToFront(window);
             window.Focus();
         }
     }
