@@ -212,32 +212,12 @@ namespace DocumentCapture
         }
 
         /// <summary>
-        /// Where the setting leaves a taken name to the user, asks with FileNameConfirmationWindow.
+        /// Where the setting leaves a taken name to the user, asks with FileNameConfirmationWindow
+        /// (the job context's prompt).
         /// </summary>
         private FileNameCreationMode DoFileNamePrompt(FileNameCreationMode defaultFileNameCreationMode)
         {
-            if (defaultFileNameCreationMode != FileNameCreationMode.None)
-            {
-                return defaultFileNameCreationMode;
-            }
-            var ret = FileNameCreationMode.DontSave;
-            var dispatcher = owner?.Dispatcher ?? Application.Current?.Dispatcher;
-            dispatcher?.Invoke(() =>
-            {
-                var dialog = new FileNameConfirmationWindow() { Owner = owner };
-                if (dialog.ShowDialog() == true)
-                {
-                    if (dialog.AddCounter)
-                    {
-                        ret = FileNameCreationMode.Counter;
-                    }
-                    else if (dialog.OverwriteFile)
-                    {
-                        ret = FileNameCreationMode.Overwrite;
-                    }
-                }
-            });
-            return ret;
+            return new ApplicationUtility.DummyProgressCallback(owner).DoFileNamePrompt(defaultFileNameCreationMode);
         }
 
         private static FileNameCreationMode AddCounterToTakenName(FileNameCreationMode defaultFileNameCreationMode)
