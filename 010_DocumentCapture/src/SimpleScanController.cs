@@ -61,8 +61,7 @@ namespace DocumentCapture
         /// </summary>
         public static SaveSetting CreateTransferSaveSetting()
         {
-            string iniPath = ApplicationUtility.GetSaveSettingPath();
-            return File.Exists(iniPath) ? new SaveSetting(iniPath) : new SaveSetting();
+            return SimpleScanSelectActionWindow.UpdateTransferSaveSetting();
         }
 
         /// <summary>
