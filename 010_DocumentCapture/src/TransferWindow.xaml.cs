@@ -10,9 +10,9 @@ namespace DocumentCapture
 {
     /// <summary>
     /// The destination settings of one action type: its stored settings (choose, save as,
-    /// rename, delete), the plug-in's setting control for the one in use, and the file format of
-    /// what is sent. OK keeps the settings for the caller, which writes them into its action
-    /// store (GetActions).
+    /// rename, delete), the plug-in's setting control for the one in use, and the file format and
+    /// delete-copy options (which DisableSaveSetting and DisableAutoDelete hide). OK keeps the
+    /// settings for the caller, which writes them into its action store (GetActions).
     /// </summary>
     public partial class TransferWindow : Window
     {
@@ -21,7 +21,6 @@ namespace DocumentCapture
         private IActionSettingUI2 settingUI;
         private IActionSettingUI3 settingUI3;
         private List<IAction> actions = new List<IAction>();
-        private SaveSetting saveSettings = new SaveSetting();
         private bool updating;
 
         public TransferWindow()
@@ -61,7 +60,7 @@ namespace DocumentCapture
             this.destinationNameText.Text = am.Name;
             var formats = am.GetSupportedFileFormat();
             this.formatCombo.ItemsSource = formats != null && formats.Length > 0 ? formats : ProjectUtility.GetAvailableSaveFormats(0);
-            this.formatCombo.SelectedItem = this.saveSettings.Format;
+            this.formatCombo.SelectedItem = new SaveSetting().Format;
             BuildActionList();
             try
             {
@@ -255,14 +254,6 @@ namespace DocumentCapture
             this.actionDb.Update(this.actionManager.TypeId, this.actions.ToArray());
             BuildActionList();
             SetControlAction(this.actionDb.CreateAction(this.actionManager.TypeId, Guid.Empty));
-        }
-
-        private void formatCombo_SelectionChanged(object sender, SelectionChangedEventArgs e)
-        {
-            if (this.formatCombo.SelectedItem is SaveFormat format)
-            {
-                this.saveSettings.Format = format;
-            }
         }
 
         /// <summary>
