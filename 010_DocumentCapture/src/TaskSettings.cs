@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Security;
 using System.Xml.Serialization;
@@ -63,7 +62,6 @@ namespace DocumentCapture
             }
         }
 
-        private static string SettingPath => Path.Combine(
-            Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Mivolix", "Document Capture", "Task Settings.config");
+        private static string SettingPath => Path.Combine(SpecialPath.DocumentCaptureDataFolder, "Task Settings.config");
     }
 }
