@@ -208,10 +208,7 @@ namespace DocumentCapture
             {
                 return;
             }
-            var remaining = manager.Actions.Where(a => a.Uid != this.actionId)
-                .Select(a => this.actionStore.CreateAction(manager.TypeId, a.Uid))
-                .Where(a => a != null).ToArray();
-            this.actionStore.Update(manager.TypeId, remaining);
+            this.actionStore.Update(manager.TypeId, CreateOtherActions(manager, this.actionId).ToArray());
             SelectActionType(manager.TypeId);
         }
 
@@ -285,11 +282,19 @@ namespace DocumentCapture
 
         private void SaveAction(ActionManager manager, IAction action)
         {
-            var actions = manager.Actions.Where(a => a.Uid != action.Id)
-                .Select(a => this.actionStore.CreateAction(manager.TypeId, a.Uid))
-                .Where(a => a != null).ToList();
+            var actions = CreateOtherActions(manager, action.Id);
             actions.Add(action);
             this.actionStore.Update(manager.TypeId, actions.ToArray());
+        }
+
+        /// <summary>
+        /// The stored settings of the type but the one with the given id, read from the store.
+        /// </summary>
+        private List<IAction> CreateOtherActions(ActionManager manager, Guid id)
+        {
+            return manager.Actions.Where(a => a.Uid != id)
+                .Select(a => this.actionStore.CreateAction(manager.TypeId, a.Uid))
+                .Where(a => a != null).ToList();
         }
 
         /// <summary>
