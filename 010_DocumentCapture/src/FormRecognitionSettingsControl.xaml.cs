@@ -1,4 +1,3 @@
-using System;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -27,10 +26,6 @@ namespace DocumentCapture
                 this.DataContext = this.viewModel;
             }
         }
-
-        public static Guid NameTypeId => FormCharacterNamingItem.GetTypeId();
-
-        public static Guid SeparatorTypeId => FormFilterSetting.GetTypeId();
 
         private void registerFormButton_Click(object sender, RoutedEventArgs e)
         {

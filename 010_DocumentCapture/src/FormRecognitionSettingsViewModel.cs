@@ -29,15 +29,6 @@ namespace DocumentCapture
             this.formSettings = formSettings ?? new FormSetting();
         }
 
-        /// <summary>
-        /// Get FormSetting
-        /// </summary>
-        /// <returns>The instance the view model edits, not a copy.</returns>
-        public FormSetting GetFormSetting()
-        {
-            return formSettings;
-        }
-
         public bool ShowFormEditor
         {
             get { return this.showFormEditor; }
@@ -85,19 +76,6 @@ namespace DocumentCapture
             {
                 this.formSettings.GenerateUnclassifiedForm = value;
                 this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(this.GenerateUnclassifiedForm)));
-            }
-        }
-
-        /// <summary>
-        /// The recognition threshold as its number (Low 0, Middle 1, High 2) for the editor.
-        /// </summary>
-        public int Threshold
-        {
-            get { return (int)this.formSettings.Threashold; }
-            set
-            {
-                this.formSettings.Threashold = (FormRecognitionThreashold)value;
-                this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(this.Threshold)));
             }
         }
     }

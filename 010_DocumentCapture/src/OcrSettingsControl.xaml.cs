@@ -1,4 +1,3 @@
-using System;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -26,10 +25,6 @@ namespace DocumentCapture
                 this.DataContext = this.viewModel;
             }
         }
-
-        public static Guid NameTypeId => OcrCharacterNamingItem.GetTypeId();
-
-        public static Guid SeparatorTypeId => OcrFilterSetting.GetTypeId();
 
         /// <summary>
         /// The window holding the control reads the sample page again with the new settings.

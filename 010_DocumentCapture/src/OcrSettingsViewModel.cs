@@ -57,16 +57,6 @@ namespace DocumentCapture
             }
         }
 
-        public int MaxTextLength
-        {
-            get { return this.ocrSettings.MaxTextLength; }
-            set
-            {
-                this.ocrSettings.MaxTextLength = value;
-                this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(this.MaxTextLength)));
-            }
-        }
-
         public bool SmallAlphabetEnabled
         {
             get { return GetTarget(OcrTargetCharacter.SmallAlphabet); }
