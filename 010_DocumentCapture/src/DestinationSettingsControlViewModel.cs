@@ -73,7 +73,8 @@ namespace DocumentCapture
         }
 
         /// <summary>
-        /// Set by the edit menu: the stored setting is changed in place rather than copied.
+        /// Set by the edit and new-setting menus; nothing reads it, as saving always writes the
+        /// setting in place of the stored one with its id.
         /// </summary>
         public bool IsEditMode
         {
