@@ -1313,7 +1313,7 @@ namespace DocumentCapture.Properties
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to A file with this name already exists. OK saves the file with a number added to its name. Close this window to leave the file unsaved..
+        ///   Looks up a localized string similar to A file with this name already exists. Choose what to do and click OK. Closing this window leaves the file unsaved..
         /// </summary>
         internal static string Message_FileNameConfirmation
         {

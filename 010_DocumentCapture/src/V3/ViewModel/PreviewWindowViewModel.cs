@@ -503,14 +503,22 @@ namespace DocumentCapture.V3.ViewModel
         }
 
         /// <summary>
-        /// The page fills the width of the view.
+        /// The page fills the width of the view; set to true, it selects that mode.
         /// </summary>
-        public bool IsFitPageWidth => pageFitMode == PageFitMode.Width;
+        public bool IsFitPageWidth
+        {
+            get => pageFitMode == PageFitMode.Width;
+            set { if (value) PageFitMode = PageFitMode.Width; }
+        }
 
         /// <summary>
-        /// The whole page fits the view.
+        /// The whole page fits the view; set to true, it selects that mode.
         /// </summary>
-        public bool IsGridMode => pageFitMode == PageFitMode.WidthAndHeight;
+        public bool IsGridMode
+        {
+            get => pageFitMode == PageFitMode.WidthAndHeight;
+            set { if (value) PageFitMode = PageFitMode.WidthAndHeight; }
+        }
 
         public double MaxZoomRatio => DefaultMaxZoomRatio;
 
