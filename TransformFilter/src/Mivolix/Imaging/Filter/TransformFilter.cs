@@ -56,17 +56,7 @@ namespace Mivolix.Imaging.Filter
         public IBitmapImage AutoDeskewImage(IBitmapImage image)
         {
             var ink = ReadInk(image, out int width, out int height);
-            int best = 0;
-            double bestScore = RowScore(ink, width, height, 0);
-            for (int angle = -MaxSkew; angle <= MaxSkew; angle += SkewStep)
-            {
-                double score = RowScore(ink, width, height, angle);
-                if (score > bestScore)
-                {
-                    bestScore = score;
-                    best = angle;
-                }
-            }
+            int best = FindSkew(ink, width, height, out _);
             // The lines fall to the right by best: turning the page counter-clockwise by best
             // makes them straight.
             return best == 0 ? image : DeSkewImage(image, best);
@@ -74,14 +64,20 @@ namespace Mivolix.Imaging.Filter
 
         /// <summary>
         /// The page turned a quarter counter-clockwise where its text lines run from top to
-        /// bottom (ink varies more across the columns than across the rows); the page itself
-        /// otherwise.
+        /// bottom (ink varies more across the columns than across the rows, each read at the
+        /// skew that suits it best, so that a tilted page is judged by its lines); the page
+        /// itself otherwise.
         /// </summary>
         public IBitmapImage AutoRotateImage(IBitmapImage image)
         {
             var ink = ReadInk(image, out int width, out int height);
-            double rows = RowScore(ink, width, height, 0);
-            double columns = ColumnScore(ink, width, height);
+            var across = new bool[ink.Length];
+            for (int i = 0; i < ink.Length; i++)
+            {
+                across[i % width * height + i / width] = ink[i];
+            }
+            FindSkew(ink, width, height, out double rows);
+            FindSkew(across, height, width, out double columns);
             if (columns <= rows)
             {
                 return image;
@@ -91,6 +87,26 @@ namespace Mivolix.Imaging.Filter
             var frame = BitmapFrame.Create(turned);
             frame.Freeze();
             return DcBitmapFactory.CreateFromWindowsBitmap(frame);
+        }
+
+        /// <summary>
+        /// The angle within the skew looked for, in tenths of a degree, at which the ink falls
+        /// most sharply into rows (0 where none does better), with its row score.
+        /// </summary>
+        private static int FindSkew(bool[] ink, int width, int height, out double bestScore)
+        {
+            int best = 0;
+            bestScore = RowScore(ink, width, height, 0);
+            for (int angle = -MaxSkew; angle <= MaxSkew; angle += SkewStep)
+            {
+                double score = RowScore(ink, width, height, angle);
+                if (score > bestScore)
+                {
+                    bestScore = score;
+                    best = angle;
+                }
+            }
+            return best;
         }
 
         /// <summary>
@@ -130,22 +146,6 @@ namespace Mivolix.Imaging.Filter
                     if (ink[y * width + x])
                     {
                         counts[(int)Math.Round(y - x * tan) + offset]++;
-                    }
-                }
-            }
-            return SumOfSquares(counts);
-        }
-
-        private static double ColumnScore(bool[] ink, int width, int height)
-        {
-            var counts = new int[width];
-            for (int y = 0; y < height; y++)
-            {
-                for (int x = 0; x < width; x++)
-                {
-                    if (ink[y * width + x])
-                    {
-                        counts[x]++;
                     }
                 }
             }
