@@ -45,12 +45,9 @@ namespace DocumentCapture
             uiModule2 = GetFile(appDir, ini.GetValueAsString(Section, "SettingUI2", string.Empty));
             uiModule3 = GetFile(appDir, ini.GetValueAsString(Section, "SettingUI3", string.Empty));
             IconFile = GetFile(appDir, ini.GetValueAsString(Section, "Icon", string.Empty));
-            Icon32File = GetFile(appDir, ini.GetValueAsString(Section, "Icon32", string.Empty));
             OrderHint = ini.GetValueAsInt(Section, "OrderHint", 0);
             Enabled = ini.GetValueAsInt(Section, "Enabled", 1) != 0;
             IsOnetimeActionSupported = ini.GetValueAsInt(Section, "OnetimeAction", 0) != 0;
-            IsSaveReuired = ini.GetValueAsInt(Section, "SaveRequired", 0) != 0;
-            DestinationSelectionToolDisabled = ini.GetValueAsInt(Section, "DestinationSelectionToolDisabled", 0) != 0;
             CanDeleteFile = ini.GetValueAsInt(Section, "CanDeleteFile", 0) != 0;
             CanCreateEmptyAction = ini.GetValueAsInt(Section, "CanCreateEmptyAction", 0) != 0;
 
@@ -83,17 +80,11 @@ namespace DocumentCapture
 
         public string IconFile { get; private set; }
 
-        public string Icon32File { get; private set; }
-
         public int OrderHint { get; set; }
 
         public bool Enabled { get; set; }
 
         public bool IsOnetimeActionSupported { get; private set; }
-
-        public bool IsSaveReuired { get; private set; }
-
-        public bool DestinationSelectionToolDisabled { get; private set; }
 
         public bool CanDeleteFile { get; private set; }
 

@@ -82,11 +82,6 @@ namespace DocumentCapture
             return managers.Find(m => m.TypeId == typeId);
         }
 
-        public ActionManager GetAcionManager(Guid typeId)
-        {
-            return GetActionManager(typeId);
-        }
-
         /// <summary>
         /// The saved action uid of the type; Guid.Empty gives the type's empty action. Null when
         /// the type is unknown or the action cannot be created.

@@ -136,14 +136,6 @@ namespace Mivolix.Imaging.Filter
             Save();
         }
 
-        public void DeleteFormW(Guid id)
-        {
-            forms.RemoveAll(f => f.Id == id);
-            features.Remove(id);
-            File.Delete(GetPicturePath(id));
-            Save();
-        }
-
         /// <summary>
         /// 0 when the form can be told from others; 1 when its page is too plain (its grid varies
         /// by less than 2 grey levels); 2 when no such form is registered.
