@@ -102,6 +102,9 @@ namespace DocumentCapture
                 return;
             }
             disposed = true;
+            // The runner has its own copy of the writing end by now: releasing this one ends the
+            // pipe, so the reader ends also where nothing wrote the end of data.
+            pipe.DisposeLocalCopyOfClientHandle();
             pipe.Dispose();
         }
     }

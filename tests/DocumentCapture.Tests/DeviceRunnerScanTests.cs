@@ -62,6 +62,34 @@ namespace DocumentCapture.Tests
     }
 
     [Fact]
+    public void ScanServer_NoRunner_ReaderEndsWhenTheServerIsDisposed()
+    {
+      // As when the licence check refuses the job before any scan: nothing writes to the pipe.
+      using (var server = new ScanServer())
+      {
+        var task = server.StartTask(file => { });
+        Assert.False(task.Wait(500));
+        server.Dispose();
+        Assert.True(task.Wait(TimeSpan.FromSeconds(10)));
+      }
+    }
+
+    [Fact]
+    public void ScanServer_RunnerEndsWithoutTheEndOfData_ReaderEndsWhenTheServerIsDisposed()
+    {
+      var pages = new System.Collections.Concurrent.ConcurrentQueue<string>();
+      using (var server = new ScanServer())
+      {
+        var task = server.StartTask(pages.Enqueue);
+        var result = ScanWith(new ScanContext(IntPtr.Zero, ScanningTests.ScannerName, "job.scp", "USB") { IsSilent = true, PipeServerHandleString = server.ClientHandleString }, false);
+        foreach (string file in result.Files) File.Delete(file);
+        server.Dispose();
+        Assert.True(task.Wait(TimeSpan.FromSeconds(10)));
+        Assert.Equal(2, pages.Count);
+      }
+    }
+
+    [Fact]
     public void ES2ProjectRunnerScan_FoundThroughTheRegistry_GivesTheDevicesPages()
     {
       var result = ScanWith(new ScanContext(IntPtr.Zero, ScanningTests.ScannerName, "job.ssf", "USB") { IsSilent = true, IsExistsSsfFile = true }, true);

@@ -58,13 +58,14 @@ namespace DocumentCapture.Tests
       var contextType = Assembly.Load("JobRunner").GetType("JobRunner.JobRequestContext", true);
       try
       {
-        using (var context = (IDisposable)Activator.CreateInstance(contextType, new object[] { new[] { "/Start", "/Device:" + ScanningTests.ScannerName, "/JobName:" + job.Name, "/Resolution:High" } }))
+        using (var context = (IDisposable)Activator.CreateInstance(contextType, new object[] { new[] { "/Start", "/Device:" + ScanningTests.ScannerName, "/JobName:" + job.Name, "/Resolution:High", "/Copies:0" } }))
         {
           var found = (ProjectInfo)contextType.GetMethod("CreateJob").Invoke(context, null);
 
           Assert.Equal(jobFile, contextType.GetField("JobFileName").GetValue(context));
           Assert.Equal(job.Uid, found.Uid);
-          // JobCommandManager applied the command line's options to it.
+          // JobCommandManager applied the command line's options to it; a copy count of 0 on a
+          // job with no destination looks for no print action.
           Assert.Equal(ResolutionIndex.High, found.ScanProfile.ResolutionIndex);
         }
       }

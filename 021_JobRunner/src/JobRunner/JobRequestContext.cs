@@ -129,9 +129,9 @@ namespace JobRunner
 
         /// <summary>
         /// Loads the job from the project file, or finds it by job name. The process exits with
-        /// code 0 when neither gives a file. A copy count of 0 is replaced by the Copies value from
-        /// the model's saved print action file; if that file cannot be read as a print action, the
-        /// count becomes 1.
+        /// code 0 when neither gives a file. A copy count of 0 on a job with a destination is replaced
+        /// by the Copies value from the model's saved print action file; if that file cannot be read
+        /// as a print action, the count becomes 1.
         /// </summary>
         public ProjectInfo CreateJob()
         {
@@ -165,7 +165,7 @@ namespace JobRunner
                     copies = (int)copiesProparty;
                 }
 
-                if (copies == 0)
+                if (copies == 0 && project.Action != null)
                 {
                     var modelID = GetModelId(this.DeviceName);
                     if (modelID != 0)
