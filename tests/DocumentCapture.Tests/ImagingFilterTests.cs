@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Mivolix.DocumentCaptureCore.ImagingCore;
 using Mivolix.Imaging.Filter;
 using Xunit;
 using ZXing;
@@ -46,6 +47,26 @@ namespace DocumentCapture.Tests
       filter.SetFilterProperty("AllType_Enabled", false);
       filter.SetFilterProperty("CODE128_Enabled", false);
       Assert.Empty(OBRFilter.Decode(gray, width, matrix.Height + 40, filter.GetFormats()));
+    }
+
+    [Fact]
+    public void Barcode_ReadsDataMatrixNearCornerBesideQr()
+    {
+      // ZXing's Data Matrix detector looks round the middle of the page only; here the code is
+      // at the top right, with a QR code beside it, and its box is on the page.
+      int width = 800, height = 1000;
+      byte[] gray = Enumerable.Repeat((byte)255, width * height).ToArray();
+      foreach (var (format, text, left) in new[] { (BarcodeFormat.DATA_MATRIX, "DM-LOT-0815", 660), (BarcodeFormat.QR_CODE, "QR-4711", 480) })
+      {
+        var matrix = new MultiFormatWriter().encode(text, format, 120, 120);
+        for (int y = 0; y < matrix.Height; y++)
+          for (int x = 0; x < matrix.Width; x++)
+            if (matrix[x, y]) gray[(y + 20) * width + x + left] = 0;
+      }
+
+      var found = OBRFilter.Decode(gray, width, height, new OBRFilter().GetFormats()).Select(r => new OBRFilter.BarcodeProperty(r, 0, 0)).ToList();
+      Assert.Equal(new[] { "DM-LOT-0815 4096", "QR-4711 256" }, found.Select(p => p.GetData("Text") + " " + p.GetData("SymbolType")).OrderBy(t => t));
+      Assert.InRange(((DcRectangle)found.Single(p => (int)p.GetData("SymbolType") == 4096).GetData("Rectangle")).X, 660, 780);
     }
 
     [Fact]

@@ -5,6 +5,7 @@ using System.Linq;
 using Mivolix.DocumentCaptureCore.ImagingCore;
 using ZXing;
 using ZXing.Common;
+using ZXing.Datamatrix;
 
 namespace Mivolix.Imaging.Filter
 {
@@ -108,6 +109,9 @@ namespace Mivolix.Imaging.Filter
 
         /// <summary>
         /// Every barcode of the given formats in an 8-bit grey image, tried in all rotations.
+        /// ZXing's Data Matrix detector only looks round the middle of the image it is given, so
+        /// each patch of ink is tried again in a piece of the image centred on it. Like ZXing's own
+        /// multiple reader, a text found twice is kept once.
         /// </summary>
         public static Result[] Decode(byte[] gray, int width, int height, IList<BarcodeFormat> formats)
         {
@@ -118,7 +122,38 @@ namespace Mivolix.Imaging.Filter
                 AutoRotate = true,
                 Options = new DecodingOptions { TryHarder = true, PossibleFormats = formats }
             };
-            return reader.DecodeMultiple(new RGBLuminanceSource(gray, width, height, RGBLuminanceSource.BitmapFormat.Gray8)) ?? new Result[0];
+            var source = new RGBLuminanceSource(gray, width, height, RGBLuminanceSource.BitmapFormat.Gray8);
+            var results = new List<Result>(reader.DecodeMultiple(source) ?? new Result[0]);
+            if (!formats.Contains(BarcodeFormat.DATA_MATRIX))
+                return results.ToArray();
+            BitMatrix ink = new HybridBinarizer(source).BlackMatrix;
+            var stack = new Stack<int>();
+            for (int y = 0; y < height; y++)
+                for (int x = 0; x < width; x++)
+                {
+                    if (!ink[x, y])
+                        continue;
+                    // The box round the ink joined to this pixel, which is its top; each pixel is
+                    // cleared once reached.
+                    int left = x, right = x, bottom = y;
+                    ink[x, y] = false;
+                    stack.Push(y * width + x);
+                    while (stack.Count > 0)
+                    {
+                        int p = stack.Pop(), px = p % width, py = p / width;
+                        left = Math.Min(left, px); right = Math.Max(right, px); bottom = Math.Max(bottom, py);
+                        for (int ny = Math.Max(0, py - 1); ny <= Math.Min(height - 1, py + 1); ny++)
+                            for (int nx = Math.Max(0, px - 1); nx <= Math.Min(width - 1, px + 1); nx++)
+                                if (ink[nx, ny]) { ink[nx, ny] = false; stack.Push(ny * width + nx); }
+                    }
+                    int margin = Math.Max(right - left, bottom - y) / 2;
+                    int l = Math.Max(0, left - margin), t = Math.Max(0, y - margin);
+                    int w = Math.Min(width, right + margin + 1) - l, h = Math.Min(height, bottom + margin + 1) - t;
+                    Result hit = new DataMatrixReader().decode(new BinaryBitmap(new HybridBinarizer(source.crop(l, t, w, h))));
+                    if (hit != null && !results.Any(r => r.Text == hit.Text))
+                        results.Add(new Result(hit.Text, hit.RawBytes, hit.ResultPoints.Select(q => new ResultPoint(q.X + l, q.Y + t)).ToArray(), hit.BarcodeFormat));
+                }
+            return results.ToArray();
         }
 
         public class BarcodeProperty : IImageProperty
