@@ -84,9 +84,8 @@ namespace DocumentCapture.Tests
     public void Encoder_WritesTheOfferedFormatsOnly()
     {
       var manager = new FileEncodeManager();
-      foreach (var format in new[] { SaveFormat.BMP, SaveFormat.JPEG, SaveFormat.TIFF, SaveFormat.MultiTiff, SaveFormat.PDF })
+      foreach (var format in new[] { SaveFormat.BMP, SaveFormat.JPEG, SaveFormat.JPEG2000, SaveFormat.TIFF, SaveFormat.MultiTiff, SaveFormat.PDF })
         Assert.NotNull(manager.CreateEncoder(new SaveSetting { Format = format }));
-      Assert.Null(manager.CreateEncoder(new SaveSetting { Format = SaveFormat.JPEG2000 }));
       Assert.Equal(85, manager.CreateEncoderUI(SaveFormat.JPEG).Settings.GetValue("Quality"));
       Assert.Null(manager.CreateEncoderUI(SaveFormat.TIFF));
     }

@@ -5,9 +5,9 @@ namespace Mivolix.Imaging.IO
 {
     /// <summary>
     /// Makes the encoder and settings UI for a save format's MIME type. BMP, JPEG, TIFF and
-    /// multi-page TIFF are written with WPF's encoders, PDF with PDFsharp ("/2", the searchable
-    /// variant, gets the same image-only PDF). JPEG 2000 and the Office formats have no writer
-    /// here: CreateEncoder returns null and ValidateEncoder false for them.
+    /// multi-page TIFF are written with WPF's encoders, JPEG 2000 with Magick.NET, PDF with
+    /// PDFsharp ("/2", the searchable variant, gets the same image-only PDF). The Office formats
+    /// have no writer here: CreateEncoder returns null and ValidateEncoder false for them.
     /// </summary>
     public class FileEncoderFactory2 : IFileEncoderFactory2
     {
@@ -15,6 +15,7 @@ namespace Mivolix.Imaging.IO
         {
             { "image/bmp", EncoderFormat.Bmp },
             { "image/jpeg", EncoderFormat.Jpeg },
+            { "image/jp2", EncoderFormat.Jp2 },
             { "image/tiff", EncoderFormat.Tiff },
             { "application/vnd.dcp.mtiff", EncoderFormat.MultiTiff },
             { "application/pdf", EncoderFormat.Pdf },
@@ -47,6 +48,7 @@ namespace Mivolix.Imaging.IO
     {
         Bmp,
         Jpeg,
+        Jp2,
         Tiff,
         MultiTiff,
         Pdf,

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Windows.Media.Imaging;
+using ImageMagick;
 using Mivolix.DocumentCaptureCore.ImagingCore;
 using PdfSharp.Drawing;
 using PdfSharp.Pdf;
@@ -10,9 +11,9 @@ using PdfSharp.Pdf;
 namespace Mivolix.Imaging.IO
 {
     /// <summary>
-    /// Writes the added pages in one format: one file per page for BMP, JPEG and TIFF, one file of
-    /// all pages for multi-page TIFF and PDF. Names come from the name generator without an
-    /// extension; the extension is added here.
+    /// Writes the added pages in one format: one file per page for BMP, JPEG, JPEG 2000 and TIFF,
+    /// one file of all pages for multi-page TIFF and PDF. Names come from the name generator
+    /// without an extension; the extension is added here.
     /// </summary>
     internal class ImageFileEncoder : IFileEncoder
     {
@@ -92,6 +93,7 @@ namespace Mivolix.Imaging.IO
             {
                 case EncoderFormat.Bmp: return ".bmp";
                 case EncoderFormat.Jpeg: return ".jpg";
+                case EncoderFormat.Jp2: return ".jp2";
                 case EncoderFormat.Pdf: return ".pdf";
                 default: return ".tif";
             }
@@ -116,6 +118,15 @@ namespace Mivolix.Imaging.IO
                 IBitmapImage bitmap = page.GetBitmap();
                 encoder.Frames.Add(BitmapFrame.Create(bitmap.Bitmap));
             }
+            if (format == EncoderFormat.Jp2)
+            {
+                // WPF has no JPEG 2000 encoder: Magick.NET writes the JP2 from the page as PNG.
+                var png = new MemoryStream();
+                encoder.Save(png);
+                using (var image = new MagickImage(png.ToArray()))
+                    image.Write(fileName, MagickFormat.Jp2);
+                return;
+            }
             using (var stream = new FileStream(fileName, FileMode.Create))
             {
                 encoder.Save(stream);
@@ -123,7 +134,7 @@ namespace Mivolix.Imaging.IO
         }
 
         /// <summary>
-        /// TIFF of black-and-white pages only is CCITT G4, any other TIFF LZW.
+        /// TIFF of black-and-white pages only is CCITT G4, any other TIFF LZW. JPEG 2000 starts as PNG.
         /// </summary>
         private BitmapEncoder CreateEncoder(List<IImageFile> pages, int quality)
         {
@@ -133,6 +144,8 @@ namespace Mivolix.Imaging.IO
                     return new BmpBitmapEncoder();
                 case EncoderFormat.Jpeg:
                     return new JpegBitmapEncoder { QualityLevel = Math.Max(1, Math.Min(100, quality)) };
+                case EncoderFormat.Jp2:
+                    return new PngBitmapEncoder();
                 default:
                     bool blackWhite = pages.TrueForAll(p => p.PixelFormat == DcPixelFormats.Format1bppIndexed);
                     return new TiffBitmapEncoder { Compression = blackWhite ? TiffCompressOption.Ccitt4 : TiffCompressOption.Lzw };
