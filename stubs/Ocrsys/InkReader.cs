@@ -39,12 +39,19 @@ namespace OcrStandIn
             string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".pgm");
             try
             {
+                // The image goes on a 10-pixel white margin: tesseract reads little or nothing of
+                // ink that touches the edge, as in a target area cut to the ink box.
+                int margin = 10, paddedWidth = width + 2 * margin, paddedHeight = height + 2 * margin;
+                byte[] padded = new byte[paddedWidth * paddedHeight];
+                for (int i = 0; i < padded.Length; i++)
+                    padded[i] = 255;
+                for (int y = 0; y < height; y++)
+                    Buffer.BlockCopy(gray, y * stride, padded, (y + margin) * paddedWidth + margin, width);
                 using (var stream = new FileStream(file, FileMode.Create))
                 {
-                    byte[] header = Encoding.ASCII.GetBytes("P5\n" + width + " " + height + "\n255\n");
+                    byte[] header = Encoding.ASCII.GetBytes("P5\n" + paddedWidth + " " + paddedHeight + "\n255\n");
                     stream.Write(header, 0, header.Length);
-                    for (int y = 0; y < height; y++)
-                        stream.Write(gray, y * stride, width);
+                    stream.Write(padded, 0, padded.Length);
                 }
                 string args = "\"" + file + "\" stdout --psm 6" + (whitelist == null ? "" : " -c tessedit_char_whitelist=" + whitelist);
                 var info = new ProcessStartInfo("tesseract", args)
