@@ -21,10 +21,10 @@ namespace Mivolix.Imaging.Filter
             int x = 0, y = 0, w = bmp.PixelWidth, h = bmp.PixelHeight;
             if (!m_detectAllArea)
             {
-                x = Math.Max(0, (int)(m_targetRectangle.X * bmp.HorizontalResolution));
-                y = Math.Max(0, (int)(m_targetRectangle.Y * bmp.VerticalResolution));
-                w = Math.Min(bmp.PixelWidth - x, (int)(m_targetRectangle.Width * bmp.HorizontalResolution));
-                h = Math.Min(bmp.PixelHeight - y, (int)(m_targetRectangle.Height * bmp.VerticalResolution));
+                x = Math.Max(0, (int)Math.Round(m_targetRectangle.X * bmp.HorizontalResolution));
+                y = Math.Max(0, (int)Math.Round(m_targetRectangle.Y * bmp.VerticalResolution));
+                w = Math.Min(bmp.PixelWidth - x, (int)Math.Round(m_targetRectangle.Width * bmp.HorizontalResolution));
+                h = Math.Min(bmp.PixelHeight - y, (int)Math.Round(m_targetRectangle.Height * bmp.VerticalResolution));
             }
             if (w > 0 && h > 0)
             {
