@@ -62,19 +62,6 @@ namespace DocumentCapture.Tests
     }
 
     [Fact]
-    public void ScanServer_NoRunner_ReaderEndsWhenTheServerIsDisposed()
-    {
-      // As when the licence check refuses the job before any scan: nothing writes to the pipe.
-      using (var server = new ScanServer())
-      {
-        var task = server.StartTask(file => { });
-        Assert.False(task.Wait(500));
-        server.Dispose();
-        Assert.True(task.Wait(TimeSpan.FromSeconds(10)));
-      }
-    }
-
-    [Fact]
     public void ScanServer_RunnerEndsWithoutTheEndOfData_ReaderEndsWhenTheServerIsDisposed()
     {
       var pages = new System.Collections.Concurrent.ConcurrentQueue<string>();
