@@ -185,6 +185,7 @@ public class FtpActionImpl : IXmlSerializable, IAction, IExportProtectionInfoPro
 					DestinationUri = new Uri(decryptedText);
 				}
 				Host = ConfigEncryption.UnprotectForUser(Host);
+				Password = ConfigEncryption.UnprotectForUser(Password);
 			}
 		}
 		else
@@ -220,9 +221,9 @@ public class FtpActionImpl : IXmlSerializable, IAction, IExportProtectionInfoPro
 		writer.WriteElementString("Port", Port);
 		writer.WriteElementString("SftpPath", SftpPath);
 		writer.WriteElementString("Protocol", Protocol.ToString());
-		// Both flags are always written as true, whatever the current values are.
+		// Written as true whatever the current value is. _is_exported is not written: the export
+		// adds it (ConfigEncryption's marker), so ReadXml decodes a saved file for this user.
 		XmlHelpers.WriteBoolElement(writer, "hasConfirmedSettings", true);
-		XmlHelpers.WriteBoolElement(writer, "_is_exported", true);
 	}
 
 	/// <summary>
