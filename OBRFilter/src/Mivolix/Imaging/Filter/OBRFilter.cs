@@ -128,6 +128,7 @@ namespace Mivolix.Imaging.Filter
                 return results.ToArray();
             BitMatrix ink = new HybridBinarizer(source).BlackMatrix;
             var stack = new Stack<int>();
+            var dataMatrix = new DataMatrixReader();
             for (int y = 0; y < height; y++)
                 for (int x = 0; x < width; x++)
                 {
@@ -149,7 +150,7 @@ namespace Mivolix.Imaging.Filter
                     int margin = Math.Max(right - left, bottom - y) / 2;
                     int l = Math.Max(0, left - margin), t = Math.Max(0, y - margin);
                     int w = Math.Min(width, right + margin + 1) - l, h = Math.Min(height, bottom + margin + 1) - t;
-                    Result hit = new DataMatrixReader().decode(new BinaryBitmap(new HybridBinarizer(source.crop(l, t, w, h))));
+                    Result hit = dataMatrix.decode(new BinaryBitmap(new HybridBinarizer(source.crop(l, t, w, h))));
                     if (hit != null && !results.Any(r => r.Text == hit.Text))
                         results.Add(new Result(hit.Text, hit.RawBytes, hit.ResultPoints.Select(q => new ResultPoint(q.X + l, q.Y + t)).ToArray(), hit.BarcodeFormat));
                 }
