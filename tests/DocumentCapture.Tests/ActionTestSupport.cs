@@ -32,12 +32,6 @@ namespace DocumentCapture.Tests
   /// <summary>A temporary folder, and a server process started on 127.0.0.1 for one test class.</summary>
   public static class ActionTestSupport
   {
-    /// <summary>The host's saved actions in the folder, through the descriptors beside the program.</summary>
-    public static ActionStore Store(string location)
-    {
-      return new ActionStore(Directory.GetFiles(SpecialPath.ActionExtensionsDir, "*.adi"), 0) { Location = location };
-    }
-
     public static string NewFolder()
     {
       string dir = Path.Combine(Path.GetTempPath(), "dc-test-" + Guid.NewGuid().ToString("N"));

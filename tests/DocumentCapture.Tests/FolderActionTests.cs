@@ -16,6 +16,11 @@ namespace DocumentCapture.Tests
   {
     private static readonly Guid FolderTypeId = new Guid("10EF8CE2-EF9C-479e-8A2E-83EA3265CDFA");
 
+    private static ActionStore NewStore(string location)
+    {
+      return new ActionStore(Directory.GetFiles(SpecialPath.ActionExtensionsDir, "*.adi"), 0) { Location = location };
+    }
+
     [Fact]
     public void Job_SendsItsTwoPagesIntoItsSubFolderUnderTheTargetFolder()
     {
@@ -26,7 +31,7 @@ namespace DocumentCapture.Tests
       {
         // The Folder action saved in the device's store, where the job runner reads it back.
         var saved = new OpenFolderActionImpl { Name = "To target", TargetFolder = target };
-        ActionTestSupport.Store(Path.Combine(SpecialPath.GetDeviceDirectory(device), "actions")).Update(FolderTypeId, new IAction[] { saved });
+        NewStore(Path.Combine(SpecialPath.GetDeviceDirectory(device), "actions")).Update(FolderTypeId, new IAction[] { saved });
         var job = new ProjectInfo { Action = new ActionProject(saved) };
         job.ScanProfile.SaveSettings.TargetFolderIndex = TargetFolderIndex.Custom;
         job.ScanProfile.SaveSettings.TargetFolder = save;
@@ -55,9 +60,9 @@ namespace DocumentCapture.Tests
     {
       string location = ActionTestSupport.NewFolder();
       var saved = new OpenFolderActionImpl { Name = "Share", TargetFolder = @"\\server\scans", UserName = "scan", Password = "share-pw-1" };
-      ActionTestSupport.Store(location).Update(FolderTypeId, new IAction[] { saved });
+      NewStore(location).Update(FolderTypeId, new IAction[] { saved });
       string file = Path.Combine(location, saved.Id + ".xml");
-      Func<IAction> read = () => ActionTestSupport.Store(location).CreateAction(FolderTypeId, saved.Id);
+      Func<IAction> read = () => NewStore(location).CreateAction(FolderTypeId, saved.Id);
       Assert.DoesNotContain("share-pw-1", File.ReadAllText(file));
 
       // The job-list export asks for a password for it and writes it in plain text into the

@@ -55,6 +55,12 @@ namespace DocumentCapture.Tests
       return new FtpActionImpl { DestinationUri = new Uri("ftp://127.0.0.1:" + port + "/"), UserName = "scan", Password = password, OverwriteFie = overwrite };
     }
 
+    /// <summary>The host's saved actions in the folder, through the descriptors beside the program.</summary>
+    private static ActionStore Store(string location)
+    {
+      return new ActionStore(Directory.GetFiles(SpecialPath.ActionExtensionsDir, "*.adi"), 0) { Location = location };
+    }
+
     private static TargetFileInfo SavedFile(string path)
     {
       var file = new TargetFileInfo(path);
@@ -68,7 +74,7 @@ namespace DocumentCapture.Tests
       // Saved as the destination settings save it; the job's run reads it back through the factory.
       string location = ActionTestSupport.NewFolder();
       FtpActionImpl saved = CreateAction("secret", false);
-      ActionTestSupport.Store(location).Update(FtpTypeId, new IAction[] { saved });
+      Store(location).Update(FtpTypeId, new IAction[] { saved });
       string pageTwo = new string('2', 1 << 20);
       var files = new IFileInfo[] { SavedFile(ActionTestSupport.WriteFile(local, "a.txt", "page one")), SavedFile(ActionTestSupport.WriteFile(local, "b.txt", pageTwo)) };
       JobRunnerImpl.RunAction(location, new ActionProject { TypeId = FtpTypeId, Uid = saved.Id }, files, null, new Dictionary<string, object>());
@@ -110,15 +116,15 @@ namespace DocumentCapture.Tests
       // device's actions, and on import by the action read from the exported copy.
       string device = ActionTestSupport.NewFolder(), exported = ActionTestSupport.NewFolder();
       FtpActionImpl saved = CreateAction("secret", false);
-      ActionTestSupport.Store(device).Update(FtpTypeId, new IAction[] { saved });
+      Store(device).Update(FtpTypeId, new IAction[] { saved });
       string file = Path.Combine(device, saved.Id + ".xml"), copy = Path.Combine(exported, saved.Id + ".xml");
       File.Copy(file, copy);
-      ((IExportProtectionInfoProvider)ActionTestSupport.Store(device).CreateAction(FtpTypeId, saved.Id)).DecryptForExport(copy);
+      ((IExportProtectionInfoProvider)Store(device).CreateAction(FtpTypeId, saved.Id)).DecryptForExport(copy);
       // The exported password is not the one protected for this user.
       Assert.NotEqual(XDocument.Load(file).Root.Element("Password").Value, XDocument.Load(copy).Root.Element("Password").Value);
 
-      ((IExportProtectionInfoProvider)ActionTestSupport.Store(device).CreateAction(FtpTypeId, saved.Id, exported)).EncryptForImport(copy);
-      var imported = (FtpActionImpl)ActionTestSupport.Store(exported).CreateAction(FtpTypeId, saved.Id);
+      ((IExportProtectionInfoProvider)Store(device).CreateAction(FtpTypeId, saved.Id, exported)).EncryptForImport(copy);
+      var imported = (FtpActionImpl)Store(exported).CreateAction(FtpTypeId, saved.Id);
       Assert.Equal("secret", imported.Password);
       Assert.Equal(saved.DestinationUri, imported.DestinationUri);
     }
