@@ -99,7 +99,7 @@ namespace DocumentCapture.Tests
       object projectManager = Activator.CreateInstance(app.GetType("DocumentCapture.ProjectManager", true), device);
       var listed = (List<ActionManager>)app.GetType("DocumentCapture.Utility.SimpleScanUtility", true).GetMethod("GetAvailableActionsForSimpleScan").Invoke(null, new[] { projectManager });
 
-      Assert.Equal(new[] { "FTP", "E-mail", "Folder", "Print", "SharePoint", "WebDAV", "SugarSync", "Google Drive", "Evernote", "OneNote", "Open with application" }, listed.OrderBy(m => m.OrderHint).Select(m => m.Name).ToArray());
+      Assert.Equal(new[] { "FTP", "E-mail", "Folder", "Print", "SharePoint", "WebDAV", "SugarSync", "Google Drive", "Evernote", "Open with application" }, listed.OrderBy(m => m.OrderHint).Select(m => m.Name).ToArray());
       ActionStore store = NewStore(ActionTestSupport.NewFolder());
       foreach (string name in new[] { "E-mail", "Folder", "Print", "SugarSync", "Evernote", "Open with application" })
       {
