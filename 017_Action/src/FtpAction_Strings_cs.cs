@@ -192,8 +192,8 @@ internal static class ConfigEncryption
         XmlNode root;
         string version = document.SelectSingleNode(StringTable.LookupString(1293613769))?.InnerText;
         XmlElement marker;
-        Version versionNumber;
-        if (string.IsNullOrWhiteSpace(version) || (!Version.TryParse(version, out versionNumber) || versionNumber < new Version(1, 0, 2, 0)))
+        decimal versionNumber;
+        if (string.IsNullOrWhiteSpace(version) || (!decimal.TryParse(version, out versionNumber) || versionNumber < new decimal(102, 0, 0, false, (byte)2)))
         {
             return;
         }
@@ -237,8 +237,8 @@ internal static class ConfigEncryption
         XmlNode root;
         string version = document.SelectSingleNode(StringTable.LookupString(1293613769))?.InnerText;
         XmlNode marker;
-        Version versionNumber;
-        if (string.IsNullOrWhiteSpace(version) || (!Version.TryParse(version, out versionNumber) || versionNumber < new Version(1, 0, 2, 0)))
+        decimal versionNumber;
+        if (string.IsNullOrWhiteSpace(version) || (!decimal.TryParse(version, out versionNumber) || versionNumber < new decimal(102, 0, 0, false, (byte)2)))
         {
             return;
         }

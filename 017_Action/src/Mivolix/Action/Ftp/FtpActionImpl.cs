@@ -185,7 +185,6 @@ public class FtpActionImpl : IXmlSerializable, IAction, IExportProtectionInfoPro
 					DestinationUri = new Uri(decryptedText);
 				}
 				Host = ConfigEncryption.UnprotectForUser(Host);
-				Password = ConfigEncryption.UnprotectForUser(Password);
 			}
 		}
 		else
@@ -221,9 +220,9 @@ public class FtpActionImpl : IXmlSerializable, IAction, IExportProtectionInfoPro
 		writer.WriteElementString("Port", Port);
 		writer.WriteElementString("SftpPath", SftpPath);
 		writer.WriteElementString("Protocol", Protocol.ToString());
-		// Written as true whatever the current value is. _is_exported is not written: the export
-		// adds it (ConfigEncryption's marker), so ReadXml decodes a saved file for this user.
+		// Both flags are always written as true, whatever the current values are.
 		XmlHelpers.WriteBoolElement(writer, "hasConfirmedSettings", true);
+		XmlHelpers.WriteBoolElement(writer, "_is_exported", true);
 	}
 
 	/// <summary>
