@@ -399,7 +399,7 @@ namespace DocumentCapture
             for (int i = 0; i < 4; i++)
             {
                 this.UpdateKey(fgn, sourceIndex, pageIndex,
-                                "Folder.Barcode" + i.ToString("D2", CultureInfo.InvariantCulture) + ".Text");
+                                "Folder.Barcode." + i.ToString("D2", CultureInfo.InvariantCulture) + ".Text");
             }
 
             foreach (Guid id in NamingSchemeManager.ItemIDs)
@@ -417,7 +417,7 @@ namespace DocumentCapture
             for (int i = 0; i < 4; i++)
             {
                 this.UpdateKey(fgn, sourceIndex, pageIndex,
-                                "File.Barcode" + i.ToString("D2", CultureInfo.InvariantCulture) + ".Text");
+                                "File.Barcode." + i.ToString("D2", CultureInfo.InvariantCulture) + ".Text");
             }
 
             foreach (Guid id in NamingSchemeManager.ItemIDs)
@@ -427,7 +427,7 @@ namespace DocumentCapture
             }
 
             this.UpdateKey(fgn, sourceIndex, pageIndex,
-                            "File.OCR" + 0.ToString("D2", CultureInfo.InvariantCulture) + ".Text");
+                            "File.OCR." + 0.ToString("D2", CultureInfo.InvariantCulture) + ".Text");
 
             SetBacksidePageOfDuplex(fgn);
         }
