@@ -141,6 +141,10 @@ namespace DocumentCapture
 					}
 				}
 			}
+			if (settings.ContainsKey(text) && settings[text].ContainsKey("IsEncryptionVersion"))
+			{
+				settings[text]["IsEncryptionVersion"] = string.Empty;
+			}
 		}
 
 		public void HardcodedKeyToEncryptDpapi()
