@@ -433,7 +433,7 @@ namespace DocumentCapture
                 name = NamingScheme.ToString();
                 name = GetFilenameWithFrontBack(name, pageIndex);
 
-                path = BaseDirectory + Path.DirectorySeparatorChar + name + extenstion;
+                path = Path.Combine(BaseDirectory, name) + extenstion;
             }
 
             if (!isMaxOveflow)
