@@ -249,6 +249,13 @@ namespace DocumentCapture
                 {
                     // Do nothing
                 }
+                finally
+                {
+                    if (img != null)
+                    {
+                        img.Dispose();
+                    }
+                }
 
                 // A failure on the second try is ignored, so the page box stays blank and no error
                 // escapes the paint handler.
@@ -257,7 +264,10 @@ namespace DocumentCapture
                     try
                     {
                         img = DcBitmapFactory.ToDrawingBitmap(ImageDb.GetImage(pageIndex));
-                        DrawPageImage(e, img);
+                        using (img)
+                        {
+                            DrawPageImage(e, img);
+                        }
                     }
                     catch
                     {
@@ -556,13 +566,23 @@ namespace DocumentCapture
                 {
                     // Do nothing
                 }
+                finally
+                {
+                    if (img != null)
+                    {
+                        img.Dispose();
+                    }
+                }
 
                 if (!done)
                 {
                     try
                     {
                         img = DcBitmapFactory.ToDrawingBitmap(ImageDb.GetImage(pageIndex));
-                        DrawAreaImage(e, img);
+                        using (img)
+                        {
+                            DrawAreaImage(e, img);
+                        }
                     }
                     catch
                     {
@@ -933,7 +953,8 @@ namespace DocumentCapture
         private void ImageRecognitionResultForm_KeyDown(object sender, KeyEventArgs e)
         {
             // KeyPreview is set, so these keys reach the form even when a child control has focus.
-            // Up/Down and PageUp/PageDown change pages, and Left/Right change hits.
+            // Up/Down and PageUp/PageDown change pages, and Left/Right change hits unless the
+            // result text box has focus.
             switch (e.KeyCode)
             {
                 case Keys.PageUp:
@@ -947,11 +968,17 @@ namespace DocumentCapture
                     break;
 
                 case Keys.Left:
-                    MoveToPrevArea();
+                    if (!resultText.Focused)
+                    {
+                        MoveToPrevArea();
+                    }
                     break;
 
                 case Keys.Right:
-                    MoveToNextArea();
+                    if (!resultText.Focused)
+                    {
+                        MoveToNextArea();
+                    }
                     break;
             }
         }
