@@ -587,7 +587,7 @@ namespace DocumentCapture
         /// <summary>
         /// Runs one filter on one page and writes its results under processingTarget ("File",
         /// "User" or a folder key). A failure in ProcessImage is swallowed, so the filter's earlier
-        /// or empty results are still written below.
+        /// or empty results are not written for this page.
         /// </summary>
         private void DoFilter(IImageFilterSetting filterSetting, IImageFilter filter, int imageIndex, string processingTarget, bool isSeparator)
         {
@@ -598,7 +598,7 @@ namespace DocumentCapture
             }
             catch(Exception)
             {
-
+                return;
             }
            // dispose part
             GC.Collect();
@@ -614,6 +614,7 @@ namespace DocumentCapture
             // Counts only hits whose filter type appears in filterGuid. Hit n is stored under a
             // ".NN.Text" key, for example the third hit under ".02.Text".
             var targetIndex = 0;
+            var separatorCounted = false;
             // output extracted text and each metadata
             for (var i = 0; i < filter.PropertyCount; i++)
             {
@@ -623,13 +624,17 @@ namespace DocumentCapture
                 {
                     if (isSeparator)
                     {
-                        // Each separation hit marks the page as a separator and increments
-                        // "SeparatorCount". Two folder depths firing on the same page give a count
-                        // of 2.
+                        // Each separation hit marks the page as a separator; the first hit of this
+                        // filter increments "SeparatorCount". Two folder depths firing on the same
+                        // page give a count of 2.
                         _imageDatabase.SetImageProperty(imageIndex, filterSetting.IndexKey.ToString(), true);
                         _imageDatabase.SetImageProperty(imageIndex, "IsSeparator", true);
-                        var count = _imageDatabase.GetImageProperty(imageIndex, "SeparatorCount") as int? ?? 0;
-                        _imageDatabase.SetImageProperty(imageIndex, "SeparatorCount", count + 1);
+                        if (!separatorCounted)
+                        {
+                            separatorCounted = true;
+                            var count = _imageDatabase.GetImageProperty(imageIndex, "SeparatorCount") as int? ?? 0;
+                            _imageDatabase.SetImageProperty(imageIndex, "SeparatorCount", count + 1);
+                        }
                     }
 
                     // Overwritten by every text hit, so the last hit wins for this plain key.
@@ -958,7 +963,7 @@ namespace DocumentCapture
 
         /// <summary>
         /// A separation value was given to a page by hand (the recognition result windows): the
-        /// page counts one more separator key, as the filter counts its hits. A key that already
+        /// page counts one more separator key, as the filter counts a key once. A key that already
         /// has a value is counted once.
         /// </summary>
         public static void AddSeparatorKeyReference(IImageDatabase database, int index, string key)
