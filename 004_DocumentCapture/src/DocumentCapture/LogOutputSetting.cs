@@ -264,8 +264,7 @@ namespace DocumentCapture
 
             this.FileNamingScheme.Save(fileName, sectionName);
 
-            // Element is not written, so after a save-load round trip each item's Element comes
-            // from an absent key and reads as empty.
+            // Element is written with the other fields, so it survives a save-load round trip.
             document.SetValueAsInt(sectionName, "KeyCount", this.IndexList.Count);
             for (int index = 0; index < this.IndexList.Count; index++)
             {
@@ -277,6 +276,9 @@ namespace DocumentCapture
 
                 key = "Colume" + index.ToString("D3", CultureInfo.InvariantCulture);
                 document.SetValueAsString(sectionName, key, this.IndexList[index].Colume);
+
+                key = "Element" + index.ToString("D3", CultureInfo.InvariantCulture);
+                document.SetValueAsString(sectionName, key, this.IndexList[index].Element ?? string.Empty);
             }
         }
 
@@ -343,8 +345,8 @@ namespace DocumentCapture
         {
             //カウンター  連番の新しいパラメータを設定する
             FileNamingScheme fileNamingScheme = new FileNamingScheme();
-            // A single group object is reused, so items from several groups in the source scheme
-            // all end up in this one group, added again for each group.
+            // A new group object is created for each group in the source scheme, so each group
+            // keeps only its own items.
             NamingGroupSchemeItem newGroup = new NamingGroupSchemeItem();
 
             //カウンターの現在値を確認
@@ -358,6 +360,7 @@ namespace DocumentCapture
             {
                 if (item is NamingGroupSchemeItem naming)
                 {
+                    newGroup = new NamingGroupSchemeItem();
                     //グループの中
                     foreach (var subItem in naming.Items)
                     {
