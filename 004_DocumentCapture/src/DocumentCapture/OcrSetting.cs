@@ -149,9 +149,9 @@ namespace DocumentCapture
         /// <param name="rootKey">Root key value.</param>
         public void Load(string fileName, string rootKey)
         {
-            // The section becomes "<rootKey>.OCRSetting". Save drops the prefix when rootKey is
-            // empty, but this method does not, so an empty rootKey loads ".OCRSetting".
-            this.LoadWithKey(fileName, rootKey + "." + KeyName);
+            // The section becomes "<rootKey>.OCRSetting". Like Save, this method drops the prefix
+            // when rootKey is empty, so an empty rootKey loads "OCRSetting".
+            this.LoadWithKey(fileName, string.IsNullOrEmpty(rootKey) ? KeyName : rootKey + "." + KeyName);
         }
 
         /// <summary>
