@@ -119,10 +119,9 @@ namespace DocumentCapture
                     // surname is "SMITH" and given names "JOHN PAUL" followed by trailing spaces
                     // from the remaining fillers.
                     imageDatabase.SetImageProperty(imageIndex, processingTarget + "." + id.ToString() + ".00.Passport_Surname", match.Groups[3].Value.Split(nameSeparatorChar, StringSplitOptions.None)[0].Replace("<", " "));
-                    // If the name field holds no "<<", index 1 is out of range; the exception is
-                    // caught below and the properties after this one are not written for this
-                    // image.
-                    imageDatabase.SetImageProperty(imageIndex, processingTarget + "." + id.ToString() + ".00.Passport_Givennames", match.Groups[3].Value.Split(nameSeparatorChar, StringSplitOptions.None)[1].Replace("<", " "));
+                    // If the name field holds no "<<", there are no given names and an empty
+                    // string is written.
+                    imageDatabase.SetImageProperty(imageIndex, processingTarget + "." + id.ToString() + ".00.Passport_Givennames", match.Groups[3].Value.Split(nameSeparatorChar, StringSplitOptions.None).ElementAtOrDefault(1)?.Replace("<", " ") ?? string.Empty);
                     imageDatabase.SetImageProperty(imageIndex, processingTarget + "." + id.ToString() + ".00.Passport_PassportNumber", match.Groups[4].Value);
                     imageDatabase.SetImageProperty(imageIndex, processingTarget + "." + id.ToString() + ".00.Passport_Nationality", match.Groups[6].Value);
                     imageDatabase.SetImageProperty(imageIndex, processingTarget + "." + id.ToString() + ".00.Passport_DateOfBirth", match.Groups[7].Value);
