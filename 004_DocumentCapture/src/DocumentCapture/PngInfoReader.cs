@@ -186,6 +186,11 @@ namespace DocumentCapture
 
             if (colorType == 0)
             {
+                if (bitDepth == 1)
+                {
+                    PixelFormat = DcPixelFormats.Format1bppIndexed;
+                    return true;
+                }
                 if (bitDepth == 8)
                 {
                     PixelFormat = DcPixelFormats.Format8bppGrayScale;
