@@ -679,6 +679,10 @@ namespace DocumentCapture
 			try
 			{
 				string text = AppRegKey;
+				if (text == null)
+				{
+					return false;
+				}
 				string empty = string.Empty;
 				if (AppRegKey.IndexOf(',') >= 0)
 				{
