@@ -973,7 +973,8 @@ namespace DocumentCapture
 
         /// <summary>
         /// Top-level keys of the priority file overwrite or add to the original, and keys found
-        /// only in the original are kept. Both files are read as UTF-16. A parse or IO error is
+        /// only in the original are kept. The priority file is read as UTF-16, the original with
+        /// BOM detection and the system default encoding otherwise. A parse or IO error is
         /// logged and leaves the original file unchanged.
         /// </summary>
         private void MergeSsfFile(string originalSsfPath, string prioritySsfPath)
@@ -983,7 +984,7 @@ namespace DocumentCapture
                 try
                 {
                     var priorityDoc = File.ReadAllText(prioritySsfPath, System.Text.Encoding.Unicode);
-                    var originalDoc = File.ReadAllText(originalSsfPath, System.Text.Encoding.Unicode);
+                    var originalDoc = File.ReadAllText(originalSsfPath, System.Text.Encoding.Default);
                     var priorityEss = JObject.Parse(priorityDoc);
                     var originalEss = JObject.Parse(originalDoc);
                     foreach (var jProperty in priorityEss.Properties())
