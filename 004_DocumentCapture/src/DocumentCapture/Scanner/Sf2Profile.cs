@@ -778,6 +778,8 @@ namespace DocumentCapture.Scanner
                         return PaperSize.B3_JIS;
                     case 901:
                         return PaperSize.AutoDetect;
+                    case 902:
+                        return PaperSize.MaxSize;
                     default:
                         return PaperSize.UserDefined;
                 }
