@@ -352,7 +352,7 @@ namespace DocumentCapture
 			// This reads the registry view of the current process, unlike ES2UtilityPath, which
 			// forces the 32-bit view.
 			return Path.Combine(
-				(string)Microsoft.Win32.Registry.GetValue("HKEY_LOCAL_MACHINE\\Software\\MIVOLIX\\Mivolix Scan 2\\", "BaseModulePath", string.Empty),
+				(string)Microsoft.Win32.Registry.GetValue("HKEY_LOCAL_MACHINE\\Software\\MIVOLIX\\Mivolix Scan 2\\", "BaseModulePath", string.Empty) ?? string.Empty,
 				"core");
 		}
 
