@@ -68,7 +68,7 @@ namespace DocumentCapture
 
     public void Load(string fileName, string rootKey)
     {
-      this.LoadWithKey(fileName, rootKey + ".TD1DocSetting");
+      this.LoadWithKey(fileName, string.IsNullOrEmpty(rootKey) ? KeyName : rootKey + ".TD1DocSetting");
     }
 
     private void LoadWithKey(string fileName, string saveKey)
