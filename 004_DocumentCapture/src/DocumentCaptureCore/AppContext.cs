@@ -767,6 +767,7 @@ namespace DocumentCaptureCore
                 {
                     device = DocumentCapture.DeviceInfo.CreateFromRegistry(driverProperty.Name);
                     device.DriverInfo = driverProperty;
+                    device.DevicePort = port;
                 }
                 catch
                 {
