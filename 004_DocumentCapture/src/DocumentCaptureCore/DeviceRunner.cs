@@ -122,7 +122,7 @@ namespace DocumentCaptureCore
                         {
                             retry = true;
                             Thread.Sleep(100);
-                            if (count >= MaxRetryCount)
+                            if (count >= MaxRetryCount - 1)
                             {
                                 fileList.Add(fileNameList[i]);
                                 break;
