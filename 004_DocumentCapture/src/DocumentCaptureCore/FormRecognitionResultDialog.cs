@@ -295,6 +295,10 @@ namespace DocumentCaptureCore
         /// </summary>
         private void ApplyCurrentProperty()
         {
+            if (recognizedFormCombo.SelectedIndex < 0 && recognizedFormCombo.Items.Count > 0)
+            {
+                recognizedFormCombo.SelectedIndex = 0;
+            }
             string name = (string)(recognizedFormCombo.Items[recognizedFormCombo.SelectedIndex]);
 
             if (recognizedFormCombo.SelectedIndex == 0)//未分類だったら
