@@ -60,7 +60,7 @@ namespace DocumentCaptureCore
                 // stays empty then; for "ja-JP" it is "JP".
                 if (!CultureInfo.CurrentCulture.IsNeutralCulture)
                 {
-                    region = new RegionInfo(CultureInfo.CurrentCulture.LCID).TwoLetterISORegionName;
+                    region = new RegionInfo(CultureInfo.CurrentCulture.Name).TwoLetterISORegionName;
                 }
 
                 String language = CultureInfo.CurrentCulture.Name;
