@@ -51,7 +51,7 @@ namespace DocumentCaptureCore
 
                     // Size, resolution and format are stored the first time an image loads, so
                     // later size and format queries avoid decoding the file again.
-                    if (this._imageProperties[i] == null && this.bmp != null)
+                    if (i < this._imageProperties.Length && this._imageProperties[i] == null && this.bmp != null)
                     {
                         this._imageProperties[i] = new ImageProperty()
                         {
@@ -589,9 +589,15 @@ namespace DocumentCaptureCore
         /// <returns>キー</returns>
         public System.Collections.Generic.IEnumerable<string> GetImagePropertyKeys(int index)
         {
-            // This throws KeyNotFoundException for an index with no properties. The lookup only
+            // An index with no properties yields an empty sequence. The lookup only
             // runs once enumeration starts, not when the method is called.
-            var keys = this.propertiesDict[index].Keys;
+            System.Collections.Generic.Dictionary<string, object> props;
+            if (!this.propertiesDict.TryGetValue(index, out props))
+            {
+                yield break;
+            }
+
+            var keys = props.Keys;
 
             foreach (string o in keys)
             {
@@ -619,16 +625,22 @@ namespace DocumentCaptureCore
                 for (int i = 0; i < count; i++)
                 {
                     int srcIndex = order[i];
-                    // Every source index must have a propertiesDict entry, or the indexer throws.
+                    // A source index without a propertiesDict entry gets no entry in the new order.
                     // The state is only replaced after the loop, so a failure leaves the old order
                     // intact.
-                    dic[i] = this.propertiesDict[srcIndex];
+                    System.Collections.Generic.Dictionary<string, object> srcProps;
+                    if (this.propertiesDict.TryGetValue(srcIndex, out srcProps))
+                    {
+                        dic[i] = srcProps;
+                    }
+
                     prop[i] = this._imageProperties[srcIndex];
                     file.Add(this._files[srcIndex]);
                 }
 
                 this.propertiesDict = dic;
                 this._imageProperties = prop;
+                this.lastRequestedImageIndex = -1;
 
                 // The list is changed in place so that a caller who owns the same list sees the
                 // new order.
