@@ -224,7 +224,7 @@ namespace DocumentCaptureCore
             if (actProj != null)
             {
                 var action = store.CreateAction(actProj.TypeId, actProj.Uid);
-                context.ExecutionInfo.DestinationName = action.Name;
+                context.ExecutionInfo.DestinationName = action?.Name ?? string.Empty;
             }
 
             context.ExecutionInfo.UserName = Environment.UserName;
@@ -337,8 +337,10 @@ namespace DocumentCaptureCore
                         }
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    if (!(ex.GetOriginalException() is OperationCanceledException))
+                        throw;
                 }
                 finally
                 {
@@ -618,7 +620,7 @@ namespace DocumentCaptureCore
                     System.Diagnostics.Stopwatch sw = new System.Diagnostics.Stopwatch();
                     sw.Start();
 
-                    DocumentCapture.PDFEncodeManager.Merge(context.Project.ScanProfile.SaveSettings, files, outFileBasename, context.ProgressCallback.SaveProgressChangedEvent);
+                    DocumentCapture.PDFEncodeManager.Merge(context.Project.ScanProfile.SaveSettings, files, outFileBasename, context.ProgressCallback?.SaveProgressChangedEvent);
 
                     sw.Stop();
 
