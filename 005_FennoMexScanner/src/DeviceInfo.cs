@@ -147,7 +147,16 @@ namespace FennoMex.Scanner
         /// <returns>A hash code for the current object.</returns>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            unchecked
+            {
+                int hash = 17;
+                hash = (hash * 31) + (DisplayName != null ? DisplayName.GetHashCode() : 0);
+                hash = (hash * 31) + (ScannerID != null ? ScannerID.GetHashCode() : 0);
+                hash = (hash * 31) + (ProductID != null ? ProductID.GetHashCode() : 0);
+                hash = (hash * 31) + (DeviceID != null ? DeviceID.GetHashCode() : 0);
+                hash = (hash * 31) + (Addr != null ? Addr.GetHashCode() : 0);
+                return hash;
+            }
         }
     }
 }
