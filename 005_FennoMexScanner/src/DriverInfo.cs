@@ -102,7 +102,15 @@ namespace FennoMex.Scanner
         /// <returns>A hash code for the current object.</returns>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            unchecked
+            {
+                int hash = 17;
+                hash = (hash * 31) + (Name != null ? Name.GetHashCode() : 0);
+                hash = (hash * 31) + MajorVersion;
+                hash = (hash * 31) + MinorVersion;
+                hash = (hash * 31) + (IsMivolixScan2 ? 1 : 0);
+                return hash;
+            }
         }
     }
 }
