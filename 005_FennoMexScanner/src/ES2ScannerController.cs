@@ -1390,12 +1390,13 @@ namespace FennoMex.Scanner
                     string receivedString = string.Empty;
                     do
                     {
+                        int ret;
                         try
                         {
-                            // The byte count is not used, and the buffer is never cleared between
-                            // reads, so a short message can carry bytes left over from a longer
-                            // earlier one; only trailing NULs are trimmed.
-                            int ret = await pipeServer.ReadAsync(buffer, 0, 1024, cancellationToken.Token);
+                            // Only the bytes returned by this read are decoded, so bytes left in
+                            // the buffer from a longer earlier message are not forwarded; trailing
+                            // NULs are trimmed.
+                            ret = await pipeServer.ReadAsync(buffer, 0, 1024, cancellationToken.Token);
                         }
                         catch (TaskCanceledException)
                         {
@@ -1407,7 +1408,7 @@ namespace FennoMex.Scanner
                         {
                             // Encoding.Unicode is UTF-16 little-endian, so the helper must write
                             // UTF-16; a 1024-byte buffer holds at most 512 characters per read.
-                            receivedString = Encoding.Unicode.GetString(buffer).TrimEnd('\0');
+                            receivedString = Encoding.Unicode.GetString(buffer, 0, ret).TrimEnd('\0');
                             pipeReceived(receivedString);
                         }
                         catch
