@@ -103,14 +103,14 @@ namespace GoogleDriveActionUI
 		private async void loginButton_Click(object sender, EventArgs e)
 		{
 			this.loginButton.Enabled = false;
-			this.BeginInvoke((MethodInvoker)(() =>
+			Task.Run(() =>
 			{
 				Thread.Sleep(3000);
 				this.Invoke((MethodInvoker)(() =>
 				{
 					this.loginButton.Enabled = true;
 				}));
-			}));
+			});
 
 			await this.Login();
 
