@@ -81,8 +81,9 @@ namespace Mivolix.Action
 		}
 
 		/// <summary>
-		/// The dialog edits a copy, and only the name is written back to the passed action. On a
-		/// duplicate name the dialog reopens until the name is unique or the user cancels.
+		/// The dialog edits a copy, and the name, folder and root-folder choice are written back to the
+		/// passed action. On a duplicate name the dialog reopens until the name is unique or the user
+		/// cancels.
 		/// </summary>
 		private DialogResult ShowEditDialog(DocumentCapture.Action.GoogleDriveActionImpl action)
 		{
@@ -99,6 +100,8 @@ namespace Mivolix.Action
 					else
 					{
 						action.Name = dlg.Action.Name;
+						action.Folder = dlg.Action.Folder;
+						action.IsRootFolder = dlg.Action.IsRootFolder;
 						return dlg.DialogResult;
 					}
 				}
