@@ -348,7 +348,7 @@ private void SetNewOrdinal(ProjectInfoBase pi, string jobname){
 for (var i = 0; i < int.MaxValue; ++i){
 // Appends the first free ordinal, for example "Scan" becomes "Scan(1)", then "Scan(2)".
 // Duplicating "Scan(1)" gives "Scan(1)(1)".
-var name = string.Format(CultureInfo.CurrentCulture, jobname + "(" + (i + 1) + ")", (i + 1).ToString(CultureInfo.CurrentCulture));
+var name = string.Format(CultureInfo.CurrentCulture, "{0}({1})", jobname, (i + 1).ToString(CultureInfo.CurrentCulture));
 var exist = false;
 foreach (var a in this.ProjectManager.Projects){if (name == a.Name){exist = true; break;}}
 if (!exist){pi.Name = name; return;}
