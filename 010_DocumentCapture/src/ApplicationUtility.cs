@@ -800,11 +800,11 @@ namespace DocumentCapture
             try
             {
                 ProjectInfo pi = new ProjectInfo(fileName, false);
-                // The | operator runs all three updates. Both source save settings write into the
-                // target's SaveSettings.
+                // The | operator runs all three updates. Each source save setting writes into the
+                // matching target save setting.
                 if (
                         UpdateCounterSettingsIfRequired(sourceProject.ScanProfile?.SaveSettings, pi.ScanProfile.SaveSettings) |
-                        UpdateCounterSettingsIfRequired(sourceProject.ScanProfile?.SaveSettings2, pi.ScanProfile.SaveSettings) |
+                        UpdateCounterSettingsIfRequired(sourceProject.ScanProfile?.SaveSettings2, pi.ScanProfile.SaveSettings2) |
                         UpdateCounterSettingsIfRequiredForIndex(sourceProject.LogOutputSettings, pi.LogOutputSettings))
                 {
                     // save changes to the relevant bip
