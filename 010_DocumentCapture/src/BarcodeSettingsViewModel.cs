@@ -83,7 +83,7 @@ namespace DocumentCapture
             set
             {
                 this.isAllBarcode = value;
-                this.barcodeSettings.TargetType = AllBarcodeTypes;
+                this.barcodeSettings.TargetType = value ? AllBarcodeTypes : this.barcodeSettings.TargetType;
                 this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(this.DetectAllBarcodeTypes)));
                 // Each per-type property is set, not just the mask, so PropertyChanged fires for
                 // every type and each check box refreshes.
