@@ -667,7 +667,7 @@ namespace DocumentCapture
                 if (deletedIndex == -1)
                 {
                     var dir = Path.GetDirectoryName(fullPath);
-                    var fileName = fullPath;
+                    var fileName = Path.GetFileName(fullPath);
                     deletedFullPath = GetNewFileName(dir, fileName, SaveSetting.GetFileExtension(selectedFile.Format));
                     index++;
                     deletedIndex = index;
