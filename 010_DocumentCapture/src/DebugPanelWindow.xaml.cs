@@ -88,6 +88,8 @@ namespace DocumentCapture
         {
             Cursor oldCur = Cursor;
             this.Cursor = Cursors.Wait;
+            try
+            {
             // The controller is created and initialized once and reused by StartScan on later
             // clicks.
             if (scanController == null)
@@ -104,9 +106,16 @@ namespace DocumentCapture
                 this.jobList.IsEnabled = true;
                 this.startScanButton.IsEnabled = true;
             }
-            // The cursor is not restored if Initialize throws, because no try/finally surrounds
-            // the await.
-            this.Cursor = oldCur;
+            }
+            catch (Exception ex)
+            {
+                DCPLog.Error(ex);
+            }
+            finally
+            {
+                // The cursor is restored whether or not Initialize throws.
+                this.Cursor = oldCur;
+            }
         }
 
 
