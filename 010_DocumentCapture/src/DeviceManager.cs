@@ -341,6 +341,11 @@ namespace DocumentCapture
                 }
             }
 
+            if (null == di)
+            {
+                DCPLog.Info("DeviceManager.GetDeviceInfo[END]");
+                return null;
+            }
             // Stored settings that fail to load are ignored, and defaults are built below instead.
             if (DocumentCaptureCore.DeviceSettings.IsSettingExists(di))
             {
