@@ -59,7 +59,7 @@ namespace DocumentCapture
             // supported project id
             string projectName = iniDoc.GetValueAsString(EventKey, "Project", "");
             // project list
-            foreach (string name in projectName.Split(','))
+            foreach (string name in projectName.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
             {
                 // project id
                 ids.Add(int.Parse(name, CultureInfo.InvariantCulture));
