@@ -70,7 +70,7 @@ namespace DocumentCapture
             }
             set
             {
-                _jobSeparationSettings = value;
+                _jobSeparationSettings = (value != null) ? new JobSeparationSetting(value) : null;
                 if (_jobSeparationSettings != null)
                 {
                     // Checked raises CheckedChanged only when it actually changes. That handler
