@@ -117,6 +117,10 @@ namespace DocumentCapture
                     // aligned.
                     this.actionImages.Images.Add(new Bitmap(16, 16));
                 }
+                catch (ArgumentException)
+                {
+                    this.actionImages.Images.Add(new Bitmap(16, 16));
+                }
             }
         }
 
