@@ -123,7 +123,7 @@ public partial class FolderJobSettingWindow : Window, INotifyPropertyChanged
         {
             // Falls back to the first job when the stored selection is no longer in JobList.
             var elem = JobList.Where(item => selectedJob == item);
-            if (elem.FirstOrDefault().project is not null)
+            if (elem.FirstOrDefault()?.project is not null)
             {
                 return elem.FirstOrDefault();
             }
