@@ -234,10 +234,15 @@ namespace DocumentCapture
 
 					AddFormData(filter, bitmap);
 				}
-				catch { }
+				catch
+				{
+					MessageBox.Show(Window.GetWindow(this), Properties.Resources.Message_UnknownError, Properties.Resources.String_AppName,
+						MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK, ProjectUtility.GetMessageBoxOptions());
+					return;
+				}
 			}
 			
-			// Reached after an add or a swallowed exception; the early returns above keep the
+			// Reached after an add; the early returns above keep the
 			// editor open so the user can rename or rescan.
 			CloseEditor();
 		}
