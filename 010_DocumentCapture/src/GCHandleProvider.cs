@@ -44,14 +44,16 @@ namespace DocumentCapture
             }
         }
 
-        public GCHandle Handle { get; }
+        public GCHandle Handle { get; private set; }
 
         private void ReleaseUnmanagedResources()
         {
             // 明示的に解放できるようにしておく(Dispose)
             if (this.Handle.IsAllocated)
             {
-                this.Handle.Free();
+                var handle = this.Handle;
+                handle.Free();
+                this.Handle = handle;
             }
         }
 
