@@ -116,7 +116,8 @@ namespace DocumentCapture
                         totalSize.Height + 6 + (cellHeight - drawSize.Height) / 2,
                         drawSize.Width, drawSize.Height));
                 }
-                totalSize.Width = Math.Max(totalSize.Width, drawSize.Width);
+                int widestWidth = (addCount % 2 == 0) ? Math.Max(prevSize.Width, drawSize.Width) : drawSize.Width;
+                totalSize.Width = Math.Max(totalSize.Width, widestWidth + 32);
                 totalSize.Height += cellHeight;
                 int cellHeightRest = cellHeight;
                 int start = 0;
