@@ -518,7 +518,7 @@ namespace DocumentCapture
             if (database != null)
             {
                 IBitmapImage bitmap = database.GetImage(pageIndex);
-                if (bitmap != null)
+                if (bitmap != null && filter != null)
                 {
                     // Parameters must be applied before `ProcessImage`, because the filter keeps
                     // what was set on it from the previous run.
@@ -551,6 +551,8 @@ namespace DocumentCapture
                     PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Pt3Y)));
                     PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(HasPrevArea)));
                     PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(HasNextArea)));
+                    PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(TargetArea)));
+                    PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(AreaInfo)));
                 }
             }
         }
