@@ -389,9 +389,9 @@ namespace DocumentCapture
         public bool CheckNameLength()
         {
             NameLengthInfo info = GetNameLength();
-            // Both limits are strict, so the name is only accepted while under 30 characters and
-            // under 10 items.
-            return info.TextLength < MaxTextLength && info.ItemLength < MaxItemCount;
+            // Callers check before typed text goes in, so text is refused once 30 characters are
+            // there. Items are not typed: 10 items, the most that can be added, still let text in.
+            return info.TextLength < MaxTextLength && info.ItemLength <= MaxItemCount;
         }
 
         /// <summary>
