@@ -198,7 +198,7 @@ namespace DocumentCapture
             if (!exists)
             {
                 ProjectInfo firstProject = ProjectManager.Projects.FirstOrDefault(p => !p.Predefined);
-                if (firstProject != null)
+                if (firstProject != null && deviceEventManager.Events.Any())
                 {
                     deviceEventManager.SetProject(deviceEventManager.Events.First(), firstProject);
                 }
@@ -616,7 +616,7 @@ namespace DocumentCapture
         /// <summary>
         /// ジョブを下に移動が可能かどうかを取得します。
         /// </summary>
-        public bool CanMoveDownProject => Jobs.Count > 0 && GetSelectedIndex() < (Jobs.Count - 1);
+        public bool CanMoveDownProject => Jobs.Count > 0 && GetSelectedIndex() >= 0 && GetSelectedIndex() < (Jobs.Count - 1);
 
         public bool CanDeleteJob
         {
