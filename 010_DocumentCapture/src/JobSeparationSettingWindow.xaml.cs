@@ -411,7 +411,7 @@ namespace DocumentCapture
 
         public MessageBoxResult ShowMessageBox(string messageBoxText, MessageBoxButton button, MessageBoxImage image, MessageBoxResult result, MessageBoxOptions options)
         {
-            return MessageBox.Show(this, messageBoxText, Properties.Resources.String_AppName, MessageBoxButton.OKCancel, MessageBoxImage.Asterisk, MessageBoxResult.OK, ProjectUtility.GetMessageBoxOptions());
+            return MessageBox.Show(this, messageBoxText, Properties.Resources.String_AppName, button, image, result, options);
         }
 
         public DialogServiceResult ShowDialog(string dialogKey, object arg)
