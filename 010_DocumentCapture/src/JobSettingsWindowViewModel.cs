@@ -483,6 +483,10 @@ namespace DocumentCapture
 			}
 
 			ActionManager manager = this.projectManager.ActionDataStore.GetActionManager(this.Project.Action.TypeId);
+			if (manager == null)
+			{
+				return string.Empty;
+			}
 
 			IAction action = this.projectManager.ActionDataStore.CreateAction(
 				manager.TypeId, this.Project.Action.Uid);
