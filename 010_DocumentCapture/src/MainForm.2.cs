@@ -431,6 +431,7 @@ namespace DocumentCapture
 				thumbnailListView.Items[index].Selected = false;
 				thumbnailListView.Items[index - 1].Selected = true;
 			}
+			undoDataManager.ClearQueue();
 			UpdateThumbnailList();
 			UpdateAutoScrollSize();
 			mainPanel.Invalidate();
@@ -461,6 +462,7 @@ namespace DocumentCapture
 				thumbnailListView.Items[index].Selected = false;
 				thumbnailListView.Items[index + 1].Selected = true;
 			}
+			undoDataManager.ClearQueue();
 			UpdateThumbnailList();
 			UpdateAutoScrollSize();
 			mainPanel.Invalidate();
