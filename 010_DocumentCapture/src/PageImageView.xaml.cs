@@ -243,7 +243,7 @@ namespace DocumentCapture
                 if (prop.Width + distance.X < 0)
                 {
                     prop.Left = prop.Left + prop.Width + distance.X;
-                    prop.Width = prop.Width - distance.X;
+                    prop.Width = -prop.Width - distance.X;
                     this.hSizeMode = HSizeMode.Left;
                 }
                 else
@@ -253,11 +253,12 @@ namespace DocumentCapture
             }
             else
             {
-                // When the left edge is dragged past the right edge, the width grows by the
-                // overshoot and the right edge becomes the dragged one.
+                // When the left edge is dragged past the right edge, the region flips: the width
+                // becomes the overshoot and the right edge becomes the dragged one.
                 if (prop.Left + distance.X > prop.Left + prop.Width)
                 {
-                    prop.Width = prop.Width + distance.X;
+                    prop.Left = prop.Left + prop.Width;
+                    prop.Width = distance.X - prop.Width;
                     this.hSizeMode = HSizeMode.Right;
                 }
                 else
@@ -277,7 +278,7 @@ namespace DocumentCapture
                 if (prop.Height + distance.Y < 0)
                 {
                     prop.Top = prop.Top + prop.Height + distance.Y;
-                    prop.Height = prop.Height - distance.Y;
+                    prop.Height = -prop.Height - distance.Y;
                     this.vSizeMode = VSizeMode.Top;
                 }
                 else
@@ -289,7 +290,8 @@ namespace DocumentCapture
             {
                 if (prop.Top + distance.Y > prop.Top + prop.Height)
                 {
-                    prop.Height = prop.Height + distance.Y;
+                    prop.Top = prop.Top + prop.Height;
+                    prop.Height = distance.Y - prop.Height;
                     this.vSizeMode = VSizeMode.Bottom;
                 }
                 else
