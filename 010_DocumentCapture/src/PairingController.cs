@@ -232,7 +232,7 @@ namespace DocumentCapture
 
                         // The group is read as a string here. Text that is not an integer skips
                         // the group check.
-                        if (ctr.ENStream_GetMIBStringWithDevHandle(handle, "1.3.6.1.4.1.1248.1.1.3.1.10.2.3", out MIBString) == ENStreamController.ENStreamResult.ENStream_Success)
+                        if (ctr.ENStream_GetMIBStringWithDevHandle(handle, GROUP_ID_MIB_OID, out MIBString) == ENStreamController.ENStreamResult.ENStream_Success)
                         {
                             int groupId;
                             if( int.TryParse(MIBString, out groupId) && UseGroupNumber && GroupNumber != groupId)
