@@ -134,8 +134,9 @@ namespace DocumentCapture {
                 if (actionStore != null) {
                     ActionDataStore = actionStore;
                 } else {
-                    // A store built here gets no Load call, unlike the one in Create.
-                    ActionDataStore = new ActionStore(System.IO.Directory.GetFiles(SpecialPath.ActionExtensionsDir, "*.adi"), deviceInfo.ModelId);
+                    // A store built here is loaded from the actions folder, like the one in Create.
+                    ActionDataStore = new ActionStore(System.IO.Directory.GetFiles(SpecialPath.ActionExtensionsDir, "*.adi"), deviceInfo.ModelId) { Location = System.IO.Path.Combine(CurrentDeviceDir, "actions") };
+                    ActionDataStore.Load();
                 }
                 string configDir = System.IO.Path.Combine(CurrentDeviceDir, "actions");
                 ActionDataStore.Location = configDir;
