@@ -25,8 +25,9 @@ namespace DocumentCapture {
         public async Task<ScanResponse> Scan(Action<string> scanAction) {
             // The controller is created once and reused for later scans with the same driver name.
             if (null == controller) {
-                controller = new ScanController();
-                await controller.Initialize(null, this.parent, deviceInfo.DriverInfo.Name);
+                ScanController newController = new ScanController();
+                await newController.Initialize(null, this.parent, deviceInfo.DriverInfo.Name);
+                controller = newController;
             }
 
             System.Threading.Tasks.Task task = null; //nullチェックをさせるために敢えて初期化　つまりnullでもOK
