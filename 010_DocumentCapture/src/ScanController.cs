@@ -455,7 +455,7 @@ namespace DocumentCapture
                             }
                             return OcrEngineConfiguration.IsExternalOCRInstalled();
                         };
-                        throw new NotSupportedException();
+                        return false;
 
                     }
                     catch
@@ -470,7 +470,7 @@ namespace DocumentCapture
                         catch
                         {
                         }
-                        throw new NotSupportedException();
+                        return false;
                     }
                 };
             }
