@@ -456,6 +456,18 @@ namespace DocumentCapture
             }
             catch
             {
+                // Initialization failed, so the window closes the same way as when no device is
+                // available.
+                Dispatcher.BeginInvoke(new Action(() =>
+                {
+                    try
+                    {
+                        Close();
+                    }
+                    catch
+                    {
+                    }
+                }));
             }
         }
 
