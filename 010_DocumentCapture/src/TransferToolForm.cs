@@ -764,6 +764,11 @@ namespace DocumentCapture
 
         private void formatCombo_SelectedIndexChanged(object sender, EventArgs e)
         {
+            if (formatCombo.SelectedIndex < 0)
+            {
+                return;
+            }
+
             string modulePath = SpecialPath.GetSavetFormatModulePath((SaveFormat)formatCombo.SelectedItem);
 
             // The options button needs both an encoder module for the format and
