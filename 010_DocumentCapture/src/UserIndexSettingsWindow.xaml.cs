@@ -131,6 +131,11 @@ namespace DocumentCapture
         /// <param name="e">以下略</param>
         private void userIndex_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
+            if (this.UserIndex.SelectedItem == null)
+            {
+                return;
+            }
+
             var structNum = this.UserIndex.SelectedIndex;
             var structName = this.UserIndex.SelectedItem.ToString();
 
