@@ -57,7 +57,7 @@ namespace DocumentCapture.Utility
             info?.ScanProfile?.SaveSettings?.FileNamingScheme?.SetFormNameItem();
             // Unlike the lines above, info is dereferenced here without a null check, so a null
             // info throws at this point.
-            jobSummary.FileName = info.ScanProfile?.SaveSettings?.FileNamingScheme.ToString() ?? string.Empty;
+            jobSummary.FileName = info.ScanProfile?.SaveSettings?.FileNamingScheme?.ToString() ?? string.Empty;
             jobSummary.Folder = info.ScanProfile?.SaveSettings?.GetSaveFolder() ?? string.Empty;
             jobSummary.DestinationType = projectManager?.ActionDataStore?.GetActionManager(info?.Action?.TypeId ?? Guid.Empty)?.Name ?? string.Empty;
             jobSummary.Separator = GetSeparatorText(info);
