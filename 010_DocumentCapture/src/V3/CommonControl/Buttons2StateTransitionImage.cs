@@ -43,6 +43,8 @@ namespace DocumentCapture.V3.CommonControl
 
         private BitmapImage PressedImage { get; set; }
 
+        private ButtonBase pressedSource;
+
 
         /// <summary>
         /// Searches upward from the parent, falling back to the logical Parent when there is no
@@ -101,6 +103,7 @@ namespace DocumentCapture.V3.CommonControl
                 DependencyPropertyDescriptor
                     .FromProperty(ButtonBase.IsPressedProperty, typeof(ButtonBase))
                     .RemoveValueChanged(parentButton, IsPressedChanged);
+                pressedSource = null;
             }
 
             string newPath = e.NewValue as string;
@@ -121,6 +124,11 @@ namespace DocumentCapture.V3.CommonControl
                 DependencyPropertyDescriptor
                     .FromProperty(ButtonBase.IsPressedProperty, typeof(ButtonBase))
                     .AddValueChanged(parentButton, IsPressedChanged);
+                pressedSource = parentButton;
+                Unloaded -= OnUnloaded;
+                Unloaded += OnUnloaded;
+                Loaded -= OnLoaded;
+                Loaded += OnLoaded;
             }
             else
             {
@@ -128,6 +136,29 @@ namespace DocumentCapture.V3.CommonControl
                 HoverImage = null;
                 PressedImage = null;
                 Source = null;
+            }
+        }
+
+
+        private void OnUnloaded(object sender, RoutedEventArgs e)
+        {
+            if (pressedSource != null)
+            {
+                DependencyPropertyDescriptor
+                    .FromProperty(ButtonBase.IsPressedProperty, typeof(ButtonBase))
+                    .RemoveValueChanged(pressedSource, IsPressedChanged);
+            }
+        }
+
+
+        private void OnLoaded(object sender, RoutedEventArgs e)
+        {
+            if (pressedSource != null)
+            {
+                DependencyPropertyDescriptor descriptor =
+                    DependencyPropertyDescriptor.FromProperty(ButtonBase.IsPressedProperty, typeof(ButtonBase));
+                descriptor.RemoveValueChanged(pressedSource, IsPressedChanged);
+                descriptor.AddValueChanged(pressedSource, IsPressedChanged);
             }
         }
 
