@@ -46,6 +46,8 @@ namespace DocumentCapture.V3.CommonControl
 
         private BitmapImage PressedImage { get; set; }
 
+        private ButtonBase pressedSourceButton;
+
 
         /// <summary>
         /// Starts from the parent, so child itself never matches. When there is no visual parent it
@@ -121,7 +123,7 @@ namespace DocumentCapture.V3.CommonControl
                 DisableImage = new BitmapImage(new Uri(pathWithoutExtension + disable_additional_path + extension, UriKind.Relative));
                 HoverImage = new BitmapImage(new Uri(pathWithoutExtension + hover_additional_path + extension, UriKind.Relative));
                 PressedImage = new BitmapImage(new Uri(pathWithoutExtension + pushed_additional_path + extension, UriKind.Relative));
-                Source = EnableImage;
+                Source = parentButton.IsEnabled ? EnableImage : DisableImage;
 
                 parentButton.IsEnabledChanged += ParentButton_IsEnabledChanged;
                 parentButton.MouseEnter += ParentButton_MouseEnter;
@@ -129,6 +131,11 @@ namespace DocumentCapture.V3.CommonControl
                 DependencyPropertyDescriptor
                     .FromProperty(ButtonBase.IsPressedProperty, typeof(ButtonBase))
                     .AddValueChanged(parentButton, IsPressedChanged);
+                pressedSourceButton = parentButton;
+                Loaded -= OnLoadedAttach;
+                Loaded += OnLoadedAttach;
+                Unloaded -= OnUnloadedDetach;
+                Unloaded += OnUnloadedDetach;
             }
             else
             {
@@ -137,8 +144,32 @@ namespace DocumentCapture.V3.CommonControl
                 HoverImage = null;
                 PressedImage = null;
                 Source = null;
+                pressedSourceButton = null;
             }
         }
+
+
+		private void OnUnloadedDetach(object sender, RoutedEventArgs e)
+		{
+			if (pressedSourceButton != null)
+			{
+				DependencyPropertyDescriptor
+					.FromProperty(ButtonBase.IsPressedProperty, typeof(ButtonBase))
+					.RemoveValueChanged(pressedSourceButton, IsPressedChanged);
+			}
+		}
+
+
+		private void OnLoadedAttach(object sender, RoutedEventArgs e)
+		{
+			if (pressedSourceButton != null)
+			{
+				DependencyPropertyDescriptor descriptor =
+					DependencyPropertyDescriptor.FromProperty(ButtonBase.IsPressedProperty, typeof(ButtonBase));
+				descriptor.RemoveValueChanged(pressedSourceButton, IsPressedChanged);
+				descriptor.AddValueChanged(pressedSourceButton, IsPressedChanged);
+			}
+		}
 
 
 		private void IsPressedChanged(
