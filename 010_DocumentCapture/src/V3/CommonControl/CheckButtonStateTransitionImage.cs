@@ -101,9 +101,9 @@ namespace DocumentCapture.V3.CommonControl
                 parentButton.IsEnabledChanged -= ParentButton_IsEnabledChanged;
                 parentButton.MouseEnter -= ParentButton_MouseEnter;
                 parentButton.MouseLeave -= ParentButton_MouseLeave;
-                DependencyPropertyDescriptor
-                    .FromProperty(ToggleButton.IsCheckedProperty, typeof(ToggleButton))
-                    .RemoveValueChanged(parentButton, IsCheckedChanged);
+                parentButton.Checked -= IsCheckedChanged;
+                parentButton.Unchecked -= IsCheckedChanged;
+                parentButton.Indeterminate -= IsCheckedChanged;
             }
 
             string newPath = e.NewValue as string;
@@ -118,14 +118,14 @@ namespace DocumentCapture.V3.CommonControl
                 DisableImage = new BitmapImage(new Uri(pathWithoutExtension + disable_additional_path + extension, UriKind.Relative));
                  HoverImage = new BitmapImage(new Uri(pathWithoutExtension + hover_additional_path + extension, UriKind.Relative));
                 PressedImage = new BitmapImage(new Uri(pathWithoutExtension + pushed_additional_path + extension, UriKind.Relative));
-                Source = EnableImage;
+                Source = !parentButton.IsEnabled ? DisableImage : (parentButton.IsChecked == true ? PressedImage : EnableImage);
 
                 parentButton.IsEnabledChanged += ParentButton_IsEnabledChanged;
                 parentButton.MouseEnter += ParentButton_MouseEnter;
                 parentButton.MouseLeave += ParentButton_MouseLeave;
-                DependencyPropertyDescriptor
-                    .FromProperty(ToggleButton.IsCheckedProperty, typeof(ToggleButton))
-                    .AddValueChanged(parentButton, IsCheckedChanged);
+                parentButton.Checked += IsCheckedChanged;
+                parentButton.Unchecked += IsCheckedChanged;
+                parentButton.Indeterminate += IsCheckedChanged;
             }
             else
             {
@@ -175,11 +175,11 @@ namespace DocumentCapture.V3.CommonControl
                 return;
             }
 
-            // Re-enabling shows the normal picture even for a checked button, and it stays until
-            // IsChecked changes again.
+            // Re-enabling shows the checked picture for a checked button and the normal picture
+            // otherwise.
             if (senderButton.IsEnabled)
             {
-                Source = EnableImage;
+                Source = senderButton.IsChecked == true ? PressedImage : EnableImage;
             }
             else
             {
