@@ -171,6 +171,7 @@ namespace DocumentCapture.V3.StorageModel
             {
                 var selectedFile = GetSelectedFile();
                 Files.Remove(selectedFile);
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Children)));
             }
             else
             {
@@ -192,6 +193,7 @@ namespace DocumentCapture.V3.StorageModel
                     if (selectedFile.Pages.Count == 0)
                     {
                         Files.Remove(selectedFile);
+                        PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Children)));
                     }
                 }
             }
