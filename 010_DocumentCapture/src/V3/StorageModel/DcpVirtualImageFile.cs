@@ -161,7 +161,10 @@ namespace DocumentCapture.V3.StorageModel
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(FileName)));
                 // FullPath keeps its folder and takes the new name. "C:\s\old" renamed to "new"
                 // becomes "C:\s\new".
-                FullPath = System.IO.Path.Combine(Path.GetDirectoryName(FullPath), System.IO.Path.GetFileName(fileName));
+                if (fileName != null)
+                {
+                    FullPath = System.IO.Path.Combine(Path.GetDirectoryName(FullPath), System.IO.Path.GetFileName(fileName));
+                }
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(FullPath)));
             }
         }
