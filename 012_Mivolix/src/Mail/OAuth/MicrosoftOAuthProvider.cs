@@ -91,9 +91,9 @@ namespace Mivolix.Mail.OAuth
             switch (usage)
             {
                 case OAuthUsage.SMTPSend:
-                    // The SMTP usage asks for the IMAP scope on outlook.office.com; the cache file
+                    // The SMTP usage asks for the SMTP send scope on outlook.office.com; the cache file
                     // sits under the roaming application data folder, one file per usage.
-                    return new OAuthProviderSettings(new[] { "https://outlook.office.com/IMAP.AccessAsUser.All" },
+                    return new OAuthProviderSettings(new[] { "https://outlook.office.com/SMTP.Send" },
                                                      System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
                                                                             @"TokenCache\Microsoft\smtp.cache"));
                 default:
