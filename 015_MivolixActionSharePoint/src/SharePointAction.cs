@@ -388,12 +388,11 @@ namespace Mivolix.Action.SharePoint
 			try
 			{
 				HttpWebRequest request	= CreateMethod(GetFormatUri(uriFull), credential, string.Empty, "PROPFIND");
+				// 子フォルダを返却しない提示
+				request.Headers.Add("Depth" , "0");
 
                 using (Stream requestStream = request.GetRequestStream())
                 {
-				    // 子フォルダを返却しない提示
-				    request.Headers.Add("Depth" , "0");
-
 				    string requestXMLMessage= @"<?xml version=""1.0"" encoding=""UTF-8"" ?><D:propfind xmlns:D=""DAV:""><D:prop><D:getcontenttype/></D:prop></D:propfind>";
 				    byte[] requestXML		= Encoding.UTF8.GetBytes(requestXMLMessage);
 				    requestStream.Write(requestXML , 0 , requestXML.Length);
@@ -468,17 +467,19 @@ namespace Mivolix.Action.SharePoint
                         {
                             try
                             {
-                                if (FolderIsExist(credential, new Uri(uri, pathPropertyValueList[0])))
+                                // 上位の階層から順に、存在しないフォルダのみ作成する
+                                string folderPath = string.Empty;
+                                foreach (string folderName in pathPropertyValueList)
                                 {
-                                    // Only the first two levels are created: for "a/b/c/" the
-                                    // folders a and a/b are made and c is not, so the upload that
-                                    // follows would target a missing folder.
-                                    UploadDirectory(uri, credential, pathPropertyValueList[0] + "/" + pathPropertyValueList[1]);
-                                }
-                                else
-                                {
-                                    UploadDirectory(uri, credential, pathPropertyValueList[0]);
-                                    UploadDirectory(uri, credential, pathPropertyValueList[0] + "/" + pathPropertyValueList[1]);
+                                    if (string.IsNullOrEmpty(folderName))
+                                    {
+                                        continue;
+                                    }
+                                    folderPath = string.IsNullOrEmpty(folderPath) ? folderName : folderPath + "/" + folderName;
+                                    if (!FolderIsExist(credential, new Uri(uri, folderPath)))
+                                    {
+                                        UploadDirectory(uri, credential, folderPath);
+                                    }
                                 }
                             }
                             catch
