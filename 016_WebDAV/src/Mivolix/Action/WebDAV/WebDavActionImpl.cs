@@ -265,10 +265,9 @@ namespace Mivolix.Action.WebDAV
                         //対策"XXX/"単位のパス名でサーバーに確認
                         if (folderPath.Contains("/"))
                         {
-                            // For "a/b/" the split gives "a", "b" and an empty last entry, so only
-                            // the first two levels are created; a single-level path "a/" yields an
-                            // empty second part and creates "a/" twice. Errors from these calls
-                            // are swallowed.
+                            // For "a/b/" the split gives "a", "b" and an empty last entry; each
+                            // non-empty level that is missing is created in turn. Errors from these
+                            // calls are swallowed.
                             delimitedFolderPath = folderPath.Split('/');
                         }
 
@@ -276,13 +275,18 @@ namespace Mivolix.Action.WebDAV
                         {
                             try
                             {
-                                if (CheckFolder(credential, new Uri(URL, delimitedFolderPath[0])))
-                                {   
-                                    CreateDirecotry(URL, credential, delimitedFolderPath[0] + "/" + delimitedFolderPath[1]);
-                                }else
+                                string partialPath = string.Empty;
+                                foreach (string part in delimitedFolderPath)
                                 {
-                                    CreateDirecotry(URL, credential, delimitedFolderPath[0]);
-                                    CreateDirecotry(URL, credential, delimitedFolderPath[0] + "/" + delimitedFolderPath[1]);
+                                    if (string.IsNullOrEmpty(part))
+                                    {
+                                        continue;
+                                    }
+                                    partialPath += part + "/";
+                                    if (!CheckFolder(credential, new Uri(URL, partialPath)))
+                                    {
+                                        CreateDirecotry(URL, credential, partialPath);
+                                    }
                                 }
                                 
                             }catch 
@@ -572,13 +576,13 @@ namespace Mivolix.Action.WebDAV
         {
             HttpWebRequest request = GetHttpWebRequest(targetUri, credential, string.Empty,"OPTIONS");
 
-            // The request stream must be obtained before Headers.Add and before GetResponse, and
-            // GetResponse throws on a non-success status, which callers treat as unreachable.
+            // Headers must be added before the request stream is obtained, and the stream before
+            // GetResponse; GetResponse throws on a non-success status, which callers treat as unreachable.
+            request.Headers.Add("X-WebDAV-Version", "1.0");
             Stream requestSendStream = request.GetRequestStream();
 
             try
             {
-                request.Headers.Add("X-WebDAV-Version", "1.0");
                 
                 string sendDAV = string.Format("<?xml version=\"1.0\" encoding=\"utf-8\"?>" +
                 "<D:options xmlns:D=\"DAV:\">" +
