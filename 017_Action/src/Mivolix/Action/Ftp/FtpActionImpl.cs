@@ -185,6 +185,7 @@ public class FtpActionImpl : IXmlSerializable, IAction, IExportProtectionInfoPro
 					DestinationUri = new Uri(decryptedText);
 				}
 				Host = ConfigEncryption.UnprotectForUser(Host);
+				Password = ConfigEncryption.UnprotectForUser(Password);
 			}
 		}
 		else
@@ -220,9 +221,9 @@ public class FtpActionImpl : IXmlSerializable, IAction, IExportProtectionInfoPro
 		writer.WriteElementString("Port", Port);
 		writer.WriteElementString("SftpPath", SftpPath);
 		writer.WriteElementString("Protocol", Protocol.ToString());
-		// Both flags are always written as true, whatever the current values are.
+		// hasConfirmedSettings is always written as true, whatever its current value is.
 		XmlHelpers.WriteBoolElement(writer, "hasConfirmedSettings", true);
-		XmlHelpers.WriteBoolElement(writer, "_is_exported", true);
+		XmlHelpers.WriteBoolElement(writer, "_is_exported", IsExport);
 	}
 
 	/// <summary>
@@ -830,8 +831,10 @@ public class FtpActionImpl : IXmlSerializable, IAction, IExportProtectionInfoPro
 					DCPLog.Info("complete(SFTP)");
 				}
 			}
-			catch
+			catch (Exception ex)
 			{
+				errMessage = ex.Message;
+				str = LocalizedText.GetMessage1();
 			}
 			finally
 			{
