@@ -94,7 +94,7 @@ namespace Mivolix.IO
     {
       // The trailing separator makes the prefix strip leave no leading separator, e.g. base "C:\d"
       // turns "C:\d\a\b.txt" into "a/b.txt".
-      baseDir = directory + Path.DirectorySeparatorChar;
+      baseDir = directory.EndsWith(Path.DirectorySeparatorChar.ToString()) ? directory : directory + Path.DirectorySeparatorChar;
 
       AddDirectory(directory);
     }
