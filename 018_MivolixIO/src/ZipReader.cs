@@ -26,6 +26,7 @@ namespace Mivolix.IO
 
       using(var br = new BinaryReader(File.OpenRead(targetZipFile)))
       {
+        fileList.Clear();
         ReadRecords(br);
 
         foreach(var fileInfo in fileList)
@@ -39,6 +40,11 @@ namespace Mivolix.IO
           var targetFile = GetTargetPath(targetFolder, fileName);
 
           Directory.CreateDirectory(Path.GetDirectoryName(targetFile));
+
+          if(fileInfo.FileName.EndsWith("/", StringComparison.Ordinal))
+          {
+            continue;
+          }
 
           using(var bw = new BinaryWriter(File.Create(targetFile)))
           {
