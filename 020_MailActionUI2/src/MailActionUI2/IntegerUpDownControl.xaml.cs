@@ -12,10 +12,17 @@ namespace MailActionUI2
     public partial class IntegerUpDownControl : UserControl, INotifyPropertyChanged
     {
         public static readonly DependencyProperty MinValueProperty =
-            DependencyProperty.Register("MinValue", typeof(Int32), typeof(IntegerUpDownControl));
+            DependencyProperty.Register("MinValue", typeof(Int32), typeof(IntegerUpDownControl),
+            new PropertyMetadata(0, OnBoundChanged));
 
         public static readonly DependencyProperty MaxValueProperty =
-           DependencyProperty.Register("MaxValue", typeof(Int32), typeof(IntegerUpDownControl));
+           DependencyProperty.Register("MaxValue", typeof(Int32), typeof(IntegerUpDownControl),
+           new PropertyMetadata(0, OnBoundChanged));
+
+        private static void OnBoundChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            d.CoerceValue(ValueProperty);
+        }
 
         /// <summary>
         /// Value binds two-way, updates its source on every change, and is clamped into [MinValue,
