@@ -244,6 +244,7 @@ namespace DocumentCaptureCore
 			this.resultLabel.Text = string.Empty;
 			// Only the standalone case starts the job here. Otherwise DoTask starts it and shows
 			// the form modally.
+			this.runAsStandalone = runAsStandalone;
 			if (runAsStandalone)
 			{
 				parentWindowHandle = IntPtr.Zero;
