@@ -111,8 +111,15 @@ namespace JobRunner
                             Application.Current?.Shutdown();
                         }));
                 }
-                catch(Exception)
+                catch(Exception ex)
                 {
+                    DCPLog.Info("RunFolderJob:" + ex);
+                    JobRunnerUtil.WaitDispatcher();
+                    Application.Current?.Dispatcher?.Invoke(
+                        new Action(() =>
+                        {
+                            Application.Current?.Shutdown();
+                        }));
                 }
             });
         }
