@@ -176,7 +176,7 @@ namespace JobRunner
                         if (File.Exists(ModelActionFile))
                         {
                             var serializer = new XmlSerializer(typeof(PrintActionImpl));
-                            using (Stream stream = new FileStream(ModelActionFile, FileMode.Open))
+                            using (Stream stream = new FileStream(ModelActionFile, FileMode.Open, FileAccess.Read))
                             {
                                 // Setting XmlResolver to null stops the reader from resolving
                                 // external resources while it reads this file.
