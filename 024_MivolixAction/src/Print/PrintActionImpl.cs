@@ -342,6 +342,7 @@ namespace Mivolix.Action.Print
 				Debug.WriteLine("Print with: " + Name);
 
 				ValidatePrinter();
+				printDocument.PrintPage -= new PrintPageEventHandler(pd_PrintPage);
 				printDocument.PrintPage += new PrintPageEventHandler(pd_PrintPage);
 				printDocument.PrinterSettings.PrinterName = Name;
 				printDocument.DocumentName = Name;
