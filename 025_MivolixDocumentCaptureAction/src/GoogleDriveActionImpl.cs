@@ -149,9 +149,9 @@ namespace Mivolix.DocumentCapture.Action
                 try
                 {
                     string datastoreDir = this.GetCredentialsPathPath();
-                    // The token counts as present only if the directory holds at least one .json
-                    // file. Any I/O error is treated as absent.
-                    return Directory.Exists(datastoreDir) && Directory.GetFiles(datastoreDir, "*.json").Count() > 0;
+                    // The token counts as present only if the directory holds the token file
+                    // stored under CREDENTIAL_KEY. Any I/O error is treated as absent.
+                    return Directory.Exists(datastoreDir) && Directory.GetFiles(datastoreDir, FileDataStore.BuildKey(CREDENTIAL_KEY, typeof(TokenResponse))).Count() > 0;
                 }
                 catch { }
 
@@ -396,7 +396,7 @@ namespace Mivolix.DocumentCapture.Action
             {
                 string datastoreDir = this.GetCredentialsPathPath();
 
-                if (Directory.Exists(datastoreDir) && Directory.GetFiles(datastoreDir, "*.json").Count() > 0)
+                if (Directory.Exists(datastoreDir) && Directory.GetFiles(datastoreDir, FileDataStore.BuildKey(CREDENTIAL_KEY, typeof(TokenResponse))).Count() > 0)
                 {
                     // This reads the token stored under CREDENTIAL_KEY. A missing file yields
                     // null, and the null-conditional below then gives no scopes.
@@ -426,7 +426,7 @@ namespace Mivolix.DocumentCapture.Action
             {
                 string datastoreDir = this.GetCredentialsPathPath();
 
-                if (Directory.Exists(datastoreDir) && Directory.GetFiles(datastoreDir, "*.json").Count() > 0)
+                if (Directory.Exists(datastoreDir) && Directory.GetFiles(datastoreDir, FileDataStore.BuildKey(CREDENTIAL_KEY, typeof(TokenResponse))).Count() > 0)
                 {
                     var dataStore = new FileDataStore(datastoreDir, true);
                     // Only the token file for CREDENTIAL_KEY is removed. Errors are ignored, so a
