@@ -393,9 +393,10 @@ namespace DocumentCapture
             {
                 // The folder is created only when the file is missing; an existing file implies
                 // its folder exists.
-                if (!File.Exists(fileName))
+                string directoryName = Path.GetDirectoryName(fileName);
+                if (!File.Exists(fileName) && !string.IsNullOrEmpty(directoryName))
                 {
-                    Directory.CreateDirectory(Path.GetDirectoryName(fileName));
+                    Directory.CreateDirectory(directoryName);
                 }
 
                 // false overwrites the whole file. UTF-16 with a byte order mark, which Load
