@@ -44,8 +44,8 @@ namespace JobProtectionTool
         [STAThread]
         public static int Main(string[] args)
         {
-            // Every exception is swallowed and the exit code is 0 on every path, so a caller
-            // cannot tell success from failure by it.
+            // Any exception ends the run with exit code 1; every other path returns 0, so a
+            // caller can tell success from failure by it.
             try
             {
                 if (args.Length == 0)
@@ -109,6 +109,7 @@ namespace JobProtectionTool
             }
             catch
             {
+                return 1;
             }
 
             return 0;
