@@ -76,6 +76,7 @@ namespace FTPActionUI2
 			if (this.control != null)
 			{
 				action.OverwriteFie = this.control.Action.OverwriteFie;
+				action.CreateFolder = this.control.Action.CreateFolder;
 				action.Password = this.control.Action.Password;
 				action.DestinationUri = this.control.Action.DestinationUri;
 				action.UserName = this.control.Action.UserName;
@@ -85,6 +86,8 @@ namespace FTPActionUI2
 				action.Host = this.control.Action.Host;
 				action.Port = this.control.Action.Port;
 				action.SftpPath = this.control.Action.SftpPath;
+				action.hasConfirmedSettings = this.control.Action.hasConfirmedSettings;
+				action.UsesLegacyHostFormat = this.control.Action.UsesLegacyHostFormat;
 			}
 			return action;
 		}
