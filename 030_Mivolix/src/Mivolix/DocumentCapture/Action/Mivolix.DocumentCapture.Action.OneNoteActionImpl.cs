@@ -122,7 +122,7 @@ namespace Mivolix.DocumentCapture.Action
 				}
 				stream.Write(closingBytes, 0, closingBytes.Length);
 			}
-			request.GetResponse();
+			request.GetResponse().Close();
 		}
 
 		private static string GetPartHeader(int index, string fileName)
@@ -158,7 +158,7 @@ namespace Mivolix.DocumentCapture.Action
 			{
 				ProgressChanged(this, new ProgressChangedEventArgs(percent, this));
 			}
-			using (FileStream file = new FileStream(fileName, FileMode.Open))
+			using (FileStream file = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
 			{
 				long fileLength = file.Length;
 				long written = 0L;
