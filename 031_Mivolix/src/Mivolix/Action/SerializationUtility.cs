@@ -32,19 +32,15 @@ namespace Mivolix.Action
                                                      , string elementName)
         {
             int depth = reader.Depth;
+            if(reader.IsEmptyElement)
+            {
+                reader.Read();
+                return;
+            }
             reader.Read();
 
             while(true)
             {
-                if(readerDictionary.ContainsKey(reader.Name))
-                {
-                    readerDictionary[reader.Name]();
-                }
-                else
-                {
-                    SkipElement(reader);
-                }
-
                 // Guards against malformed or truncated input, where the closing element is never
                 // found.
                 if(reader.EOF)
@@ -60,6 +56,15 @@ namespace Mivolix.Action
                 {
                     reader.ReadEndElement();
                     return;
+                }
+
+                if(readerDictionary.ContainsKey(reader.Name))
+                {
+                    readerDictionary[reader.Name]();
+                }
+                else
+                {
+                    SkipElement(reader);
                 }
             }
         }
