@@ -273,7 +273,7 @@ namespace DocumentCapture
         {
             // For example, rootKey "Job" gives section "Job.BarcodeSetting". The single-argument
             // constructor reads the bare "BarcodeSetting" section.
-            LoadWithKey(fileName, rootKey + "." + KeyName);
+            LoadWithKey(fileName, string.IsNullOrEmpty(rootKey) ? KeyName : rootKey + "." + KeyName);
         }
 
         /// <summary>

@@ -59,7 +59,7 @@ namespace DocumentCapture
 
     public void Load(string fileName, string rootKey)
     {
-      this.LoadWithKey(fileName, rootKey + ".FormSetting");
+      this.LoadWithKey(fileName, string.IsNullOrEmpty(rootKey) ? KeyName : rootKey + ".FormSetting");
     }
 
     private void LoadWithKey(string fileName, string saveKey)

@@ -111,9 +111,9 @@ namespace DocumentCapture
         /// <param name="rootKey">Root key value.</param>
         public void Load(string fileName, string rootKey)
         {
-            // The section becomes "<rootKey>.PassportSetting"; an empty rootKey leaves a leading
-            // '.', unlike Save.
-            this.LoadWithKey(fileName, rootKey + "." + KeyName);
+            // The section becomes "<rootKey>.PassportSetting"; like Save, an empty rootKey gives
+            // the bare "PassportSetting".
+            this.LoadWithKey(fileName, string.IsNullOrEmpty(rootKey) ? KeyName : rootKey + "." + KeyName);
         }
 
         /// <summary>
