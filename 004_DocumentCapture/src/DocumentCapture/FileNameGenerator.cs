@@ -386,7 +386,7 @@ namespace DocumentCapture
                 name = newNamingScheme.ToString();
                 name = GetFilenameWithFrontBack(name, pageIndex);
 
-                path = BaseDirectory + Path.DirectorySeparatorChar + name + extenstion;
+                path = Path.Combine(BaseDirectory, name) + extenstion;
             }
 
             return name;
