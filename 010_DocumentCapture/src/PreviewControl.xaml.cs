@@ -378,7 +378,7 @@ namespace DocumentCapture
                     new AnalizedTextElement { Text = DocumentCapture.Properties.Resources.String_Surname + ": " +  match.Groups[3].Value.Split(nameSeparatorChar, StringSplitOptions.None)[0],
                         IsBold = DocumentCapture.Properties.Resources.String_Surname.Trim() == element},
 
-                    new AnalizedTextElement { Text = DocumentCapture.Properties.Resources.String_GivenName + ": " +  match.Groups[3].Value.Split(nameSeparatorChar, StringSplitOptions.None)[1].Replace("<", " "),
+                    new AnalizedTextElement { Text = DocumentCapture.Properties.Resources.String_GivenName + ": " +  match.Groups[3].Value.Split(nameSeparatorChar, StringSplitOptions.None).ElementAtOrDefault(1)?.Replace("<", " "),
                         IsBold = DocumentCapture.Properties.Resources.String_GivenName.Trim() == element},
 
                     new AnalizedTextElement { Text = DocumentCapture.Properties.Resources.String_PassportNumber + ": " +  match.Groups[4].Value,
@@ -464,7 +464,7 @@ namespace DocumentCapture
                     new AnalizedTextElement { Text = DocumentCapture.Properties.Resources.String_Surname + ": " +  match.Groups[18].Value.Split(nameSeparatorChar, StringSplitOptions.None)[0].Replace("<", " "),
                         IsBold = DocumentCapture.Properties.Resources.String_Surname.Trim() == element},
 
-                    new AnalizedTextElement { Text = DocumentCapture.Properties.Resources.String_GivenName + ": " +  match.Groups[18].Value.Split(nameSeparatorChar, StringSplitOptions.None)[1].Replace("<", " "),
+                    new AnalizedTextElement { Text = DocumentCapture.Properties.Resources.String_GivenName + ": " +  match.Groups[18].Value.Split(nameSeparatorChar, StringSplitOptions.None).ElementAtOrDefault(1)?.Replace("<", " "),
                         IsBold = DocumentCapture.Properties.Resources.String_GivenName.Trim() == element}
                 };
 

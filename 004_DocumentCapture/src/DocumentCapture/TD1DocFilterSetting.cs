@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text.RegularExpressions;
 using Mivolix.Imaging.Filter;
 using DocumentCaptureCore.Properties;
@@ -107,9 +108,9 @@ namespace DocumentCapture
                     // Filler inside a name part stands for a space, so "SMITH<JONES" becomes
                     // "SMITH JONES".
                     imageDatabase.SetImageProperty(imageIndex, processingTarget + "." + id.ToString() + ".00.TD1Doc_Surname", match.Groups[18].Value.Split(nameSeparatorChar, StringSplitOptions.None)[0].Replace("<"," "));
-                    // When the name line has no double filler, index 1 throws; the empty catch
-                    // then drops this property, leaving the fields written before it in place.
-                    imageDatabase.SetImageProperty(imageIndex, processingTarget + "." + id.ToString() + ".00.TD1Doc_Givennames", match.Groups[18].Value.Split(nameSeparatorChar, StringSplitOptions.None)[1].Replace("<", " "));
+                    // When the name line has no double filler, there are no given names and an
+                    // empty string is written.
+                    imageDatabase.SetImageProperty(imageIndex, processingTarget + "." + id.ToString() + ".00.TD1Doc_Givennames", match.Groups[18].Value.Split(nameSeparatorChar, StringSplitOptions.None).ElementAtOrDefault(1)?.Replace("<", " ") ?? string.Empty);
 
                 }
                 catch { }
