@@ -176,6 +176,11 @@ namespace DocumentCapture
         {
             if (colorType == 0)
             {
+                if (bitDepth == 1)
+                {
+                    PixelFormat = PixelFormat.Format1bppIndexed;
+                    return true;
+                }
                 if (bitDepth == 8)
                 {
                     PixelFormat = PixelFormat.Format8bppIndexed;
