@@ -138,6 +138,59 @@ namespace DocumentCapture.Tests
     }
 
     [Fact]
+    public void LogOutputSetting_SavedAndLoadedBack_KeepsEachIndexElement()
+    {
+      var setting = new LogOutputSetting();
+      setting.AddIndex("User.Passport.Text", "Passport", "Name", "Surname");
+      var document = new IniDocument();
+      string schemeFile = Path.Combine(dir, "log.ini");
+
+      setting.Save(document, "LogOutputSettings", schemeFile);
+      var loaded = new LogOutputSetting();
+      loaded.Load(document, "LogOutputSettings", schemeFile);
+
+      Assert.Equal("Surname", loaded.GetIndexList()[0].Element);
+    }
+
+    [Fact]
+    public void OcrSetting_SavedUnderAnEmptyRootKey_LoadsBackUnderIt()
+    {
+      string file = Path.Combine(dir, "ocr.ini");
+      new OcrSetting { DetectAllArea = true, FontType = OcrFontType.OCRA }.Save(file, string.Empty);
+
+      var loaded = new OcrSetting(file, string.Empty);
+
+      Assert.True(loaded.DetectAllArea);
+      Assert.Equal(OcrFontType.OCRA, loaded.FontType);
+    }
+
+    [Fact]
+    public void PassportFilterSetting_NameFieldWithoutGivenNames_StillWritesTheLaterFields()
+    {
+      var pages = new InnerImageDB(new System.Collections.Generic.List<string> { Path.Combine(dir, "p1.jpg") }, false);
+      var id = Guid.NewGuid();
+      var match = PassportFilterSetting.GetMatch("P<UTOABCDEFGHIJKLMNOPQRSTUVWXYZABCDEFGHIJKLM"
+                                                 + "L898902C36UTO7408122F1204159ZE184226B<<<<<10");
+
+      new PassportFilterSetting().OutputElements(pages, 0, "File", match, id);
+
+      Assert.Equal("L898902C3", pages.GetImageProperty(0, "File." + id + ".00.Passport_PassportNumber"));
+      Assert.Equal("120415", pages.GetImageProperty(0, "File." + id + ".00.Passport_DateOfExpiry"));
+      Assert.Equal("", pages.GetImageProperty(0, "File." + id + ".00.Passport_Givennames"));
+    }
+
+    [Fact]
+    public void FileFormatSetting_PdfPasswordsTurnedToTheExportKey_ReadBack()
+    {
+      var setting = new FileFormatSetting();
+      setting.SetData(SaveFormat.PDF, "OpenEncryptPassword", "open-secret");
+
+      setting.DecryptDpapiToHardcodedKey();
+
+      Assert.Equal("open-secret", setting.GetData(SaveFormat.PDF, "OpenEncryptPassword", string.Empty));
+    }
+
+    [Fact]
     public void DocumentCaptureOption_ReadsCultureAndSilentModeFromTheOptionIni()
     {
       string ini = Path.Combine(DocumentCaptureCore.Utility.GetApplicationPath(), "DocumentCapture.Option.ini");
