@@ -191,6 +191,47 @@ namespace DocumentCapture.Tests
     }
 
     [Fact]
+    public void InnerImageDB_ReordersAPlainFileList()
+    {
+      var files = new System.Collections.Generic.List<string> { Path.Combine(dir, "p1.jpg"), Path.Combine(dir, "p2.jpg") };
+      var pages = new InnerImageDB(files, false);
+
+      Assert.True(pages.ApplyOrderModifier(new System.Collections.Generic.List<int> { 1, 0 }));
+      Assert.Equal(new[] { Path.Combine(dir, "p2.jpg"), Path.Combine(dir, "p1.jpg") }, files);
+    }
+
+    [Fact]
+    public void FastBatch_MergesThePdfPagesWithoutAProgressCallback()
+    {
+      var files = new System.Collections.Generic.List<string> { Path.Combine(dir, "page1.pdf"), Path.Combine(dir, "page2.pdf") };
+      foreach (string file in files)
+      {
+        using (var doc = new PdfSharp.Pdf.PdfDocument())
+        {
+          doc.AddPage();
+          doc.Save(file);
+        }
+      }
+      var job = new ProjectInfo { Name = "Batch" };
+      job.ScanProfile.SaveSettings.Format = SaveFormat.PDF;
+      job.ScanProfile.SaveSettings.TargetFolderIndex = TargetFolderIndex.Custom;
+      job.ScanProfile.SaveSettings.TargetFolder = Path.Combine(dir, "out");
+      job.ScanProfile.SaveSettings.FileNamingScheme = new FileNamingScheme();
+      job.ScanProfile.SaveSettings.FileNamingScheme.Add(new FixedStringCharacterNamingItem("Batch", false));
+      var device = new DeviceInfo();
+      device.SetModelId(1);
+      var context = new JobContext(IntPtr.Zero, device, job);
+
+      typeof(JobRunnerImpl).GetMethod("GenerateFastBatchResult", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
+        .Invoke(null, new object[] { context, files, new InnerImageDB(files, false) });
+
+      using (var merged = PdfSharp.Pdf.IO.PdfReader.Open(Path.Combine(dir, "out", "Batch.pdf"), PdfSharp.Pdf.IO.PdfDocumentOpenMode.Import))
+      {
+        Assert.Equal(2, merged.PageCount);
+      }
+    }
+
+    [Fact]
     public void DocumentCaptureOption_ReadsCultureAndSilentModeFromTheOptionIni()
     {
       string ini = Path.Combine(DocumentCaptureCore.Utility.GetApplicationPath(), "DocumentCapture.Option.ini");
