@@ -86,9 +86,9 @@ namespace DocumentCaptureCore
             var region = string.Empty;
             try
             {
-                // The region comes from the culture's LCID; if it cannot be resolved, an empty
+                // The region comes from the culture's name; if it cannot be resolved, an empty
                 // string is sent instead of throwing.
-                region = (new RegionInfo(CultureInfo.CurrentCulture.LCID)).TwoLetterISORegionName;
+                region = (new RegionInfo(CultureInfo.CurrentCulture.Name)).TwoLetterISORegionName;
             }
             catch
             {
