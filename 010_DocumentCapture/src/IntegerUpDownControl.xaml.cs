@@ -18,13 +18,15 @@ namespace DocumentCapture
         /// 最少回数.
         /// </summary>
         public static readonly DependencyProperty MinValueProperty =
-            DependencyProperty.Register("MinValue", typeof(int), typeof(IntegerUpDownControl));
+            DependencyProperty.Register("MinValue", typeof(int), typeof(IntegerUpDownControl),
+               new PropertyMetadata(0, OnBoundChanged));
 
         /// <summary>
         /// 最大回数.
         /// </summary>
         public static readonly DependencyProperty MaxValueProperty =
-            DependencyProperty.Register("MaxValue", typeof(int), typeof(IntegerUpDownControl));
+            DependencyProperty.Register("MaxValue", typeof(int), typeof(IntegerUpDownControl),
+               new PropertyMetadata(0, OnBoundChanged));
 
         /// <summary>
         /// 変更値.
@@ -135,6 +137,16 @@ namespace DocumentCapture
         }
 
         /// <summary>
+        /// Coerces Value again when a bound changes.
+        /// </summary>
+        /// <param name="d">d.</param>
+        /// <param name="e">e.</param>
+        private static void OnBoundChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            d.CoerceValue(ValueProperty);
+        }
+
+        /// <summary>
         /// 現在値の回数を取得設定.
         /// [Get, Set] the Value.
         /// </summary>
@@ -144,7 +156,7 @@ namespace DocumentCapture
         {
             // Every Value set is clamped here, whether it comes from code, a button or the text
             // binding. With 50..1200, 30 becomes 50 and 5000 becomes 1200. Changing MinValue or
-            // MaxValue does not recoerce Value, because no callbacks are registered for them.
+            // MaxValue coerces Value again through OnBoundChanged.
             IntegerUpDownControl iud = (IntegerUpDownControl)d;
             int current = (int)value;
 
