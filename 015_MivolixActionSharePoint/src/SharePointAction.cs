@@ -271,9 +271,9 @@ namespace Mivolix.Action.SharePoint
 
                 // File Open
                 int readSize = 0;
-                // FileMode.Open with the default access and share settings, so a file another
-                // process holds open for writing makes this throw IOException.
-                using (FileStream fileStream = new FileStream(fileName, FileMode.Open))
+                // Opened for reading only, so a read-only file or one another process holds open
+                // for writing can still be sent.
+                using (FileStream fileStream = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 {
                     // Set content length
                     ((HttpWebRequest)request).ContentLength = fileStream.Length;
@@ -630,7 +630,7 @@ namespace Mivolix.Action.SharePoint
                 int readSize = 0;
                 // The body request reuses uriFull, so it overwrites whatever the handshake PUT
                 // left at the same address.
-                using (FileStream fileStream = new FileStream(fileName, FileMode.Open))
+                using (FileStream fileStream = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 {
                     request.ContentLength = fileStream.Length;
                     // メモリ上にバッファリングせずに送信する

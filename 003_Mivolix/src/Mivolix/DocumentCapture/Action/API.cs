@@ -734,7 +734,7 @@ namespace Mivolix.DocumentCapture.Action
                 int dataSize = 0;
 
                 // start uploading
-                using (FileStream fileStream = new FileStream(fileName, FileMode.Open))
+                using (FileStream fileStream = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 {
                     // This skip must match the Range offset. Otherwise the server would store
                     // bytes at the wrong position.

@@ -949,7 +949,7 @@ public class FtpActionImpl : IXmlSerializable, IAction, IExportProtectionInfoPro
 		FtpWebRequest ftpWebRequest = createFtpWebrequest(uri, credentials, name);
 		ftpWebRequest.Method = "STOR";
 		using Stream stream = ftpWebRequest.GetRequestStream();
-		using FileStream fileStream = new FileStream(name, FileMode.Open);
+		using FileStream fileStream = new FileStream(name, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
 		byte[] array = new byte[1024];
 		int num = 0;
 		do
