@@ -58,7 +58,7 @@ namespace Mivolix.Mail
                 return;
             }
             reader.Read();
-            do
+            while (depth != reader.Depth || reader.NodeType != XmlNodeType.EndElement || !reader.Name.Equals(elementName))
             {
                 if (reader.NodeType == XmlNodeType.Element && readerDictionary.ContainsKey(reader.Name))
                 {
@@ -70,7 +70,6 @@ namespace Mivolix.Mail
                 }
                 if (reader.EOF) return;
             }
-            while (depth != reader.Depth || reader.NodeType != XmlNodeType.EndElement || !reader.Name.Equals(elementName));
             reader.ReadEndElement();
         }
 

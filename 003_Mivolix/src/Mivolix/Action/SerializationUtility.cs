@@ -44,7 +44,7 @@ namespace Mivolix.Action
                 return;
             }
             reader.Read();
-            do
+            while (depth != reader.Depth || reader.NodeType != XmlNodeType.EndElement || !reader.Name.Equals(elementName))
             {
                 if (reader.NodeType == XmlNodeType.Element && readerDictionary.ContainsKey(reader.Name))
                 {
@@ -56,7 +56,6 @@ namespace Mivolix.Action
                 }
                 if (reader.EOF) return;
             }
-            while (depth != reader.Depth || reader.NodeType != XmlNodeType.EndElement || !reader.Name.Equals(elementName));
             reader.ReadEndElement();
         }
     }

@@ -30,8 +30,13 @@ namespace Mivolix.Action
 		public static void ParseTree(XmlReader reader, Dictionary<string, XmlElementFoundEventHandler> handlers, string endElementName)
 		{
 			int depth = reader.Depth;
+			if (reader.IsEmptyElement)
+			{
+				reader.Read();
+				return;
+			}
 			reader.Read();
-			do
+			while (depth != reader.Depth || (reader.NodeType != XmlNodeType.EndElement || !reader.Name.Equals(endElementName)))
 			{
 				if (handlers.ContainsKey(reader.Name))
 				{
@@ -46,7 +51,6 @@ namespace Mivolix.Action
 					return;
 				}
 			}
-			while (depth != reader.Depth || (reader.NodeType != XmlNodeType.EndElement || !reader.Name.Equals(endElementName)));
 			reader.ReadEndElement();
 		}
 	}
