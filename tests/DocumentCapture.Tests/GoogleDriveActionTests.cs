@@ -92,6 +92,12 @@ namespace DocumentCapture.Tests
     }
 
     [Fact]
+    public void HasAccessToken_SeesTheTokenOfAnEarlierSignIn()
+    {
+      Assert.True(new GoogleDriveActionImpl().HasAccessToken);
+    }
+
+    [Fact]
     public void DoAction_ServiceUnreachable_ThrowsActionException()
     {
       Environment.SetEnvironmentVariable("GOOGLE_DRIVE_BASE_URI", $"http://127.0.0.1:{ActionTestSupport.FreePort()}/drive/v3/");

@@ -43,6 +43,15 @@ namespace DocumentCapture.Tests
     }
 
     [Fact]
+    public void DoAction_CreatesEveryLevelOfADeepSubFolder()
+    {
+      var action = CreateAction("secret");
+      action.AddFile(new TestFileInfo(ActionTestSupport.WriteFile(local, "a.txt", "page one"), FileInfoPropertyKey.Path, "scans/2026/day1"));
+      action.DoAction();
+      Assert.Equal("page one", File.ReadAllText(Path.Combine(root, "scans", "2026", "day1", "a.txt")));
+    }
+
+    [Fact]
     public void TestConnection_SucceedsAgainstTheServer()
     {
       Assert.True(CreateAction("secret").TestConnection());
