@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Xml.Serialization;
 using Mivolix.Action.Ftp;
 using Xunit;
 
@@ -60,6 +61,23 @@ namespace DocumentCapture.Tests
       // The whole file is on the server once the action has returned.
       Assert.Equal("page one", File.ReadAllText(Path.Combine(root, "scans", "day1", "a.txt")));
       Assert.Equal(pageTwo, File.ReadAllText(Path.Combine(root, "scans", "day1", "b.txt")));
+    }
+
+    [Fact]
+    public void SavedAction_LoadedAsTheHostLoadsIt_UploadsWithItsSettings()
+    {
+      var settings = Path.Combine(local, "action.xml");
+      var saved = CreateAction("secret", false);
+      saved.Save(settings);
+      // As the plug-in's ActionFactory.Create reads it (the factory itself needs the hidden strings).
+      FtpActionImpl action;
+      using (var reader = new StreamReader(settings))
+      {
+        action = (FtpActionImpl)new XmlSerializer(typeof(FtpActionImpl)).Deserialize(reader);
+      }
+      action.AddFile(new TestFileInfo(ActionTestSupport.WriteFile(local, "a.txt", "page one")));
+      action.DoAction();
+      Assert.Equal("page one", File.ReadAllText(Path.Combine(root, "a.txt")));
     }
 
     [Fact]
