@@ -74,5 +74,59 @@ namespace DocumentCapture.Tests
         if (existing != null) File.WriteAllBytes(mappingFile, existing); else if (File.Exists(mappingFile)) File.Delete(mappingFile);
       }
     }
+
+    [Fact]
+    public void EventFile_WithoutAJobList_LoadsWithNoJobs()
+    {
+      var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".plg");
+      File.WriteAllText(file, "[Event]\r\nEventID=3000\r\n");
+      try
+      {
+        var info = Activator.CreateInstance(App.GetType("DocumentCapture.EventInfo", true), BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null,
+          new object[] { file, 0 }, null);
+        Assert.Equal(3000, (int)info.GetType().GetProperty("Id").GetValue(info));
+        Assert.Empty(((IEnumerable)info.GetType().GetProperty("SupportedProjectIds").GetValue(info)).Cast<object>());
+      }
+      finally
+      {
+        File.Delete(file);
+      }
+    }
+
+    [Fact]
+    public void BarcodeTypes_ATypeClearedStaysClearedWhenAllTypesIsUnticked()
+    {
+      var model = new BarcodeSettingsViewModel(new BarcodeSetting()) { DetectAllBarcodeTypes = true };
+      model.EanEnabled = false;
+      model.DetectAllBarcodeTypes = false;
+      Assert.False(model.EanEnabled);
+      Assert.True(model.QrEnabled);
+    }
+
+    [Fact]
+    public void PageCounter_OfTheSecondSaveSetting_IsKeptInTheSecondSaveSetting()
+    {
+      var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".plg");
+      var job = new ProjectInfo { Name = "Two streams" };
+      job.ScanProfile.SaveSettings.FileNamingScheme = new FileNamingScheme();
+      job.ScanProfile.SaveSettings.FileNamingScheme.Add(new CounterCharacterNamingItem(4, 1));
+      job.ScanProfile.SaveSettings2 = new SaveSetting { FileNamingScheme = new FileNamingScheme() };
+      job.ScanProfile.SaveSettings2.FileNamingScheme.Add(new CounterCharacterNamingItem(4, 20) { SaveCounter = true });
+      try
+      {
+        job.Save(file);
+        ApplicationUtility.SavePageCounterIfRequired(new ProjectInfo(file, false), file);
+
+        var saved = new ProjectInfo(file, false);
+        Assert.Equal("0001", saved.ScanProfile.SaveSettings.FileNamingScheme.ToString());
+        Assert.Equal("0021", saved.ScanProfile.SaveSettings2.FileNamingScheme.ToString());
+      }
+      finally
+      {
+        File.Delete(file);
+        var dir = Path.Combine(Path.GetDirectoryName(file), job.Uid.ToString());
+        if (Directory.Exists(dir)) Directory.Delete(dir, true);
+      }
+    }
   }
 }
