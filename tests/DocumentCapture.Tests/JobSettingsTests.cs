@@ -198,5 +198,33 @@ namespace DocumentCapture.Tests
         if (Directory.Exists(deviceDir)) Directory.Delete(deviceDir, true);
       }
     }
+
+    /// <summary>
+    /// After the environment settings close, the device's ProjectManager rebuilds its action store
+    /// (RefreshActionDataStore with no store); the saved destinations are listed again.
+    /// </summary>
+    [Fact]
+    public void RefreshActionDataStore_WithNoStore_ListsTheSavedActions()
+    {
+      var device = new DeviceInfo { DriverInfo = new DriverProperty("Refresh Store Scanner", 1, 0, false) };
+      var managerType = App.GetType("DocumentCapture.ProjectManager", true);
+      var openApp = new Guid("133A67D9-84C2-4e57-8D53-0F984A8147C8");
+      try
+      {
+        var manager = Activator.CreateInstance(managerType, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { device }, null);
+        Func<ActionStore> store = () => (ActionStore)managerType.GetProperty("ActionDataStore").GetValue(manager);
+        var action = new Mivolix.Action.OpenApp.OpenApplicationActionImpl { Name = "Open" };
+        store().Update(openApp, new Mivolix.Action.IAction[] { action });
+
+        AppTests.Call(manager, "RefreshActionDataStore", device, null);
+
+        Assert.Equal(action.Id, store().GetActionManager(openApp).Actions.Single().Uid);
+      }
+      finally
+      {
+        var deviceDir = SpecialPath.GetDeviceDirectory(device);
+        if (Directory.Exists(deviceDir)) Directory.Delete(deviceDir, true);
+      }
+    }
   }
 }
