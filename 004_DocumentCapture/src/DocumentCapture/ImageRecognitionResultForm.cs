@@ -700,7 +700,7 @@ namespace DocumentCapture
             if (ImageDb != null)
             {
                 IBitmapImage img = ImageDb.GetImage(pageIndex);
-                if (img != null)
+                if (img != null && filter != null)
                 {
                     SetupFilterParam(detectAll);
 
