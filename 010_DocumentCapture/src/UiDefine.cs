@@ -7,7 +7,7 @@ using System.Windows.Media;
 namespace DocumentCapture
 {
     /// <summary>
-    /// Font and button metrics that JobSetting1.xaml (FolderJobSettingWindow) reads through x:Static.
+    /// Font and button metrics that FolderJobSettingWindow.xaml reads through x:Static.
     /// </summary>
     public static class UiDefine
     {
