@@ -496,8 +496,9 @@ namespace DocumentCapture
 
         private void RefreshAvailableActions(ScanController scanController)
         {
-            // This refresh filters on Enabled and does not apply the visibility and order options
-            // that the constructor applies.
+            // GetAvailableActionsForSimpleScan copies each action's stored Visible option into Enabled
+            // and its stored order into OrderHint, and keeps only actions with a type id that support
+            // one-time runs; this refresh then keeps the enabled ones in OrderHint order.
             var availableActions = from action in SimpleScanUtility.GetAvailableActionsForSimpleScan(scanController.ProjectManager)
                 where action.Enabled
                 orderby action.OrderHint ascending
