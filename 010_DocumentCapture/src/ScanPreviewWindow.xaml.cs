@@ -1789,7 +1789,7 @@ namespace DocumentCapture
         private void AdjustMagnifierWindowPosition(FrameworkElement element, Point pt)
         {
             MagnifierWindow magnifier = magnifierWindow;
-            Point pt_screen = new Point() { X = pt.X + 16 + magnifier.ActualWidth, Y = pt.Y + 16 + magnifier.ActualHeight };
+            Point pt_screen = new Point() { X = pt.X + MagnifierWindowOffset + magnifier.ActualWidth, Y = pt.Y + MagnifierWindowOffset + magnifier.ActualHeight };
 
             pt_screen = element.PointToScreen(pt_screen);
 
@@ -1807,21 +1807,21 @@ namespace DocumentCapture
                 if (pt_screen.X > scr.Bounds.Right)
                 {
                     var size = this.GetElementPixelSize(new Size(magnifier.ActualWidth, magnifier.ActualHeight));
-                    magnifier.Left = pt.X - (16 / scale.X) - (size.Width / scale.X);
+                    magnifier.Left = pt.X - (MagnifierWindowOffset / scale.X) - (size.Width / scale.X);
                 }
                 else
                 {
-                    magnifier.Left = pt.X + (16 / scale.X);
+                    magnifier.Left = pt.X + (MagnifierWindowOffset / scale.X);
                 }
 
                 if(pt_screen.Y > scr.Bounds.Bottom)
                 {
                     var size = this.GetElementPixelSize(new Size(magnifier.ActualWidth, magnifier.ActualHeight));
-                    magnifier.Top = pt.Y - (16 / scale.Y) - (size.Height / scale.Y);
+                    magnifier.Top = pt.Y - (MagnifierWindowOffset / scale.Y) - (size.Height / scale.Y);
                 }
                 else
                 {
-                    magnifier.Top = pt.Y + (16 / scale.Y);
+                    magnifier.Top = pt.Y + (MagnifierWindowOffset / scale.Y);
                 }
             }
         }
