@@ -16,10 +16,9 @@ namespace DocumentCapture
             get { return FrontBackItem.IsDirectory; }
             set
             {
-                bool temp = value;
                 // The item is rebuilt rather than mutated, copying the other three values into a
                 // new instance.
-                var changeSetting = new FrontBackCharacterNamingItem(FrontBackItem.IsDuplex, FrontBackItem.FrontCode, FrontBackItem.BackCode, temp);
+                var changeSetting = new FrontBackCharacterNamingItem(FrontBackItem.IsDuplex, FrontBackItem.FrontCode, FrontBackItem.BackCode, value);
                 FrontBackItem = changeSetting;
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("IsDirectory"));
             }
@@ -44,9 +43,8 @@ namespace DocumentCapture
             get { return FrontBackItem.FrontCode; }
             set
             {
-                string temp = value;
                 // Replacing FrontBackItem does not raise a change event for FrontBackItem itself.
-                var changeSetting = new FrontBackCharacterNamingItem(FrontBackItem.IsDuplex, temp, FrontBackItem.BackCode, FrontBackItem.IsDirectory);
+                var changeSetting = new FrontBackCharacterNamingItem(FrontBackItem.IsDuplex, value, FrontBackItem.BackCode, FrontBackItem.IsDirectory);
                 FrontBackItem = changeSetting;
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("FrontCode"));
             }
@@ -58,8 +56,7 @@ namespace DocumentCapture
             get { return FrontBackItem.BackCode; }
             set
             {
-                string temp = value;
-                var changeSetting = new FrontBackCharacterNamingItem(FrontBackItem.IsDuplex,FrontBackItem.FrontCode, temp, FrontBackItem.IsDirectory);
+                var changeSetting = new FrontBackCharacterNamingItem(FrontBackItem.IsDuplex,FrontBackItem.FrontCode, value, FrontBackItem.IsDirectory);
                 FrontBackItem = changeSetting;
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("BackCode"));
             }

@@ -716,8 +716,7 @@ namespace DocumentCapture.V3.ViewModel
             // The first entry is the text of an item with no recognized form, so the list is never
             // empty.
             var fItem = new FormCharacterNamingItem() { FormSettings = filterSetting.FormSettings };
-            var tmp = fItem.ToString();
-            nameList.Add(tmp);
+            nameList.Add(fItem.ToString());
 
             formImages = new Dictionary<string, object>();
             try
