@@ -537,14 +537,14 @@ namespace DocumentCapture
             // The type comes from the current IndexType, not from the item at index. The item is
             // cast to that type before it is cloned.
             GuidInfo type = IndexType;
-            int num = UserIndexSettings.GetValidIndexNumber(type.Value);
-            if (num < 0)
+            int indexNumber = UserIndexSettings.GetValidIndexNumber(type.Value);
+            if (indexNumber < 0)
             {
                 return -1;
             }
 
             // The clone gets a fresh key built from the new number.
-            string key = Utilities.GetIndexKey(type.Value, num, element);
+            string key = Utilities.GetIndexKey(type.Value, indexNumber, element);
             if (!string.IsNullOrEmpty(key))
             {
                 LogSettings.AddUserIndex(key, duplicateName, Utilities.GetIndexCategory(key), element);
@@ -555,7 +555,7 @@ namespace DocumentCapture
                     var newBarcodeFilterSetting = (BarcodeFilterSetting)barcodeFilterSetting.Clone();
                     // The clone keeps all of the source's settings except the index number, which
                     // is set to the newly reserved one.
-                    newBarcodeFilterSetting.BarcodeSettings.Index = num;
+                    newBarcodeFilterSetting.BarcodeSettings.Index = indexNumber;
                     UserIndexSettings.AddFilter(newBarcodeFilterSetting);
                 }
 
@@ -563,23 +563,23 @@ namespace DocumentCapture
                 {
                     var ocrFilterSetting = UserIndexSettings.GetItem(index) as OcrFilterSetting;
                     var newOcrFilterSetting = (OcrFilterSetting)ocrFilterSetting.Clone();
-                    newOcrFilterSetting.OcrSettings.Index = num;
+                    newOcrFilterSetting.OcrSettings.Index = indexNumber;
                     UserIndexSettings.AddFilter(newOcrFilterSetting);
                 }
 
                 if (type.Value == PassportFilterSetting.GetTypeId())
                 {
-                    var ocrFilterSetting = UserIndexSettings.GetItem(index) as PassportFilterSetting;
-                    var newPassportFilterSetting = (PassportFilterSetting)ocrFilterSetting.Clone();
-                    newPassportFilterSetting.PassportSettings.Index = num;
+                    var passportFilterSetting = UserIndexSettings.GetItem(index) as PassportFilterSetting;
+                    var newPassportFilterSetting = (PassportFilterSetting)passportFilterSetting.Clone();
+                    newPassportFilterSetting.PassportSettings.Index = indexNumber;
                     UserIndexSettings.AddFilter(newPassportFilterSetting);
                 }
 
                 if (type.Value == TD1DocFilterSetting.GetTypeId())
                 {
-                    var ocrFilterSetting = UserIndexSettings.GetItem(index) as TD1DocFilterSetting;
-                    var newTD1DocFilterSetting = (TD1DocFilterSetting)ocrFilterSetting.Clone();
-                    newTD1DocFilterSetting.TD1DocSettings.Index = num;
+                    var td1DocFilterSetting = UserIndexSettings.GetItem(index) as TD1DocFilterSetting;
+                    var newTD1DocFilterSetting = (TD1DocFilterSetting)td1DocFilterSetting.Clone();
+                    newTD1DocFilterSetting.TD1DocSettings.Index = indexNumber;
                     UserIndexSettings.AddFilter(newTD1DocFilterSetting);
                 }
 
