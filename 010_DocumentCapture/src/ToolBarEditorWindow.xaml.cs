@@ -39,11 +39,11 @@ namespace DocumentCapture
         {
             // OrderHint is rewritten to list positions only on OK; with three items the hints
             // become 0, 1, 2. Cancel leaves the hints as they were.
-            int num = 0;
+            int orderHint = 0;
             foreach (DcpActionToolBarItem toolbarItem in ToolbarItems)
             {
-                toolbarItem.OrderHint = num;
-                num++;
+                toolbarItem.OrderHint = orderHint;
+                orderHint++;
             }
 
             base.DialogResult = true;

@@ -235,13 +235,13 @@ namespace DocumentCapture
                         return;
                     }
 
-                    var num = this.viewModel.AddUserIndex(dialog.UserIndexName.Trim(), dialog.UserIndexType, dialog.UserElement?.Trim() ?? string.Empty);
-                    this.UserIndex.SelectedIndex = num;
+                    var newIndex = this.viewModel.AddUserIndex(dialog.UserIndexName.Trim(), dialog.UserIndexType, dialog.UserElement?.Trim() ?? string.Empty);
+                    this.UserIndex.SelectedIndex = newIndex;
                 }
                 else
                 {
-                    var num = this.viewModel.AddAllElements(dialog);
-                    this.UserIndex.SelectedIndex = num;
+                    var newIndex = this.viewModel.AddAllElements(dialog);
+                    this.UserIndex.SelectedIndex = newIndex;
                 }
 
                 this.UserIndex.ScrollIntoView(this.UserIndex.SelectedItem);
@@ -284,9 +284,9 @@ namespace DocumentCapture
             // A null element is passed as an empty string so duplicated Barcode and OCR entries
             // still get a value.
             var structElement = this.viewModel.InputKeys[structNum].Element ?? string.Empty;
-            var num = this.viewModel.DuplicateUserIndex(structNum, structName, structElement);
+            var newIndex = this.viewModel.DuplicateUserIndex(structNum, structName, structElement);
 
-            this.UserIndex.SelectedIndex = num;
+            this.UserIndex.SelectedIndex = newIndex;
             this.UserIndex.ScrollIntoView(this.UserIndex.SelectedItem);
 
             // 作業終了時のため、プレビュー更新不要
