@@ -193,7 +193,7 @@ namespace DocumentCapture
         /// <param name="type">The type of index to add.</param>
         /// <param name="element">Elements of the index to add.</param>
         /// <returns>
-        /// If addition is successful, returns the total number of indexes.
+        /// If addition is successful, returns the position of the last index (the number of indexes minus one).
         /// Otherwise, returns -1.
         /// </returns>
         public int AddUserIndex(string name, GuidInfo type, string element = null)
@@ -526,7 +526,7 @@ namespace DocumentCapture
         /// <param name="name">Duplicate destination name.</param>
         /// <param name="element">Duplicate destination element.</param>
         /// <returns>
-        /// If duplication is successful, returns the total number of indexes.
+        /// If duplication is successful, returns the position of the last index (the number of indexes minus one).
         /// Otherwise, returns -1.
         /// </returns>
         public int DuplicateUserIndex(int index, string name, string element = null)
