@@ -127,10 +127,10 @@ namespace DocumentCapture
 					string[] keys = _setting.GetKeys();
 					for (int i = 0; i < keys.Length; i++)
 					{
-						int num = list.FindIndex((string key) => keys[i] == key);
-						if (-1 < num)
+						int keyIndex = list.FindIndex((string key) => keys[i] == key);
+						if (-1 < keyIndex)
 						{
-							list.RemoveAt(num);
+							list.RemoveAt(keyIndex);
 							outputItemList.Items.Add(keys[i]);
 						}
 					}
@@ -510,10 +510,10 @@ namespace DocumentCapture
 			List<string> list = new List<string>(IndexKeys.GetKeys(IsPremiumMode()));
 			for (int i = 0; i < outputItemList.Items.Count; i++)
 			{
-				int num = list.FindIndex((string oi) => (string)outputItemList.Items[i] == oi);
-				if (-1 < num)
+				int keyIndex = list.FindIndex((string oi) => (string)outputItemList.Items[i] == oi);
+				if (-1 < keyIndex)
 				{
-					list.RemoveAt(num);
+					list.RemoveAt(keyIndex);
 				}
 			}
 			foreach (string item in list)
