@@ -443,9 +443,9 @@ public bool CanEditJob =>GetSelectedIndex() >= 0 && GetSelectedIndex() < JobCoun
 internal void MovePreviousProject(){
 if (CanMoveUpProject){
 var i = GetSelectedIndex();
-var b = Jobs[i];
+var movedJob = Jobs[i];
 Jobs[i] = Jobs[i - 1];
-Jobs[i - 1] = b;
+Jobs[i - 1] = movedJob;
 SelectItem(i - 1);
 UpdateToolBarProperty();
 }
@@ -453,9 +453,9 @@ UpdateToolBarProperty();
 internal void MoveNextProject(){
 if (CanMoveDownProject){
 var i = GetSelectedIndex();
-var b = Jobs[i];
+var movedJob = Jobs[i];
 Jobs[i] = Jobs[i + 1];
-Jobs[i + 1] = b;
+Jobs[i + 1] = movedJob;
 SelectItem(i + 1);
 UpdateToolBarProperty();
 }
