@@ -104,9 +104,9 @@ namespace DocumentCapture
                 try
                 {
                     ProjectManager.AddProject(project);
-                    var do2 = new JobData(project, ProjectManager, ApplicationUtility.LoadJobIconData(project));
-                    SetEventInfo(project, do2);
-                    Jobs.Add(do2);
+                    var jobData = new JobData(project, ProjectManager, ApplicationUtility.LoadJobIconData(project));
+                    SetEventInfo(project, jobData);
+                    Jobs.Add(jobData);
                     // The new job is the last row, and SelectItem clears every other selection
                     // before choosing it.
                     SelectItem(Jobs.Count - 1);

@@ -92,8 +92,8 @@ namespace DocumentCapture.V3.StorageModel
             Path = directoryPath;
             // The name is the last path segment. "C:\scan\out" gives "out". For "C:\",
             // GetDirectoryName returns null, so the offset is 0 and the name becomes "C:".
-            var p1 = System.IO.Path.GetDirectoryName(directoryPath)?.Length ?? 0;
-            Name = Path.Substring(p1, directoryPath.Length - p1).Trim(System.IO.Path.DirectorySeparatorChar).Trim(System.IO.Path.AltDirectorySeparatorChar).Trim(System.IO.Path.PathSeparator).Trim();
+            var parentLength = System.IO.Path.GetDirectoryName(directoryPath)?.Length ?? 0;
+            Name = Path.Substring(parentLength, directoryPath.Length - parentLength).Trim(System.IO.Path.DirectorySeparatorChar).Trim(System.IO.Path.AltDirectorySeparatorChar).Trim(System.IO.Path.PathSeparator).Trim();
             this.isSinglePageFormat = isSinglePageFormat;
         }
 
