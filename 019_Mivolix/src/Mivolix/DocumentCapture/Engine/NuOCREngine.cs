@@ -315,7 +315,7 @@ namespace Mivolix.DocumentCapture.Engine {
 
         private unsafe void CreatePalette(IBitmapImage bitmap, tagBITMAPINFOHEADER* bmHeader, tagRGBQUAD* pPalette) {
             if (DcPixelFormats.Format24bppRgb == bitmap.PixelFormat) {
-                *((int*)((byte*)bmHeader + 0x20)) = 0x100;
+                bmHeader->biClrUsed = 0x100;
                 // Builds an identity grey ramp: entry i gets blue, green and red all equal to i,
                 // from 0 to 255.
                 uint num3 = 0;
@@ -329,29 +329,29 @@ namespace Mivolix.DocumentCapture.Engine {
                     num3++;
                     quadPtr = (tagRGBQUAD*)(quadPtr + 1);
                 }
-                while (num3 < (uint)*((int*)((byte*)bmHeader + 0x20)));
+                while (num3 < bmHeader->biClrUsed);
             } else {
-                *((int*)((byte*)bmHeader + 0x20)) = 0x100;
+                bmHeader->biClrUsed = 0x100;
                 if (bitmap.PixelFormat == DcPixelFormats.Format1bppIndexed) {
-                    *((int*)((byte*)bmHeader + 0x20)) = 2;
+                    bmHeader->biClrUsed = 2;
                 }
                 uint num = 0;
-                if (num < (uint)*((int*)((byte*)bmHeader + 0x20))) {
+                if (num < bmHeader->biClrUsed) {
                     // num4 grows by 255 per entry and is divided by (count - 1), so entry i is
                     // i*255/(count-1). With 2 entries this gives 0 and 255; with 256 it gives 0,
                     // 1, ... 255.
                     uint num4 = 0;
                     tagRGBQUAD* quadPtr2 = pPalette;
                     do {
-                        quadPtr2->rgbBlue = (byte)(num4 / (uint)(*((int*)((byte*)bmHeader + 0x20)) - 1));
-                        quadPtr2->rgbGreen = (byte)(num4 / (uint)(*((int*)((byte*)bmHeader + 0x20)) - 1));
-                        quadPtr2->rgbRed = (byte)(num4 / (uint)(*((int*)((byte*)bmHeader + 0x20)) - 1));
+                        quadPtr2->rgbBlue = (byte)(num4 / (bmHeader->biClrUsed - 1));
+                        quadPtr2->rgbGreen = (byte)(num4 / (bmHeader->biClrUsed - 1));
+                        quadPtr2->rgbRed = (byte)(num4 / (bmHeader->biClrUsed - 1));
                         quadPtr2->rgbReserved = 0;
                         num++;
                         num4 += 0xff;
                         quadPtr2 = (tagRGBQUAD*)(quadPtr2 + 1);
                     }
-                    while (num < (uint)*((int*)((byte*)bmHeader + 0x20)));
+                    while (num < bmHeader->biClrUsed);
                 }
             }
         }
