@@ -318,40 +318,40 @@ namespace Mivolix.DocumentCapture.Engine {
                 bmHeader->biClrUsed = 0x100;
                 // Builds an identity grey ramp: entry i gets blue, green and red all equal to i,
                 // from 0 to 255.
-                uint num3 = 0;
-                tagRGBQUAD* quadPtr = pPalette;
+                uint entryIndex = 0;
+                tagRGBQUAD* entry = pPalette;
                 do {
-                    byte num2 = (byte)num3;
-                    quadPtr->rgbBlue = num2;
-                    quadPtr->rgbGreen = num2;
-                    quadPtr->rgbRed = num2;
-                    quadPtr->rgbReserved = 0;
-                    num3++;
-                    quadPtr = (tagRGBQUAD*)(quadPtr + 1);
+                    byte level = (byte)entryIndex;
+                    entry->rgbBlue = level;
+                    entry->rgbGreen = level;
+                    entry->rgbRed = level;
+                    entry->rgbReserved = 0;
+                    entryIndex++;
+                    entry = (tagRGBQUAD*)(entry + 1);
                 }
-                while (num3 < bmHeader->biClrUsed);
+                while (entryIndex < bmHeader->biClrUsed);
             } else {
                 bmHeader->biClrUsed = 0x100;
                 if (bitmap.PixelFormat == DcPixelFormats.Format1bppIndexed) {
                     bmHeader->biClrUsed = 2;
                 }
-                uint num = 0;
-                if (num < bmHeader->biClrUsed) {
-                    // num4 grows by 255 per entry and is divided by (count - 1), so entry i is
-                    // i*255/(count-1). With 2 entries this gives 0 and 255; with 256 it gives 0,
-                    // 1, ... 255.
-                    uint num4 = 0;
-                    tagRGBQUAD* quadPtr2 = pPalette;
+                uint entryIndex = 0;
+                if (entryIndex < bmHeader->biClrUsed) {
+                    // scaledLevel grows by 255 per entry and is divided by (count - 1), so entry
+                    // i is i*255/(count-1). With 2 entries this gives 0 and 255; with 256 it gives
+                    // 0, 1, ... 255.
+                    uint scaledLevel = 0;
+                    tagRGBQUAD* entry = pPalette;
                     do {
-                        quadPtr2->rgbBlue = (byte)(num4 / (bmHeader->biClrUsed - 1));
-                        quadPtr2->rgbGreen = (byte)(num4 / (bmHeader->biClrUsed - 1));
-                        quadPtr2->rgbRed = (byte)(num4 / (bmHeader->biClrUsed - 1));
-                        quadPtr2->rgbReserved = 0;
-                        num++;
-                        num4 += 0xff;
-                        quadPtr2 = (tagRGBQUAD*)(quadPtr2 + 1);
+                        entry->rgbBlue = (byte)(scaledLevel / (bmHeader->biClrUsed - 1));
+                        entry->rgbGreen = (byte)(scaledLevel / (bmHeader->biClrUsed - 1));
+                        entry->rgbRed = (byte)(scaledLevel / (bmHeader->biClrUsed - 1));
+                        entry->rgbReserved = 0;
+                        entryIndex++;
+                        scaledLevel += 0xff;
+                        entry = (tagRGBQUAD*)(entry + 1);
                     }
-                    while (num < bmHeader->biClrUsed);
+                    while (entryIndex < bmHeader->biClrUsed);
                 }
             }
         }
