@@ -98,81 +98,81 @@ public class FtpActionImpl : IXmlSerializable, IAction, IExportProtectionInfoPro
 
 	public void ReadXml(XmlReader reader)
 	{
-		Dictionary<string, VoidCallback> dictionary = new Dictionary<string, VoidCallback>();
+		Dictionary<string, VoidCallback> elementReaders = new Dictionary<string, VoidCallback>();
 		Version version = new Version("0.0.0.0");
 		string destinationString = string.Empty;
-		dictionary.Add("Version", delegate
+		elementReaders.Add("Version", delegate
 		{
 			version = new Version(reader.ReadElementContentAsString());
 		});
-		dictionary.Add("SerializeVersion", delegate
+		elementReaders.Add("SerializeVersion", delegate
 		{
 			version = new Version(reader.ReadElementContentAsString());
 		});
-		dictionary.Add("Name", delegate
+		elementReaders.Add("Name", delegate
 		{
 			Name = reader.ReadElementContentAsString();
 		});
-		dictionary.Add("Id", delegate
+		elementReaders.Add("Id", delegate
 		{
 			Id = new Guid(reader.ReadElementContentAsString());
 		});
-		dictionary.Add("Destination", delegate
+		elementReaders.Add("Destination", delegate
 		{
 			destinationString = reader.ReadElementContentAsString();
 		});
-		dictionary.Add("UserName", delegate
+		elementReaders.Add("UserName", delegate
 		{
 			UserName = reader.ReadElementContentAsString();
 		});
-		dictionary.Add("Password", delegate
+		elementReaders.Add("Password", delegate
 		{
 			Password = reader.ReadElementContentAsString();
 		});
-		dictionary.Add("OverwriteFile", delegate
+		elementReaders.Add("OverwriteFile", delegate
 		{
 			OverwriteFie = Convert.ToBoolean(reader.ReadElementContentAsString());
 		});
-		dictionary.Add("CreateFolder", delegate
+		elementReaders.Add("CreateFolder", delegate
 		{
 			CreateFolder = Convert.ToBoolean(reader.ReadElementContentAsString());
 		});
-		dictionary.Add("UseSsl", delegate
+		elementReaders.Add("UseSsl", delegate
 		{
 			UseSsl = Convert.ToBoolean(reader.ReadElementContentAsString());
 		});
-		dictionary.Add("UsePassive", delegate
+		elementReaders.Add("UsePassive", delegate
 		{
 			UsePassive = Convert.ToBoolean(reader.ReadElementContentAsString());
 		});
-		dictionary.Add("Host", delegate
+		elementReaders.Add("Host", delegate
 		{
 			Host = reader.ReadElementContentAsString();
 		});
-		dictionary.Add("Port", delegate
+		elementReaders.Add("Port", delegate
 		{
 			Port = reader.ReadElementContentAsString();
 		});
-		dictionary.Add("SftpPath", delegate
+		elementReaders.Add("SftpPath", delegate
 		{
 			SftpPath = reader.ReadElementContentAsString();
 		});
-		dictionary.Add("Protocol", delegate
+		elementReaders.Add("Protocol", delegate
 		{
 			Protocol = Convert.ToInt32(reader.ReadElementContentAsString());
 		});
-		dictionary.Add("hasConfirmedSettings", delegate
+		elementReaders.Add("hasConfirmedSettings", delegate
 		{
 			hasConfirmedSettings = Convert.ToBoolean(reader.ReadElementContentAsString());
 		});
-		dictionary.Add("_is_exported", delegate
+		elementReaders.Add("_is_exported", delegate
 		{
 			_is_exported = Convert.ToBoolean(reader.ReadElementContentAsString());
 		});
 		// The element handlers run in whatever order the file has them. The destination therefore
 		// stays in a local until the version is known, and is decoded below only after every
 		// element has been read.
-		XmlHelpers.ReadElements(reader, dictionary, "FtpAction");
+		XmlHelpers.ReadElements(reader, elementReaders, "FtpAction");
 		if (version >= new Version("1.0.2.0"))
 		{
 			if (!IsExport)
@@ -454,23 +454,23 @@ public class FtpActionImpl : IXmlSerializable, IAction, IExportProtectionInfoPro
 	{
 		try
 		{
-			string text = (string)fileInfo.GetProperty("TARGET_DIR");
-			if (string.IsNullOrWhiteSpace(text))
+			string targetDir = (string)fileInfo.GetProperty("TARGET_DIR");
+			if (string.IsNullOrWhiteSpace(targetDir))
 			{
 				return;
 			}
-			string[] array = text.Replace(Path.DirectorySeparatorChar, '/').Split('/');
-			string text2 = string.Empty;
+			string[] segments = targetDir.Replace(Path.DirectorySeparatorChar, '/').Split('/');
+			string folderPath = string.Empty;
 			// Only the first two TARGET_DIR segments are checked and created, parent before child.
 			// For a\b\c it handles a/ and then a/b/, while c is left alone. Any failure here is
 			// swallowed.
-			for (int i = 1; i <= 2 && i <= array.Length; i++)
+			for (int i = 1; i <= 2 && i <= segments.Length; i++)
 			{
-				text2 = text2 + array[i - 1] + '/';
-				Uri uri2 = new Uri(uri, text2);
-				if (!CheckFtpFolder(credentials, uri2.ToString()))
+				folderPath = folderPath + segments[i - 1] + '/';
+				Uri folderUri = new Uri(uri, folderPath);
+				if (!CheckFtpFolder(credentials, folderUri.ToString()))
 				{
-					createFolder(uri, credentials, text2);
+					createFolder(uri, credentials, folderPath);
 				}
 			}
 		}
@@ -506,11 +506,11 @@ public class FtpActionImpl : IXmlSerializable, IAction, IExportProtectionInfoPro
 				}
 				for (int j = 0; j < _files.Count; j++)
 				{
-					Uri uri3 = uri;
+					Uri destination = uri;
 					IFileInfo fileInfo = _files[j];
 					CreateFolderFtp(credentials, uri, fileInfo);
-					uri3 = determineDestination(credentials, uri, fileInfo);
-					uploadFile(uri3, credentials, _files[j].FileName);
+					destination = determineDestination(credentials, uri, fileInfo);
+					uploadFile(destination, credentials, _files[j].FileName);
 					if (_progressChanged != null)
 					{
 						// This is integer percent per finished file: with 3 files it reports 33,
@@ -533,13 +533,13 @@ public class FtpActionImpl : IXmlSerializable, IAction, IExportProtectionInfoPro
 			{
 				throw new ActionException(LocalizedText.GetMessage8() + " (" + ex.Message + ")", ex);
 			}
-			catch (InvalidOperationException ex2)
+			catch (InvalidOperationException ex)
 			{
-				throw new ActionException(LocalizedText.GetMessage8() + " (" + ex2.Message + ")", ex2);
+				throw new ActionException(LocalizedText.GetMessage8() + " (" + ex.Message + ")", ex);
 			}
-			catch (Exception ex3)
+			catch (Exception ex)
 			{
-				throw new ActionException(LocalizedText.GetMessage8() + " (" + ex3.Message + ")", ex3);
+				throw new ActionException(LocalizedText.GetMessage8() + " (" + ex.Message + ")", ex);
 			}
 		}
 		else if (Protocol == 1)
@@ -547,7 +547,7 @@ public class FtpActionImpl : IXmlSerializable, IAction, IExportProtectionInfoPro
 			_canceled = false;
 			string host = Host;
 			string errMessage = string.Empty;
-			string str = string.Empty;
+			string message = string.Empty;
 			try
 			{
 				for (int i = 0; i < _files.Count; i++)
@@ -610,39 +610,39 @@ public class FtpActionImpl : IXmlSerializable, IAction, IExportProtectionInfoPro
 						case -1:
 						case 1:
 						case 4:
-							str = LocalizedText.GetMessage8();
+							message = LocalizedText.GetMessage8();
 							break;
 						case 2:
-							str = LocalizedText.GetMessage3();
+							message = LocalizedText.GetMessage3();
 							break;
 						case 3:
-							str = LocalizedText.GetMessage2();
+							message = LocalizedText.GetMessage2();
 							break;
 						case 5:
-							str = LocalizedText.GetMessage9();
+							message = LocalizedText.GetMessage9();
 							break;
 						default:
-							str = LocalizedText.GetMessage8();
+							message = LocalizedText.GetMessage8();
 							break;
 						}
-						throw new ActionException(str);
+						throw new ActionException(message);
 					}
 					DCPLog.Info("completed sucessfully");
 					if (_progressChanged != null)
 					{
-						int percentProgress2 = (i + 1) * 100 / _files.Count;
-						_progressChanged(this, new ProgressChangedEventArgs(percentProgress2, Path.GetFileName(_files[i].FileName)));
+						int percentProgress = (i + 1) * 100 / _files.Count;
+						_progressChanged(this, new ProgressChangedEventArgs(percentProgress, Path.GetFileName(_files[i].FileName)));
 					}
 				}
 			}
-			catch (Exception ex4)
+			catch (Exception ex)
 			{
 				if (!string.IsNullOrEmpty(errMessage))
 				{
 					DCPLog.Error("OnUnhandledException - " + errMessage);
-					throw new ActionException(ex4.Message + " (" + errMessage + ")");
+					throw new ActionException(ex.Message + " (" + errMessage + ")");
 				}
-				throw new ActionException(ex4.Message);
+				throw new ActionException(ex.Message);
 			}
 		}
 		DCPLog.Info("end");
@@ -768,7 +768,7 @@ public class FtpActionImpl : IXmlSerializable, IAction, IExportProtectionInfoPro
 			// block.
 			string tempPath = Path.Combine(Path.GetTempPath(), "test.txt");
 			string errMessage = string.Empty;
-			string str = string.Empty;
+			string message = string.Empty;
 			try
 			{
 				createTmpFile(tempPath);
@@ -813,16 +813,16 @@ public class FtpActionImpl : IXmlSerializable, IAction, IExportProtectionInfoPro
 					case 1:
 					case 4:
 					case 5:
-						str = LocalizedText.GetMessage1();
+						message = LocalizedText.GetMessage1();
 						break;
 					case 2:
-						str = LocalizedText.GetMessage3();
+						message = LocalizedText.GetMessage3();
 						break;
 					case 3:
-						str = LocalizedText.GetMessage2();
+						message = LocalizedText.GetMessage2();
 						break;
 					default:
-						str = LocalizedText.GetMessage1();
+						message = LocalizedText.GetMessage1();
 						break;
 					}
 				}
@@ -834,7 +834,7 @@ public class FtpActionImpl : IXmlSerializable, IAction, IExportProtectionInfoPro
 			catch (Exception ex)
 			{
 				errMessage = ex.Message;
-				str = LocalizedText.GetMessage1();
+				message = LocalizedText.GetMessage1();
 			}
 			finally
 			{
@@ -844,14 +844,14 @@ public class FtpActionImpl : IXmlSerializable, IAction, IExportProtectionInfoPro
 				}
 			}
 			DCPLog.Info("end");
-			if (!string.IsNullOrEmpty(str))
+			if (!string.IsNullOrEmpty(message))
 			{
 				if (!string.IsNullOrEmpty(errMessage))
 				{
 					DCPLog.Error("OnUnhandledException - " + errMessage);
-					throw new ActionException(str + " (" + errMessage + ")");
+					throw new ActionException(message + " (" + errMessage + ")");
 				}
-				throw new ActionException(str);
+				throw new ActionException(message);
 			}
 			return 0;
 		}
@@ -860,20 +860,20 @@ public class FtpActionImpl : IXmlSerializable, IAction, IExportProtectionInfoPro
 		}
 	}
 
-	private void checkFtpDirectory(Uri _uri, ICredentials _credentials)
+	private void checkFtpDirectory(Uri uri, ICredentials credentials)
 	{
-		FtpWebRequest obj = (FtpWebRequest)WebRequest.Create(_uri);
-		if (_credentials != null)
+		FtpWebRequest request = (FtpWebRequest)WebRequest.Create(uri);
+		if (credentials != null)
 		{
-			obj.Credentials = _credentials;
+			request.Credentials = credentials;
 		}
-		obj.Method = "LIST";
-		obj.KeepAlive = false;
-		obj.EnableSsl = UseSsl;
-		obj.UsePassive = UsePassive;
+		request.Method = "LIST";
+		request.KeepAlive = false;
+		request.EnableSsl = UseSsl;
+		request.UsePassive = UsePassive;
 		// Only whether the request succeeds matters, so the response is disposed at once.
 		// GetResponse throws WebException on failure.
-		using ((FtpWebResponse)obj.GetResponse())
+		using ((FtpWebResponse)request.GetResponse())
 		{
 		}
 	}
@@ -950,12 +950,12 @@ public class FtpActionImpl : IXmlSerializable, IAction, IExportProtectionInfoPro
 		ftpWebRequest.Method = "STOR";
 		using Stream stream = ftpWebRequest.GetRequestStream();
 		using FileStream fileStream = new FileStream(name, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-		byte[] array = new byte[1024];
-		int num = 0;
+		byte[] buffer = new byte[1024];
+		int bytesRead = 0;
 		do
 		{
-			num = fileStream.Read(array, 0, array.Length);
-			stream.Write(array, 0, num);
+			bytesRead = fileStream.Read(buffer, 0, buffer.Length);
+			stream.Write(buffer, 0, bytesRead);
 			// Cancelling mid-file returns at once, and the using declarations still close both
 			// streams.
 			if (_canceled)
@@ -963,7 +963,7 @@ public class FtpActionImpl : IXmlSerializable, IAction, IExportProtectionInfoPro
 				return;
 			}
 		}
-		while (num != 0);
+		while (bytesRead != 0);
 		fileStream.Close();
 		stream.Close();
 		ftpWebRequest.GetResponse().Close();
@@ -975,13 +975,13 @@ public class FtpActionImpl : IXmlSerializable, IAction, IExportProtectionInfoPro
 	/// </summary>
 	private static bool CheckFtpFolder(ICredentials credentials, string uri)
 	{
-		WebRequest obj = WebRequest.Create(uri);
-		obj.Credentials = credentials;
-		obj.Method = "LIST";
+		WebRequest request = WebRequest.Create(uri);
+		request.Credentials = credentials;
+		request.Method = "LIST";
 		WebResponse webResponse = null;
 		try
 		{
-			webResponse = obj.GetResponse();
+			webResponse = request.GetResponse();
 		}
 		catch (WebException ex)
 		{
@@ -1017,18 +1017,18 @@ public class FtpActionImpl : IXmlSerializable, IAction, IExportProtectionInfoPro
 		Uri result = baseUri;
 		try
 		{
-			string text = string.Empty;
-			text = (string)fileInfo.GetProperty("TARGET_DIR");
+			string targetDir = string.Empty;
+			targetDir = (string)fileInfo.GetProperty("TARGET_DIR");
 			// Backslashes become '/' and a trailing '/' is added, so the file name is appended
 			// inside the folder. A TARGET_DIR starting with '/' resolves from the server root.
-			if (!string.IsNullOrEmpty(text))
+			if (!string.IsNullOrEmpty(targetDir))
 			{
-				text = text.Replace(Path.DirectorySeparatorChar, '/');
-				if (!text.EndsWith("/"))
+				targetDir = targetDir.Replace(Path.DirectorySeparatorChar, '/');
+				if (!targetDir.EndsWith("/"))
 				{
-					text += "/";
+					targetDir += "/";
 				}
-				result = new Uri(baseUri, text);
+				result = new Uri(baseUri, targetDir);
 			}
 		}
 		catch (Exception)
@@ -1042,28 +1042,28 @@ public class FtpActionImpl : IXmlSerializable, IAction, IExportProtectionInfoPro
 	/// </summary>
 	private string generateTargetDir(IFileInfo fileInfo)
 	{
-		string text = "/";
+		string result = "/";
 		try
 		{
 			if (CreateFolder)
 			{
-				string text2 = string.Empty;
-				text2 = (string)fileInfo.GetProperty("TARGET_DIR");
-				if (!string.IsNullOrEmpty(text2))
+				string targetDir = string.Empty;
+				targetDir = (string)fileInfo.GetProperty("TARGET_DIR");
+				if (!string.IsNullOrEmpty(targetDir))
 				{
-					text2 = text2.Replace(Path.DirectorySeparatorChar, '/');
-					if (!text2.EndsWith("/"))
+					targetDir = targetDir.Replace(Path.DirectorySeparatorChar, '/');
+					if (!targetDir.EndsWith("/"))
 					{
-						text2 += "/";
+						targetDir += "/";
 					}
-					text = text2;
+					result = targetDir;
 				}
 			}
 		}
 		catch (Exception)
 		{
 		}
-		return text;
+		return result;
 	}
 
 	/// <summary>
