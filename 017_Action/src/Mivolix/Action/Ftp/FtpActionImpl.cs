@@ -495,10 +495,9 @@ public class FtpActionImpl : IXmlSerializable, IAction, IExportProtectionInfoPro
 			}
 			_canceled = false;
 			Uri uri = getDestinationUri();
-			Uri uri2 = uri;
 			try
 			{
-				if (uri2.Host == string.Empty)
+				if (uri.Host == string.Empty)
 				{
 					// This exception is caught by the general handler below and thrown again with
 					// its own message appended.
@@ -506,10 +505,9 @@ public class FtpActionImpl : IXmlSerializable, IAction, IExportProtectionInfoPro
 				}
 				for (int j = 0; j < _files.Count; j++)
 				{
-					Uri destination = uri;
 					IFileInfo fileInfo = _files[j];
 					CreateFolderFtp(credentials, uri, fileInfo);
-					destination = determineDestination(credentials, uri, fileInfo);
+					Uri destination = determineDestination(credentials, uri, fileInfo);
 					uploadFile(destination, credentials, _files[j].FileName);
 					if (_progressChanged != null)
 					{
@@ -941,7 +939,6 @@ public class FtpActionImpl : IXmlSerializable, IAction, IExportProtectionInfoPro
 		{
 			return;
 		}
-		_ = OverwriteFie;
 		if (!OverwriteFie && checkFtpFileExist(credentials, uri, name))
 		{
 			throw new ActionException(LocalizedText.GetMessage7());
@@ -1017,8 +1014,7 @@ public class FtpActionImpl : IXmlSerializable, IAction, IExportProtectionInfoPro
 		Uri result = baseUri;
 		try
 		{
-			string targetDir = string.Empty;
-			targetDir = (string)fileInfo.GetProperty("TARGET_DIR");
+			string targetDir = (string)fileInfo.GetProperty("TARGET_DIR");
 			// Backslashes become '/' and a trailing '/' is added, so the file name is appended
 			// inside the folder. A TARGET_DIR starting with '/' resolves from the server root.
 			if (!string.IsNullOrEmpty(targetDir))
@@ -1047,8 +1043,7 @@ public class FtpActionImpl : IXmlSerializable, IAction, IExportProtectionInfoPro
 		{
 			if (CreateFolder)
 			{
-				string targetDir = string.Empty;
-				targetDir = (string)fileInfo.GetProperty("TARGET_DIR");
+				string targetDir = (string)fileInfo.GetProperty("TARGET_DIR");
 				if (!string.IsNullOrEmpty(targetDir))
 				{
 					targetDir = targetDir.Replace(Path.DirectorySeparatorChar, '/');
