@@ -56,7 +56,7 @@ namespace JobRunner
                 await JobRunnerUtil.WaitConfirmation(progressInfo);
             }
             // If the task is cancelled from ActionProc, the following exception is called.
-            // BUG 927: The InnerException can be null and must be checked.
+            // The InnerException can be null and must be checked.
             catch(System.AggregateException ex) when (ex.InnerException?.GetType() == typeof(System.Threading.Tasks.TaskCanceledException))
             {
                 // do nothing.

@@ -135,15 +135,13 @@ namespace JobRunner
         /// </summary>
         public ProjectInfo CreateJob()
         {
-            /** Fix BD-1090  start **/
             int copies = 1;
-            /** Fix BD-1090  end   **/
 
             this.JobFileName = CommandParser.GetProjectFile(this.Args);
             this.EventUid = CommandParser.GetEventUid(this.Args);
             if (string.IsNullOrEmpty(this.JobFileName))
             {
-                // BUG 479: Find the target project by specifying the job name
+                // Find the target project by specifying the job name
                 this.JobFileName = FindProjectByName(this.Args, this.DeviceName);
             }
             if (string.IsNullOrEmpty(this.JobFileName))
@@ -158,7 +156,6 @@ namespace JobRunner
             {
                 JobCommandManager.ApplyJobProperties(this.Args, project);
 
-                /** Fix BD-1090  start **/
                 object? copiesProparty = project.GetAttachedActionProperty("Copies");
                 if (copiesProparty != null)
                 {
@@ -194,7 +191,6 @@ namespace JobRunner
                         }
                     }
                 }
-                /** Fix BD-1090  end   **/
             }
             return project;
         }
@@ -303,7 +299,6 @@ namespace JobRunner
             return fileNameCreationMode;
         }
 
-        // BUG 1005
         private void SetupJobContextDelegate(JobContext jobContext)
         {
             jobContext.FileNamePromptCallback = ((FileNameCreationMode defaultFileNameCreationMode) =>
@@ -403,7 +398,7 @@ namespace JobRunner
             }
             Mivolix.DocumentCaptureCore.DCPLog.Info("JobRequestContext.CreateAsyncEventChannel:{0}", (Environment.TickCount - startTick).ToString());
         }
-        // BUG 1112: Divert the processing currently being executed to handle the command received from the associated channel
+        // Divert the processing currently being executed to handle the command received from the associated channel
         public void ScanStartRequested(object? sender, EventArgs e)
         {
             if (e is PushScanEventArgs)
@@ -460,7 +455,7 @@ namespace JobRunner
         /// </summary>
         internal void CreateJobLock()
         {
-            // BUG 150: When running in asynchronous mode, lock the job if it is allowed to lock.
+            // When running in asynchronous mode, lock the job if it is allowed to lock.
             if (!string.IsNullOrEmpty(this.JobDescriptor))
             {
                 this.jobMutex = CreateJobMutex(JobDescriptor);
@@ -525,7 +520,7 @@ namespace JobRunner
             return isFirstTime;
         }
 
-        // BUG 925: Start execution requested by button operation only when this Process is in Server mode
+        // Start execution requested by button operation only when this Process is in Server mode
         public bool IsServerMode = false;
         Mutex? mutexObject;
         JobChannelServer? jobChannelServer;
@@ -537,11 +532,10 @@ namespace JobRunner
         /// </summary>
         internal void SendStartCommand()
         {
-            // BUG 1150 and BUG 1175:
             // When it fails to start with exception when sending startup information.
             try
             {
-                if (!this.IsNetwork)//Fix DCP-3510
+                if (!this.IsNetwork)
                 {
                     this.SendIpcMessage(this.DeviceName, isServerMode: false, portName: "DCU_RootPort", context: null);
                 }
@@ -628,10 +622,10 @@ namespace JobRunner
                 //When your mechanism is in current operation of that device, a message will be send to it.
                 if (channel.IsRunning && channel.CurrentDevice == deviceName)
                 {
-                    // BUG 1112: If an argument is not specified, Continue is sent by default
+                    // If an argument is not specified, Continue is sent by default
                     if (context != null)
                     {
-                        // BUG 1172: An argument (such as 'Pause') to send is specified by the command argument.
+                        // An argument (such as 'Pause') to send is specified by the command argument.
                         channel.Start(context.SubRequestType, context.OperationTimeOut);
                         Mivolix.DocumentCaptureCore.DCPLog.Info("JobRequestContext.SendClientIpc =>  channel.Start(context.SubRequestType, context.OperationTimeOut)");
                     }
