@@ -85,12 +85,12 @@ namespace Mivolix.DocumentCapture.Engine {
             }
         }
 
-        protected virtual void raise_ProgressChanged(object value0, ProgressChangedEventArgs value1) {
+        protected virtual void raise_ProgressChanged(object sender, ProgressChangedEventArgs e) {
             // Copy the delegate first so a handler removed on another thread between the null test
             // and the call cannot leave a null to invoke.
             ProgressChangedEventHandler handler = this.m_progressChanged;
             if (handler != null) {
-                handler.Invoke(value0, value1);
+                handler.Invoke(sender, e);
             }
         }
 
@@ -121,11 +121,11 @@ namespace Mivolix.DocumentCapture.Engine {
         public virtual void SetFilterProperty(string key, object value) {
             try {
                 if (Prop_Language == key) {
-                    int num = (int)value;
+                    int languageCode = (int)value;
                     // Maps the caller's language code to the engine's language mode. Codes 1 and
                     // 16 share one mode, as do 2 and 0x100. A code not listed here leaves
                     // m_langMode unchanged.
-                    switch (num) {
+                    switch (languageCode) {
                         case 1:
                         case 16:
                             this.m_langMode = 24;
