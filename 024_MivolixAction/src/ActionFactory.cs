@@ -24,8 +24,7 @@ namespace Mivolix.Action {
 		/// <returns>指定したアクションタイプを処理する場合true, しない場合flse</returns>
 		public virtual bool IsSupportedType(Guid typeId)
 		{
-			bool result = typeId.Equals(printActionGuid);
-			return result;
+			return typeId.Equals(printActionGuid);
 		}
 
 		/// <summary>

@@ -113,8 +113,7 @@ namespace Mivolix.Action
 					CryptoStream cryptoStream = new CryptoStream(input, transform, CryptoStreamMode.Read);
 					using (StreamReader reader = new StreamReader(cryptoStream, Encoding.UTF8))
 					{
-						string text = reader.ReadToEnd();
-						return text;
+						return reader.ReadToEnd();
 					}
 				}
 			}

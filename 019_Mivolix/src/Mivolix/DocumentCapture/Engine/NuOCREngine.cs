@@ -35,8 +35,7 @@ namespace Mivolix.DocumentCapture.Engine {
             this.m_hEngine = IntPtr.Zero;
             this.m_text = null;
             // Default target area, used until TargetArea or the TargetArea property replaces it.
-            DcRectangleF f = new DcRectangleF(0.0, 0.0, 30.0, 30.0);
-            this.m_targetRectangle = f;
+            this.m_targetRectangle = new DcRectangleF(0.0, 0.0, 30.0, 30.0);
             this.m_propertyList = new List<NuOCRProperty>();
             m_langMode = 0;
             this.m_isInitialized = false;
@@ -64,8 +63,7 @@ namespace Mivolix.DocumentCapture.Engine {
 
         public virtual Guid Id {
             get {
-                Guid guid = new Guid("3890AD1C-9967-49a8-AFE8-FA3D4B0834B5");
-                return guid;
+                return new Guid("3890AD1C-9967-49a8-AFE8-FA3D4B0834B5");
             }
         }
 
