@@ -871,7 +871,7 @@ public class FtpActionImpl : IXmlSerializable, IAction, IExportProtectionInfoPro
 		request.UsePassive = UsePassive;
 		// Only whether the request succeeds matters, so the response is disposed at once.
 		// GetResponse throws WebException on failure.
-		using ((FtpWebResponse)request.GetResponse())
+		using (request.GetResponse())
 		{
 		}
 	}

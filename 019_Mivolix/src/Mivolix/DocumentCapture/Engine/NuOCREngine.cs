@@ -325,7 +325,7 @@ namespace Mivolix.DocumentCapture.Engine {
                     entry->rgbRed = level;
                     entry->rgbReserved = 0;
                     entryIndex++;
-                    entry = (tagRGBQUAD*)(entry + 1);
+                    entry = entry + 1;
                 }
                 while (entryIndex < bmHeader->biClrUsed);
             } else {
@@ -347,7 +347,7 @@ namespace Mivolix.DocumentCapture.Engine {
                         entry->rgbReserved = 0;
                         entryIndex++;
                         scaledLevel += 0xff;
-                        entry = (tagRGBQUAD*)(entry + 1);
+                        entry = entry + 1;
                     }
                     while (entryIndex < bmHeader->biClrUsed);
                 }
