@@ -270,39 +270,39 @@ namespace Mivolix.Action.Print
 			string confirmationScreen = Path.Combine(folder, "PrintActionUI.dll");
 			try
 			{
-				Assembly ass = Assembly.LoadFrom(confirmationScreen);
-				Type t = ass.GetType("PrintActionUI.PrintCountForm");
+				Assembly uiAssembly = Assembly.LoadFrom(confirmationScreen);
+				Type formType = uiAssembly.GetType("PrintActionUI.PrintCountForm");
 
-				if (t != null)
+				if (formType != null)
 				{
-					object obj = Activator.CreateInstance(t);
-					if (obj == null)
+					object form = Activator.CreateInstance(formType);
+					if (form == null)
 					{
 						return;
 					}
 
-					PropertyInfo topmost = t.GetProperty("TopMost");
-					topmost.SetValue(obj, true, null);
+					PropertyInfo topmost = formType.GetProperty("TopMost");
+					topmost.SetValue(form, true, null);
 
-					MethodInfo methodInfo = t.GetMethod("ShowDialog", new Type[0]);
+					MethodInfo methodInfo = formType.GetMethod("ShowDialog", new Type[0]);
 
 					if (methodInfo == null)
 					{
 						return;
 					}
 
-					PropertyInfo copiesInfo = t.GetProperty("Copies");
-					copiesInfo.SetValue(obj, Copies, null);
+					PropertyInfo copiesInfo = formType.GetProperty("Copies");
+					copiesInfo.SetValue(form, Copies, null);
 
-					PropertyInfo printerInfo = t.GetProperty("PrinterName");
-					printerInfo.SetValue(obj, Name, null);
+					PropertyInfo printerInfo = formType.GetProperty("PrinterName");
+					printerInfo.SetValue(form, Name, null);
 
-					int result = (int)methodInfo.Invoke(obj, null);
+					int result = (int)methodInfo.Invoke(form, null);
 
 					// Any result other than OK aborts the whole action as cancelled.
 					if (result == DialogResultOk)
 					{
-						Copies = (int)copiesInfo.GetValue(obj, null);
+						Copies = (int)copiesInfo.GetValue(form, null);
 					}
 					else
 					{
