@@ -19,22 +19,22 @@ namespace Mivolix.DocumentCapture.Action
 			/// <summary>
 			/// Format version of the file.
 			/// </summary>
-			public void ay()
+			public void ReadVersion()
 			{
 				Version = new Version(XmlReader.ReadElementContentAsString());
 			}
 
-			public void az()
+			public void ReadName()
 			{
 				Owner.Name = XmlReader.ReadElementContentAsString();
 			}
 
-			public void ba()
+			public void ReadId()
 			{
 				Owner.Id = new Guid(XmlReader.ReadElementContentAsString());
 			}
 
-			public void bb()
+			public void ReadTitle()
 			{
 				Owner.Title = XmlReader.ReadElementContentAsString();
 			}
@@ -43,25 +43,25 @@ namespace Mivolix.DocumentCapture.Action
 			/// The access token, which WriteXml encrypts with the token password and keeps plain
 			/// when that fails.
 			/// </summary>
-			public void bc()
+			public void ReadAccessToken()
 			{
-				string text = XmlReader.ReadElementContentAsString();
-				if (string.IsNullOrEmpty(text))
+				string storedToken = XmlReader.ReadElementContentAsString();
+				if (string.IsNullOrEmpty(storedToken))
 				{
-					Owner.AccessToken = text;
+					Owner.AccessToken = storedToken;
 					return;
 				}
 				try
 				{
-					Owner.AccessToken = EncryptUtility.DecryptString(text, StringTable.t(882667773));
+					Owner.AccessToken = EncryptUtility.DecryptString(storedToken, StringTable.t(882667773));
 				}
 				catch (CryptographicException)
 				{
-					Owner.AccessToken = text;
+					Owner.AccessToken = storedToken;
 				}
 				catch (FormatException)
 				{
-					Owner.AccessToken = text;
+					Owner.AccessToken = storedToken;
 				}
 			}
 		}

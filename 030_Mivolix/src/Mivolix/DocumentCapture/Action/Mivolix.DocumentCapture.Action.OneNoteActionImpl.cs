@@ -428,11 +428,11 @@ namespace Mivolix.DocumentCapture.Action
 			context.Owner = this;
 			Dictionary<string, XmlElementFoundEventHandler> handlers = new Dictionary<string, XmlElementFoundEventHandler>();
 			context.Version = new Version(StringTable.t(882669462));
-			handlers.Add(StringTable.t(882669548), context.ay);
-			handlers.Add(StringTable.t(882669566), context.az);
-			handlers.Add(StringTable.t(882669557), context.ba);
-			handlers.Add(StringTable.t(882669506), context.bb);
-			handlers.Add(StringTable.t(882669534), context.bc);
+			handlers.Add(StringTable.t(882669548), context.ReadVersion);
+			handlers.Add(StringTable.t(882669566), context.ReadName);
+			handlers.Add(StringTable.t(882669557), context.ReadId);
+			handlers.Add(StringTable.t(882669506), context.ReadTitle);
+			handlers.Add(StringTable.t(882669534), context.ReadAccessToken);
 			SerializationUtility.ParseTree(context.XmlReader, handlers, StringTable.t(882669100));
 		}
 
