@@ -11,7 +11,7 @@ namespace Mivolix.Action.OpenFolder
         private static ResourceManager resourceManager;
 
         /// <summary>The files could not be saved to the folder.</summary>
-        public static string br()
+        public static string DisplayError()
         {
             if (resourceManager == null)
             {

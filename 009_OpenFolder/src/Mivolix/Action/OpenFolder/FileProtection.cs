@@ -12,7 +12,7 @@ namespace Mivolix.Action.OpenFolder
     internal static class FileProtection
     {
         /// <summary>Protects a password for the current user.</summary>
-        public static string ah(string text)
+        public static string Protect(string text)
         {
             if (string.IsNullOrEmpty(text))
             {
@@ -46,13 +46,13 @@ namespace Mivolix.Action.OpenFolder
         }
 
         /// <summary>On export: turns the protected password back into plain text.</summary>
-        public static void aj(string file)
+        public static void UnprotectFile(string file)
         {
             ConvertFile(file, false);
         }
 
         /// <summary>On import: protects the plain password for this user.</summary>
-        public static void ak(string file)
+        public static void ProtectFile(string file)
         {
             ConvertFile(file, true);
         }
@@ -72,7 +72,7 @@ namespace Mivolix.Action.OpenFolder
                 if (node.Name == StringTable.cc(-1826436663))
                 {
                     string plain = Unprotect(node.InnerText);
-                    node.InnerText = protect ? ah(plain) : plain;
+                    node.InnerText = protect ? Protect(plain) : plain;
                 }
             }
             document.Save(file);

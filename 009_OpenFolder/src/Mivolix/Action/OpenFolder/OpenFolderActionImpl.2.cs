@@ -72,7 +72,7 @@ namespace Mivolix.Action.OpenFolder
 
         private string FormatErrorMessage(Exception exception)
         {
-            return ErrorMessages.br() + Environment.NewLine + exception.Message;
+            return ErrorMessages.DisplayError() + Environment.NewLine + exception.Message;
         }
 
         private void CopyFile(IFileInfo fileInfo)
@@ -246,7 +246,7 @@ namespace Mivolix.Action.OpenFolder
             readers.Add(StringTable.cc(-1826436880), new ElementReader(context.ReadOverwriteFile));
             // Element names are mapped to reader callbacks and dispatched under the root element
             // name.
-            XmlHelper.bm(context.Reader, readers, StringTable.cc(-1826436656));
+            XmlHelper.ReadXml(context.Reader, readers, StringTable.cc(-1826436656));
         }
 
         public void WriteXml(XmlWriter writer)
@@ -260,10 +260,10 @@ namespace Mivolix.Action.OpenFolder
             writer.WriteElementString(StringTable.cc(-1826436929), TargetFolder);
             writer.WriteElementString(StringTable.cc(-1826436925), UserName);
             // The password is written only in protected form, never as plain text.
-            writer.WriteElementString(StringTable.cc(-1826436663), FileProtection.ah(Password ?? string.Empty));
+            writer.WriteElementString(StringTable.cc(-1826436663), FileProtection.Protect(Password ?? string.Empty));
             writer.WriteElementString(StringTable.cc(-1826436940), Id.ToString(StringTable.cc(-1826436892)));
-            XmlHelper.bm(writer, StringTable.cc(-1826436912), OpenFolder);
-            XmlHelper.bm(writer, StringTable.cc(-1826436880), OverwriteFile);
+            XmlHelper.WriteElementString(writer, StringTable.cc(-1826436912), OpenFolder);
+            XmlHelper.WriteElementString(writer, StringTable.cc(-1826436880), OverwriteFile);
         }
 
         public bool HasExportProtectionRequiredInfo(string path)
@@ -287,13 +287,13 @@ namespace Mivolix.Action.OpenFolder
 
         public bool EncryptForImport(string file)
         {
-            FileProtection.ak(file);
+            FileProtection.ProtectFile(file);
             return true;
         }
 
         public bool DecryptForExport(string file)
         {
-            FileProtection.aj(file);
+            FileProtection.UnprotectFile(file);
             return true;
         }
 

@@ -18,7 +18,7 @@ namespace Mivolix.Action.OpenFolder
             {
                 if (new Guid(Reader.ReadElementContentAsString()) != Owner.TypeId)
                 {
-                    throw new ActionException(ErrorMessages.br());
+                    throw new ActionException(ErrorMessages.DisplayError());
                 }
             }
 

@@ -8,7 +8,7 @@ namespace Mivolix.Action.OpenFolder
     /// </summary>
     internal static class XmlHelper
     {
-        public static void bm(XmlWriter writer, string name, bool value)
+        public static void WriteElementString(XmlWriter writer, string name, bool value)
         {
             writer.WriteElementString(name, value.ToString());
         }
@@ -17,7 +17,7 @@ namespace Mivolix.Action.OpenFolder
         /// Reads the children of the element named rootName: each known element goes to its
         /// reader, which reads it whole; any other node is skipped.
         /// </summary>
-        public static void bm(XmlReader reader, Dictionary<string, ElementReader> readers, string rootName)
+        public static void ReadXml(XmlReader reader, Dictionary<string, ElementReader> readers, string rootName)
         {
             if (reader.IsEmptyElement)
             {
