@@ -794,21 +794,21 @@ namespace Mivolix.Action.SharePoint
             string headerUri = string.Empty;
 
             Dictionary<string, ReadElementHandler> methodDictionary = new Dictionary<string, ReadElementHandler>();
-            methodDictionary.Add(C_NAME_NAME, delegate () { this.Name = EIX.ReadString(reader, C_NAME_NAME); });
-            methodDictionary.Add(C_VERSION_NAME, delegate () { actionVersion = new Version(EIX.ReadString(reader, C_VERSION_NAME)); });
-            methodDictionary.Add(C_ID_NAME, delegate () { this.Id = new Guid(EIX.ReadString(reader, C_ID_NAME)); });
-            methodDictionary.Add(C_USER_NAME, delegate () { this.UserName = EIX.ReadString(reader, C_USER_NAME); });
-            methodDictionary.Add(C_OVER_WRITE_NAME, delegate () { this.overwriteFile = EIX.ReadBool(reader, C_OVER_WRITE_NAME); });
-            methodDictionary.Add(C_PASSWORD_NAME, delegate () { this.Password = CryptoUtil.Decrypt(EIX.ReadString(reader, C_PASSWORD_NAME)); });
-            methodDictionary.Add(C_URI_NAME, delegate () { headerUri = CryptoUtil.Decrypt(EIX.ReadString(reader, C_URI_NAME)); });
+            methodDictionary.Add(C_NAME_NAME, delegate () { this.Name = XmlHelper.ReadString(reader, C_NAME_NAME); });
+            methodDictionary.Add(C_VERSION_NAME, delegate () { actionVersion = new Version(XmlHelper.ReadString(reader, C_VERSION_NAME)); });
+            methodDictionary.Add(C_ID_NAME, delegate () { this.Id = new Guid(XmlHelper.ReadString(reader, C_ID_NAME)); });
+            methodDictionary.Add(C_USER_NAME, delegate () { this.UserName = XmlHelper.ReadString(reader, C_USER_NAME); });
+            methodDictionary.Add(C_OVER_WRITE_NAME, delegate () { this.overwriteFile = XmlHelper.ReadBool(reader, C_OVER_WRITE_NAME); });
+            methodDictionary.Add(C_PASSWORD_NAME, delegate () { this.Password = CryptoUtil.Decrypt(XmlHelper.ReadString(reader, C_PASSWORD_NAME)); });
+            methodDictionary.Add(C_URI_NAME, delegate () { headerUri = CryptoUtil.Decrypt(XmlHelper.ReadString(reader, C_URI_NAME)); });
             // These flags are read only to use up their elements; their values are not used.
-            methodDictionary.Add(C_IS_CRYPT_PASSWORD, delegate () { EIX.ReadBool(reader, C_IS_CRYPT_PASSWORD); });
-            methodDictionary.Add(C_IS_CRYPT_URI, delegate () { EIX.ReadBool(reader, C_IS_CRYPT_URI); });
+            methodDictionary.Add(C_IS_CRYPT_PASSWORD, delegate () { XmlHelper.ReadBool(reader, C_IS_CRYPT_PASSWORD); });
+            methodDictionary.Add(C_IS_CRYPT_URI, delegate () { XmlHelper.ReadBool(reader, C_IS_CRYPT_URI); });
 
             //------------------------------
             // Read File Body 
             //------------------------------
-            EIX.ReadFileBody(reader, methodDictionary, C_SHARE_POINT_ACTION_NAME);
+            XmlHelper.ReadFileBody(reader, methodDictionary, C_SHARE_POINT_ACTION_NAME);
 
             //------------------
             // Add Version check
@@ -854,7 +854,7 @@ namespace Mivolix.Action.SharePoint
             writer.WriteElementString(C_NAME_NAME, this.Name);
             writer.WriteElementString(C_ID_NAME, this.Id.ToString(C_ID_STRING));
             writer.WriteElementString(C_USER_NAME, this.UserName);
-            EIX.WriteBool(writer, C_OVER_WRITE_NAME, this.overwriteFile);
+            XmlHelper.WriteBool(writer, C_OVER_WRITE_NAME, this.overwriteFile);
             writer.WriteElementString(C_PASSWORD_NAME, CryptoUtil.Encrypt(this.Password ?? string.Empty));
             
             // The address is always written encrypted and the reader decrypts it on load, so a
@@ -862,8 +862,8 @@ namespace Mivolix.Action.SharePoint
             writer.WriteElementString(C_URI_NAME, CryptoUtil.Encrypt(this.TargetUri?.ToString() ?? string.Empty));
 
             // IsCryptPassword / IsCryptURI is no longer used but still required by PrinterProxy.exe.
-            EIX.WriteBool(writer, C_IS_CRYPT_PASSWORD, true);
-            EIX.WriteBool(writer, C_IS_CRYPT_URI, true);
+            XmlHelper.WriteBool(writer, C_IS_CRYPT_PASSWORD, true);
+            XmlHelper.WriteBool(writer, C_IS_CRYPT_URI, true);
         }
 
         #endregion /* IXmlSerializable メンバ */

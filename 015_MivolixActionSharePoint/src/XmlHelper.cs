@@ -6,7 +6,7 @@ namespace Mivolix.Action.SharePoint
 	/// <summary>
 	/// Element reading and writing for SharePointActionImpl's settings file.
 	/// </summary>
-	internal static class EIX
+	internal static class XmlHelper
 	{
 		public static string ReadString(XmlReader reader, string name)
 		{
