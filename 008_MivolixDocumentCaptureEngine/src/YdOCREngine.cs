@@ -108,14 +108,14 @@ namespace Mivolix.DocumentCapture.Engine
 
         public virtual event System.ComponentModel.ProgressChangedEventHandler ProgressChanged;
 
-        protected virtual void raise_ProgressChanged(object value0, System.ComponentModel.ProgressChangedEventArgs value1)
+        protected virtual void raise_ProgressChanged(object sender, System.ComponentModel.ProgressChangedEventArgs e)
         {
             // The handler is copied to a local first, so an unsubscribe between the null check and
             // the call cannot null it.
             System.ComponentModel.ProgressChangedEventHandler handler = ProgressChanged;
             if (handler != null)
             {
-                handler.Invoke(value0, value1);
+                handler.Invoke(sender, e);
             }
         }
 
@@ -356,10 +356,10 @@ namespace Mivolix.DocumentCapture.Engine
             }
         }
         #region IDisposable メンバ
-        protected virtual void Dispose(bool A_0)
+        protected virtual void Dispose(bool disposing)
         {
             // The engine is destroyed only on an explicit Dispose; Dispose(false) does nothing.
-            if (A_0)
+            if (disposing)
             {
                 DestroyEngine();
             }
