@@ -41,7 +41,7 @@ namespace Mivolix.DocumentCapture.Engine
                 // The last instance closes the engine.
                 if (--m_refCount == 0 && g_initialized)
                 {
-                    OcrSys.OCRSYS_Exit((IntPtr)m_hEngine);
+                    OcrSys.OCRSYS_Exit(m_hEngine);
                     g_initialized = false;
                 }
             }
@@ -89,7 +89,7 @@ namespace Mivolix.DocumentCapture.Engine
                 SetLangMode(&prm);
                 var text = new StringBuilder();
                 int left, top, right, bottom;
-                if (OcrSys.OCRSYS_Recognize((IntPtr)m_hEngine, (IntPtr)p, (IntPtr)(&prm), text, out left, out top, out right, out bottom) == 0)
+                if (OcrSys.OCRSYS_Recognize(m_hEngine, (IntPtr)p, (IntPtr)(&prm), text, out left, out top, out right, out bottom) == 0)
                 {
                     m_text = text.ToString();
                     m_rcDetect = new DcRectangle(x + left, y + top, right - left + 1, bottom - top + 1);

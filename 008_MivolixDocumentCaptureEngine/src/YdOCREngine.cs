@@ -30,7 +30,7 @@ namespace Mivolix.DocumentCapture.Engine
         private bool m_hasText = false;
         private List<YdOCRProperty> m_propertyList = null;
 
-        private System.ValueType m_hEngine;
+        private IntPtr m_hEngine;
         private string m_text = null;
         private Mivolix.DocumentCaptureCore.ImagingCore.DcRectangle m_rcDetect;
 
@@ -123,7 +123,7 @@ namespace Mivolix.DocumentCapture.Engine
         {
             // The index is ignored. Each call builds a new property from the current text,
             // detection rectangle and shared length limit.
-            return (IImageProperty)(new YdOCRProperty(m_text, m_rcDetect, m_nMaxLength));
+            return new YdOCRProperty(m_text, m_rcDetect, m_nMaxLength);
         }
 
         public virtual int PropertyCount
@@ -331,10 +331,10 @@ namespace Mivolix.DocumentCapture.Engine
                 for (uint j = 0; j < bmHeader->biClrUsed; j++)
                 {
                     byte value = (byte)j;
-                    ((tagRGBQUAD*)(pPalette + j))->rgbRed = value;
-                    ((tagRGBQUAD*)(pPalette + j))->rgbGreen = value;
-                    ((tagRGBQUAD*)(pPalette + j))->rgbBlue = value;
-                    ((tagRGBQUAD*)(pPalette + j))->rgbReserved = 0;
+                    (pPalette + j)->rgbRed = value;
+                    (pPalette + j)->rgbGreen = value;
+                    (pPalette + j)->rgbBlue = value;
+                    (pPalette + j)->rgbReserved = 0;
                 }
 
             }
@@ -348,10 +348,10 @@ namespace Mivolix.DocumentCapture.Engine
                 }
                 for (uint j = 0; j < bmHeader->biClrUsed; j++)
                 {
-                    ((tagRGBQUAD*)(pPalette + j))->rgbRed = (byte)(j * 255 / (bmHeader->biClrUsed - 1));
-                    ((tagRGBQUAD*)(pPalette + j))->rgbGreen = (byte)(j * 255 / (bmHeader->biClrUsed - 1));
-                    ((tagRGBQUAD*)(pPalette + j))->rgbBlue = (byte)(j * 255 / (bmHeader->biClrUsed - 1));
-                    ((tagRGBQUAD*)(pPalette + j))->rgbReserved = 0;
+                    (pPalette + j)->rgbRed = (byte)(j * 255 / (bmHeader->biClrUsed - 1));
+                    (pPalette + j)->rgbGreen = (byte)(j * 255 / (bmHeader->biClrUsed - 1));
+                    (pPalette + j)->rgbBlue = (byte)(j * 255 / (bmHeader->biClrUsed - 1));
+                    (pPalette + j)->rgbReserved = 0;
                 }
             }
         }
