@@ -220,7 +220,6 @@ namespace Mivolix.Action.WebDAV
         {
             try
             {
-                //M0-50600
                 // PROPFIND with depth 0 asks for the folder itself; a server answers OPTIONS for a
                 // missing folder too, so OPTIONS cannot tell whether it is there.
                 HttpWebRequest request = GetHttpWebRequest(GetCorrectUrl(URL), credential, string.Empty, "PROPFIND");
@@ -261,7 +260,7 @@ namespace Mivolix.Action.WebDAV
                     if (!CheckFolder(credential, new Uri(URL, folderPath)))
                     {
                         string[] delimitedFolderPath = null;
-                        //M0-50602:サーバーフォルダの再接続時、保存先フォルダパスでエラーが起こる
+                        //サーバーフォルダの再接続時、保存先フォルダパスでエラーが起こる
                         //対策"XXX/"単位のパス名でサーバーに確認
                         if (folderPath.Contains("/"))
                         {
@@ -333,7 +332,7 @@ namespace Mivolix.Action.WebDAV
                     webClient.Credentials = credential;
                 }
 
-                //M0-50440: コアアクションで正規表現から固定値に変更されたため
+                //コアアクションで正規表現から固定値に変更されたため
                 if (TargetUri != null && TargetUri.Host.IndexOf(".*", StringComparison.InvariantCulture)>=0)
                 {
                     throw new ActionException(ErrorMessages.ConnectionFailed());
@@ -341,7 +340,7 @@ namespace Mivolix.Action.WebDAV
                 
                 int startNum = 0;
                 Uri _destURL;
-                //M0-52196:ターゲットベースURIの更新用変数
+                //ターゲットベースURIの更新用変数
                 Uri _targetURL = TargetUri;
                 // The foreach item and the item at startNum are the same, since startNum advances
                 // once per pass; the list must not change during the loop.
@@ -549,7 +548,7 @@ namespace Mivolix.Action.WebDAV
                 //保存先ディレクトリパスを取得
                 Uri correctUri = GetCorrectUrl(TargetUri);
 
-                //M0-52195  //ホスト名に".*"が含まれていればエラーとする
+                //ホスト名に".*"が含まれていればエラーとする
                 if (correctUri != null && correctUri.Host.IndexOf(".*")>=0 )
                 {
                     return false;
