@@ -927,7 +927,7 @@ namespace FennoMex.Scanner
                             case "int":
                                 return (int)data[@"int"];
                             case "float":
-                                return (double)((double)data[@"float"]);
+                                return (double)data[@"float"];
                             case "array":
                                 var valList = new List<int>();
                                 foreach (object k in data[@"array"])
@@ -949,7 +949,7 @@ namespace FennoMex.Scanner
                                 var retStatus_f = new Dictionary<string, object>();
                                 foreach (string key1 in data[@"range_f"].Keys)
                                 {
-                                    retStatus_f[key1] = (double)((double)data[@"range_f"][key1]);
+                                    retStatus_f[key1] = (double)data[@"range_f"][key1];
                                 }
                                 return retStatus_f;
                             default:

@@ -591,7 +591,7 @@ namespace Mivolix.Action.WebDAV
                 //ストリームへの書き込み用にデータをエンコードする
                 byte[] sendBytes = System.Text.Encoding.UTF8.GetBytes(sendDAV);
 
-                requestSendStream.Write(sendBytes, 0, (int)sendBytes.Length);
+                requestSendStream.Write(sendBytes, 0, sendBytes.Length);
                 requestSendStream.Close();
 
                 using (WebResponse response = request.GetResponse())
