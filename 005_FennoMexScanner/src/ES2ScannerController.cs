@@ -986,8 +986,7 @@ namespace FennoMex.Scanner
             string IScannerControlAdapter<List<DeviceInfo>>.MakeCommandArguments()
             {
                 // /d lists devices; the driver version is shared by all devices listed.
-                string args = "/d /out:\"" + ResultFilePath + "\"";
-                return args;
+                return "/d /out:\"" + ResultFilePath + "\"";
             }
 
             List<DeviceInfo> IScannerControlAdapter<List<DeviceInfo>>.ExecuteResult(Result result)

@@ -95,10 +95,8 @@ namespace Mivolix.DocumentCapture.Engine
         {
             get
             {
-                System.Guid result;
                 // A fixed GUID, so every instance reports the same filter identity.
-                result = new System.Guid("F4024F93-00B8-42F0-A58B-BD3327F10B56");
-                return result;
+                return new System.Guid("F4024F93-00B8-42F0-A58B-BD3327F10B56");
             }
         }
 

@@ -49,8 +49,7 @@ namespace Mivolix.Action
                 }
 
                 var bytesOut = msOut.ToArray();
-                string str = Convert.ToBase64String(bytesOut);
-                return str;
+                return Convert.ToBase64String(bytesOut);
             }
         }
 
@@ -89,8 +88,7 @@ namespace Mivolix.Action
             using (var cryptStreem = new CryptoStream(msIn, desdecrypt, CryptoStreamMode.Read))
             using (var br = new StreamReader(cryptStreem, System.Text.Encoding.UTF8))
             {
-                string text = br.ReadToEnd();
-                return text;
+                return br.ReadToEnd();
             }
         }
 
