@@ -41,8 +41,8 @@ namespace Mivolix.Action
         {
             using (var msOut = new MemoryStream())
             {
-                using (var desdecrypt = des.CreateEncryptor())
-                using (var cryptStreem = new CryptoStream(msOut, desdecrypt, CryptoStreamMode.Write))
+                using (var desencrypt = des.CreateEncryptor())
+                using (var cryptStreem = new CryptoStream(msOut, desencrypt, CryptoStreamMode.Write))
                 {
                     cryptStreem.Write(bytesIn, 0, bytesIn.Length);
                     cryptStreem.FlushFinalBlock();

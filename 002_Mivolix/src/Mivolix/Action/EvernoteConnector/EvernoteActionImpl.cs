@@ -143,16 +143,16 @@ namespace Mivolix.Action.EvernoteConnector
 
             try
             {
-                using (var localMachine = Registry.LocalMachine.OpenSubKey(ENScriptKey))
+                using (var appPath = Registry.LocalMachine.OpenSubKey(ENScriptKey))
                 {
-                    if (localMachine == null)
+                    if (appPath == null)
                     {
                         throw new ActionException();
                     }
                     int i = 1;
                     foreach (IFileInfo file in sendFiles)
                     {
-                        string enscriptpath = (string)localMachine.GetValue("");
+                        string enscriptpath = (string)appPath.GetValue("");
                         using (Process proc = new Process())
                         {
                             string arguments = "createNote ";
@@ -239,13 +239,13 @@ namespace Mivolix.Action.EvernoteConnector
 
         public string[] GetNotebooks()
         {
-            using (var localMachine = Registry.LocalMachine.OpenSubKey(ENScriptKey))
+            using (var appPath = Registry.LocalMachine.OpenSubKey(ENScriptKey))
             {
-                if (localMachine == null)
+                if (appPath == null)
                 {
                     throw new ActionException();
                 }
-                string enscriptpath = (string)localMachine.GetValue("");           
+                string enscriptpath = (string)appPath.GetValue("");           
                 using (Process proc = new Process())
                 {
                     proc.StartInfo = new ProcessStartInfo(enscriptpath, "listNotebooks ")
