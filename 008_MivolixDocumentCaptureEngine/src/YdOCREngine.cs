@@ -11,7 +11,7 @@ namespace Mivolix.DocumentCapture.Engine
     public partial class YdOCREngine : IDisposable, IImageFilter
     {
         /// <summary>
-        /// The lock object and reference count are shared by all instances, like the limit above.
+        /// The lock object and reference count are shared by all instances, like the limit below.
         /// </summary>
         static object m_lockObject = new object();
         static int m_refCount = 0;
