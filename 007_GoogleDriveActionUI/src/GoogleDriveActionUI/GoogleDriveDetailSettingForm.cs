@@ -49,12 +49,12 @@ namespace GoogleDriveActionUI
 		}
 
 		/// <summary>
-		/// フォルダ設定で有効な文字列かどうかを返す
+		/// 文字列が設定に使用する最大バイト数を超えているかどうかを返す
 		/// </summary>
 		/// <param name="text">入力された文字列</param>
 		/// <param name="maxLen">設定に使用する最大文字列のバイト数</param>
 		/// <returns>設定に使用可能でない時は true が返る</returns>
-		private static bool IsValidLengthStringInBytes(string text, int maxLen)
+		private static bool IsLongerThanBytes(string text, int maxLen)
 		{
 			// The result is true when the text is too long, meaning it exceeds maxLen bytes in the
 			// system default ANSI code page.
@@ -94,7 +94,7 @@ namespace GoogleDriveActionUI
 		private void nameText_Validating(object sender, System.ComponentModel.CancelEventArgs e)
 		{
 			// NOTE: Firstなどで一部文字をコピーしないように最大文字列分コピ-しない。
-			e.Cancel = IsValidLengthStringInBytes(this.nameText.Text, MaxNameLengthInBytes);
+			e.Cancel = IsLongerThanBytes(this.nameText.Text, MaxNameLengthInBytes);
 			// Cancel keeps focus in the box. The text is cut to fit, so the next validation
 			// passes.
 			if (e.Cancel)
