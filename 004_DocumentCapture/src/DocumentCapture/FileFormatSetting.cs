@@ -31,9 +31,9 @@ namespace DocumentCapture
 			foreach (string key in src.settings.Keys)
 			{
 				settings[key] = new Dictionary<string, string>();
-				foreach (string key2 in src.settings[key].Keys)
+				foreach (string keyName in src.settings[key].Keys)
 				{
-					settings[key][key2] = src.settings[key][key2];
+					settings[key][keyName] = src.settings[key][keyName];
 				}
 			}
 		}
@@ -43,14 +43,14 @@ namespace DocumentCapture
 			IniDocument iniDocument = new IniDocument();
 			iniDocument.Load(fileName);
 			string[] names = Enum.GetNames(typeof(SaveFormat));
-			foreach (string text in names)
+			foreach (string formatName in names)
 			{
-				settings[text] = new Dictionary<string, string>();
-				string sectionName2 = sectionName + ".FileFormatSettings." + text;
-				IEnumerable<string> sectionKeys = iniDocument.GetSectionKeys(sectionName2);
-				foreach (string text2 in sectionKeys)
+				settings[formatName] = new Dictionary<string, string>();
+				string formatSectionName = sectionName + ".FileFormatSettings." + formatName;
+				IEnumerable<string> sectionKeys = iniDocument.GetSectionKeys(formatSectionName);
+				foreach (string keyName in sectionKeys)
 				{
-					settings[text][text2] = iniDocument.GetValueAsString(sectionName2, text2, string.Empty);
+					settings[formatName][keyName] = iniDocument.GetValueAsString(formatSectionName, keyName, string.Empty);
 				}
 			}
 		}
@@ -117,10 +117,10 @@ namespace DocumentCapture
 			iniDocument.Load(fileName);
 			foreach (string key in settings.Keys)
 			{
-				foreach (string key2 in settings[key].Keys)
+				foreach (string keyName in settings[key].Keys)
 				{
-					string sectionName2 = sectionName + ".FileFormatSettings." + key;
-					iniDocument.SetValueAsString(sectionName2, key2, settings[key][key2]);
+					string formatSectionName = sectionName + ".FileFormatSettings." + key;
+					iniDocument.SetValueAsString(formatSectionName, keyName, settings[key][keyName]);
 				}
 			}
 			iniDocument.Save(fileName);
@@ -128,37 +128,37 @@ namespace DocumentCapture
 
 		public void DecryptDpapiToHardcodedKey()
 		{
-			string text = SaveFormat.PDF.ToString();
-			string[] array = new string[2] { "OpenEncryptPassword", "PrivilegesEncryptPassword" };
-			foreach (string text2 in array)
+			string pdfKey = SaveFormat.PDF.ToString();
+			string[] passwordKeyNames = new string[2] { "OpenEncryptPassword", "PrivilegesEncryptPassword" };
+			foreach (string keyName in passwordKeyNames)
 			{
-				if (settings.ContainsKey(text) && settings[text].ContainsKey(text2))
+				if (settings.ContainsKey(pdfKey) && settings[pdfKey].ContainsKey(keyName))
 				{
-					string data = GetData(SaveFormat.PDF, text2, string.Empty);
+					string data = GetData(SaveFormat.PDF, keyName, string.Empty);
 					if (!string.IsNullOrEmpty(data))
 					{
-						settings[text][text2] = KeyUtility.EncryptString(data, SecureKeySeq);
+						settings[pdfKey][keyName] = KeyUtility.EncryptString(data, SecureKeySeq);
 					}
 				}
 			}
-			if (settings.ContainsKey(text) && settings[text].ContainsKey("IsEncryptionVersion"))
+			if (settings.ContainsKey(pdfKey) && settings[pdfKey].ContainsKey("IsEncryptionVersion"))
 			{
-				settings[text]["IsEncryptionVersion"] = string.Empty;
+				settings[pdfKey]["IsEncryptionVersion"] = string.Empty;
 			}
 		}
 
 		public void HardcodedKeyToEncryptDpapi()
 		{
-			string text = SaveFormat.PDF.ToString();
-			string[] array = new string[2] { "OpenEncryptPassword", "PrivilegesEncryptPassword" };
-			foreach (string text2 in array)
+			string pdfKey = SaveFormat.PDF.ToString();
+			string[] passwordKeyNames = new string[2] { "OpenEncryptPassword", "PrivilegesEncryptPassword" };
+			foreach (string keyName in passwordKeyNames)
 			{
-				if (settings.ContainsKey(text) && settings[text].ContainsKey(text2) && !string.IsNullOrEmpty(settings[text][text2]))
+				if (settings.ContainsKey(pdfKey) && settings[pdfKey].ContainsKey(keyName) && !string.IsNullOrEmpty(settings[pdfKey][keyName]))
 				{
-					string text3 = KeyUtility.DecryptString(settings[text][text2], SecureKeySeq);
-					if (!string.IsNullOrEmpty(text3))
+					string password = KeyUtility.DecryptString(settings[pdfKey][keyName], SecureKeySeq);
+					if (!string.IsNullOrEmpty(password))
 					{
-						SetData(SaveFormat.PDF, text2, text3);
+						SetData(SaveFormat.PDF, keyName, password);
 					}
 				}
 			}
@@ -195,14 +195,14 @@ namespace DocumentCapture
 			public static string EncryptString(string text, string key)
 			{
 				byte[] bytes = Encoding.UTF8.GetBytes(text);
-				using (DESCryptoServiceProvider dESCryptoServiceProvider = new DESCryptoServiceProvider())
+				using (DESCryptoServiceProvider des = new DESCryptoServiceProvider())
 				{
-					byte[] bytes2 = Encoding.UTF8.GetBytes(key);
-					dESCryptoServiceProvider.Key = ResizeBytesArray(bytes2, dESCryptoServiceProvider.Key.Length);
-					dESCryptoServiceProvider.IV = ResizeBytesArray(bytes2, dESCryptoServiceProvider.IV.Length);
+					byte[] keyBytes = Encoding.UTF8.GetBytes(key);
+					des.Key = ResizeBytesArray(keyBytes, des.Key.Length);
+					des.IV = ResizeBytesArray(keyBytes, des.IV.Length);
 					try
 					{
-						return EncryptBytes(bytes, dESCryptoServiceProvider);
+						return EncryptBytes(bytes, des);
 					}
 					catch (ArgumentException)
 					{
@@ -229,15 +229,15 @@ namespace DocumentCapture
 
 			public static string DecryptString(string text, string key)
 			{
-				using (DESCryptoServiceProvider dESCryptoServiceProvider = new DESCryptoServiceProvider())
+				using (DESCryptoServiceProvider des = new DESCryptoServiceProvider())
 				{
 					try
 					{
 						byte[] bytes = Encoding.UTF8.GetBytes(key);
-						dESCryptoServiceProvider.Key = ResizeBytesArray(bytes, dESCryptoServiceProvider.Key.Length);
-						dESCryptoServiceProvider.IV = ResizeBytesArray(bytes, dESCryptoServiceProvider.IV.Length);
+						des.Key = ResizeBytesArray(bytes, des.Key.Length);
+						des.IV = ResizeBytesArray(bytes, des.IV.Length);
 						byte[] bytesIn = Convert.FromBase64String(text);
-						return DecryptFromStream(dESCryptoServiceProvider, bytesIn);
+						return DecryptFromStream(des, bytesIn);
 					}
 					catch (ArgumentException)
 					{
@@ -259,27 +259,27 @@ namespace DocumentCapture
 
 			private static byte[] ResizeBytesArray(byte[] bytes, int newSize)
 			{
-				byte[] array = new byte[newSize];
+				byte[] resized = new byte[newSize];
 				if (bytes.Length <= newSize)
 				{
 					for (int i = 0; i < bytes.Length; i++)
 					{
-						array[i] = bytes[i];
+						resized[i] = bytes[i];
 					}
 				}
 				else
 				{
-					int num = 0;
+					int index = 0;
 					for (int j = 0; j < bytes.Length; j++)
 					{
-						array[num++] ^= bytes[j];
-						if (num >= array.Length)
+						resized[index++] ^= bytes[j];
+						if (index >= resized.Length)
 						{
-							num = 0;
+							index = 0;
 						}
 					}
 				}
-				return array;
+				return resized;
 			}
 		}
 	}
