@@ -74,7 +74,7 @@ namespace DocumentCapture
             this.filter.SetFilterProperty("DetectAllArea_Enabled", OcrSettings.DetectAllArea);
             this.filter.SetFilterProperty("TargetArea", OcrSettings.TargetArea);
 
-            // Print maps to OcrMode 0; every other font type maps to 1.
+            // OCR-A maps to OcrMode 0; every other font type maps to 1.
             if (OcrSettings.FontType == OcrFontType.OCRA)
             {
                 this.filter.SetFilterProperty("OcrMode", 0);
