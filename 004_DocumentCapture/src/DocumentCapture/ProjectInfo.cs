@@ -533,19 +533,19 @@ namespace DocumentCapture
 		/// </summary>
 		private void LoadIcon(string fileName, IniDocument doc, string dir)
 		{
-			string text = doc.GetValueAsString(LaunchKey, "Icon", "");
-			if (string.IsNullOrEmpty(text))
+			string iconFile = doc.GetValueAsString(LaunchKey, "Icon", "");
+			if (string.IsNullOrEmpty(iconFile))
 			{
 				if (Predefined)
 				{
-					text = dir + Path.DirectorySeparatorChar + Path.GetFileNameWithoutExtension(fileName) + "\\icon.png";
+					iconFile = dir + Path.DirectorySeparatorChar + Path.GetFileNameWithoutExtension(fileName) + "\\icon.png";
 				}
 				else
 				{
-					text = SpecialPath.AppInfoFolder + "\\Custom Project\\icon.png";
+					iconFile = SpecialPath.AppInfoFolder + "\\Custom Project\\icon.png";
 				}
 			}
-			IconFile = text;
+			IconFile = iconFile;
 			LoadJobIcon(dir);
 		}
 
@@ -678,22 +678,22 @@ namespace DocumentCapture
 		{
 			try
 			{
-				string text = AppRegKey;
-				if (text == null)
+				string keyName = AppRegKey;
+				if (keyName == null)
 				{
 					return false;
 				}
-				string empty = string.Empty;
+				string valueName = string.Empty;
 				if (AppRegKey.IndexOf(',') >= 0)
 				{
-					string[] array = AppRegKey.Split(',');
-					if (array.Length == 2)
+					string[] parts = AppRegKey.Split(',');
+					if (parts.Length == 2)
 					{
-						text = array[0];
-						empty = array[1];
+						keyName = parts[0];
+						valueName = parts[1];
 					}
 				}
-				return File.Exists((string)Registry.GetValue(text, empty, string.Empty));
+				return File.Exists((string)Registry.GetValue(keyName, valueName, string.Empty));
 			}
 			catch (SecurityException)
 			{
@@ -767,18 +767,18 @@ namespace DocumentCapture
 		{
 			try
 			{
-				string text = Path.Combine(base.TempDirectory + Path.DirectorySeparatorChar + base.Id);
-				if (!Directory.Exists(text))
+				string backupDirectory = Path.Combine(base.TempDirectory + Path.DirectorySeparatorChar + base.Id);
+				if (!Directory.Exists(backupDirectory))
 				{
-					Directory.CreateDirectory(text);
+					Directory.CreateDirectory(backupDirectory);
 				}
 				else
 				{
-					string[] files = Directory.GetFiles(text);
-					foreach (string obj in files)
+					string[] files = Directory.GetFiles(backupDirectory);
+					foreach (string file in files)
 					{
-						File.SetAttributes(obj, FileAttributes.Normal);
-						File.Delete(obj);
+						File.SetAttributes(file, FileAttributes.Normal);
+						File.Delete(file);
 					}
 				}
 				DirectoryInfo directoryInfo = new DirectoryInfo(base.SupportDataDirectory);
@@ -789,7 +789,7 @@ namespace DocumentCapture
 					{
 						fileInfo.MoveTo(Path.Combine(new string[1]
 						{
-							text + Path.DirectorySeparatorChar + fileInfo.Name
+							backupDirectory + Path.DirectorySeparatorChar + fileInfo.Name
 						}));
 					}
 				}
@@ -815,13 +815,13 @@ namespace DocumentCapture
 					{
 						continue;
 					}
-					string text = Path.Combine(new string[1]
+					string destination = Path.Combine(new string[1]
 					{
 						base.SupportDataDirectory + Path.DirectorySeparatorChar + fileInfo.Name
 					});
-					if (!File.Exists(text))
+					if (!File.Exists(destination))
 					{
-						fileInfo.MoveTo(text);
+						fileInfo.MoveTo(destination);
 					}
 					else
 					{

@@ -133,13 +133,13 @@ namespace DocumentCapture
 		protected void LoadCaptionString(string fileName)
 		{
 			string directoryName = Path.GetDirectoryName(fileName);
-			string text = Path.GetFileNameWithoutExtension(fileName);
+			string baseName = Path.GetFileNameWithoutExtension(fileName);
 			if (Directory.Exists(directoryName + Path.DirectorySeparatorChar + Uid.ToString()))
 			{
-				text = Uid.ToString();
+				baseName = Uid.ToString();
 			}
-			Name = ProjectUtility.LoadString(directoryName, text, "Caption");
-			Description = ProjectUtility.LoadString(directoryName, text, "Description");
+			Name = ProjectUtility.LoadString(directoryName, baseName, "Caption");
+			Description = ProjectUtility.LoadString(directoryName, baseName, "Description");
 		}
 	}
 }
