@@ -1983,48 +1983,48 @@ namespace DocumentCapture
 
             private static BITMAPINFOHEADER ReadInfoHeader(FileStream fs)
             {
-                BITMAPINFOHEADER infoHeader3 = new BITMAPINFOHEADER();
-                byte[] b2 = new byte[4];
-                fs.Read(b2, 0, 4);
-                infoHeader3.biSize = BitConverter.ToUInt32(b2, 0);
-                fs.Read(b2, 0, 4);
-                infoHeader3.biWidth = BitConverter.ToInt32(b2, 0);
-                fs.Read(b2, 0, 4);
-                infoHeader3.biHeight = BitConverter.ToInt32(b2, 0);
-                fs.Read(b2, 0, 2);
-                infoHeader3.biPlanes = BitConverter.ToUInt16(b2, 0);
-                fs.Read(b2, 0, 2);
-                infoHeader3.biBitCount = BitConverter.ToUInt16(b2, 0);
+                BITMAPINFOHEADER header = new BITMAPINFOHEADER();
+                byte[] bytes = new byte[4];
+                fs.Read(bytes, 0, 4);
+                header.biSize = BitConverter.ToUInt32(bytes, 0);
+                fs.Read(bytes, 0, 4);
+                header.biWidth = BitConverter.ToInt32(bytes, 0);
+                fs.Read(bytes, 0, 4);
+                header.biHeight = BitConverter.ToInt32(bytes, 0);
+                fs.Read(bytes, 0, 2);
+                header.biPlanes = BitConverter.ToUInt16(bytes, 0);
+                fs.Read(bytes, 0, 2);
+                header.biBitCount = BitConverter.ToUInt16(bytes, 0);
 
-                fs.Read(b2, 0, 4);
-                infoHeader3.biCompression = BitConverter.ToUInt32(b2, 0);
-                fs.Read(b2, 0, 4);
-                infoHeader3.biSizeImage = BitConverter.ToUInt32(b2, 0);
-                fs.Read(b2, 0, 4);
-                infoHeader3.biXPelsPerMeter = BitConverter.ToInt32(b2, 0);
-                fs.Read(b2, 0, 4);
-                infoHeader3.biYPelsPerMeter = BitConverter.ToInt32(b2, 0);
-                fs.Read(b2, 0, 4);
-                infoHeader3.biClrUsed = BitConverter.ToUInt32(b2, 0);
-                fs.Read(b2, 0, 4);
-                infoHeader3.biClrImportant = BitConverter.ToUInt32(b2, 0);
-                return infoHeader3;
+                fs.Read(bytes, 0, 4);
+                header.biCompression = BitConverter.ToUInt32(bytes, 0);
+                fs.Read(bytes, 0, 4);
+                header.biSizeImage = BitConverter.ToUInt32(bytes, 0);
+                fs.Read(bytes, 0, 4);
+                header.biXPelsPerMeter = BitConverter.ToInt32(bytes, 0);
+                fs.Read(bytes, 0, 4);
+                header.biYPelsPerMeter = BitConverter.ToInt32(bytes, 0);
+                fs.Read(bytes, 0, 4);
+                header.biClrUsed = BitConverter.ToUInt32(bytes, 0);
+                fs.Read(bytes, 0, 4);
+                header.biClrImportant = BitConverter.ToUInt32(bytes, 0);
+                return header;
             }
 
             private static BITMAPFILEHEADER ReadFileHeader(FileStream fs)
             {
                 var f = new BITMAPFILEHEADER();
-                byte[] b2 = new byte[4];
-                fs.Read(b2, 0, 2);
-                f.bfType = BitConverter.ToUInt16(b2, 0);
-                fs.Read(b2, 0, 4);
-                f.bfSize = BitConverter.ToUInt32(b2, 0);
-                fs.Read(b2, 0, 2);
-                f.bfReserved1 = BitConverter.ToUInt16(b2, 0);
-                fs.Read(b2, 0, 2);
-                f.bfReserved2 = BitConverter.ToUInt16(b2, 0);
-                fs.Read(b2, 0, 4);
-                f.bfOffBits = BitConverter.ToUInt32(b2, 0);
+                byte[] bytes = new byte[4];
+                fs.Read(bytes, 0, 2);
+                f.bfType = BitConverter.ToUInt16(bytes, 0);
+                fs.Read(bytes, 0, 4);
+                f.bfSize = BitConverter.ToUInt32(bytes, 0);
+                fs.Read(bytes, 0, 2);
+                f.bfReserved1 = BitConverter.ToUInt16(bytes, 0);
+                fs.Read(bytes, 0, 2);
+                f.bfReserved2 = BitConverter.ToUInt16(bytes, 0);
+                fs.Read(bytes, 0, 4);
+                f.bfOffBits = BitConverter.ToUInt32(bytes, 0);
                 return f;
             }
             public int FrameCount
