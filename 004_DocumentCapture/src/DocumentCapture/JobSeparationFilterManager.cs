@@ -766,15 +766,15 @@ namespace DocumentCapture
                 {
                     var candidate_count = (int)prop.GetData("TargetFormCount");
                     _imageDatabase.SetImageProperty(imageIndex, base_param_str + "TargetFormCount", candidate_count);
-                    for (var num = 0; num < candidate_count; num++)
+                    for (var candidateIndex = 0; candidateIndex < candidate_count; candidateIndex++)
                     {
                         // The candidate suffix is a plain number, such as "FormName.0", not a
                         // two-digit one.
-                        var fName = "FormName." + num.ToString(CultureInfo.InvariantCulture);
+                        var fName = "FormName." + candidateIndex.ToString(CultureInfo.InvariantCulture);
                         var fNameVal = prop.GetData(fName);
                         _imageDatabase.SetImageProperty(imageIndex, base_param_str + fName, fNameVal);
 
-                        var fPicture = "FormPicture." + num.ToString(CultureInfo.InvariantCulture);
+                        var fPicture = "FormPicture." + candidateIndex.ToString(CultureInfo.InvariantCulture);
                         var fPictureVal = prop.GetData(fPicture);
                         _imageDatabase.SetImageProperty(imageIndex, base_param_str + fPicture, fPictureVal);
                     }
@@ -803,10 +803,10 @@ namespace DocumentCapture
             if (filter.PropertyCount > 0)
             {
                 _imageDatabase.SetImageProperty(imageIndex, base_param_str + "DetectCount", filter.PropertyCount);
-                for (var num = 0; num < filter.PropertyCount; num++)
+                for (var propertyIndex = 0; propertyIndex < filter.PropertyCount; propertyIndex++)
                 {
-                    var property = filter.GetProperty(num);
-                    _imageDatabase.SetImageProperty(imageIndex, base_param_str + num.ToString("D2", CultureInfo.InvariantCulture) + ".Rectangle", property.GetData("Rectangle"));
+                    var property = filter.GetProperty(propertyIndex);
+                    _imageDatabase.SetImageProperty(imageIndex, base_param_str + propertyIndex.ToString("D2", CultureInfo.InvariantCulture) + ".Rectangle", property.GetData("Rectangle"));
                 }
             }
         }
@@ -826,10 +826,10 @@ namespace DocumentCapture
             if (filter.PropertyCount > 0)
             {
                 _imageDatabase.SetImageProperty(imageIndex, base_param_str + "DetectCount", filter.PropertyCount);
-                for (var num = 0; num < filter.PropertyCount; num++)
+                for (var propertyIndex = 0; propertyIndex < filter.PropertyCount; propertyIndex++)
                 {
-                    var property = filter.GetProperty(num);
-                    _imageDatabase.SetImageProperty(imageIndex, base_param_str + num.ToString("D2", CultureInfo.InvariantCulture) + ".Rectangle", property.GetData("Rectangle"));
+                    var property = filter.GetProperty(propertyIndex);
+                    _imageDatabase.SetImageProperty(imageIndex, base_param_str + propertyIndex.ToString("D2", CultureInfo.InvariantCulture) + ".Rectangle", property.GetData("Rectangle"));
                 }
             }
         }
@@ -846,10 +846,10 @@ namespace DocumentCapture
             if (filter.PropertyCount > 0)
             {
                 _imageDatabase.SetImageProperty(imageIndex, base_param_str + "DetectCount", filter.PropertyCount);
-                for (var num = 0; num < filter.PropertyCount; num++)
+                for (var propertyIndex = 0; propertyIndex < filter.PropertyCount; propertyIndex++)
                 {
-                    var property = filter.GetProperty(num);
-                    _imageDatabase.SetImageProperty(imageIndex, base_param_str + num.ToString("D2", CultureInfo.InvariantCulture) + ".Rectangle", property.GetData("Rectangle"));
+                    var property = filter.GetProperty(propertyIndex);
+                    _imageDatabase.SetImageProperty(imageIndex, base_param_str + propertyIndex.ToString("D2", CultureInfo.InvariantCulture) + ".Rectangle", property.GetData("Rectangle"));
                 }
             }
         }
@@ -866,10 +866,10 @@ namespace DocumentCapture
             if (filter.PropertyCount > 0)
             {
                 _imageDatabase.SetImageProperty(imageIndex, base_param_str + "DetectCount", filter.PropertyCount);
-                for (var num = 0; num < filter.PropertyCount; num++)
+                for (var propertyIndex = 0; propertyIndex < filter.PropertyCount; propertyIndex++)
                 {
-                    var property = filter.GetProperty(num);
-                    _imageDatabase.SetImageProperty(imageIndex, base_param_str + num.ToString("D2", CultureInfo.InvariantCulture) + ".Rectangle", property.GetData("Rectangle"));
+                    var property = filter.GetProperty(propertyIndex);
+                    _imageDatabase.SetImageProperty(imageIndex, base_param_str + propertyIndex.ToString("D2", CultureInfo.InvariantCulture) + ".Rectangle", property.GetData("Rectangle"));
                 }
             }
         }
