@@ -1029,8 +1029,8 @@ namespace DocumentCaptureCore
         {
             for (int i = 0; i < imageDb.ItemCount; i++)
             {
-                var num = imageDb.GetImageProperty(i, "ActualPageIndex");
-                if (num != null && (int)num % 2 == 0)
+                var actualPageIndex = imageDb.GetImageProperty(i, "ActualPageIndex");
+                if (actualPageIndex != null && (int)actualPageIndex % 2 == 0)
                 {
                     imageDb.SetImageProperty(i, "Duplex.Backside", true);
                 }
