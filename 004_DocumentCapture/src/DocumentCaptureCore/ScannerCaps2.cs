@@ -85,9 +85,9 @@ namespace DocumentCaptureCore
                 using (FileStream fileStream = new FileStream(path, FileMode.Open, FileAccess.Read))
                 {
                     var ser = new XmlSerializer(typeof(ScannerCaps2));
-                    object obj = ser.Deserialize(fileStream);
-                    ((ScannerCaps2)obj)._devInfo = devInfo;
-                    return (ScannerCaps2)obj;
+                    ScannerCaps2 caps = (ScannerCaps2)ser.Deserialize(fileStream);
+                    caps._devInfo = devInfo;
+                    return caps;
                 }
             }
             catch (IOException)
