@@ -493,8 +493,8 @@ namespace DocumentCapture
 
             // A missing or false Duplex.Backside flag counts as front. With no front/back item in
             // the scheme, [Side] becomes empty.
-            var obj = GetValue(pageIndex, "Duplex.Backside");
-            var tagCode = obj == null || (bool)obj == false ? frontCode : backCode;
+            var backside = GetValue(pageIndex, "Duplex.Backside");
+            var tagCode = backside == null || (bool)backside == false ? frontCode : backCode;
             return name.Replace("[Side]", tagCode);
         }
 
