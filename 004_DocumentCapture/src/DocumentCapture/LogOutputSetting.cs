@@ -214,7 +214,7 @@ namespace DocumentCapture
             this.FileNamingScheme.Load(fileName, sectionName);
             try
             {
-                var item0 = this.FileNamingScheme.GetItem(0);
+                this.FileNamingScheme.GetItem(0);
             }
             catch
             {
