@@ -65,11 +65,11 @@ namespace DocumentCaptureCore
         using (FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read))
         {
           XmlSerializer serializer = new XmlSerializer(typeof(DeviceSettings));
-          DeviceSettings obj = (DeviceSettings)serializer.Deserialize(fs);
+          DeviceSettings deviceSettings = (DeviceSettings)serializer.Deserialize(fs);
           // The device is not serialized, so it must be reattached here for SaveToXmlFile to find
           // its path.
-          obj._devInfo = devInfo;
-          return obj;
+          deviceSettings._devInfo = devInfo;
+          return deviceSettings;
         }
       }
       catch (IOException)
