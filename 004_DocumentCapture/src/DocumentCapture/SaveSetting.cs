@@ -177,7 +177,7 @@ namespace DocumentCapture
             FileFormatSettings = new FileFormatSetting(fileName, SaveKey);
             // Defaults to 0, so a file without this key turns confirmation off although a new
             // setting has it on.
-            ShowConfirmation = doc.GetValueAsInt(SaveKey, "ShowConfirmation", (int)0) != 0;
+            ShowConfirmation = doc.GetValueAsInt(SaveKey, "ShowConfirmation", 0) != 0;
             UserIndexSettings = new UserIndexSetting();
             UserIndexSettings.Load(fileName);
         }
@@ -201,7 +201,7 @@ namespace DocumentCapture
             JobSeparationSettings = new JobSeparationSetting();
             JobSeparationSettings.Load(fileName, sectionName);
             FileFormatSettings = new FileFormatSetting(fileName, sectionName);
-            ShowConfirmation = doc.GetValueAsInt(section, "ShowConfirmation", (int)0) != 0;
+            ShowConfirmation = doc.GetValueAsInt(section, "ShowConfirmation", 0) != 0;
             UserIndexSettings = new UserIndexSetting();
             UserIndexSettings.Load(fileName, sectionName);
         }
