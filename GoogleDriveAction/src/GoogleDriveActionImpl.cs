@@ -359,10 +359,13 @@ namespace Mivolix.DocumentCapture.Action
             }
             else
             {
+                // GOOGLE_DRIVE_BASE_URI (environment), when set, points the client at another Drive
+                // service, such as the local one in stubs/GoogleDriveServer; otherwise it is Google's.
                 _Drive_service = new DriveService(new BaseClientService.Initializer()
                 {
                     HttpClientInitializer = _Credential,
                     ApplicationName = APISNAME,
+                    BaseUri = Environment.GetEnvironmentVariable("GOOGLE_DRIVE_BASE_URI"),
                 });
 
                 return true;
