@@ -345,9 +345,6 @@ namespace DocumentCapture
         {
             //カウンター  連番の新しいパラメータを設定する
             FileNamingScheme fileNamingScheme = new FileNamingScheme();
-            // A new group object is created for each group in the source scheme, so each group
-            // keeps only its own items.
-            NamingGroupSchemeItem newGroup = new NamingGroupSchemeItem();
 
             //カウンターの現在値を確認
             int fileNameCounter = LogCounter?.Counter ?? 0;
@@ -360,7 +357,9 @@ namespace DocumentCapture
             {
                 if (item is NamingGroupSchemeItem naming)
                 {
-                    newGroup = new NamingGroupSchemeItem();
+                    // A new group object is created for each group in the source scheme, so each
+                    // group keeps only its own items.
+                    NamingGroupSchemeItem newGroup = new NamingGroupSchemeItem();
                     //グループの中
                     foreach (var subItem in naming.Items)
                     {
