@@ -399,7 +399,7 @@ namespace Mivolix.DocumentCapture.Action
             {
                 string datastoreDir = this.GetCredentialsPathPath();
 
-                if (Directory.Exists(datastoreDir) && Directory.GetFiles(datastoreDir, FileDataStore.BuildKey(CREDENTIAL_KEY, typeof(TokenResponse))).Count() > 0)
+                if (HasAccessToken)
                 {
                     // This reads the token stored under CREDENTIAL_KEY. A missing file yields
                     // null, and the null-conditional below then gives no scopes.
@@ -429,7 +429,7 @@ namespace Mivolix.DocumentCapture.Action
             {
                 string datastoreDir = this.GetCredentialsPathPath();
 
-                if (Directory.Exists(datastoreDir) && Directory.GetFiles(datastoreDir, FileDataStore.BuildKey(CREDENTIAL_KEY, typeof(TokenResponse))).Count() > 0)
+                if (HasAccessToken)
                 {
                     var dataStore = new FileDataStore(datastoreDir, true);
                     // Only the token file for CREDENTIAL_KEY is removed. Errors are ignored, so a
