@@ -100,6 +100,27 @@ namespace DocumentCapture
         /// <param name="exportDataDir"></param>
         private void ImportRegistry(DeviceInfo deviceInfo, string exportDataDir)
         {
+            string regFile = Path.Combine(exportDataDir, "em.reg");
+            if (File.Exists(regFile))
+            {
+                // Only the key ExportRegistry exports and its subkeys are imported; a file naming
+                // any other key is skipped, as a failed import is.
+                string baseKey = "HKEY_CURRENT_USER\\" + ProjectUtility.GetDocumentCaptureSaveFormatRegsitryKey(deviceInfo);
+                foreach (string line in File.ReadAllLines(regFile))
+                {
+                    string keyLine = line.Trim();
+                    if (!keyLine.StartsWith("[", StringComparison.Ordinal))
+                    {
+                        continue;
+                    }
+                    string keyName = keyLine.EndsWith("]", StringComparison.Ordinal) ? keyLine.Substring(1, keyLine.Length - 2) : keyLine;
+                    if (!keyName.Equals(baseKey, StringComparison.OrdinalIgnoreCase) && !keyName.StartsWith(baseKey + "\\", StringComparison.OrdinalIgnoreCase))
+                    {
+                        return;
+                    }
+                }
+            }
+
             string fileName = "reg.exe";
             string arg = "IMPORT ";
             arg += "\"";

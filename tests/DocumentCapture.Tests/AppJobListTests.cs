@@ -98,5 +98,50 @@ namespace DocumentCapture.Tests
         if (Directory.Exists(deviceDir)) Directory.Delete(deviceDir, true);
       }
     }
+
+    [Fact]
+    public void JobList_WhoseRegistryFileNamesAnotherKey_ImportsTheJobButNotThatKey()
+    {
+      var device = new DeviceInfo { DriverInfo = new DriverProperty("Registry Test Scanner", 1, 0, false), ModelDependency = true };
+      device.SetModelId(0x4a52);
+      var regKey = (string)Call(typeof(ProjectUtility), "GetDocumentCaptureSaveFormatRegsitryKey", device);
+      const string otherKey = "Software\\Mivolix\\Document Capture\\RegistryImportTest";
+      var dir = Path.Combine(Path.GetTempPath(), "AppTests-" + Guid.NewGuid().ToString("N"));
+      var regDir = ActionHostTests.ProgramDir;
+      Process.Start("chmod", "+x \"" + Path.Combine(regDir, "reg.exe") + "\"").WaitForExit();
+      var path = Environment.GetEnvironmentVariable("PATH");
+      var mappingFile = SpecialPath.EventMappingFile;
+      var existing = File.Exists(mappingFile) ? File.ReadAllBytes(mappingFile) : null;
+      Environment.SetEnvironmentVariable("PATH", regDir + Path.PathSeparator + path);
+      try
+      {
+        // A job list as the export lays it out, whose registry file also holds a key beside the model's.
+        var data = Path.Combine(dir, "data");
+        Directory.CreateDirectory(Path.Combine(data, "Settings"));
+        Directory.CreateDirectory(Path.Combine(data, "actions"));
+        File.WriteAllText(Path.Combine(data, "Setting.ini"), "[Export]\r\nModelId=" + 0x4a52 + "\r\nDevice=Registry Test Scanner\r\nHasDepend=1\r\n");
+        File.WriteAllText(Path.Combine(data, "Mapping.ini"), "");
+        File.WriteAllText(Path.Combine(data, "actions", "actionTable.ini"), "");
+        new ProjectInfo { Id = 704 }.Save(Path.Combine(data, "Settings", "704.plg"));
+        File.WriteAllText(Path.Combine(data, "em.reg"), "Windows Registry Editor Version 5.00\r\n\r\n[HKEY_CURRENT_USER\\" + regKey + "\\Save]\r\n\"FileFormat\"=dword:00000003\r\n\r\n[HKEY_CURRENT_USER\\" + otherKey + "]\r\n\"FileFormat\"=dword:00000003\r\n");
+        var jxz = Path.Combine(dir, "jobs.jxz");
+        var zip = new ZipHelper();
+        zip.ZipDirectory(data);
+        zip.Save(jxz);
+
+        Assert.Equal("Registry Test Scanner", Call(NewSerializer(), "ImportJxzFile", jxz, null));
+        Assert.Null(Registry.CurrentUser.OpenSubKey(otherKey));
+      }
+      finally
+      {
+        Environment.SetEnvironmentVariable("PATH", path);
+        Registry.CurrentUser.DeleteSubKeyTree(regKey, false);
+        Registry.CurrentUser.DeleteSubKeyTree(otherKey, false);
+        if (existing != null) File.WriteAllBytes(mappingFile, existing); else if (File.Exists(mappingFile)) File.Delete(mappingFile);
+        Directory.Delete(dir, true);
+        var deviceDir = SpecialPath.GetDeviceDirectory(device);
+        if (Directory.Exists(deviceDir)) Directory.Delete(deviceDir, true);
+      }
+    }
   }
 }
