@@ -607,11 +607,11 @@ namespace DocumentCapture
             string duplicateName = indexName;
             for (int i = 0; i < MaxItemCount; i++)
             {
-                // The name is concatenated into the format string itself, and the extra argument
-                // is never referenced by it.
+                // The name is passed as an argument, so braces in it are kept as typed.
                 duplicateName = string.Format(
                     CultureInfo.CurrentCulture,
-                    indexName + "(" + (i + 1) + ")",
+                    "{0}({1})",
+                    indexName,
                     (i + 1).ToString(CultureInfo.CurrentCulture));
                 if (InputKeys.Where((o) => o.Name == duplicateName).FirstOrDefault() == null)
                 {

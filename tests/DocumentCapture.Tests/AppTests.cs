@@ -128,5 +128,12 @@ namespace DocumentCapture.Tests
         if (Directory.Exists(dir)) Directory.Delete(dir, true);
       }
     }
+
+    [Fact]
+    public void DuplicateName_OfANameWithABrace_IsTheNameWithTheNextNumber()
+    {
+      var model = new UserIndexSettingsWindowViewModel(new LogSetting(), new UserIndexSetting());
+      Assert.Equal("Total {net}(1)", model.getDuplicateName("Total {net}"));
+    }
   }
 }
