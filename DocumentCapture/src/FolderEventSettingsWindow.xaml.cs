@@ -91,19 +91,6 @@ namespace DocumentCapture
 
         private void cancelButton_Click(object sender, RoutedEventArgs e)
         {
-            // The selections must reach the mapping table before Save, or the file keeps the
-            // previous jobs.
-            this.UpdateEventMapping();
-
-            this.folderEvents.Save();
-            this.SaveFolderEventSettting();
-
-            // Runs after both settings files are written. An empty folder path passes closeMonitor
-            // = true for that id.
-            this.UpdateMonitor(3000, string.IsNullOrEmpty(this.monitorFolderSettingControl1.TargetFolder));
-            this.UpdateMonitor(3001, string.IsNullOrEmpty(this.monitorFolderSettingControl2.TargetFolder));
-            this.UpdateMonitor(3002, string.IsNullOrEmpty(this.monitorFolderSettingControl3.TargetFolder));
-
             this.DialogResult = false;
         }
 
