@@ -441,8 +441,8 @@ namespace DocumentCapture
         /// </summary>
         private void BackupData()
         {
-            // The backup is made once per dialog session, so Cancel returns to the state at the
-            // first change.
+            // The first complete backup of a dialog session is kept, so Cancel returns to the
+            // state before the change that made it.
             if (String.IsNullOrEmpty(backupFolder)) {
                 try {
                     // A fixed temp folder shared by every instance; any previous contents are
@@ -461,6 +461,9 @@ namespace DocumentCapture
                     }
                 }
                 catch {
+                    // An incomplete backup is not recorded, so Cancel never restores the store
+                    // from it.
+                    backupFolder = null;
                 }
             }
         }
