@@ -135,6 +135,29 @@ namespace DocumentCapture.Tests
     }
 
     /// <summary>
+    /// A separation saved with a second level and then saved again into the same file once that
+    /// level is removed reads back without it.
+    /// </summary>
+    [Fact]
+    public void JobSeparation_ChildRemovedAndSavedAgain_DoesNotComeBack()
+    {
+      var file = Path.Combine(Path.GetTempPath(), "JobSettingsTests-" + Guid.NewGuid().ToString("N") + ".ini");
+      try
+      {
+        var setting = new JobSeparationSetting { UseJobSeparation = true, Child = new JobSeparationSetting { UseJobSeparation = true } };
+        setting.Save(file);
+        setting.Child = null;
+        setting.Save(file);
+
+        Assert.Null(new JobSeparationSetting(file).Child);
+      }
+      finally
+      {
+        File.Delete(file);
+      }
+    }
+
+    /// <summary>
     /// The send step as the job window joins it, on two jobs of one device: one given no
     /// destination, one a WebDAV address typed into the plug-in's control. Both are saved and
     /// read back by the device's ProjectManager; reopening the WebDAV job's step shows the saved

@@ -221,6 +221,12 @@ namespace DocumentCapture
             ini.SetValueAsInt(SaveKey, ActionKey, (int)Action);
 
             ini.SetValueAsInt(SaveKey, ItemCountKey, items.Count);
+            if (Child == null)
+            {
+                // A removed child's section would otherwise stay in the file and Load would bring
+                // the child back.
+                ini.DeleteSection("JobSeparation.Child.JobSeparation");
+            }
             // Write this object's keys to disk before the items save. Each item and the child
             // write into the same file on their own. Saving this document after them would write
             // back its earlier copy and lose their sections.
@@ -248,6 +254,10 @@ namespace DocumentCapture
             ini.SetValueAsInt(section, ActionKey, (int)Action);
 
             ini.SetValueAsInt(section, ItemCountKey, items.Count);
+            if (Child == null)
+            {
+                ini.DeleteSection(section + ".Child.JobSeparation");
+            }
             // Flush before items and child write, for the same reason as the top-level Save.
             ini.Save(file);
             for (int index = 0; index < items.Count; index++)
