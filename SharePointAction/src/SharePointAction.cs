@@ -478,7 +478,16 @@ namespace Mivolix.Action.SharePoint
                                     folderPath = string.IsNullOrEmpty(folderPath) ? folderName : folderPath + "/" + folderName;
                                     if (!FolderIsExist(credential, new Uri(uri, folderPath)))
                                     {
-                                        UploadDirectory(uri, credential, folderPath);
+                                        // A level that the probe missed but the server already
+                                        // has is refused; the next level is still created. A
+                                        // folder that truly could not be made fails the upload.
+                                        try
+                                        {
+                                            UploadDirectory(uri, credential, folderPath);
+                                        }
+                                        catch (WebException)
+                                        {
+                                        }
                                     }
                                 }
                             }

@@ -52,6 +52,16 @@ namespace DocumentCapture.Tests
     }
 
     [Fact]
+    public void DoAction_CreatesTheSubFolderBelowAFolderThatAlreadyExists()
+    {
+      Directory.CreateDirectory(Path.Combine(root, "scans"));
+      var action = CreateAction("secret");
+      action.AddFile(new TestFileInfo(ActionTestSupport.WriteFile(local, "a.txt", "page one"), FileInfoPropertyKey.Path, "scans/day1"));
+      action.DoAction();
+      Assert.Equal("page one", File.ReadAllText(Path.Combine(root, "scans", "day1", "a.txt")));
+    }
+
+    [Fact]
     public void TestConnection_SucceedsAgainstTheServer()
     {
       Assert.True(CreateAction("secret").TestConnection());
