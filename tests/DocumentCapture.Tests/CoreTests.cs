@@ -2,6 +2,8 @@ using System;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
+using System.Reflection;
+using System.Threading;
 using DocumentCaptureCore;
 using DocumentCaptureCore.GlobalSettings;
 using Xunit;
@@ -253,6 +255,70 @@ namespace DocumentCapture.Tests
         CultureInfo.DefaultThreadCurrentUICulture = uiCulture;
         File.Delete(ini);
       }
+    }
+
+    /// <summary>
+    /// A 24-bit BMP of the given size and pixels per metre; a negative height is a top-down file.
+    /// </summary>
+    private string WriteBmp(string name, int width, int height, int xPelsPerMeter, int yPelsPerMeter)
+    {
+      int stride = (width * 3 + 3) / 4 * 4;
+      int size = stride * Math.Abs(height);
+      string file = Path.Combine(dir, name);
+      using (var w = new BinaryWriter(File.Create(file)))
+      {
+        w.Write((ushort)0x4D42); w.Write(54 + size); w.Write(0); w.Write(54);
+        w.Write(40); w.Write(width); w.Write(height); w.Write((ushort)1); w.Write((ushort)24);
+        w.Write(0); w.Write(size); w.Write(xPelsPerMeter); w.Write(yPelsPerMeter); w.Write(0); w.Write(0);
+        w.Write(new byte[size]);
+      }
+      return file;
+    }
+
+    private static object Field(object owner, string name)
+    {
+      return owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+    }
+
+    private static void WaitUntilBlocked(Thread thread)
+    {
+      while ((thread.ThreadState & System.Threading.ThreadState.WaitSleepJoin) == 0)
+      {
+        Thread.Sleep(10);
+      }
+    }
+
+    [Fact]
+    public void ImageDatabase_ClearWhileTheThumbnailThreadIsAboutToLookUpItsPage_Returns()
+    {
+      var db = new ImageDatabase();
+      Assert.True(db.AddImage(WriteBmp("page.bmp", 4, 4, 3780, 3780)));
+      object cacheLock = Field(Field(db, "cacheMgr"), "lockObject");
+      Thread clear = new Thread(db.Clear) { IsBackground = true };
+      Monitor.Enter(cacheLock);
+      try
+      {
+        // The thumbnail thread takes its wake signal and then stops on the cache lock, just
+        // before it looks its page up.
+        db.GetCachedThumbnailAsync(0);
+        object worker = Field(db, "thumnailWorker");
+        var wake = (AutoResetEvent)Field(worker, "wakeEvent");
+        while (wake.WaitOne(0))
+        {
+          wake.Set();
+          Thread.Sleep(10);
+        }
+        WaitUntilBlocked((Thread)Field(worker, "thumbnailThread"));
+        clear.Start();
+        WaitUntilBlocked(clear);
+      }
+      finally
+      {
+        Monitor.Exit(cacheLock);
+      }
+
+      Assert.True(clear.Join(10000));
+      Assert.Equal(0, db.ItemCount);
     }
 
     /// <summary>

@@ -105,11 +105,12 @@ namespace DocumentCapture
         {
             // Steps run in this order: stop the thumbnail worker, cancel compression, drop the
             // caches, delete item files, then retry earlier failed deletions. This way nothing
-            // still reads a file while it is deleted.
+            // still reads a file while it is deleted. The worker is stopped before the images lock
+            // is taken, because the thumbnail it is building may still need that lock.
+            //サムネイル作成スレッドを停止する
+            if (thumnailWorker != null) thumnailWorker.Stop();
             lock (images)
             {
-                //サムネイル作成スレッドを停止する
-                if (thumnailWorker != null) thumnailWorker.Stop();
                 //Jpeg圧縮を行っている時にキャンセルを要求し、終了を待つ
                 if (IsEnablePreJpegCompression)
                 {
@@ -2426,7 +2427,7 @@ namespace DocumentCapture
                         cancelRequested = true;
                         closeEvent.Set();
                         // Join waits for the thumbnail being built to finish. Clear calls this
-                        // while holding the images lock.
+                        // before it takes the images lock, which that thumbnail may need.
                         thumbnailThread.Join();
                     }
                     taskQueue.Clear();
