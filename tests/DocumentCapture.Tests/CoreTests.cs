@@ -322,6 +322,48 @@ namespace DocumentCapture.Tests
     }
 
     /// <summary>
+    /// A page handed to pre-compression that, when the compressor first asks for its file name,
+    /// waits for the go signal and then looks the name up in the database as its pages do.
+    /// </summary>
+    private sealed class PausingPage : Mivolix.Imaging.IO.IImageFile
+    {
+      public ImageDatabase Database;
+      public readonly ManualResetEventSlim Reading = new ManualResetEventSlim();
+      public readonly ManualResetEventSlim Go = new ManualResetEventSlim();
+      public string FileName { get { Reading.Set(); Go.Wait(); return Database.GetImageFile(0).FileName; } }
+      public Mivolix.DocumentCaptureCore.ImagingCore.IBitmapImage GetBitmap() => null;
+      public object GetProperty(string keyword) => null;
+      public System.Collections.Generic.IEnumerable<string> GetPropertyKeys() => new string[0];
+      public Mivolix.DocumentCaptureCore.ImagingCore.DcSize ImageSize => default(Mivolix.DocumentCaptureCore.ImagingCore.DcSize);
+      public float ResolutionX => 0;
+      public float ResolutionY => 0;
+      public Mivolix.DocumentCaptureCore.ImagingCore.DcPixelFormats PixelFormat => Mivolix.DocumentCaptureCore.ImagingCore.DcPixelFormats.DontCare;
+      public string CompressedJpegFileName => string.Empty;
+      public int CompressedJpegQuality => 0;
+      public bool CompressedJpegIsProgressive => false;
+      public bool CompressedJpegHasICCProfile => false;
+    }
+
+    [Fact]
+    public void ImageDatabase_ClearWhilePreCompressionIsAboutToLookUpItsPage_Returns()
+    {
+      var db = new ImageDatabase();
+      Assert.True(db.AddImage(WriteBmp("page.bmp", 4, 4, 3780, 3780)));
+      var page = new PausingPage { Database = db };
+      db.StartPreJpegCompression(80, false, false);
+      db.JpegCompressQueue.PushBackQueue(new JpegCompressTask(page));
+      Thread clear = new Thread(db.Clear) { IsBackground = true };
+
+      page.Reading.Wait();
+      clear.Start();
+      WaitUntilBlocked(clear);
+      page.Go.Set();
+
+      Assert.True(clear.Join(10000));
+      Assert.Equal(0, db.ItemCount);
+    }
+
+    /// <summary>
     /// The job-runner channel is registered with channel security on, which Mono's IPC channel
     /// (a unix socket) cannot give, so the channel test runs on .NET Framework only.
     /// </summary>

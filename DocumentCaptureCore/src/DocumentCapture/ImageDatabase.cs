@@ -105,17 +105,17 @@ namespace DocumentCapture
         {
             // Steps run in this order: stop the thumbnail worker, cancel compression, drop the
             // caches, delete item files, then retry earlier failed deletions. This way nothing
-            // still reads a file while it is deleted. The worker is stopped before the images lock
-            // is taken, because the thumbnail it is building may still need that lock.
+            // still reads a file while it is deleted. The worker and the compression are stopped
+            // before the images lock is taken, because the page they are on may still need that lock.
             //サムネイル作成スレッドを停止する
             if (thumnailWorker != null) thumnailWorker.Stop();
+            //Jpeg圧縮を行っている時にキャンセルを要求し、終了を待つ
+            if (IsEnablePreJpegCompression)
+            {
+                CancelPreJpegCompression().Wait();
+            }
             lock (images)
             {
-                //Jpeg圧縮を行っている時にキャンセルを要求し、終了を待つ
-                if (IsEnablePreJpegCompression)
-                {
-                    CancelPreJpegCompression().Wait();
-                }
                 //サムネイルのキャッシュをクリアする
                 ClearThumbnailCache();
                 //保持している各画像の情報をクリアする
