@@ -1493,7 +1493,7 @@ namespace DocumentCapture
                 lock (cacheList)
                 {
                     // While a lock is held, purging goes through PurgeUnlockedCaheItem, which
-                    // still empties the whole list.
+                    // drops only the images that the calling thread read.
                     if (isCacheLocked)
                     {
                         this.PurgeUnlockedCaheItem();
@@ -1508,14 +1508,19 @@ namespace DocumentCapture
             }
             private void PurgeUnlockedCaheItem()
             {
+                int current = System.Threading.Thread.CurrentThread.ManagedThreadId;
                 lock (cacheList)
                 {
-                    // The loop index is reset to 0 after each removal, so it always takes the
-                    // first entry until the list is empty; despite its name, this drops every
-                    // cached image, locked or not.
-                    for (int i = 0; i < cacheList.Count; i = 0)
+                    // An image that another thread read stays, because that thread may hold the
+                    // lock and still be using it; the index moves on only past such an image.
+                    for (int i = 0; i < cacheList.Count; )
                     {
                         CachedImage img = cacheList[i];
+                        if (img.AttachedThreadId != current)
+                        {
+                            i++;
+                            continue;
+                        }
                         img.Image.Dispose();
                         cacheList.Remove(img);
                     }
