@@ -363,6 +363,20 @@ namespace DocumentCapture.Tests
       Assert.Equal(0, db.ItemCount);
     }
 
+    [Fact]
+    public void ImageDatabase_SetImageOnAPageLoadedFromTheUsersFile_TakesTheNewFile()
+    {
+      var db = new ImageDatabase();
+      string original = WriteBmp("scan.bmp", 4, 4, 3780, 3780);
+      Assert.True(db.AddImage(original));
+      string restored = WriteBmp("undo.bmp", 4, 4, 3780, 3780);
+
+      db.SetImage((Guid)db.GetImageProperty(0, "Id"), restored, true);
+
+      Assert.Equal(restored, db.GetImageFile(0).FileName);
+      Assert.True(File.Exists(original));
+    }
+
     /// <summary>
     /// The job-runner channel is registered with channel security on, which Mono's IPC channel
     /// (a unix socket) cannot give, so the channel test runs on .NET Framework only.

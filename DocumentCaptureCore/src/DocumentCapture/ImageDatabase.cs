@@ -2143,7 +2143,8 @@ namespace DocumentCapture
                 if (item == null)
                     return;
                 IBitmapImage img = null;
-                // For a non-temporary item img stays null, so nothing is updated.
+                // Only a temporary item's old file is dropped; a non-temporary one is the user's
+                // own file and stays on disk.
                 if (item.IsTemporary)
                 {
                     cacheMgr.ClearCacheItem(item.FileName);
@@ -2155,10 +2156,10 @@ namespace DocumentCapture
                     {
                         disposedImages.Add(item.FileName);
                     }
-                    // The new name is set before GetImage so the image is read from the new file.
-                    item.FileName = fileName;
-                    img = GetImage(index);
                 }
+                // The new name is set before GetImage so the image is read from the new file.
+                item.FileName = fileName;
+                img = GetImage(index);
                 if (img != null)
                 {
                     item.ImageInfo = new ImageInfo(img.Size, img.HorizontalResolution, img.VerticalResolution, img.PixelFormat);
