@@ -377,6 +377,16 @@ namespace DocumentCapture.Tests
       Assert.True(File.Exists(original));
     }
 
+    [Fact]
+    public void ImageDatabase_PageWithDifferentHorizontalAndVerticalDpi_ReportsEachOnItsAxis()
+    {
+      var db = new ImageDatabase();
+      Assert.True(db.AddImage(WriteBmp("fax.bmp", 4, 4, 7874, 3937)));
+
+      Assert.Equal(200f, db.GetResolutionX(0), 0);
+      Assert.Equal(100f, db.GetResolutionY(0), 0);
+    }
+
     /// <summary>
     /// The job-runner channel is registered with channel security on, which Mono's IPC channel
     /// (a unix socket) cannot give, so the channel test runs on .NET Framework only.

@@ -675,14 +675,14 @@ namespace DocumentCapture
         {
             ImageDbItem item = GetItem(index);
             if (item != null)
-                return item.ImageInfo.DpiX;
+                return item.ImageInfo.DpiY;
             return 0;
         }
         public float GetResolutionX(int index)
         {
             ImageDbItem item = GetItem(index);
             if (item != null)
-                return item.ImageInfo.DpiY;
+                return item.ImageInfo.DpiX;
             return 0;
         }
         public DcPixelFormats GetPixelFormat(int index)
