@@ -387,6 +387,15 @@ namespace DocumentCapture.Tests
       Assert.Equal(100f, db.GetResolutionY(0), 0);
     }
 
+    [Fact]
+    public void ImageDatabase_TopDownBitmap_HasAPositiveHeight()
+    {
+      var db = new ImageDatabase();
+      Assert.True(db.AddImage(WriteBmp("topdown.bmp", 4, -3, 3780, 3780)));
+
+      Assert.Equal(3, db.GetImageSize(0).Height);
+    }
+
     /// <summary>
     /// The job-runner channel is registered with channel security on, which Mono's IPC channel
     /// (a unix socket) cannot give, so the channel test runs on .NET Framework only.

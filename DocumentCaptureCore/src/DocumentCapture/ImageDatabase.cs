@@ -2047,7 +2047,8 @@ namespace DocumentCapture
                 get {
                     if (img != null)
                         return img.Size;
-                    return new DcSize(infoHeader.biWidth, infoHeader.biHeight);
+                    // A top-down file stores its height as a negative number.
+                    return new DcSize(infoHeader.biWidth, Math.Abs(infoHeader.biHeight));
                 }
             }
 
