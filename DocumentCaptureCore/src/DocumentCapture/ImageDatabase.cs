@@ -1403,7 +1403,9 @@ namespace DocumentCapture
                     IBitmapImage img = CreateBitmap(file);
                     if (img.PixelFormat == DcPixelFormats.Format32bppArgb || img.PixelFormat == DcPixelFormats.Format32bppRgb)
                     {
-                        return new DbImage(ConvertBitmapAs24bpp(img));
+                        // The 24-bit copy is kept; the decoded 32-bit original is released.
+                        using (img)
+                            return new DbImage(ConvertBitmapAs24bpp(img));
                     }
                     else
                         return new DbImage(img);
