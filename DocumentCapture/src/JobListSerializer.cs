@@ -124,7 +124,7 @@ namespace DocumentCapture
             string fileName = "reg.exe";
             string arg = "IMPORT ";
             arg += "\"";
-            arg += Path.Combine(exportDataDir, "em.reg");
+            arg += regFile;
             arg += "\" ";
 
             ProcessStartInfo procInfo = new ProcessStartInfo(fileName, arg);
