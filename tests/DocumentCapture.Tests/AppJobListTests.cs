@@ -58,14 +58,7 @@ namespace DocumentCapture.Tests
       device.SetModelId(0x4a51);
       var regKey = (string)Call(typeof(ProjectUtility), "GetDocumentCaptureSaveFormatRegsitryKey", device);
       var dir = Path.Combine(Path.GetTempPath(), "AppTests-" + Guid.NewGuid().ToString("N"));
-      // reg.exe is started by bare name: the stand-in (in the program folder) is found on PATH once executable.
-      var regDir = ActionHostTests.ProgramDir;
-      Process.Start("chmod", "+x \"" + Path.Combine(regDir, "reg.exe") + "\"").WaitForExit();
-      var path = Environment.GetEnvironmentVariable("PATH");
-      var mappingFile = SpecialPath.EventMappingFile;
-      var existing = File.Exists(mappingFile) ? File.ReadAllBytes(mappingFile) : null;
-      Environment.SetEnvironmentVariable("PATH", regDir + Path.PathSeparator + path);
-      try
+      WithRegExeOnPath(device, dir, () =>
       {
         // The device folder's actions, as the program keeps them: the action table beside the action files.
         Directory.CreateDirectory(Path.Combine(dir, "actions"));
@@ -87,11 +80,30 @@ namespace DocumentCapture.Tests
         var manager = Activator.CreateInstance(App.GetType("DocumentCapture.ProjectManager", true), BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { device }, null);
         var settings = (string)manager.GetType().GetProperty("CustomSettingDir").GetValue(manager);
         Assert.True(File.Exists(Path.Combine(settings, "703.plg")));
+      });
+    }
+
+    /// <summary>
+    /// Runs a job-list import or export with the reg.exe stand-in on PATH, then puts PATH and the
+    /// event mapping file back and removes the device's save-format key, dir and device folder.
+    /// </summary>
+    private static void WithRegExeOnPath(DeviceInfo device, string dir, Action run)
+    {
+      // reg.exe is started by bare name: the stand-in (in the program folder) is found on PATH once executable.
+      var regDir = ActionHostTests.ProgramDir;
+      Process.Start("chmod", "+x \"" + Path.Combine(regDir, "reg.exe") + "\"").WaitForExit();
+      var path = Environment.GetEnvironmentVariable("PATH");
+      var mappingFile = SpecialPath.EventMappingFile;
+      var existing = File.Exists(mappingFile) ? File.ReadAllBytes(mappingFile) : null;
+      Environment.SetEnvironmentVariable("PATH", regDir + Path.PathSeparator + path);
+      try
+      {
+        run();
       }
       finally
       {
         Environment.SetEnvironmentVariable("PATH", path);
-        Registry.CurrentUser.DeleteSubKeyTree(regKey, false);
+        Registry.CurrentUser.DeleteSubKeyTree((string)Call(typeof(ProjectUtility), "GetDocumentCaptureSaveFormatRegsitryKey", device), false);
         if (existing != null) File.WriteAllBytes(mappingFile, existing); else if (File.Exists(mappingFile)) File.Delete(mappingFile);
         Directory.Delete(dir, true);
         var deviceDir = SpecialPath.GetDeviceDirectory(device);
@@ -107,40 +119,31 @@ namespace DocumentCapture.Tests
       var regKey = (string)Call(typeof(ProjectUtility), "GetDocumentCaptureSaveFormatRegsitryKey", device);
       const string otherKey = "Software\\Mivolix\\Document Capture\\RegistryImportTest";
       var dir = Path.Combine(Path.GetTempPath(), "AppTests-" + Guid.NewGuid().ToString("N"));
-      var regDir = ActionHostTests.ProgramDir;
-      Process.Start("chmod", "+x \"" + Path.Combine(regDir, "reg.exe") + "\"").WaitForExit();
-      var path = Environment.GetEnvironmentVariable("PATH");
-      var mappingFile = SpecialPath.EventMappingFile;
-      var existing = File.Exists(mappingFile) ? File.ReadAllBytes(mappingFile) : null;
-      Environment.SetEnvironmentVariable("PATH", regDir + Path.PathSeparator + path);
       try
       {
-        // A job list as the export lays it out, whose registry file also holds a key beside the model's.
-        var data = Path.Combine(dir, "data");
-        Directory.CreateDirectory(Path.Combine(data, "Settings"));
-        Directory.CreateDirectory(Path.Combine(data, "actions"));
-        File.WriteAllText(Path.Combine(data, "Setting.ini"), "[Export]\r\nModelId=" + 0x4a52 + "\r\nDevice=Registry Test Scanner\r\nHasDepend=1\r\n");
-        File.WriteAllText(Path.Combine(data, "Mapping.ini"), "");
-        File.WriteAllText(Path.Combine(data, "actions", "actionTable.ini"), "");
-        new ProjectInfo { Id = 704 }.Save(Path.Combine(data, "Settings", "704.plg"));
-        File.WriteAllText(Path.Combine(data, "em.reg"), "Windows Registry Editor Version 5.00\r\n\r\n[HKEY_CURRENT_USER\\" + regKey + "\\Save]\r\n\"FileFormat\"=dword:00000003\r\n\r\n[HKEY_CURRENT_USER\\" + otherKey + "]\r\n\"FileFormat\"=dword:00000003\r\n");
-        var jxz = Path.Combine(dir, "jobs.jxz");
-        var zip = new ZipHelper();
-        zip.ZipDirectory(data);
-        zip.Save(jxz);
+        WithRegExeOnPath(device, dir, () =>
+        {
+          // A job list as the export lays it out, whose registry file also holds a key beside the model's.
+          var data = Path.Combine(dir, "data");
+          Directory.CreateDirectory(Path.Combine(data, "Settings"));
+          Directory.CreateDirectory(Path.Combine(data, "actions"));
+          File.WriteAllText(Path.Combine(data, "Setting.ini"), "[Export]\r\nModelId=" + 0x4a52 + "\r\nDevice=Registry Test Scanner\r\nHasDepend=1\r\n");
+          File.WriteAllText(Path.Combine(data, "Mapping.ini"), "");
+          File.WriteAllText(Path.Combine(data, "actions", "actionTable.ini"), "");
+          new ProjectInfo { Id = 704 }.Save(Path.Combine(data, "Settings", "704.plg"));
+          File.WriteAllText(Path.Combine(data, "em.reg"), "Windows Registry Editor Version 5.00\r\n\r\n[HKEY_CURRENT_USER\\" + regKey + "\\Save]\r\n\"FileFormat\"=dword:00000003\r\n\r\n[HKEY_CURRENT_USER\\" + otherKey + "]\r\n\"FileFormat\"=dword:00000003\r\n");
+          var jxz = Path.Combine(dir, "jobs.jxz");
+          var zip = new ZipHelper();
+          zip.ZipDirectory(data);
+          zip.Save(jxz);
 
-        Assert.Equal("Registry Test Scanner", Call(NewSerializer(), "ImportJxzFile", jxz, null));
-        Assert.Null(Registry.CurrentUser.OpenSubKey(otherKey));
+          Assert.Equal("Registry Test Scanner", Call(NewSerializer(), "ImportJxzFile", jxz, null));
+          Assert.Null(Registry.CurrentUser.OpenSubKey(otherKey));
+        });
       }
       finally
       {
-        Environment.SetEnvironmentVariable("PATH", path);
-        Registry.CurrentUser.DeleteSubKeyTree(regKey, false);
         Registry.CurrentUser.DeleteSubKeyTree(otherKey, false);
-        if (existing != null) File.WriteAllBytes(mappingFile, existing); else if (File.Exists(mappingFile)) File.Delete(mappingFile);
-        Directory.Delete(dir, true);
-        var deviceDir = SpecialPath.GetDeviceDirectory(device);
-        if (Directory.Exists(deviceDir)) Directory.Delete(deviceDir, true);
       }
     }
   }
